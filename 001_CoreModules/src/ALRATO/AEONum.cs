@@ -1,0 +1,275 @@
+using System;
+using System.Collections.Generic;
+
+namespace ALRATO {
+    public class AEONum {
+        public class OSEnum : Osi {
+            public OSEnum(string name) {
+                m_ObjectName = name;
+            }
+            private Dictionary<string, Osi> m_Objects;
+            public Dictionary<string, Osi> ObjectDictionary {
+                get {
+                    return m_Objects;
+                }
+            }
+            private Dictionary<string, Esi> m_Events;
+            public Dictionary<string, Esi> EventDictionary {
+                get {
+                    return m_Events;
+                }
+            }
+            /// <summary>
+            /// Returns the child with this name, creating it on first request, so repeated calls
+            /// with one name yield the same instance. The dictionary is created lazily and stays
+            /// null until the first call.
+            /// </summary>
+            public Osi Object(string name) {
+                Osi outObj;
+                lock (this) {
+                    if (m_Objects == null) {
+                        m_Objects = new Dictionary<string, Osi>();
+                    }
+                    if (!m_Objects.TryGetValue(name, out outObj)) {
+                        outObj = new OSEnum(name);
+                        m_Objects.Add(name, outObj);
+                    }
+                }
+                return outObj;
+            }
+
+            /// <summary>
+            /// Events created here carry this node's name as their ObjectName.
+            /// </summary>
+            public Esi Event(string name) {
+                Esi outEvent;
+                lock (this) {
+                    if (m_Events == null) {
+                        m_Events = new Dictionary<string, Esi>();
+                    }
+                    if (!m_Events.TryGetValue(name, out outEvent)) {
+                        outEvent = new FSEnum(m_ObjectName, name);
+                        m_Events.Add(name, outEvent);
+                    }
+                }
+                return outEvent;
+            }
+            public void RemoveObject(string name) {
+                lock (this) {
+                    if (m_Objects != null) {
+                        m_Objects.Remove(name);
+                    }
+                }
+            }
+            public void RemoveEvent(string name) {
+                lock (this) {
+                    if (m_Events != null) {
+                        m_Events.Remove(name);
+                    }
+                }
+            }
+            public string ObjectName {
+                get {
+                    return m_ObjectName;
+                }
+            }
+
+            private string m_ObjectName;
+        }
+
+        public class FSEnum : Esi {
+            public FSEnum(string ObjectName, string name) {
+                m_EventName = name;
+                m_ObjectName = ObjectName;
+            }
+
+            private event EventHandler m_Handler;
+
+            /// <summary>
+            /// Change subscribers are told after the handler is attached, with "Added" set to true.
+            /// Remove raises no such notice.
+            /// </summary>
+            public void Add(EventHandler EvHandler) {
+                m_Handler += EvHandler;
+                SetNone(true, EvHandler);
+            }
+            public void AddChange(EventHandler EvHandler) {
+                m_HandlerChange += EvHandler;
+            }
+
+            object thisLock = new Object();
+            public void Remove(EventHandler EvHandler) {
+                lock (thisLock) {
+                    if (m_Handler != null) {
+                        m_Handler -= EvHandler;
+                    }
+                }
+            }
+
+            public void RemoveChange(EventHandler EvHandler) {
+                lock (thisLock) {
+                    if (m_HandlerChange != null) {
+                        m_HandlerChange -= EvHandler;
+                    }
+                }
+            }
+            private event EventHandler m_HandlerChange;
+
+            private void SetNone(bool Added, EventHandler EvHandler) {
+                lock (thisLock) {
+                    if (m_HandlerChange != null) {
+                        AEO args = new AEO(
+                            "Added", Added,
+                            "Handler", EvHandler,
+                            "EventName", m_EventName,
+                            "ObjectName", m_ObjectName
+                            );
+                        m_HandlerChange(this, args);
+                    }
+                }
+            }
+
+
+            /// <summary>
+            /// Fires the attached handlers synchronously and reports whether any were attached;
+            /// false means nobody received the call. A handler that throws passes the exception to
+            /// the caller.
+            /// </summary>
+            public bool ItemSet(object sender, EventArgs e) {
+                bool output = false;
+                if (m_Handler != null) {
+                    m_Handler(sender, e);
+                    output = true;
+                }
+                return output;
+            }
+
+            public string EventName {
+                get {
+                    return m_EventName;
+                }
+            }
+            public string ObjectName {
+                get {
+                    return m_ObjectName;
+                }
+            }
+            private string m_EventName;
+
+            private string m_ObjectName;
+
+        }
+
+        public static Osi Global {
+            get {
+                return m_Global;
+            }
+        }
+        public static Osi LogObj {
+            get {
+                return m_Log;
+            }
+        }
+        /// <summary>
+        /// Each message fires twice, once on the event named by Type and once on "All", so an "All"
+        /// subscriber sees every type. Calling with Type "All" delivers the message twice to the
+        /// same handlers.
+        /// </summary>
+        public static void Log(string Type, string Module, string Error, Exception Ex) {
+
+            AEO aeo = new AEO(
+                "Type", Type,
+                "Error", Error,
+                "Module", Module,
+                "Exception", Ex);
+
+            // Event creates the named event on first use, so logging an unseen type leaves an
+            // empty event registered.
+            m_Log.Event(Type).ItemSet(m_Log, aeo);
+            m_Log.Event("All").ItemSet(m_Log, aeo);
+        }
+        public static void Log(string Type, string Module, string Error) {
+            AEO aeo = new AEO(
+                "Type", Type,
+                "Error", Error,
+                "Module", Module);
+
+            m_Log.Event(Type).ItemSet(m_Log, aeo);
+            m_Log.Event("All").ItemSet(m_Log, aeo);
+        }
+        /// <summary>
+        /// Splits the path on ':' and returns the node at its end, creating any missing level. For
+        /// "Log:Net:Tcp" the top-level "Log" is found or added, then "Net" and "Tcp" beneath it. An
+        /// empty segment, as in "A::B", becomes a node named "".
+        /// </summary>
+        public static Osi TestIntegrity(string name) {
+            Osi outObj;
+            string[] names = name.Split(':');
+
+            // Only the top-level lookup holds the static lock; deeper levels rely on each node
+            // locking itself in Object.
+            lock (m_Objects) {
+                if (!m_Objects.TryGetValue(names[0], out outObj)) {
+                    outObj = new OSEnum(names[0]);
+                    m_Objects.Add(names[0], outObj);
+                }
+            }
+            for (int i = 1; i < names.Length; i++) {
+                outObj = outObj.Object(names[i]);
+            }
+            return outObj;
+        }
+        /// <summary>
+        /// Top-level events belong to no node, so their ObjectName is the empty string.
+        /// </summary>
+        public static Esi Init(string name) {
+            Esi outEsi;
+            lock (m_Events) {
+                if (!m_Events.TryGetValue(name, out outEsi)) {
+                    outEsi = new FSEnum("", name);
+                    m_Events.Add(name, outEsi);
+
+                }
+            }
+            return outEsi;
+        }
+        /// <summary>
+        /// A name holding ':' past the first character is split at the last colon, and the leaf is
+        /// removed from its parent. Resolving the parent creates it if it did not exist, so
+        /// removing a missing path can leave empty nodes behind.
+        /// </summary>
+        public static void RemoveObject(string name) {
+            int i = name.LastIndexOf(':');
+            if (i > 0) {
+                Osi objPls = TestIntegrity(name.Remove(i));
+                objPls.RemoveObject(name.Substring(i + 1));
+            } else {
+                lock (m_Objects) {
+                    if (m_Objects != null) {
+                        m_Objects.Remove(name);
+                    }
+                }
+            }
+        }
+        public static void RemoveEvent(string name) {
+            lock (m_Events) {
+                if (m_Events != null) {
+                    m_Events.Remove(name);
+                }
+            }
+        }
+        static Dictionary<string, Osi> m_Objects = new Dictionary<string, Osi>();
+        /// <summary>
+        /// The doubled assignment stores the same new dictionary twice, so the field ends up
+        /// holding one instance.
+        /// </summary>
+        static Dictionary<string, Esi> m_Events = m_Events = new Dictionary<string, Esi>();
+        /// <summary>
+        /// Static initializers run in text order, so m_Objects must be declared above these lines;
+        /// TestIntegrity locks and reads it and would fail on null if it came later.
+        /// </summary>
+        static Osi m_Global = TestIntegrity("Public");
+        static Osi m_Log = TestIntegrity("Log");
+
+    }
+}

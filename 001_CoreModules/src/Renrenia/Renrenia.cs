@@ -1,0 +1,46 @@
+using System;
+using System.Threading;
+using ALRATO;
+
+namespace Renrenia
+{
+    /// <summary>
+    /// IDemol Interface.
+    /// </summary>
+    public interface IDemol
+    {
+        /// <summary>
+        /// Called before waiting on Ready, as NetworkHandlerFactory does.
+        /// </summary>
+        void EndOpr(string name);
+        void Reset();
+        ManualResetEvent Ready { get; }
+        void Test();
+        void Start(int timeout);
+    }
+
+    /// <summary>
+    /// Cross thread interface
+    /// </summary>
+    internal interface IQHX
+    {
+        /// <summary>
+        /// Runs the method with the given arguments across threads.
+        /// </summary>
+        void Zwq(Delegate method, params object[] args);
+    }
+
+    /// <summary>
+    /// Event handler delegate without arguments.
+    /// </summary>
+    public delegate void NoArgEventHandler();
+
+    /// <summary>
+    /// IReal interface
+    /// </summary>
+    public interface IReal
+    {
+        object GetObject(object[] args);
+        string Name { get; }
+    }
+}

@@ -1,0 +1,76 @@
+using System;
+using ALRATO;
+using System.Windows.Forms;
+
+namespace Logger
+{
+    public partial class LoggerControl : UserControl
+    {
+        #region Variables
+        Renrenia.DenomMod Syncronized = new Renrenia.DenomMod("UnitPageControl");
+        EventHandler m_view = null;
+        string m_unitName;
+        #endregion
+        #region Construction
+        public LoggerControl()
+        {
+            InitializeComponent();
+            Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
+            Application.ApplicationExit += Syncronized.InitItem(new EventHandler(Application_ApplicationExit));
+        }
+
+        private void Application_ApplicationExit(object sender, EventArgs e)
+        {
+            Syncronized.EndLoop = true;
+            Syncronized.Test();
+        }
+
+        /// <summary>
+        /// Switches between the log and the setup page; the setup page is the one shown at start.
+        /// The log is made visible before "visible" true is announced, and "visible" false is
+        /// announced before the log is hidden.
+        /// </summary>
+        private void OnView(object sender, AEO baseValue)
+        {
+            string val = baseValue.Value("MenuItem", "");
+            switch (val)
+            {
+                case "UnitLog.view":
+                    {
+                        UnitLog.Visible = true;
+                        loggerSetupPage.Visible = false;
+                        AEO aeo = new AEO("MenuItem", "UnitLog.index_button", "Visible", true);
+                        Syncronized.Event("Mmi", "Button.Show").ItemSet(this, aeo);
+                        Syncronized.Event("UnitLog", "visible").ItemSet(this, new AEO("visible", true));
+                    }
+                    break;
+
+                case "UnitLog.configure":
+                    {
+                        AEO aeo = new AEO("MenuItem", "UnitLog.index_button", "Visible", false);
+                        Syncronized.Event("Mmi", "Button.Show").ItemSet(this, aeo);
+                        Syncronized.Event("UnitLog", "visible").ItemSet(this, new AEO("visible", false));
+                        UnitLog.Visible = false;
+                        loggerSetupPage.Visible = true;
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Drops the previous unit's view subscription, so only the selected unit's view commands
+        /// reach OnView.
+        /// </summary>
+        private void OnInitPage(object sender, AEO baseValue)
+        {
+            m_unitName = baseValue.Value("UnitID", "");
+            if (m_view != null)
+            {
+                Syncronized.UnSubscribe(m_view);
+            }
+            m_view = Syncronized.Test("Mmi.View", m_unitName, new Heb(OnView));
+        }
+        #endregion
+    }
+
+}
