@@ -84,6 +84,14 @@ namespace Tools
             m_CopyApplicationHandler += CopyApplHandler;
         }
 
+        /// <summary>
+        /// Access levels held in Access; a product key gives the others.
+        /// </summary>
+        public static class UserAccessLevel
+        {
+            public const int None = 0;
+        }
+
         #region accessors
 
         /// <summary>

@@ -309,6 +309,12 @@ namespace ALRATO
         public int Value(string Name, int Default)
         { return System.Convert.ToInt32(GetObject(Name, Default)); }
 
+        /// <summary>
+        /// The stored value must be of type T, or the cast throws.
+        /// </summary>
+        public T Value<T>(string Name, T Default)
+        { return (T)GetObject(Name, Default); }
+
         #endregion
     }
 }

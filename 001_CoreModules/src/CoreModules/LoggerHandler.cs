@@ -185,7 +185,7 @@ namespace CoreModules
 							{
 								val2 = val;
 							}
-							else if (val2.Type == ObjType.Attribute)
+							else if (val2.Type == ObjType.ENUM)
 							{
 								val3 = val2.Attributes.Attribute(XML_DISPLAY);
 								if (val3 != null)

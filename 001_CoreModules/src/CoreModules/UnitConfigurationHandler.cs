@@ -561,7 +561,7 @@ namespace CoreModules
                     {
                         display = idx;
                     }
-                    else if (display.Type == ObjType.ATTR)
+                    else if (display.Type == ObjType.ENUM)
                     {
                         IValue expr = display.Attributes.Attribute(XML_DISPLAY);
                         if (expr != null)
@@ -658,8 +658,8 @@ namespace CoreModules
         /// </summary>
         private String ReadParmArr(IValue item)
         {
-            if ((item.Attributes.DataType != DataType.STR_CHAR) &&
-                (item.Attributes.DataType != DataType.UINT_CHAR) &&
+            if ((item.Attributes.DataType != DataType.STRING) &&
+                (item.Attributes.DataType != DataType.ANSISTRING) &&
                 (item.Attributes.Len > 1))
             {
                 String[] list = new String[item.Attributes.Len];
@@ -723,7 +723,7 @@ namespace CoreModules
 
                     if (access.Read)
                     {
-                        if (current.Type == ObjType.ARRAY)
+                        if (current.Type == ObjType.PM)
                         {
                             if (access.Configure)
                             {
@@ -749,7 +749,7 @@ namespace CoreModules
                                 }
                             }
                         }
-                        else if (current.Type == ObjType.FILE)
+                        else if (current.Type == ObjType.PMGROUP)
                         {
                             result = result && ReadParameters(current, parmList);
                         }
@@ -1260,7 +1260,7 @@ namespace CoreModules
                                         var val1 = m_Parameter.Parameter.Attributes.Object(paramName);
                                         if (val1 != null)
                                         {
-                                            if (val1.Type == ObjType.ARRAY)
+                                            if (val1.Type == ObjType.PM)
                                             {
                                                 IValue display = val1.Attributes.Attribute(XML_DISPLAY);
                                                 if (display == null)
@@ -1548,7 +1548,7 @@ namespace CoreModules
                     {
                         Object tmp;
 
-                        if (item.Type == ObjType.ARRAY)
+                        if (item.Type == ObjType.PM)
                         {
                             IValue display = item.Attributes.Attribute(XML_DISPLAY);
                             if (display == null)

@@ -218,7 +218,7 @@ namespace CoreModules {
                             // Evaluating its command value is done only for its effect on
                             // ParmInfo.
                             IValue paramDisplay = param.Attributes.Attribute(XML_DISPLAY);
-                            if(paramDisplay != null && paramDisplay.Type == ObjType.Struct) {
+                            if(paramDisplay != null && paramDisplay.Type == ObjType.ENUM) {
                                 IValue displayItem;
                                 if(paramDisplay
                                         .Attributes
@@ -447,7 +447,7 @@ namespace CoreModules {
             if(section == null) return;
             foreach(IValue param in section.Attributes.Items.Values) {
                 switch(param.Type) {
-                    case ObjType.Parameter: {
+                    case ObjType.PM: {
                             IValue initCmd = param.Attributes.Attribute(XML_INIT);
                             if(initCmd != null) {
                                 object value = initCmd.Object(XML_VALUE, m_CurrentSession.ParmInfo);
@@ -456,7 +456,7 @@ namespace CoreModules {
                             }
                             break;
                         }
-                    case ObjType.ParamStruct:
+                    case ObjType.PMGROUP:
                         InitUnit(param);
                         break;
                 }
