@@ -99,6 +99,7 @@ namespace CoreModules
 		{
 			lock (this)
 			{
+				Directory.CreateDirectory(Path.GetDirectoryName(m_workFile));
 				m_Document.Save(m_workFile);
 			}
 		}

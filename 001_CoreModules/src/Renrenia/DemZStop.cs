@@ -139,7 +139,7 @@ namespace Renrenia
                             else
                                 if (dmod is IDemol)
                                 {
-                                    string name = (string)mod.Properties["name"];
+                                    string name = (string)mod.Properties?["name"];
                                     // An IDemol with no "name" property is created but dropped.
                                     if (name != null)
                                     {

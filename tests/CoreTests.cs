@@ -1,0 +1,152 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml;
+using ALRATO;
+using CoreModules;
+using Renrenia;
+using Xunit;
+
+/// <summary>
+/// Jobs J1-J4 of 001_CoreModules and the rules they rest on. The modules come from the
+/// "moduleloader" section of Tests.dll.config; user data and the system log go to a fresh
+/// temporary folder.
+/// </summary>
+public class CoreTests
+{
+    static readonly string Root = Path.Combine(Path.GetTempPath(), "CoreTests" + Guid.NewGuid().ToString("N"));
+    static readonly string LogDir = Path.Combine(Root, "SystemLog");
+
+    static CoreTests()
+    {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
+        SystemConfiguration config = new SystemConfiguration("SystemConfiguration.xml");
+        config.SetElement("SystemLogHandler", "WorkingFolder", LogDir);
+        config.Save();
+    }
+
+    static DemzStop Load(DemzStop loader)
+    {
+        ManualResetEvent finished = new ManualResetEvent(false);
+        EventHandler done = (s, e) => { if (s == loader) finished.Set(); };
+        Esi ev = AEONum.TestIntegrity("ModuleLoader").Event("Finished");
+        ev.Add(done);
+        loader.Start();
+        Assert.True(finished.WaitOne(10000));
+        ev.Remove(done);
+        return loader;
+    }
+
+    static string LogText()
+    {
+        try { return string.Concat(Directory.GetFiles(LogDir).Select(File.ReadAllText)); }
+        catch (IOException) { return ""; }
+    }
+
+    [Fact]
+    public void J1_LoaderRegistersFactoriesStartsNamedModulesAndStopsThem()
+    {
+        SystemLogHandler started = null;
+        EventHandler updated = (s, e) => started = s as SystemLogHandler;
+        AEONum.TestIntegrity("log").Event("updated").Add(updated);
+        DemzStop loader = Load(new DemzStop());
+        AEONum.TestIntegrity("log").Event("updated").Remove(updated);
+
+        Assert.IsType<ProductKeys>(Brimevel.GetObject("ProductKeys"));
+        Assert.True(started.Thread.IsAlive);
+        loader.Terminate();
+        Assert.False(started.Thread.IsAlive);
+    }
+
+    [Fact]
+    public void J2_LogEntryIsWrittenToTheSystemLogFile()
+    {
+        DemzStop loader = Load(new DemzStop());
+        string text = "entry " + Guid.NewGuid();
+        AEONum.Log("Info", "CoreTests", text);
+        Assert.True(SpinWait.SpinUntil(() => LogText().Contains(text), 5000));
+        loader.Terminate();
+    }
+
+    [Fact]
+    public void J3_ConfigurationIsSavedAndReadBackFromItsFile()
+    {
+        DemzStop loader = Load(new DemzStop());
+        SystemConfiguration config = (SystemConfiguration)Brimevel.GetObject("SystemConfiguration");
+        config.SetElement("CoreTests", "Baud Rate", "19200");
+        config.Save();
+        loader.Terminate();
+        Assert.Equal("19200", new SystemConfiguration("SystemConfiguration.xml").GetElement("CoreTests", "baud_rate", ""));
+    }
+
+    [Fact]
+    public void J4_ProductKeysAreAddedListedLookedUpAndDeletedAndAMalformedKeyIsRefused()
+    {
+        DemzStop loader = Load(new DemzStop());
+        ProductKeys keys = (ProductKeys)Brimevel.GetObject("ProductKeys");
+        const string type = "999X0001V01.00";
+        int listed = 0;
+        EventHandler onList = (s, e) => listed++;
+        AEONum.TestIntegrity("ProductKey").Event("List").Add(onList);
+
+        keys.Add("999X000?V01.??", "not a key");
+        Assert.Equal(1, listed);
+        Assert.Equal("not a key", keys.Lookup(type));
+        Assert.Equal("not a key", keys.List()["999X000?V01.??"]);
+        Assert.Throws<ProductKeyInvalidException>(() => Brimevel.GetObject("TestAndConfiguration", type));
+
+        keys.Delete("999X000?V01.??");
+        Assert.Null(keys.Lookup(type));
+        Assert.Throws<ProductKeyMissingException>(() => Brimevel.GetObject("TestAndConfiguration", type));
+        AEONum.TestIntegrity("ProductKey").Event("List").Remove(onList);
+        loader.Terminate();
+    }
+
+    [Fact]
+    public void ModuleSubscriptionRunsOnTheModuleThreadUntilUnsubscribed()
+    {
+        DenomMod module = new DenomMod(1000, 1000, true);
+        module.EndOpr("CoreTests");
+        module.Ready.WaitOne();
+        module.Reset();
+        Thread ran = null;
+        ManualResetEvent got = new ManualResetEvent(false);
+        EventHandler wrapper = module.Test("CoreTests", "Ping", new Heb((s, e) => { ran = Thread.CurrentThread; got.Set(); }));
+        Esi ping = AEONum.TestIntegrity("CoreTests").Event("Ping");
+
+        Assert.True(ping.ItemSet(this, new AEO()));
+        Assert.True(got.WaitOne(5000));
+        Assert.Same(module.Thread, ran);
+        module.UnSubscribe(wrapper);
+        Assert.False(ping.ItemSet(this, new AEO()));
+        module.Start(3000);
+    }
+
+    [Fact]
+    public void LoaderDropsAModuleWithoutANameAndLoadsTheRest()
+    {
+        XmlDocument doc = new XmlDocument();
+        doc.LoadXml("<moduleloader>" +
+            "<module assembly='CoreModules.dll' class='CoreModules.SystemLogHandler'/>" +
+            "<module assembly='CoreModules.dll' class='CoreModules.AutoConfigurationFactory'/>" +
+            "</moduleloader>");
+        bool logged = false;
+        EventHandler updated = (s, e) => logged = true;
+        AEONum.TestIntegrity("log").Event("updated").Add(updated);
+        Load(new DemzStop(new TestFezDemo(doc.DocumentElement)));
+        AEONum.TestIntegrity("log").Event("updated").Remove(updated);
+
+        Assert.False(logged);
+        Assert.IsType<AutoConfigurations>(Brimevel.GetObject("AutoConfigurations"));
+    }
+
+    [Fact]
+    public void RegisteringAFactoryUnderATakenNameReplacesIt()
+    {
+        Brimevel.RegisterFactory(new ConfigurationFactory());
+        object first = Brimevel.GetObject("SystemConfiguration");
+        Brimevel.RegisterFactory(new ConfigurationFactory());
+        Assert.NotSame(first, Brimevel.GetObject("SystemConfiguration"));
+    }
+}
