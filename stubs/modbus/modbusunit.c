@@ -16,6 +16,7 @@
  *   registers START COUNT [VALUE...]  holds COUNT holding registers from START, first values
  *   file NUMBER RECORDS [VALUE...]    holds file NUMBER with records 0..RECORDS-1, first values
  */
+#include <ctype.h>
 #include <errno.h>
 #include <fcntl.h>
 #include <netinet/in.h>
@@ -112,6 +113,8 @@ static void load(const char *path)
         {
             int wide = key[5] == 'w';
             p += strspn(p, " \t");
+            for (int end = (int)strlen(p); end > 0 && isspace((unsigned char)p[end - 1]); end--)
+                p[end - 1] = 0;
             int n = (int)strlen(p) * (wide ? 2 : 1);
             if (a < 0 || a > 255 || n > 240)
                 fail("bad ident", lineNo);
@@ -490,6 +493,11 @@ int main(int argc, char **argv)
         {
             if (fds[i].revents == 0)
                 continue;
+            if (fds[i].fd == serial && (fds[i].revents & (POLLHUP | POLLERR)))
+            {
+                fprintf(stderr, "modbusunit: %s closed\n", device);
+                return 1;
+            }
             if (fds[i].fd == serial)
                 serve_rtu(serial);
             else if (fds[i].fd == listener)

@@ -58,7 +58,7 @@ int RegOpenKeyEx(uintptr_t hKey, const uint16_t *subKey, uint32_t options, int s
 int RegQueryValueExW(uintptr_t hKey, const uint16_t *valueName, int reserved, uint32_t *type,
                      uint16_t *data, uint32_t *cbData)
 {
-    char name[512], pattern[520], text[4096];
+    char name[512], pattern[520];
     FILE *f = hKey ? fopen((const char *)hKey, "r") : NULL;
     if (f == NULL || valueName == NULL)
     {
@@ -66,26 +66,32 @@ int RegQueryValueExW(uintptr_t hKey, const uint16_t *valueName, int reserved, ui
             fclose(f);
         return ERROR_FILE_NOT_FOUND;
     }
-    size_t len = fread(text, 1, sizeof(text) - 1, f);
+    fseek(f, 0, SEEK_END);
+    long size = ftell(f);
+    char *text = malloc(size + 1);
+    rewind(f);
+    text[fread(text, 1, size, f)] = 0;
     fclose(f);
-    text[len] = 0;
     narrow(valueName, name, sizeof(name));
     snprintf(pattern, sizeof(pattern), "name=\"%s\"", name);
-    char *p = strstr(text, pattern), *end;
-    if (p == NULL || (p = strchr(p, '>')) == NULL || (end = strstr(++p, "</value>")) == NULL)
-        return ERROR_FILE_NOT_FOUND;
-    uint32_t need = (uint32_t)(end - p + 1) * 2;
-    *type = REG_SZ;
-    if (data == NULL || *cbData < need)
+    char *p = strstr(text, pattern), *end = NULL;
+    int result = ERROR_FILE_NOT_FOUND;
+    if (p != NULL && (p = strchr(p, '>')) != NULL && (end = strstr(++p, "</value>")) != NULL)
     {
+        uint32_t need = (uint32_t)(end - p + 1) * 2;
+        *type = REG_SZ;
+        result = ERROR_MORE_DATA;
+        if (data != NULL && *cbData >= need)
+        {
+            for (int i = 0; p + i < end; i++)
+                data[i] = (unsigned char)p[i];
+            data[end - p] = 0;
+            result = ERROR_SUCCESS;
+        }
         *cbData = need;
-        return ERROR_MORE_DATA;
     }
-    for (int i = 0; p + i < end; i++)
-        data[i] = (unsigned char)p[i];
-    data[end - p] = 0;
-    *cbData = need;
-    return ERROR_SUCCESS;
+    free(text);
+    return result;
 }
 
 int RegCloseKey(uintptr_t hKey)
