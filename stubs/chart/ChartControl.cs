@@ -158,22 +158,18 @@ namespace Xceed.Chart
 				SeriesBase hitSeries = null;
 				int hitIndex = -1;
 				double best = 6 * 6;
-				foreach (SeriesBase s in chart.Series)
+				foreach (SeriesPoints points in layout.Series)
 				{
-					LineSeries series = s as LineSeries;
-					if (series == null)
-						continue;
-					for (int i = 0; i < series.Values.Count; i++)
+					for (int i = 0; i < points.Valid.Length; i++)
 					{
-						double px, py;
-						if (!ChartLayout.GetPoint(series, i, out px, out py))
+						if (!points.Valid[i])
 							continue;
-						PointF p = layout.Map(px, py);
+						PointF p = layout.Map(points.X[i], points.Y[i]);
 						double distance = (p.X - x) * (p.X - x) + (p.Y - y) * (p.Y - y);
 						if (distance <= best)
 						{
 							best = distance;
-							hitSeries = series;
+							hitSeries = points.Series;
 							hitIndex = i;
 						}
 					}
@@ -190,6 +186,18 @@ namespace Xceed.Chart
 		{
 			using (PropertiesDialog dialog = new PropertiesDialog(this, "Chart Editor"))
 				dialog.ShowDialog();
+		}
+
+		/// <summary>
+		/// Data usually arrives on another thread; the repaint is done on the control's own
+		/// thread.
+		/// </summary>
+		public override void Refresh()
+		{
+			if (InvokeRequired)
+				BeginInvoke(new MethodInvoker(base.Refresh));
+			else
+				base.Refresh();
 		}
 
 		internal Bitmap RenderToBitmap(Size size)

@@ -86,12 +86,44 @@ namespace Xceed.Chart.Graphics2D
 	using Xceed.Chart.Standard;
 
 	/// <summary>
-	/// Plot area of a chart in control coordinates and the value ranges of its line series.
+	/// The points of a line series taken at one moment; Valid is false for an empty data point
+	/// (DBNull, null, NaN or infinite).
+	/// </summary>
+	internal class SeriesPoints
+	{
+		public readonly LineSeries Series;
+		public readonly double[] X;
+		public readonly double[] Y;
+		public readonly bool[] Valid;
+
+		public SeriesPoints(LineSeries series)
+		{
+			object[] values = series.Values.ToArray();
+			object[] xValues = series.XValues.ToArray();
+			Series = series;
+			X = new double[values.Length];
+			Y = new double[values.Length];
+			Valid = new bool[values.Length];
+			for (int i = 0; i < values.Length; i++)
+			{
+				if (values[i] == null || values[i] is DBNull)
+					continue;
+				Y[i] = Convert.ToDouble(values[i]);
+				X[i] = (series.UseXValues && i < xValues.Length) ? Convert.ToDouble(xValues[i]) : i;
+				Valid[i] = !double.IsNaN(Y[i]) && !double.IsInfinity(Y[i]);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Plot area of a chart in control coordinates, the points of its line series and their
+	/// value ranges.
 	/// </summary>
 	internal class ChartLayout
 	{
 		public readonly RectangleF Area;
 		public readonly double MinX, MaxX, MinY, MaxY;
+		public readonly List<SeriesPoints> Series = new List<SeriesPoints>();
 
 		public ChartLayout(Chart chart, Rectangle bounds)
 		{
@@ -101,20 +133,21 @@ namespace Xceed.Chart.Graphics2D
 
 			MinX = MinY = double.MaxValue;
 			MaxX = MaxY = double.MinValue;
-			foreach (SeriesBase s in chart.Series)
+			for (int s = 0; s < chart.Series.Count; s++)
 			{
-				LineSeries series = s as LineSeries;
+				LineSeries series = chart.Series[s] as LineSeries;
 				if (series == null)
 					continue;
-				for (int i = 0; i < series.Values.Count; i++)
+				SeriesPoints points = new SeriesPoints(series);
+				Series.Add(points);
+				for (int i = 0; i < points.Valid.Length; i++)
 				{
-					double x, y;
-					if (!GetPoint(series, i, out x, out y))
+					if (!points.Valid[i])
 						continue;
-					MinX = Math.Min(MinX, x);
-					MaxX = Math.Max(MaxX, x);
-					MinY = Math.Min(MinY, y);
-					MaxY = Math.Max(MaxY, y);
+					MinX = Math.Min(MinX, points.X[i]);
+					MaxX = Math.Max(MaxX, points.X[i]);
+					MinY = Math.Min(MinY, points.Y[i]);
+					MaxY = Math.Max(MaxY, points.Y[i]);
 				}
 			}
 			if (MinX > MaxX)
@@ -140,22 +173,6 @@ namespace Xceed.Chart.Graphics2D
 				MinY -= 1;
 				MaxY = MinY + 2;
 			}
-		}
-
-		/// <summary>
-		/// False for an empty data point (DBNull, null, NaN or infinite).
-		/// </summary>
-		public static bool GetPoint(LineSeries series, int index, out double x, out double y)
-		{
-			x = y = 0;
-			object value = series.Values[index];
-			if (value == null || value is DBNull)
-				return false;
-			y = Convert.ToDouble(value);
-			if (double.IsNaN(y) || double.IsInfinity(y))
-				return false;
-			x = (series.UseXValues && index < series.XValues.Count) ? Convert.ToDouble(series.XValues[index]) : index;
-			return true;
 		}
 
 		public PointF Map(double x, double y)
@@ -200,20 +217,12 @@ namespace Xceed.Chart.Graphics2D
 
 			GraphicsState state = g.Save();
 			g.SetClip(area);
-			foreach (SeriesBase s in chart.Series)
-			{
-				LineSeries series = s as LineSeries;
-				if (series != null)
-					PaintLineSeries(g, layout, series);
-			}
+			foreach (SeriesPoints points in layout.Series)
+				PaintLineSeries(g, layout, points);
 			g.Restore(state);
 
-			foreach (SeriesBase s in chart.Series)
-			{
-				LineSeries series = s as LineSeries;
-				if (series != null)
-					PaintDataLabels(g, layout, series);
-			}
+			foreach (SeriesPoints points in layout.Series)
+				PaintDataLabels(g, layout, points);
 		}
 
 		static void PaintAxis(Graphics g, ChartLayout layout, Axis axis, bool horizontal)
@@ -264,18 +273,18 @@ namespace Xceed.Chart.Graphics2D
 			return value.ToString(String.IsNullOrEmpty(format) ? "G5" : format);
 		}
 
-		static void PaintLineSeries(Graphics g, ChartLayout layout, LineSeries series)
+		static void PaintLineSeries(Graphics g, ChartLayout layout, SeriesPoints data)
 		{
+			LineSeries series = data.Series;
 			List<PointF> points = new List<PointF>();
 			using (Pen pen = new Pen(series.LineBorder.Color, Math.Max(1, series.LineBorder.Width)))
 			using (Pen marker = new Pen(series.Markers.Border.Color))
 			{
-				for (int i = 0; i <= series.Values.Count; i++)
+				for (int i = 0; i <= data.Valid.Length; i++)
 				{
-					double x, y;
-					if (i < series.Values.Count && ChartLayout.GetPoint(series, i, out x, out y))
+					if (i < data.Valid.Length && data.Valid[i])
 					{
-						PointF p = layout.Map(x, y);
+						PointF p = layout.Map(data.X[i], data.Y[i]);
 						points.Add(p);
 						if (series.Markers.Visible)
 						{
@@ -291,18 +300,17 @@ namespace Xceed.Chart.Graphics2D
 			}
 		}
 
-		static void PaintDataLabels(Graphics g, ChartLayout layout, LineSeries series)
+		static void PaintDataLabels(Graphics g, ChartLayout layout, SeriesPoints data)
 		{
-			DataLabels labels = series.DataLabels;
+			DataLabels labels = data.Series.DataLabels;
 			if (labels.Mode == DataLabelsMode.None)
 				return;
 			foreach (int index in labels.Subset.Indices)
 			{
-				double x, y;
-				if (index >= series.Values.Count || !ChartLayout.GetPoint(series, index, out x, out y))
+				if (index >= data.Valid.Length || !data.Valid[index])
 					continue;
-				PointF p = layout.Map(x, y);
-				string text = String.IsNullOrEmpty(labels.Format) ? y.ToString() : labels.Format;
+				PointF p = layout.Map(data.X[index], data.Y[index]);
+				string text = String.IsNullOrEmpty(labels.Format) ? data.Y[index].ToString() : labels.Format;
 				DrawText(g, text, labels.Text, new PointF(p.X, p.Y - labels.ArrowLength), HorzAlign.Center, labels.VertAlign);
 			}
 		}
