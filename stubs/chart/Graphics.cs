@@ -195,10 +195,12 @@ namespace Xceed.Chart.Graphics2D
 				g.FillRectangle(brush, bounds);
 			g.SmoothingMode = SmoothingMode.AntiAlias;
 
-			foreach (Chart chart in control.Charts)
-				PaintChart(g, new ChartLayout(chart, bounds), chart);
-			foreach (Legend legend in control.Legends)
-				PaintLegend(g, bounds, legend);
+			ChartCollection charts = control.Charts;
+			for (int i = 0; i < charts.Count; i++)
+				PaintChart(g, new ChartLayout(charts[i], bounds), charts[i]);
+			LegendCollection legends = control.Legends;
+			for (int i = 0; i < legends.Count; i++)
+				PaintLegend(g, bounds, legends[i]);
 			control.Labels.Render2D(new GraphicsDeviceBase(g, bounds));
 		}
 
