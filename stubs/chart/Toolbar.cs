@@ -163,8 +163,9 @@ namespace Xceed.Chart.UIControls
 	}
 
 	/// <summary>
-	/// Shows its Buttons as ToolStrip items with the images of ImageList. A click raises
-	/// ButtonClick and opening a drop-down raises ButtonDropDown, both with the button as sender.
+	/// Shows its Buttons as ToolStrip items, each with its image from ImageList and its tooltip
+	/// as text. A click raises ButtonClick and opening a drop-down raises ButtonDropDown, both
+	/// with the button as sender.
 	/// </summary>
 	public class ToolBar : ToolStrip
 	{
@@ -214,8 +215,9 @@ namespace Xceed.Chart.UIControls
 					item = push;
 				}
 				item.ImageIndex = button.ImageIndex;
+				item.Text = button.ToolTipText;
 				item.ToolTipText = button.ToolTipText;
-				item.DisplayStyle = ToolStripItemDisplayStyle.Image;
+				item.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
 				button.m_Item = item;
 				Items.Add(item);
 			}
