@@ -104,6 +104,37 @@ public class CoreTests
     }
 
     [Fact]
+    public void J13_LogFileModulesStartedByTheLoaderWriteUnitAndNetworkLogRows()
+    {
+        XmlDocument doc = new XmlDocument();
+        doc.LoadXml("<moduleloader>" +
+            "<module assembly='CoreModules.dll' class='CoreModules.ConfigurationFactory'/>" +
+            "<module assembly='MMIPlugin.dll' class='LogFile.LogFileHandler' name='LogFileHandler'/>" +
+            "<module assembly='MMIPlugin.dll' class='LogFile.AutoConfigureLogFileHandler' name='AutoConfigureLogFileHandler'/>" +
+            "</moduleloader>");
+        DemzStop loader = Load(new DemzStop(new TestFezDemo(doc.DocumentElement)));
+        Directory.CreateDirectory(Root);
+        System.Collections.Specialized.NameValueCollection columns = new System.Collections.Specialized.NameValueCollection();
+        columns.Add("speed", "Speed");
+        columns.Add("torque", "Torque");
+        Action<string, AEO, string, string> check = (ev, setup, entry, file) =>
+        {
+            ManualResetEvent opened = new ManualResetEvent(false);
+            EventHandler onOpen = (s, e) => opened.Set();
+            AEONum.TestIntegrity("Log").Event("J13.Open").Add(onOpen);
+            setup.Add("Directory", Root);
+            AEONum.TestIntegrity(ev).Event("New").ItemSet(this, setup);
+            Assert.True(opened.WaitOne(5000));
+            AEONum.TestIntegrity("Log").Event(entry).ItemSet(this, new AEO("Data", new object[] { 1500, 25 }));
+            Assert.True(SpinWait.SpinUntil(() => { try { return File.ReadAllText(Path.Combine(Root, file)).Contains("1500;25"); } catch (IOException) { return false; } }, 5000));
+            Assert.StartsWith("Speed;Torque", File.ReadAllText(Path.Combine(Root, file)));
+        };
+        check("Log", new AEO("LogName", "J13", "UnitID", "U1", "Network", "N1", "FileName", "unit.csv", "Parameters", columns), "U1.J13.Entry", "unit.csv");
+        check("APLog", new AEO("APLogName", "J13", "UnitID", "U1", "Network", "N1", "APFileName", "network.csv", "AutoParameters", columns), "N1.J13.Entry", "network.csv");
+        loader.Terminate();
+    }
+
+    [Fact]
     public void ModuleSubscriptionRunsOnTheModuleThreadUntilUnsubscribed()
     {
         DenomMod module = new DenomMod(1000, 1000, true);

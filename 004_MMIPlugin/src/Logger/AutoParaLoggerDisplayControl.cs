@@ -520,7 +520,7 @@ namespace Logger
                 if (value != null)
                 {
                     value = value.Attributes.Attribute(XML_DISPLAY);
-                    if (value != null && value.Type == ObjType.Attribute)
+                    if (value != null && value.Type == ObjType.ENUM)
                     {
                         IValue dname = value.Attributes.Attribute(XML_DISPLAY);
                         if (dname != null)

@@ -225,20 +225,20 @@ namespace Logger
                 if (param != null)
                 {
                     param = param.Attributes.Attribute(XML_DISPLAY);
-                    if (param != null && param.Type == ObjType.Enumeration)
+                    if (param != null && param.Type == ObjType.ENUM)
                     {
                         //Text display type
                         IValue displayElem = param.Attributes.Attribute(XML_DISPLAY);
                         if (displayElem != null)
                         {
-                            string display = displayElem.String(XML_DISPLAY);
+                            string display = displayElem.String(XML_DISPLAY, null);
                             if (display.ToLower() != XML_EXPR)
                             {
                                 IValue enumValue;
                                 if (param.Attributes.Items.TryGetValue(val, out enumValue) ||
                                     param.Attributes.Items.TryGetValue(XML_DEFAULT, out enumValue))
                                 {
-                                    val = enumValue.String(XML_VALUE);
+                                    val = enumValue.String(XML_VALUE, null);
                                 }
                             }
                         }

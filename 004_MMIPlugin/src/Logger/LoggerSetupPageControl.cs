@@ -311,7 +311,7 @@ namespace Logger
                     {
                         // Nested objects recurse; a failure at any depth makes the whole build
                         // return false.
-                        if (parm.Type == ObjType.OBJ)
+                        if (parm.Type == ObjType.PMGROUP)
                         {
                             // recursive all objects
                             if (!BuildMenuPage(parentId, parm))

@@ -14,7 +14,7 @@ using System.Net.Sockets;
 using System.IO.Ports;
 using System.Collections;
 using MMIPlugin.Resources;
-using ConnectNetwork;
+using static MMIPlugin.ConnectNetwork;
 
 
 namespace MMIPlugin

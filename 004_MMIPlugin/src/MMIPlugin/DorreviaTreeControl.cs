@@ -559,7 +559,7 @@ namespace MMIPlugin
 				foreach (KeyValuePair<string, IValue> current in parser.Attributes.Items)
 				{
 					parm = current.Value;
-					if (parm.Type == ObjType.Object)
+					if (parm.Type == ObjType.PMGROUP)
 					{
 						// A page without display access is skipped together with its whole
 						// sub-tree.

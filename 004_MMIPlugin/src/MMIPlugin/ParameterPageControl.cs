@@ -224,7 +224,7 @@ namespace MMIPlugin
 			Parameter_WebBrowser.Url = new Uri(documents, UriKind.Absolute);
 			m_ParmInfo = new ParameterData();
 			m_StepTimers = new Dictionary<string, System.Threading.Timer>();
-			m_ParmInfo.Access = PAccess.NONE;
+			m_ParmInfo.Access = ParameterData.UserAccessLevel.None;
 			m_ParmInfo.AddParameterTimeoutHandler(OnParameterTimeout);
 			m_ParmInfo.AddAccessHandler(OnHasAccess);
 			Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
@@ -394,8 +394,8 @@ namespace MMIPlugin
 				{
 					Value = "";
 				}
-				if (item.Attributes.DataType == DataType.STR ||
-					item.Attributes.DataType == DataType.SUB)
+				if (item.Attributes.DataType == DataType.STRING ||
+					item.Attributes.DataType == DataType.ANSISTRING)
 				{
 					AEO args = new AEO(
 						"Name", objectname,
@@ -901,14 +901,14 @@ namespace MMIPlugin
 			object min = null;
 			object max = null;
 			string maxintingeronkeypress = "";
-			if (en.Type == ObjType.VAL)
+			if (en.Type == ObjType.ENUM)
 			{
 				type = StringAlign(item);
 			}
-			else if (item.Type == ObjType.OBJ)
+			else if (item.Type == ObjType.PM)
 			{
-				if (item.Attributes.DataType != DataType.STR &&
-					item.Attributes.DataType != DataType.SUB)
+				if (item.Attributes.DataType != DataType.STRING &&
+					item.Attributes.DataType != DataType.ANSISTRING)
 				{
 					try
 					{
@@ -953,7 +953,7 @@ namespace MMIPlugin
 					type = StringAlign(item);
 				}
 			}
-			else if (en.Type != ObjType.OBJ)
+			else if (en.Type != ObjType.PM)
 			{
 				type = NumberAlign(item);
 				maxintingeronkeypress = string.Format("onkeypress='OnKeyDown()'", item.Name);
@@ -984,12 +984,12 @@ namespace MMIPlugin
 			object max = null;
 			string type = "numInput";
 			string help = "";
-			if (en.Type == ObjType.VAL)
+			if (en.Type == ObjType.ENUM)
 			{
 				type = StringAlign(item);
 			}
-			else if (item.Attributes.DataType != DataType.STR &&
-				item.Attributes.DataType != DataType.SUB)
+			else if (item.Attributes.DataType != DataType.STRING &&
+				item.Attributes.DataType != DataType.ANSISTRING)
 			{
 				try
 				{
@@ -1100,7 +1100,7 @@ namespace MMIPlugin
                 if (IsTLP == false)
                 {
                     node = itemIt.Current.Value;
-                    if (node.Type == ObjType.ARR)
+                    if (node.Type == ObjType.STRUC)
                     {
                         int acc = node.Attributes.Items.Count;
                         if (acc > 0)
@@ -1294,7 +1294,7 @@ namespace MMIPlugin
                     {
                         m_settings.parameterUnits[it.Current.Key] = unit[index];
                     }
-                    if (ploty != null && ploty.Type == ObjType.STR && dispname[index] != "Value")
+                    if (ploty != null && ploty.Type == ObjType.STRING && dispname[index] != "Value")
                     {
                         try
                         {
@@ -1846,7 +1846,7 @@ namespace MMIPlugin
 					text = (help != null ?
 						HttpUtility.HtmlEncode(help.String(XML_VALUE, m_ParmInfo)) : "");
 					content.AppendFormat("<tr title=\"{0}\" id='{1}'/>", text, en.Name);
-					if (en.Type == ObjType.ARR)
+					if (en.Type == ObjType.STRUC)
 					{
 						foreach (string key in application.Attributes.Attr.Keys)
 						{
@@ -1889,10 +1889,10 @@ namespace MMIPlugin
 									header = (dname == null ? en.Name : dname.String(XML_VALUE, m_ParmInfo));
 									switch (en.Type)
 									{
-                                       case ObjType.CMD:
+                                       case ObjType.PMGROUP:
 											table = BuildLink(en.Name, text, header);
 											break;
-										case ObjType.ARR:
+										case ObjType.STRUC:
 											table = BuildTable(en.Name, en, header);
 											break;
 										default:
@@ -1902,7 +1902,7 @@ namespace MMIPlugin
 									}
 									break;
 								case XML_DISPLAY:
-									if (en.Type != ObjType.CMD)
+									if (en.Type != ObjType.PMGROUP)
 									{
 										dname = en.Attributes.Attribute(XML_DISPLAY);
 										if (dname == null)
@@ -1911,7 +1911,7 @@ namespace MMIPlugin
 										}
 										switch (dname.Type)
 										{
-											case ObjType.VAL:
+											case ObjType.ENUM:
 											{
 												if (access.Write)
 												{
@@ -1941,7 +1941,7 @@ namespace MMIPlugin
 													StringAlign(en));
 												break;
 											}
-											case ObjType.ARR:
+											case ObjType.STRUC:
 												break;
 											default:
 												table = BuildInput(en, text, dname, access);
@@ -1950,7 +1950,7 @@ namespace MMIPlugin
 									}
 									break;
 								case XML_STEP:
-									if (en.Type == ObjType.OBJ)
+									if (en.Type == ObjType.PM)
 									{
 										string step = BuildStepInput(en, access);
 										if (!string.IsNullOrEmpty(step))
@@ -1960,7 +1960,7 @@ namespace MMIPlugin
 									}
 									break;
 								case XML_DEFAULT:
-									if (en.Type != ObjType.CMD)
+									if (en.Type != ObjType.PMGROUP)
 									{
 										def = en.Attributes.Attribute(key);
 										if (def != null)
@@ -1976,7 +1976,7 @@ namespace MMIPlugin
 									}
 									break;
 								default:
-									if (en.Type != ObjType.CMD)
+									if (en.Type != ObjType.PMGROUP)
 									{
 										def = en.Attributes.Attribute(key);
 										if (def != null)
@@ -2116,7 +2116,7 @@ namespace MMIPlugin
 					disp = en.Attributes.Attribute(XML_DISPLAY);
 					switch (en.Type)
 					{
-						case ObjType.OBJ:
+						case ObjType.PM:
 						{
 							if (disp == null)
 							{
@@ -2128,7 +2128,7 @@ namespace MMIPlugin
 							defaultText = temp != null ? temp.String(XML_VALUE, m_ParmInfo) : "";
 							switch (disp.Type)
 							{
-								case ObjType.VAL:
+								case ObjType.ENUM:
 									if (access.Write)
 									{
 										temp = disp.Attributes.Attribute(XML_DISPLAY);
@@ -2148,19 +2148,19 @@ namespace MMIPlugin
 									}
 									SetInput(en, disp, text, defaultText);
 									break;
-								case ObjType.ATR:
-								case ObjType.EXP:
-								case ObjType.STR:
-								case ObjType.OBJ:
-								case ObjType.FIL:
-								case ObjType.LNK:
-								case ObjType.SUB:
+								case ObjType.DISPLAY:
+								case ObjType.FUNC:
+								case ObjType.STRING:
+								case ObjType.PM:
+								case ObjType.INT:
+								case ObjType.DOUBLE:
+								case ObjType.OBJECT:
 									SetInput(en, disp, text, defaultText);
 									break;
 							}
 							break;
 						}
-						case ObjType.ARR:
+						case ObjType.STRUC:
 						{
 							if (en.Attributes.Refresh == 0)
 							{
@@ -2217,7 +2217,7 @@ namespace MMIPlugin
 			bool test = false;
 			ProductKeys products = Brimevel.GetObject("ProductKeys") as ProductKeys;
 			string key = products.Lookup(m_unitType);
-			m_ParmInfo.Access = PAccess.NONE;
+			m_ParmInfo.Access = ParameterData.UserAccessLevel.None;
 			if (!(String.IsNullOrEmpty(key)))
 			{
 				m_ProductKey = new ProductKey(key);
@@ -2483,14 +2483,14 @@ namespace MMIPlugin
 					{
 						en = disp;
 					}
-					if (en.Type == ObjType.ARR)
+					if (en.Type == ObjType.STRUC)
 					{
 						foreach (IValue item in en.Attributes.Items.Values)
 						{
 							item.Object(XML_VALUE, m_ParmInfo);
 						}
 					}
-					else if (en.Type != ObjType.CMD)
+					else if (en.Type != ObjType.PMGROUP)
 					{
 						en.Object(XML_VALUE, m_ParmInfo);
 					}

@@ -1,5 +1,6 @@
 using System;
 using Tools;
+using Renrenia;
 using CoreModules;
 
 namespace MMIPlugin

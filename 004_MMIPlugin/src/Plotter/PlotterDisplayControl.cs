@@ -191,7 +191,7 @@ namespace Plotter
 
             if (!String.IsNullOrEmpty(m_selectedParametergroup.Trim()))
             {
-                AEO aeo = new AEO("UnitPage", this.m_selectedParametergroup, new object[] { "Network", m_unitNetwork, "UnitID", m_unitName });
+                AEO aeo = new AEO("UnitPage", this.m_selectedParametergroup, "Network", m_unitNetwork, "UnitID", m_unitName);
                 Syncronized.Event("UnitPage", "Current").ItemSet(this, aeo);
             }
             SendToBack();
@@ -482,7 +482,7 @@ namespace Plotter
                 if (par != null)
                 {
                     par = par.Attributes.Attribute(XML_DISPLAY);
-                    if ((par != null) && (par.Type == ObjType.Enum))
+                    if ((par != null) && (par.Type == ObjType.ENUM))
                     {
                         IValue expr;
                         if ((expr = par.Attributes.Attribute(XML_DISPLAY)) != null)

@@ -15,6 +15,7 @@ using CoreModules;
 using Renrenia;
 using ALRATO;
 using MMIPlugin;
+using Resources = MMIPlugin.Resources;
 using Tools;
 
 namespace Plotter
@@ -532,7 +533,7 @@ namespace Plotter
                     plotAccess = m_Parameter.GetAccessRights(item.Name, m_ParmInfo.Access);
                     if (plotAccess.Plot)
                     {
-                        if (item.Type == ObjType.SECTION)
+                        if (item.Type == ObjType.PMGROUP)
                         {
                             if (!BuildMenuPage(parentId, item, ref line))
                             {

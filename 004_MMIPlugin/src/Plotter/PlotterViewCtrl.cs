@@ -7,6 +7,7 @@ using System.IO;
 using Renrenia;
 using Xceed.Chart;
 using ALRATO;
+using Resources = MMIPlugin.Resources;
 using Xceed.Chart.Standard;
 
 namespace Plotter
@@ -137,13 +138,13 @@ namespace Plotter
             // controls unchanged.
             if (String.IsNullOrEmpty(key))
             {
-                throw new CoreModules.NoKeyFoundException();
+                throw new CoreModules.ProductKeyMissingException(m_unitType);
             }
 
             CoreModules.ProductKey pk = new CoreModules.ProductKey(key);
             if (!pk.Valid)
             {
-                throw new CoreModules.InvalidProductKeyException();
+                throw new CoreModules.ProductKeyInvalidException(m_unitType);
             }
 
             // The returned object is not kept.
