@@ -1,24 +1,41 @@
 using System;
+using System.Threading;
 using System.Windows.Forms;
+using ALRATO;
 using Renrenia;
 
 namespace Shell
 {
     /// <summary>
     /// Starts the modules listed in the "moduleloader" section of App.config, shows the main
-    /// window and stops the modules when it closes.
+    /// window once they are loaded and stops the modules when it closes.
     /// </summary>
-    static class Program
+    public static class Program
     {
         [STAThread]
         static void Main()
         {
             Application.EnableVisualStyles();
-            DemzStop loader = new DemzStop();
-            loader.Start();
+            DemzStop loader = Load(new DemzStop());
             Application.Run(new MainForm());
             loader.Stop();
             DemZTest.Stop();
+        }
+
+        /// <summary>
+        /// Starts the loader and returns once it has raised "ModuleLoader","Finished", so the
+        /// pages find the factories registered.
+        /// </summary>
+        public static DemzStop Load(DemzStop loader)
+        {
+            ManualResetEvent finished = new ManualResetEvent(false);
+            EventHandler done = delegate(object sender, EventArgs e) { if (sender == loader) finished.Set(); };
+            Esi loaded = AEONum.TestIntegrity("ModuleLoader").Event("Finished");
+            loaded.Add(done);
+            loader.Start();
+            finished.WaitOne();
+            loaded.Remove(done);
+            return loader;
         }
     }
 }

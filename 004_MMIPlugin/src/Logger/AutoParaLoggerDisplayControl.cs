@@ -315,7 +315,7 @@ namespace Logger
                 linespage *= m_maxLines;
             }
 
-            ALRATO.AEO data = new ALRATO.AEO("MenuItem", this.Name + "index_button", "Visible", log_line-first_line >= m_maxLines);
+            ALRATO.AEO data = new ALRATO.AEO("MenuItem", this.Name + ".index_button", "Visible", log_line-first_line >= m_maxLines);
             Syncronized.Event("Mmi", "Button.Show").ItemSet(this, data);
 
             if (m_logData.Count > 0)

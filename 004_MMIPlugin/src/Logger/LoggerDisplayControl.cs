@@ -167,7 +167,7 @@ namespace Logger
                 maxLines *= m_maxLines;
             }
             // Index button visibility follows whether the range spans at least m_maxLines records.
-            AEO a = new AEO("MenuItem", Name + "index_button", "Visible", lastline - line >= m_maxLines);
+            AEO a = new AEO("MenuItem", Name + ".index_button", "Visible", lastline - line >= m_maxLines);
             Syncronized.Event("Mmi","Button.Show").ItemSet(this, a);
             
             if (m_logData.Count > 0)

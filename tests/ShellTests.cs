@@ -1,0 +1,65 @@
+using System;
+using System.Windows.Forms;
+using System.Xml;
+using ALRATO;
+using CoreModules;
+using Renrenia;
+using Shell;
+using Xunit;
+
+// The loader registers its factories for the whole process; tests that load modules must not
+// overlap.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// J14: the main window as the program opens it once the modules are loaded.
+/// </summary>
+public class ShellTests
+{
+    [Fact]
+    public void J14_MainWindowRestoresNetworksShowsPagesAndButtonsAndSendsTheirCommands()
+    {
+        XmlDocument doc = new XmlDocument();
+        doc.LoadXml("<moduleloader>" +
+            "<module assembly='CoreModules.dll' class='CoreModules.ConfigurationFactory'/>" +
+            "<module assembly='CoreModules.dll' class='CoreModules.ProductKeysFactory'/>" +
+            "</moduleloader>");
+        Program.Load(new DemzStop(new TestFezDemo(doc.DocumentElement)));
+        SystemConfiguration config = (SystemConfiguration)Brimevel.GetObject("SystemConfiguration");
+        config.SetElement("Networks", "Names", "J14");
+        config.SetElement("Networks", "Display", "J14 line");
+        AEO restored = null, started = null, menu = null;
+        EventHandler onNew = (s, e) => restored = (AEO)e, onStart = (s, e) => started = (AEO)e, onMenu = (s, e) => menu = (AEO)e;
+        AEONum.TestIntegrity("Network").Event("New").Add(onNew);
+        AEONum.TestIntegrity("Mmi").Event("Button.Start").Add(onStart);
+        AEONum.TestIntegrity("Mmi").Event("Menu").Add(onMenu);
+
+        using (MainForm form = new MainForm())
+        {
+            form.Show();
+            Assert.Equal("J14 line", restored.Value("Display", ""));
+
+            TabPage page = (TabPage)form.Controls.Find("ParameterPage", true)[0];
+            Assert.NotSame(page, ((TabControl)page.Parent).SelectedTab);
+            AEONum.TestIntegrity("Mmi").Event("Page").ItemSet(this, new AEO("MenuItem", "ParameterPage", "Visible", true));
+            Assert.Same(page, ((TabControl)page.Parent).SelectedTab);
+
+            ToolStrip buttons = (ToolStrip)form.Controls.Find("Buttons", true)[0];
+            AEONum.TestIntegrity("Mmi").Event("Button.Show").ItemSet(this, new AEO("MenuItem", "UnitLog.start_button", "Visible", true));
+            ToolStripItem button = buttons.Items["UnitLog.start_button"];
+            Assert.True(button.Visible);
+            button.PerformClick();
+            Assert.Equal("UnitLog.start", started.Value("MenuItem", ""));
+            AEONum.TestIntegrity("Mmi").Event("Button.Show").ItemSet(this, new AEO("MenuItem", "UnitLog.start_button", "Visible", false));
+            Assert.False(button.Visible);
+
+            ((ToolStripMenuItem)form.MainMenuStrip.Items["Page"]).DropDownItems["show_plot_export_dialog"].PerformClick();
+            Assert.Equal("show_plot_export_dialog", menu.Value("MenuItem", ""));
+            form.Close();
+        }
+        AEONum.TestIntegrity("Network").Event("New").Remove(onNew);
+        AEONum.TestIntegrity("Mmi").Event("Button.Start").Remove(onStart);
+        AEONum.TestIntegrity("Mmi").Event("Menu").Remove(onMenu);
+        config.SetElement("Networks", "Names", "");
+    }
+}
