@@ -7,10 +7,6 @@ using Renrenia;
 using Shell;
 using Xunit;
 
-// The loader registers its factories for the whole process; tests that load modules must not
-// overlap.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 /// <summary>
 /// J14: the main window as the program opens it once the modules are loaded.
 /// </summary>
