@@ -62,6 +62,9 @@ public class CoreTests
     [Fact]
     public void J2_LogEntryIsWrittenToTheSystemLogFile()
     {
+        // Log files are named to the second: a second of its own keeps other loaders' handlers
+        // from saving over this file.
+        Thread.Sleep(1000);
         DemzStop loader = Load(new DemzStop());
         string text = "entry " + Guid.NewGuid();
         AEONum.Log("Info", "CoreTests", text);
