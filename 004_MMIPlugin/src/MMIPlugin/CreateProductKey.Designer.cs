@@ -450,7 +450,6 @@ namespace MMIPlugin {
             resources.ApplyResources(this.VersionId2_comboBox, "VersionId2_comboBox");
             this.VersionId2_comboBox.FormattingEnabled = true;
             this.VersionId2_comboBox.Name = "VersionId2_comboBox";
-            this.VersionId2_comboBox.DropDown += new System.EventHandler(this.TypeId2_comboBox_DropDown);
             // 
             // label7
             // 

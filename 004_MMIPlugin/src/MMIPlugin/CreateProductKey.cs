@@ -298,10 +298,6 @@ namespace MMIPlugin
         props |= AutoGenerate_checkBox.Checked ? 0x8 : 0;
 
         // Save configuration
-        string [] typeIds = new string[TypeId_comboBox.Items.Count];
-        TypeId_comboBox.Items.CopyTo(typeIds, 0);
-        brimevel_System.SetElement(XML_PRODUCT_TYPE, "idlist", string.Join(",", typeIds));
-
         string typeconfigname = GetTypeConfigName(typeid);
         typeconfigname = typeconfigname.Insert(0, "_");
 
@@ -351,6 +347,9 @@ namespace MMIPlugin
         UpdateMenuItem(version, VersionId2_comboBox);
         UpdateMenuItem(appname, ApplicationName2_comboBox);
 
+        string [] typeIds = new string[TypeId_comboBox.Items.Count];
+        TypeId_comboBox.Items.CopyTo(typeIds, 0);
+        brimevel_System.SetElement(XML_PRODUCT_TYPE, "idlist", string.Join(",", typeIds));
         SaveMenu(XML_PRODUCT_VERSION, typeid, VersionId_comboBox);
         SaveMenu(XML_MODEL_NAME, typeid, ModelName_comboBox);
 
