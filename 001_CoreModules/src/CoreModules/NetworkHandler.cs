@@ -1852,7 +1852,7 @@ namespace CoreModules
                 AEO parameters = new AEO("Network", m_NetworkName,
                                          "Protocol", m_protocolName);
 
-                Heb handler = baseValue.Value("Handler", defaultValue) as Heb;
+                EventHandler handler = baseValue.Value("Handler", defaultValue) as EventHandler;
                 if (handler != null)
                 {
                     handler(this, parameters);
