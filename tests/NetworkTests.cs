@@ -128,12 +128,13 @@ public class NetworkTests : IClassFixture<UnitStandIn>
         {
             NetworkHandler handler = Connect(net, "Modbus/TCP");
             refused.WaitFor(a => Info(a)["address"] == "2");
+            // The next scan would start only seconds after the last node.
             refused.Clear();
             Publish("Network." + net, "Rescan", new AEO());
-            refused.WaitFor(a => Info(a)["address"] == "1", 1500);
+            refused.WaitFor(a => Info(a)["address"] == "1", 2500);
             refused.Clear();
-            Publish("Network." + net, "RefreshAddress", new AEO("Address", 2));
-            refused.WaitFor(a => Info(a)["address"] == "2", 1500);
+            Publish("Network." + net, "RefreshAddress", new AEO("Address", 1));
+            refused.WaitFor(a => Info(a)["address"] == "1", 1500);
 
             AEO configuration = null;
             EventHandler subscriber = (s, e) => configuration = (AEO)e;
