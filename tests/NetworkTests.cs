@@ -14,10 +14,11 @@ using Xunit;
 /// <summary>
 /// J8: networks connected through NetworkHandler on the unit stand-in (TCP and the pty). The
 /// stand-in's units have no product key, so every run ends at the key check with the unit
-/// refused. J9 and J10 begin behind the check where the code takes what follows it from the bus:
-/// a definition loaded by the test is handed to the ParameterFile factory and published as
+/// refused. J9 begins behind the check where the code takes what follows it from the bus: a
+/// definition loaded by the test is handed to the ParameterFile factory and published as
 /// "Parameter.Object" (as NetworkHandler does after an upload) and the unit is announced with
-/// "Unit.Parameter.New" (as the network tree does after "Unit","New").
+/// "Unit.Parameter.New" (as the network tree does after "Unit","New"). Reads from the unit, writes
+/// and J10's file transfers stay behind the key and are refused.
 /// </summary>
 public class NetworkTests : IClassFixture<UnitStandIn>
 {
