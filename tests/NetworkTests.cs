@@ -39,7 +39,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>
     }
 
     /// <summary>Records the arguments of one bus event.</summary>
-    sealed class Seen : IDisposable
+    internal sealed class Seen : IDisposable
     {
         readonly Esi ev;
         readonly EventHandler handler;
@@ -69,7 +69,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>
 
     static SystemConfiguration Config { get { return (SystemConfiguration)Brimevel.GetObject("SystemConfiguration"); } }
 
-    static void Publish(string obj, string name, AEO args)
+    internal static void Publish(string obj, string name, AEO args)
     {
         AEONum.TestIntegrity(obj).Event(name).ItemSet(null, args);
     }
@@ -163,7 +163,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>
         }
     }
 
-    static Parameters LoadDefinition()
+    internal static Parameters LoadDefinition()
     {
         string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         Directory.CreateDirectory(dir);

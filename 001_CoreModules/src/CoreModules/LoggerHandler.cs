@@ -148,7 +148,7 @@ namespace CoreModules
 		/// </summary>
 		private void AddLogEntry()
 		{
-			// This throws if m_parameters is null, which holds when no start event has set it yet.
+			// m_parameters is set by the start event before any line is written.
 			object[] data = new object[m_parameters.Count];
 			IValue val = null;
 			if (m_Parameter == null) return;
@@ -402,12 +402,13 @@ namespace CoreModules
 
 		/// <summary>
 		/// Resumes logging when its unit reappears. Unlike a start, this writes no line at once;
-		/// the timer fires immediately instead.
+		/// the timer fires immediately instead. A unit announced before the first start is left to
+		/// that start.
 		/// </summary>
 		private void OnNewUnit(object sender, AEO baseValue)
 		{
 			string unitId = baseValue.Value<string>("UnitID", ""); ;
-			if (m_unitName == unitId && m_loggerStarted == false)
+			if (m_unitName == unitId && m_loggerStarted == false && m_parameters != null)
 			{
 				m_LogTimer.Change(0, m_logInterval * 1000);
 				m_loggerStarted = true;
