@@ -1158,7 +1158,6 @@ namespace CoreModules
             if (ack)
             {
                 m_testHandler.Invoke(this, null);
-                m_LoopQueue.Peek().Next();
             }
             else
             {
@@ -1200,8 +1199,8 @@ namespace CoreModules
         /// <summary>
         /// Drives one script step per call: the top stack frame's current element decides the
         /// action. SET, GET requests and SLEEP finish asynchronously and resume through their ack
-        /// or timer callbacks; TEST, EVAL and a null element re-invoke the handler before advancing
-        /// the frame.
+        /// or timer callbacks; TEST and EVAL re-invoke the handler before advancing the frame, and
+        /// a null element pops it.
         /// </summary>
         private void TestHandler(object sender, AEO baseValue)
         {
@@ -1347,9 +1346,9 @@ namespace CoreModules
                                         // result itself is discarded.
                                         object tmp = display.Object(XML_VALUE, m_parmInfo);
                                         arg.Data["Ack"] = true;
-                                        // The GET ack handler is called synchronously here. It
-                                        // re-invokes TestHandler and then advances the frame
-                                        // itself, and this case then calls Next() a second time.
+                                        // The GET ack handler is queued. It logs the step and
+                                        // re-invokes TestHandler, which then finds the frame
+                                        // advanced below.
                                         m_getHandler.Invoke(this, arg);
                                     }
                                     else
@@ -1408,11 +1407,9 @@ namespace CoreModules
                         // line is logged with the frame's test name, the frame is popped, and the
                         // handler continues with the parent.
                         LogEntry(XML_CNF_END, tos.TestName, "", "", "");
+                        // The parent was advanced when its TEST case ran.
                         m_LoopQueue.Pop();
                         m_testHandler.Invoke(this, null);
-                        // tos has already been popped, so this advances a frame that is no longer
-                        // on the stack. The parent was advanced when its TEST case ran.
-                        tos.Next();
                     }
                 }
                 catch (ParameterMissingException ex)
