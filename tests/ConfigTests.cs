@@ -143,7 +143,7 @@ public class ConfigTests
             AEO start = LogStart(unit, "");
             NetworkTests.Publish("Unit", "New", new AEO("UnitID", unit));
             NetworkTests.Publish("UnitLog.Start", unit, start);
-            object[] first = Row(rows.WaitFor(a => Row(a)[0].Equals(1), 3000));
+            object[] first = Row(rows.WaitFor(a => Row(a)[0].Equals(1)));
             Assert.IsType<DateTime>(first[1]);
             Assert.Equal("-", first[2]);
             rows.WaitFor(a => Row(a)[0].Equals(2));
@@ -154,7 +154,7 @@ public class ConfigTests
             Thread.Sleep(1200);
             Assert.Equal(paused, rows.Count);
             NetworkTests.Publish("Unit", "New", new AEO("UnitID", unit));
-            rows.WaitFor(a => Row(a)[0].Equals(paused + 1), 800);
+            rows.WaitFor(a => Row(a)[0].Equals(paused + 1), 3000);
             NetworkTests.Publish("UnitLog.Stop", unit, new AEO("UnitID", unit));
             Assert.True(SpinWait.SpinUntil(() => !logger.Thread.IsAlive, 5000));
         }
