@@ -26,7 +26,7 @@ public class ScreenTests
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
     }
 
-    static void OnUi(Action body)
+    internal static void OnUi(Action body)
     {
         Exception error = null;
         Thread ui = new Thread(() =>
@@ -52,12 +52,12 @@ public class ScreenTests
         if (error != null) throw new Exception("on the UI thread", error);
     }
 
-    static string Text(string key)
+    internal static string Text(string key)
     {
         return new System.Resources.ResourceManager("MMIPlugin.Resources.MMIPlug-in", typeof(ProductKeyManagement).Assembly).GetString(key);
     }
 
-    static T Field<T>(object owner, string name)
+    internal static T Field<T>(object owner, string name)
     {
         return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
     }
@@ -67,7 +67,7 @@ public class ScreenTests
     /// typed into its name box (null keeps the name offered), then Save, Open or OK is pressed.
     /// Returns the captions of the windows answered.
     /// </summary>
-    static List<string> Answering(Action act, params string[] files)
+    internal static List<string> Answering(Action act, params string[] files)
     {
         List<string> captions = new List<string>();
         Queue<string> names = new Queue<string>(files);

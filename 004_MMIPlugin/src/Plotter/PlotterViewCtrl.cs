@@ -19,7 +19,7 @@ namespace Plotter
     public class PlotterViewCtrl : UserControl
     {
         /// <summary>
-        /// LoadChart rejects any stream whose first value differs from this, throwing
+        /// LoadChart rejects any stream whose version value differs from this, throwing
         /// UnknownFileFormatException.
         /// </summary>
         private const int PLOT_STREAM_VERSION = 1; 
@@ -96,7 +96,8 @@ namespace Plotter
         }
 
         /// <summary>
-        /// Reads in this order: version, unit name, unit type, temp-logger flag, time-plot flag,
+        /// Reads in the order PlotterControl.SaveChart writes: unit name, version, unit name,
+        /// unit type, temp-logger flag, time-plot flag,
         /// setup state (non-temp-loggers only), then display state. The stream is closed only when
         /// loading completes; if anything throws, the caller must close it.
         /// </summary>
@@ -108,6 +109,7 @@ namespace Plotter
             // Any header type other than Int32, Boolean or String fails with
             // SerializationException.
             formatter.Binder = new HeaderBinder();
+            formatter.Deserialize(fs);
             version = (int)formatter.Deserialize(fs);
 
             if (version != PLOT_STREAM_VERSION)
