@@ -28,6 +28,8 @@ namespace Shell
         /// The unit selected in the tree; "" while none is selected.
         /// </summary>
         string m_unitName = "";
+        // Its type, which the export dialog preselects.
+        string m_unitType = "";
         #endregion
 
         #region Construction
@@ -80,6 +82,7 @@ namespace Shell
             network.DropDownItems.Add(new ToolStripSeparator());
             network.DropDownItems.Add(MenuItem("ProductKeyManagement", "Product keys...", OnProductKeys));
             network.DropDownItems.Add(MenuItem("CreateProductKey", "Create product key...", OnCreateProductKey));
+            network.DropDownItems.Add(MenuItem("ExportConfiguration", ResourceText("EC_Header") + "...", OnExportConfiguration));
             ToolStripMenuItem pageMenu = MenuItem("Page", "&Page", null);
             pageMenu.DropDownItems.Add(MenuItem("show_page_setup_dialog", "Page setup...", OnMmiMenu));
             pageMenu.DropDownItems.Add(MenuItem("show_print_dialog", "Print...", OnMmiMenu));
@@ -186,6 +189,7 @@ namespace Shell
         void OnSelectNetwork(object sender, AEO baseValue)
         {
             m_unitName = "";
+            m_unitType = "";
             m_viewMenu.Enabled = false;
             if ((bool)m_pages.SelectedTab.Tag)
                 m_pages.SelectedTab = m_pageLookup["NetworkInfo"];
@@ -197,6 +201,7 @@ namespace Shell
         void OnSelectUnit(object sender, AEO baseValue)
         {
             m_unitName = baseValue.Value("UnitID", "");
+            m_unitType = baseValue.Value("Type", "");
             m_viewMenu.Enabled = m_unitName != "";
             if (!(bool)m_pages.SelectedTab.Tag)
                 m_pages.SelectedTab = m_pageLookup["ParameterPage"];
@@ -255,6 +260,15 @@ namespace Shell
         void OnProductKeys(object sender, EventArgs e)
         {
             using (ProductKeyManagement dialog = new ProductKeyManagement())
+                dialog.ShowDialog(this);
+        }
+
+        /// <summary>
+        /// The selected unit's type is preselected; without a unit every type is offered.
+        /// </summary>
+        void OnExportConfiguration(object sender, EventArgs e)
+        {
+            using (ExportConfigurationDlg dialog = new ExportConfigurationDlg(m_unitType))
                 dialog.ShowDialog(this);
         }
 

@@ -713,6 +713,8 @@ namespace AutoParaConfigure
             AEO obj = new AEO("MenuItem", "AutoparaLog.index_button", "Visible", false);
             //To hide the index button
             Syncronized.Event("Mmi", "Button.Show").ItemSet(this, obj);
+            // The selected network's run is started with this button, as the unit pages offer theirs.
+            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new AEO("MenuItem", "AutoparaLog.start_button", "Visible", true));
             // The log file name defaults to the network name. APFilesDict holds it per network for
             // the page and for ApRunning.
             m_settings.AutoparaFilename = unitNetwork;

@@ -1040,10 +1040,11 @@ namespace Logger
             
             m_selectedLine = 0;
             m_selectLastLine = m_logData.Count > 0 ? m_logData.Count - 1 : 0;
-            // More than m_maxLines entries show the index instead of a page.
+            // More than m_maxLines entries show the index instead of a page. The index spans the
+            // log as read; live entries of the network may not have arrived yet.
             if (m_logData.Count > m_maxLines)
             {
-                BuildLogIndex(0, m_NetworkLogfile[selectedNetwork].Count);
+                BuildLogIndex(0, m_selectLastLine);
             }
             else
             {
