@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Resources;
 using System.Windows.Forms;
 using ALRATO;
@@ -89,6 +90,7 @@ namespace Shell
             pageMenu.DropDownItems.Add(MenuItem("show_print_preview_dialog", "Print preview...", OnMmiMenu));
             pageMenu.DropDownItems.Add(MenuItem("show_export_dialog", "Export...", OnMmiMenu));
             pageMenu.DropDownItems.Add(MenuItem("show_plot_export_dialog", ResourceText("PC_SavePlot") + "...", OnMmiMenu));
+            pageMenu.DropDownItems.Add(MenuItem("OpenPlot", "Open plot...", OnOpenPlot));
             m_viewMenu = MenuItem("Unit", "&Unit", null);
             m_viewMenu.Enabled = false;
             m_viewMenu.DropDownItems.Add(MenuItem("UnitLog.view", "Log", OnView));
@@ -270,6 +272,39 @@ namespace Shell
         {
             using (ExportConfigurationDlg dialog = new ExportConfigurationDlg(m_unitType))
                 dialog.ShowDialog(this);
+        }
+
+        /// <summary>
+        /// A saved plot is shown in a window of its own; a file the viewer refuses is reported.
+        /// </summary>
+        void OnOpenPlot(object sender, EventArgs e)
+        {
+            using (OpenFileDialog open = new OpenFileDialog())
+            {
+                open.Filter = string.Format(ResourceText("PC_Filter"), "*");
+                if (open.ShowDialog(this) != DialogResult.OK)
+                    return;
+                Plotter.PlotterViewCtrl view = new Plotter.PlotterViewCtrl();
+                using (FileStream fs = File.OpenRead(open.FileName))
+                {
+                    try
+                    {
+                        view.LoadChart(fs);
+                    }
+                    catch (Exception ex)
+                    {
+                        view.Dispose();
+                        MessageBox.Show(this, ex.Message, ResourceText("PS_LoadFailedHeader"));
+                        return;
+                    }
+                }
+                Form window = new Form();
+                window.Text = view.UnitName;
+                window.ClientSize = view.Size;
+                view.Dock = DockStyle.Fill;
+                window.Controls.Add(view);
+                window.Show(this);
+            }
         }
 
         /// <summary>
