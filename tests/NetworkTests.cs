@@ -165,16 +165,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>
 
     internal static Parameters LoadDefinition()
     {
-        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-        Directory.CreateDirectory(dir);
-        string plain = Path.Combine(dir, "def.xml"), encrypted = Path.Combine(dir, "def.ecc");
-        File.WriteAllText(plain, Definition);
-        byte[] key = Encoding.ASCII.GetBytes("tests-own-key-16");
-        Parameters p = new Parameters();
-        p.Encrypt(plain, encrypted, key);
-        p.Load(encrypted, key);
-        Directory.Delete(dir, true);
-        return p;
+        return ToolsTests.Load(Definition);
     }
 
     /// <summary>Publishes a request with an AckHandler and returns the ack.</summary>

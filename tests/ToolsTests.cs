@@ -17,12 +17,12 @@ public class ToolsTests
 <ACCESS><CLASS name=""0""><PM name=""Motor.Speed"" access=""D""/></CLASS><CLASS name=""1""><PM name=""Motor.Speed"" access=""W""/></CLASS></ACCESS>
 </ECC>";
 
-    static Parameters Load()
+    internal static Parameters Load(string definition = Definition)
     {
         string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         Directory.CreateDirectory(dir);
         string plain = Path.Combine(dir, "def.xml"), encrypted = Path.Combine(dir, "def.ecc");
-        File.WriteAllText(plain, Definition);
+        File.WriteAllText(plain, definition);
         byte[] key = Encoding.ASCII.GetBytes("tests-own-key-16");
         Parameters p = new Parameters();
         p.Encrypt(plain, encrypted, key);
