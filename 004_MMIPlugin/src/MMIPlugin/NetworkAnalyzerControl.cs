@@ -218,9 +218,9 @@ namespace MMIPlugin
 
         /// <summary>
         /// Drops remembered errors whose message belongs to the given network, and clears their
-        /// shown state so BuildPage can pop them up again. The network name must have at least four
-        /// backslash-separated parts, because part [3] is compared. Each message has the form
-        /// "UnitID : Error", so field [1] is the error text up to its own next ':'.
+        /// shown state so BuildPage can pop them up again. Each message has the form
+        /// "UnitID : Error"; a unit without a reported ID is named "address:network" (the network
+        /// without its \\.\ prefix, as NetworkHandler names it), so field [1] is compared with that.
         /// </summary>
         private void RemoveErrorInfo(string network)
         {
@@ -229,7 +229,7 @@ namespace MMIPlugin
             {
                 string[] errInfo = netaddr.Value.Split(':');
                 string networkaddr = errInfo[1].Trim();
-                if (networkaddr == network.Split('\\')[3].Trim())
+                if (networkaddr == network.Replace(@"\\.\", "").Trim())
                 {
                     foreach (int s in m_errorInfo.Keys.ToList<int>())
                     {
@@ -263,7 +263,7 @@ namespace MMIPlugin
             {
                 string[] errInfo = netaddr.Value.Split(':');
                 string networkaddr = errInfo[1].Trim();
-                if (networkaddr == network.Split('\\')[3].Trim())
+                if (networkaddr == network.Replace(@"\\.\", "").Trim())
                 {
                     foreach (int s in m_errorInfo.Keys.ToList<int>())
                     {
@@ -272,7 +272,7 @@ namespace MMIPlugin
                         {
                             string[] erinfo = m_errorInfo[s].Split(':');
                             string netaddrnet = erinfo[1].Trim();
-                            if (netaddrnet == network.Split('\\')[3].Trim())
+                            if (netaddrnet == network.Replace(@"\\.\", "").Trim())
                             {
                                 errorFromNetwork.Add(s);
                                 if (!m_displayError.Contains(m_errorInfo[s]))
@@ -817,8 +817,8 @@ namespace MMIPlugin
                     // m_networkLookup needs an entry here, which OnNewUnit and OnNewError create.
                     if (m_errorCounterLookup.ContainsKey(m_SelectedNetwork))
                     {
-                        stringBuilder.AppendFormat("<td class='{0}' width='50px'>{1}</td>", styleClass, WebUtility.HtmlEncode(m_errorCounterLookup[m_SelectedNetwork][n.Current.Key]["TelegramErrors"]));
                         stringBuilder.AppendFormat("<td class='{0}' width='50px'>{1}</td>", styleClass, WebUtility.HtmlEncode(m_errorCounterLookup[m_SelectedNetwork][n.Current.Key]["ReplyTimeout"]));
+                        stringBuilder.AppendFormat("<td class='{0}' width='50px'>{1}</td>", styleClass, WebUtility.HtmlEncode(m_errorCounterLookup[m_SelectedNetwork][n.Current.Key]["TelegramErrors"]));
                         stringBuilder.AppendFormat("<td class='{0}' width='50px'>{1}</td>", styleClass, WebUtility.HtmlEncode(m_errorCounterLookup[m_SelectedNetwork][n.Current.Key]["ExceptionResponse"]));
 
                     }
