@@ -21,6 +21,7 @@ public class UnitStandIn : IDisposable
     public readonly string Stubs, Pty, Registry;
     readonly string tmp;
     public readonly int Port;
+    static readonly string SharedRegistry = Path.Combine(Path.GetTempPath(), "ModbusTestsRegistry" + Guid.NewGuid().ToString("N"));
     readonly Process socat, unit;
 
     public UnitStandIn()
@@ -33,7 +34,8 @@ public class UnitStandIn : IDisposable
         Directory.CreateDirectory(tmp);
         if (Environment.GetEnvironmentVariable("XDG_DATA_HOME") == null)
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", tmp);
-        Registry = Path.Combine(tmp, "registry");
+        // Mono's registry reads the store's path once per process, so every fixture shares one.
+        Registry = SharedRegistry;
         Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Registry);
         Pty = Path.Combine(tmp, "ttyDRIVE");
         string unitSide = Path.Combine(tmp, "ttyUNIT");

@@ -356,6 +356,9 @@ int mbusMaster_openSerial(mbus_t *m, const char *portName, int baudRate, int dat
         return E_ARGUMENT;
     if (m->fd >= 0)
         return E_ALREADY_OPEN;
+    /* The callers name a port in the device path form \\.\PORT; here PORT is the device. */
+    if (strncmp(portName, "\\\\.\\", 4) == 0)
+        portName += 4;
     int fd = open(portName, O_RDWR | O_NOCTTY | O_NONBLOCK);
     if (fd < 0)
         return errno == ENOENT || errno == ENXIO || errno == ENODEV ? E_NO_PORT

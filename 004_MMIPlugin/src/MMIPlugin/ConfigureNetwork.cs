@@ -273,6 +273,11 @@ namespace MMIPlugin
 
                         // create new accessor with our own unique path
                         IProtocol MyTcpProtocol = Renrenia.Brimevel.GetObject("NetworkDriver", network, "Modbus/TCP") as IProtocol;
+                        // The node range chosen on the panel belongs to this link (the baud rate
+                        // only to a serial one), so the check below uses it.
+                        foreach (DictionaryEntry entry in m_Settings)
+                            if (MyTcpProtocol.Settings.ContainsKey(entry.Key as string))
+                                MyTcpProtocol.SetSetting(entry.Key as string, entry.Value as string);
 
                         // The new link's node range is compared with every other existing link to
                         // the same host and port. A clash is found when the other link's FirstNode
@@ -717,7 +722,8 @@ namespace MMIPlugin
             {
                 if (ConectUsing_comboBox.Text.Contains(TCPIP_TEXT))
                 {
-                    net = server_comboBox1.Text;
+                    // The settings belong to the link about to be made, "host port n".
+                    net = GetConnectionName();
 
                     foreach (string key in AdvanceNetworkoptions.Keys)
                     {

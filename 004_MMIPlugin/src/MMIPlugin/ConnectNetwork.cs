@@ -211,7 +211,8 @@ namespace MMIPlugin
 
         private void ConectUsing_comboBox_DropDownClosed(object sender, EventArgs e)
         {
-            if (Protocol_comboBox.SelectedText == "")
+            // No protocol chosen yet.
+            if (Protocol_comboBox.Text == "")
             {
                 Protocol_label.Enabled = false;
                 Protocol_comboBox.Enabled = false;
