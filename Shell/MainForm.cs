@@ -114,6 +114,10 @@ namespace Shell
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
+            // A page takes its bus events on this thread only once it has a window handle; a page
+            // on a tab not yet shown gets one here.
+            foreach (TabPage tab in m_pages.TabPages)
+                tab.Controls[0].Handle.ToString();
             m_tree.OnFinishedLoading();
         }
 
