@@ -24,7 +24,12 @@ public class UnitStandIn : IDisposable
     static readonly string SharedRegistry = Path.Combine(Path.GetTempPath(), "ModbusTestsRegistry" + Guid.NewGuid().ToString("N"));
     readonly Process socat, unit;
 
-    public UnitStandIn()
+    public UnitStandIn() : this(null)
+    {
+    }
+
+    /// <summary>The stand-in on the given data file, or on stubs/modbus/units.txt.</summary>
+    protected UnitStandIn(string data)
     {
         string dir = AppDomain.CurrentDomain.BaseDirectory;
         while (!Directory.Exists(Path.Combine(dir, "stubs", "modbus")))
@@ -44,7 +49,7 @@ public class UnitStandIn : IDisposable
             System.Threading.Thread.Sleep(50);
         Port = FreePort();
         unit = Start(Path.Combine(Stubs, "modbus", "modbusunit"),
-            string.Format("{0} -t {1} -s {2}", Path.Combine(Stubs, "modbus", "units.txt"), Port, unitSide));
+            string.Format("{0} -t {1} -s {2}", data ?? Path.Combine(Stubs, "modbus", "units.txt"), Port, unitSide));
         unit.StandardOutput.ReadLine();
         unit.StandardOutput.ReadLine();
         Brimevel.RegisterFactory(new ConfigurationFactory());
@@ -75,6 +80,17 @@ public class UnitStandIn : IDisposable
         Directory.Delete(tmp, true);
         if (Environment.GetEnvironmentVariable("XDG_DATA_HOME") == tmp)
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+    }
+}
+
+/// <summary>
+/// The unit stand-in on tests/licensed-units.txt: two units of type 101N0700V01.00, which a
+/// built-in default key covers.
+/// </summary>
+public class LicensedStandIn : UnitStandIn
+{
+    public LicensedStandIn() : base(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "licensed-units.txt"))
+    {
     }
 }
 

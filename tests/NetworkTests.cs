@@ -20,18 +20,19 @@ using Xunit;
 /// "Unit.Parameter.New" (as the network tree does after "Unit","New"). Reads from the unit, writes
 /// and J10's file transfers stay behind the key and are refused.
 /// </summary>
-public class NetworkTests : IClassFixture<UnitStandIn>
+public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedStandIn>
 {
     const string Definition = @"<ECC><GROUP>
 <GROUP name=""initialize""><PM name=""Mode"" address=""2"" init=""1""/></GROUP>
 <GROUP name=""Motor""><PM name=""Speed"" address=""1"" min=""10"" max=""1000""/><PM name=""Rated"" address=""0"" init=""1500""/></GROUP>
 </GROUP><ACCESS><CLASS name=""0""><PM name=""Motor.Speed"" access=""RW""/></CLASS></ACCESS></ECC>";
 
-    readonly UnitStandIn standIn;
+    readonly UnitStandIn standIn, licensed;
 
-    public NetworkTests(UnitStandIn standIn)
+    public NetworkTests(UnitStandIn standIn, LicensedStandIn licensed)
     {
         this.standIn = standIn;
+        this.licensed = licensed;
         Brimevel.RegisterFactory(new ProductKeysFactory());
         Brimevel.RegisterFactory(new ParameterFileNamesFactory());
         Brimevel.RegisterFactory(new ParameterFileFactory());
@@ -108,10 +109,50 @@ public class NetworkTests : IClassFixture<UnitStandIn>
         }
     }
 
+    /// <summary>The type of the licensed stand-in's units, covered by a built-in default key.</summary>
+    internal const string LicensedType = "101N0700V01.00";
+
+    /// <summary>
+    /// Connects the licensed stand-in's network and returns once both units are registered. The
+    /// first scan asks a unit for its definition file, which the key cannot load, and drops it;
+    /// the test then puts bytes of its own under each name that the code chose for a definition
+    /// file, which NewUnit only checks for, and the rescan registers the units.
+    /// </summary>
+    internal static NetworkHandler ConnectLicensed(string net)
+    {
+        using (Seen log = new Seen("Log", "All"), added = new Seen("Unit", "New"))
+        {
+            NetworkHandler handler = Connect(net, "Modbus/TCP");
+            log.WaitFor(a => a.Value("Error", "").StartsWith("An attempt to request a Parameter Definition file from unit 101N-0001"));
+            foreach (string name in ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).List().Values)
+                File.WriteAllBytes(name + ".enc", Encoding.ASCII.GetBytes("tests' own definition file"));
+            Publish("Network." + net, "Rescan", new AEO());
+            added.WaitFor(a => a.Value("UnitID", "") == "101N-0001");
+            added.WaitFor(a => a.Value("UnitID", "") == "101N-0002");
+            return handler;
+        }
+    }
+
     [Fact]
     public void J8_TcpNetworkIdentifiesItsUnitsAndRefusesThemWithoutAKey()
     {
         ScanRefusesBothUnits("127.0.0.1 " + standIn.Port, "Modbus/TCP");
+    }
+
+    [Fact]
+    public void J8_NetworkRegistersTheUnitsOfALicensedType()
+    {
+        string net = "127.0.0.1 " + licensed.Port;
+        using (Seen added = new Seen("Unit", "New"))
+        {
+            NetworkHandler handler = ConnectLicensed(net);
+            AEO first = added.WaitFor(a => a.Value("UnitID", "") == "101N-0001");
+            Assert.Equal(LicensedType, first.Value("Type", ""));
+            Assert.Equal(net, first.Value("Network", ""));
+            Assert.Equal("Fan 1-1", first.Value("Display", ""));
+            Assert.Equal("Fan drive v. 01.00", first.Value("ProductName", ""));
+            Terminate(handler, net);
+        }
     }
 
     [Fact]

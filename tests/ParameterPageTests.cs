@@ -4,7 +4,9 @@ using System.Resources;
 using System.Threading;
 using System.Windows.Forms;
 using ALRATO;
+using CoreModules;
 using MMIPlugin;
+using Renrenia;
 using Xunit;
 
 /// <summary>
@@ -58,5 +60,20 @@ public class ParameterPageTests
         Assert.Equal(Text("CA_Status_InProgress"), progress);
         Assert.Equal(Text("CA_Status_Succeeded"), result);
         Assert.Equal(Color.Green, color);
+    }
+
+    [Fact]
+    public void PathChosenInTheNavigationBarBecomesTheUnitsCurrentPage()
+    {
+        Brimevel.RegisterFactory(new ProductKeysFactory());
+        using (NetworkTests.Seen current = new NetworkTests.Seen("UnitPage", "Current"))
+        using (Navigation bar = new Navigation())
+        {
+            NetworkTests.Publish("Navigation", "Select.Unit", new AEO("UnitPage", "", "Type", NetworkTests.LicensedType, "UnitID", "101N-0001", "Network", "bench"));
+            bar.SetDirectory("Motor");
+            AEO page = current.WaitFor(a => a.Value("UnitPage", "") == "Motor");
+            Assert.Equal("101N-0001", page.Value("UnitID", ""));
+            Assert.Equal("bench", page.Value("Network", ""));
+        }
     }
 }

@@ -326,8 +326,8 @@ namespace MMIPlugin
         /// </summary>
         public  void SetDirectory(String dir)
         {
-            ALRATO.AEO x = new ALRATO.AEO("UnitPage",dir);
-             ALRATO.AEONum.TestIntegrity("UnitPage").Event("Set").ItemSet(this, x);
+            ALRATO.AEO x = new ALRATO.AEO("UnitPage",dir, "UnitID", m_unitName, "Network", m_network);
+             ALRATO.AEONum.TestIntegrity("UnitPage").Event("Current").ItemSet(this, x);
             OnCurrentPage(this, new ALRATO.AEO("UnitPage", dir));
         }
 
