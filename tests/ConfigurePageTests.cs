@@ -14,22 +14,31 @@ using LogFile;
 using MMIPlugin;
 using Renrenia;
 using Shell;
+using Tools;
 using Xunit;
 using Seen = NetworkTests.Seen;
 
 /// <summary>
-/// J21, J27 and J28 in the main window as the program opens it, run on a UI thread of its own.
-/// The stand-in's units are refused for lack of a product key (NetworkTests), so no unit reaches
-/// the tree: the unit page begins behind that check with "Navigation","Select.Unit" as the tree
-/// publishes it. Configurations come only through the TestAndConfiguration factory, which refuses
-/// a type without a key, so the export, the configuration menus and every configuration run end
-/// there. What needs no key runs for real: the network log that AutoConfigureLogFileHandler
-/// writes and the log display reads back, and the status window fed as the configuration handler
-/// feeds it. Without a browser engine a page's own drawing stops at its document.
+/// J21, J27 and J28 in the main window as the program opens it, run on a UI thread of its own,
+/// behind the key check with the licensed stand-in's units (type 101N0700V01.00, which a built-in
+/// default key covers): the network registers them, a definition loaded by the test is handed in
+/// as "Parameter.Object" and the units are announced to the parameter handler as the tree does.
+/// The tree and the pages draw into their documents, which Mono's browser does not have, so a unit
+/// is selected with "Navigation","Select.Unit" as the tree publishes it and a page's script is
+/// followed through the public methods it calls. The export writes a saved configuration of the
+/// type, a configuration chosen on the unit page runs against the unit, the auto parametrising
+/// page configures every unit of the network with its status window and the network log. Making a
+/// new configuration from a unit needs the name typed into the page's document; the upload that
+/// the page then starts saves the unit's values. A type without a key still ends at the check.
 /// </summary>
-public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>
+public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, IClassFixture<LicensedStandIn>
 {
-    const string Net = "127.0.0.1 502", Type = "DU200V1.04M200A31";
+    const string Type = NetworkTests.LicensedType, Unit1 = "101N-0001", Unit2 = "101N-0002";
+    const string Refused = "DU200V1.04M200A31", OtherNet = "127.0.0.1 502";
+    // Speed may be configured, so a configuration may set it and an upload saves it; Rated may
+    // only be read.
+    const string Definition = @"<ECC><GROUP><GROUP name=""Motor""><PM name=""Rated"" address=""1""/><PM name=""Speed"" address=""2"" min=""10"" max=""1000""/></GROUP></GROUP>
+<ACCESS><CLASS name=""0""><PM name=""Motor"" access=""R""/><PM name=""Motor.Rated"" access=""R""/><PM name=""Motor.Speed"" access=""C""/></CLASS></ACCESS></ECC>";
 
     /// <summary>The main window with the factories the loader registers, on its own UI thread.</summary>
     public sealed class Window : IDisposable
@@ -45,7 +54,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>
             ui = new Thread(() =>
             {
                 XmlDocument doc = new XmlDocument();
-                doc.LoadXml("<moduleloader>" + string.Concat(new[] { "Configuration", "ProductKeys", "ParameterFileNames", "TestAndConfiguration", "AutoConfiguration" }
+                doc.LoadXml("<moduleloader>" + string.Concat(new[] { "Configuration", "ProductKeys", "ParameterFileNames", "ParameterFile", "ParameterFileHandler", "NetworkHandler", "TestAndConfiguration", "AutoConfiguration" }
                     .Select(f => "<module assembly='CoreModules.dll' class='CoreModules." + f + "Factory'/>")) + "</moduleloader>");
                 Program.Load(new DemzStop(new TestFezDemo(doc.DocumentElement)));
                 Form = new MainForm();
@@ -57,20 +66,32 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>
             Assert.True(shown.WaitOne(30000));
         }
 
-        /// <summary>The pages drop the unit they were given, so later tests' buttons do not reach them.</summary>
+        /// <summary>
+        /// The pages drop the unit they were given, so later tests' buttons do not reach them; the
+        /// licensed type's parameter handler ends and the window closes with whatever it still
+        /// shows.
+        /// </summary>
         public void Dispose()
         {
+            NetworkTests.Publish("Terminate", Type, new AEO());
             Form.Invoke((Action)(() => NetworkTests.Publish("Navigation", "Select.Network", new AEO("Network", ""))));
-            Form.Invoke((Action)Form.Close);
-            ui.Join(10000);
+            Form.Invoke((Action)(() =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != Form).ToList())
+                    open.Close();
+                Form.Close();
+            }));
+            Assert.True(ui.Join(10000));
         }
     }
 
     readonly Window window;
+    readonly string Net;
 
-    public ConfigurePageTests(Window window)
+    public ConfigurePageTests(Window window, LicensedStandIn licensed)
     {
         this.window = window;
+        Net = "127.0.0.1 " + licensed.Port;
     }
 
     void Ui(Action act)
@@ -93,8 +114,13 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>
         return window.Form.Controls.Find(tab, true).OfType<TabPage>().Single().Controls[0];
     }
 
+    /// <summary>
+    /// Brings a page forward with no unit or network given to the pages yet, so that the page is
+    /// not drawn into its document as it comes forward.
+    /// </summary>
     void Show(string tab)
     {
+        Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new AEO("Network", "")));
         Ui(() => ((TabControl)Page(tab).Parent.Parent).SelectedTab = (TabPage)Page(tab).Parent);
     }
 
@@ -103,21 +129,29 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>
         return ((ToolStrip)window.Form.Controls.Find("Buttons", true)[0]).Items[name];
     }
 
+    static IEnumerable<Control> All(Control parent)
+    {
+        foreach (Control child in parent.Controls)
+            foreach (Control c in new[] { child }.Concat(All(child)))
+                yield return c;
+    }
+
     /// <summary>
     /// Runs act on the UI thread and closes each modal window it opens, as a user answering them,
-    /// until none has come for a while. Returns their captions.
+    /// until none has come for a while and done holds; at most 30 seconds. Returns their captions.
     /// </summary>
-    List<string> Answer(Action act)
+    List<string> Answer(Action act, Func<bool> done = null)
     {
         List<string> captions = new List<string>();
         window.Form.BeginInvoke(act);
-        Stopwatch quiet = Stopwatch.StartNew();
-        while (quiet.ElapsedMilliseconds < 1500)
+        Stopwatch quiet = Stopwatch.StartNew(), all = Stopwatch.StartNew();
+        while (quiet.ElapsedMilliseconds < 1500 || (done != null && !done()))
         {
+            Assert.True(all.ElapsedMilliseconds < 30000, "still waiting after " + string.Join(", ", captions));
             Thread.Sleep(100);
             Ui(() =>
             {
-                foreach (Form modal in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                foreach (Form modal in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
                 {
                     captions.Add(modal.Text);
                     modal.Close();
@@ -128,37 +162,305 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>
         return captions;
     }
 
-    [Fact]
-    public void J21_ExportDialogFromTheNetworkMenuListsTheTypesButNoConfigurationOfATypeWithoutAKey()
+    /// <summary>Waits for a modal window that matches.</summary>
+    Form Modal(Func<Form, bool> match)
     {
-        ParameterFileNames names = (ParameterFileNames)Brimevel.GetObject("ParameterFileNames");
-        TestAndConfiguration saved = new TestAndConfiguration("J21B", names.Lookup("J21B") + "_cnf.xml");
-        saved.CreateSection("Basic Setup");
-        saved.Save();
-        names.Lookup("J21A");
-        Ui(() => NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", Net, "Type", "J21B", "ProductName", "J21", "UnitID", "J21-0001")));
+        Form found = null;
+        Assert.True(SpinWait.SpinUntil(() => { Ui(() => found = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible && match(f))); return found != null; }, 10000));
+        return found;
+    }
 
+    /// <summary>
+    /// The licensed stand-in's network with both units registered and announced to the type's
+    /// parameter handler with the test's definition. The tree reports that the definition file
+    /// the handler found does not load, once per handler.
+    /// </summary>
+    NetworkHandler Licensed()
+    {
+        // The connect begins with the units' definition files missing, as on a first scan.
+        foreach (string name in ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).List().Values)
+            File.Delete(name + ".enc");
+        NetworkHandler network = NetworkTests.ConnectLicensed(Net);
+        Brimevel.GetObject("ParameterFileHandler", Type);
+        Answer(() => { });
+        using (Seen loaded = new Seen("Unit.Parameter.Object", Type))
+        {
+            Parameters p = ToolsTests.Load(Definition);
+            Brimevel.GetObject("ParameterFile", false, Type, p);
+            NetworkTests.Publish("Parameter.Object", Type, new AEO("Type", Type, "Parameter", p));
+            loaded.WaitFor(a => a.Value("Parameter", (object)null) == p);
+        }
+        foreach (string unit in new[] { Unit1, Unit2 })
+            NetworkTests.Publish("Unit.Parameter.New", Type, new AEO("UnitID", unit, "Type", Type, "Network", Net, "Info", new StringDictionary()));
+        return network;
+    }
+
+    void Terminate(NetworkHandler network)
+    {
+        NetworkTests.Publish("Network." + Net, "Terminate", new AEO());
+        Assert.True(SpinWait.SpinUntil(() => !network.Thread.IsAlive, 10000));
+    }
+
+    /// <summary>Motor.Speed as the stand-in holds it for the unit at the address.</summary>
+    int Speed(int address)
+    {
+        IProtocol driver = (IProtocol)Brimevel.GetObject("NetworkDriver", Net, "Modbus/TCP");
+        driver.Open();
+        byte[] data = driver.ReadMultipleRegisters(address, 2, 2);
+        driver.Close();
+        return data[0] << 8 | data[1];
+    }
+
+    /// <summary>A configuration of the licensed type, saved through the factory the pages use.</summary>
+    static TestAndConfiguration Save(string name, string steps)
+    {
+        TestAndConfiguration config = (TestAndConfiguration)Brimevel.GetObject("TestAndConfiguration", Type);
+        config.DeleteSection(name);
+        XmlDocumentFragment body = config.Document.CreateDocumentFragment();
+        body.InnerXml = steps;
+        config.CreateSection(name).AppendChild(body);
+        config.Save();
+        return config;
+    }
+
+    /// <summary>The rows logged on "Log",name from the column after the time on.</summary>
+    sealed class Rows : IDisposable
+    {
+        readonly Esi ev;
+        readonly EventHandler add;
+        readonly List<string> items = new List<string>();
+
+        public Rows(string name)
+        {
+            ev = AEONum.TestIntegrity("Log").Event(name);
+            add = (s, e) => { lock (items) items.Add(string.Join(";", ((object[])((AEO)e).Value("Data", (object)null)).Skip(2))); };
+            ev.Add(add);
+        }
+
+        public string[] Items { get { lock (items) return items.ToArray(); } }
+
+        public void Dispose() { ev.Remove(add); }
+    }
+
+    void SelectUnit(string unit, string type, string net)
+    {
+        Ui(() => NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", net, "Type", type, "ProductName", "Fan drive", "UnitID", unit)));
+    }
+
+    /// <summary>
+    /// The export dialog that the network menu opens offers the selected unit's type with its saved
+    /// configurations and writes the chosen one alone to the file named in the save dialog; a type
+    /// without a key is listed with no configuration.
+    /// </summary>
+    [Fact]
+    public void J21_SavedConfigurationOfTheUnitsTypeIsExportedToTheFileChosen()
+    {
+        TestAndConfiguration saved = Save("Basic Setup", "<SET parameter='Motor.Speed'>700</SET>");
+        ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).Lookup(Refused);
+        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        SelectUnit(Unit1, Type, Net);
         window.Form.BeginInvoke((Action)(() => ((ToolStripMenuItem)window.Form.MainMenuStrip.Items["Network"]).DropDownItems["ExportConfiguration"].PerformClick()));
-        ExportConfigurationDlg dialog = null;
-        Assert.True(SpinWait.SpinUntil(() => { Ui(() => dialog = Application.OpenForms.OfType<ExportConfigurationDlg>().FirstOrDefault()); return dialog != null; }, 10000));
+        ExportConfigurationDlg dialog = (ExportConfigurationDlg)Modal(f => f is ExportConfigurationDlg);
+        ComboBox types = Field<ComboBox>(dialog, "ProductKey_comboBox"), configs = Field<ComboBox>(dialog, "Configuration_comboBox");
+        Button export = Field<Button>(dialog, "Export_button");
         Ui(() =>
         {
-            ComboBox types = Field<ComboBox>(dialog, "ProductKey_comboBox");
-            List<object> listed = types.Items.Cast<object>().ToList();
-            Assert.InRange(listed.IndexOf("J21A"), 0, listed.IndexOf("J21B") - 1);
-            // The selected unit's type is offered, but not its saved configuration: the factory
-            // refuses the type.
-            Assert.Equal("J21B", types.SelectedItem);
-            Assert.Empty(Field<ComboBox>(dialog, "Configuration_comboBox").Items);
-            Assert.False(Field<Button>(dialog, "Export_button").Enabled);
-            dialog.Close();
-            // The unit pages give the unit up again.
-            NetworkTests.Publish("Navigation", "Select.Network", new AEO("Network", Net));
+            Assert.Equal(Type, types.SelectedItem);
+            types.SelectedItem = Refused;
+            Assert.Empty(configs.Items);
+            types.SelectedItem = Type;
+            Assert.Equal(saved.GetNameList(), configs.Items.Cast<string>());
+            Assert.False(export.Enabled);
+            configs.SelectedItem = "Basic Setup";
         });
+        window.Form.BeginInvoke((Action)export.PerformClick);
+        Form save = Modal(f => f != dialog);
+        Ui(() =>
+        {
+            ComboBox name = All(save).OfType<ComboBox>().Single(c => c.DropDownStyle != ComboBoxStyle.DropDownList);
+            Assert.Equal("Basic_Setup.XML", name.Text);
+            name.Text = Path.Combine(dir, "fans");
+            All(save).OfType<Button>().Single(b => b.Text == "Save").PerformClick();
+        });
+        Assert.True(SpinWait.SpinUntil(() => { bool open = true; Ui(() => open = dialog.Visible); return !open; }, 10000));
+
+        TestAndConfiguration exported = new TestAndConfiguration("", Path.Combine(dir, "fans.xml"));
+        Assert.Equal(Type, exported.ProductType);
+        Assert.Equal(new[] { "Basic Setup" }, exported.GetNameList());
+        Assert.Equal(saved.GetSection("Basic Setup").InnerXml, exported.GetSection("Basic Setup").InnerXml);
+        Assert.Equal(dir, ((SystemConfiguration)Brimevel.GetObject("SystemConfiguration")).GetElement("export_config", "path", ""));
+        Directory.Delete(dir, true);
+    }
+
+    /// <summary>
+    /// The configuration chosen in the unit page's menu sets a value in the unit, and a nested test
+    /// waits, reads it back and checks it; each step is logged and the page reports the result.
+    /// </summary>
+    [Fact]
+    public void J27_ConfigurationChosenOnTheUnitPageRunsAgainstTheUnit()
+    {
+        Save("Speed", "<SET parameter='Motor.Speed'>700</SET><TEST name='Check' loop='1'><SLEEP>100</SLEEP><GET parameter='Motor.Speed'/>" +
+            "<EVAL parameter='Motor.Speed' min='600' max='800'/></TEST>");
+        NetworkHandler network = Licensed();
+        Show("TestLog");
+        Configure.ConfigureSetupControl setup = Field<Configure.ConfigureSetupControl>(Page("TestLog"), "SetupTest");
+        using (Rows entries = new Rows(Unit1 + ".TestLog.Entry"))
+        using (Seen result = new Seen("TestLog.Result", Unit1))
+        {
+            SelectUnit(Unit1, Type, Net);
+            Ui(() => ((ToolStripMenuItem)window.Form.MainMenuStrip.Items["Unit"]).DropDownItems["TestLog.configure"].PerformClick());
+            Ui(() => setup.OnMenuChange("Speed"));
+            List<string> answered = Answer(Button("TestLog.start_button").PerformClick, () => result.Count > 0);
+            Assert.Equal(new[] { "downloading", Text("TL_TestTerminatedHeader") }, answered);
+            Assert.True(result.WaitFor(a => true).Value("Success", false));
+            Assert.True(SpinWait.SpinUntil(() => entries.Items.Any(r => r.StartsWith("RESULT")), 5000));
+            Assert.Equal(new[] { "START;Speed;;;;;", "SET;Motor.Speed;;700;;True;", "TEST;Check;;1;;;", "GET;Motor.Speed;;;;True;",
+                "EVAL;Motor.Speed;600;700;800;True;", "END;Check;;;;;", "END;Speed;;;;;", "RESULT;;;;;True;" }, entries.Items);
+        }
+        Terminate(network);
+        Assert.Equal(700, Speed(1));
+    }
+
+    /// <summary>
+    /// A new configuration is named in the page's document, which the start button reads first, so
+    /// without a browser engine the page stops there and starts nothing. The upload it would start
+    /// saves each value of the unit that may be configured into a section of that name.
+    /// </summary>
+    [Fact]
+    public void J27_NewConfigurationFromAUnitIsNamedInThePagesDocumentAndTheUploadSavesTheUnitsValues()
+    {
+        NetworkHandler network = Licensed();
+        Show("TestLog");
+        Configure.ConfigureSetupControl setup = Field<Configure.ConfigureSetupControl>(Page("TestLog"), "SetupTest");
+        TestAndConfiguration config = (TestAndConfiguration)Brimevel.GetObject("TestAndConfiguration", Type);
+        using (Seen fatal = new Seen("Log", "Fatal"), started = new Seen("TestLog.Start", Unit2))
+        {
+            SelectUnit(Unit2, Type, Net);
+            Ui(() => ((ToolStripMenuItem)window.Form.MainMenuStrip.Items["Unit"]).DropDownItems["TestLog.configure"].PerformClick());
+            Ui(() => Assert.Throws<NullReferenceException>(() => setup.onDownload()));
+            Assert.Empty(Answer(Button("TestLog.start_button").PerformClick));
+            fatal.WaitFor(a => a.Value("Module", "") == "ConfigureSetupControl" && a.Value("Exception", (object)null).ToString().Contains("OnStartButton"));
+            Assert.Equal(0, started.Count);
+        }
+        // The page's upload for the name typed, to a unit it does not show.
+        SelectUnit(Unit1, Type, Net);
+        config.DeleteSection("Fan 2");
+        config.CreateSection("Fan 2");
+        config.Save();
+        using (Seen result = new Seen("TestLog.Result", Unit2))
+        {
+            UnitConfigurationHandler upload = new UnitConfigurationHandler(Type, Unit2, Net);
+            upload.EndOpr("UnitTest" + Unit2);
+            upload.Ready.WaitOne();
+            upload.Reset();
+            NetworkTests.Publish("TestLog.Start", Unit2, new AEO("Name", "Fan 2", "Parameters", new NameValueCollection(), "Upload", true,
+                "UnitID", Unit2, "Network", Net, "Type", Type, "LogName", "TestLog"));
+            Assert.True(result.WaitFor(a => true).Value("Success", false));
+            Assert.True(SpinWait.SpinUntil(() => !upload.Thread.IsAlive, 10000));
+        }
+        Terminate(network);
+        TestAndConfiguration read = new TestAndConfiguration("", ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).Lookup(Type) + "_cnf.xml");
+        Assert.Equal("<SET parameter=\"Motor.Speed\">200</SET>", read.GetSection("Fan 2").InnerXml);
+    }
+
+    /// <summary>
+    /// A run started before the unit's definition has reached the configuration handler takes its
+    /// first step once the definition arrives.
+    /// </summary>
+    [Fact]
+    public void RunStartedBeforeTheDefinitionArrivesBeginsWithIt()
+    {
+        const string type = "101N0700V01.01", unit = "101N-0009";
+        TestAndConfiguration config = (TestAndConfiguration)Brimevel.GetObject("TestAndConfiguration", type);
+        config.DeleteSection("Speed");
+        config.AddElementToSection(config.CreateSection("Speed"), "SET", "Motor.Speed", "700", "");
+        UnitConfigurationHandler test = new UnitConfigurationHandler(type, unit, Net);
+        test.EndOpr("UnitTest" + unit);
+        test.Ready.WaitOne();
+        test.Reset();
+        using (Seen requests = new Seen("Unit.Parameter.Request", type), result = new Seen("TestLog.Result", unit))
+        {
+            NetworkTests.Publish("TestLog.Start", unit, new AEO("Name", "Speed", "UnitID", unit, "Network", Net, "Type", type));
+            Thread.Sleep(500);
+            Assert.Equal(0, requests.Count + result.Count);
+            // The set step first asks the unit for the value it holds.
+            NetworkTests.Publish("Parameter.Object", type, new AEO("Type", type, "Parameter", ToolsTests.Load(Definition)));
+            requests.WaitFor(a => a.Value("Name", "") == "Motor.Speed" && a.Value("UnitID", "") == unit);
+            NetworkTests.Publish("TestLog.Stop", unit, new AEO("UnitID", unit));
+        }
+        Assert.True(SpinWait.SpinUntil(() => !test.Thread.IsAlive, 10000));
+    }
+
+    /// <summary>
+    /// The configuration chosen on the auto parametrising page for the units' type is run on each
+    /// unit of the network in turn. A status window follows each unit, the next unit's takes the
+    /// place of the last one, and the last one is closed once its run is over; each unit's result
+    /// goes to the network's log file.
+    /// </summary>
+    [Fact]
+    public void J28_AutoParametrisingConfiguresEachUnitOfTheNetworkWithTheStatusWindow()
+    {
+        Save("Fans", "<SET parameter='Motor.Speed'>800</SET><EVAL parameter='Motor.Speed' min='800' max='800'/>");
+        NetworkHandler network = Licensed();
+        AutoParaConfigure.AutoParaSetupConfigureControl page = (AutoParaConfigure.AutoParaSetupConfigureControl)Page("AutoparaSetup");
+        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        ((SystemConfiguration)Brimevel.GetObject("SystemConfiguration")).SetElementToSection("Network", "id", Net, 1, "directory", dir);
+        AutoConfigureLogFileHandler files = new AutoConfigureLogFileHandler();
+        files.EndOpr("AutoConfigureLogFileHandler");
+        files.Ready.WaitOne();
+        files.Reset();
+        List<string> shown = new List<string>();
+        using (Seen result = new Seen("AutoparaLog.Result", Net), written = new Seen("AutoparaLog.Entry", Net))
+        {
+            Show("AutoparaSetup");
+            Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new AEO("Network", Net, "Display", Net)));
+            // As the page's script calls them: the configuration for the type, the status window.
+            Ui(() => { page.OnMenuChange("Fans", Type); page.Showstatuswindow(Net, "true"); });
+            window.Form.BeginInvoke((Action)Button("AutoparaLog.start_button").PerformClick);
+            Stopwatch all = Stopwatch.StartNew();
+            while (!shown.Any(s => s.StartsWith(Unit2) && s.EndsWith("True")))
+            {
+                Assert.True(all.ElapsedMilliseconds < 30000, string.Join(", ", shown));
+                Thread.Sleep(100);
+                Ui(() =>
+                {
+                    foreach (StatusWindowdlg status in Application.OpenForms.OfType<StatusWindowdlg>().Where(f => f.Visible))
+                    {
+                        string state = string.Join(" ", new[] { "txtUnitID", "txtConfig", "label10" }.Select(n => Field<Control>(status, n).Text)) + " " + Field<Button>(status, "button1").Enabled;
+                        if (!shown.Contains(state))
+                            shown.Add(state);
+                    }
+                });
+            }
+            Ui(() =>
+            {
+                StatusWindowdlg last = Application.OpenForms.OfType<StatusWindowdlg>().Single();
+                Assert.Equal(100, Field<ProgressBar>(last, "progressBar1").Value);
+                Field<Button>(last, "button1").PerformClick();
+                Assert.False(last.Visible);
+            });
+            result.WaitFor(a => a.Value("Success", false));
+            Assert.True(SpinWait.SpinUntil(() => written.Count == 2, 5000));
+        }
+        files.Start(5000);
+        Terminate(network);
+
+        // Each window shows its unit in progress until the result comes; only the last one waits
+        // for its button.
+        string done = Text("AP_Status_Succeeded");
+        Assert.Equal(new[] { Unit1 + " Fans " + done, Unit2 + " Fans " + done }, shown.Select(s => s.Substring(0, s.LastIndexOf(' '))).Where(s => s.EndsWith(done)).Distinct());
+        Assert.Equal(Unit2 + " Fans " + done + " True", shown.Last());
+        string[] csv = File.ReadAllLines(Directory.GetFiles(dir).Single());
+        Assert.Equal(new[] { Type + ";" + Unit1 + ";Fans;SUCCESS;-", Type + ";" + Unit2 + ";Fans;SUCCESS;-" }, csv.Skip(1).Select(l => string.Join(";", l.Split(';').Skip(2))));
+        Assert.Equal(800, Speed(1));
+        Assert.Equal(800, Speed(2));
+        Directory.Delete(dir, true);
     }
 
     [Fact]
-    public void J27_ChosenConfigurationIsStartedForTheUnitAndItsHandlerIsRefusedAtTheKeyCheck()
+    public void J27_RunForATypeWithoutAKeyIsStartedAndItsHandlerIsRefusedAtTheKeyCheck()
     {
         const string unit = "J27-0001";
         // Brought forward before the unit is given: bringing the setup forward later draws it into
@@ -168,7 +470,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>
         Configure.ConfigureSetupControl setup = Field<Configure.ConfigureSetupControl>(page, "SetupTest");
         using (Seen fatal = new Seen("Log", "Fatal"), started = new Seen("TestLog.Start", unit))
         {
-            Ui(() => NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", Net, "Type", Type, "ProductName", "DU200", "UnitID", unit)));
+            Ui(() => NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", OtherNet, "Type", Refused, "ProductName", "DU200", "UnitID", unit)));
             Ui(() => ((ToolStripMenuItem)window.Form.MainMenuStrip.Items["Unit"]).DropDownItems["TestLog.configure"].PerformClick());
             Ui(() => Assert.True(setup.Visible && !Field<Control>(page, "TestLog").Visible));
 
@@ -190,38 +492,11 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>
     public void J28_NetworkPageOffersItsStartAndRefusesARunWithoutAConfiguredUnit()
     {
         Show("AutoparaSetup");
-        Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new AEO("Network", Net, "Display", Net)));
+        Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new AEO("Network", OtherNet, "Display", OtherNet)));
         ToolStripItem start = Button("AutoparaLog.start_button");
         Assert.True(start.Visible);
         Assert.Contains(Text("LG_Configuration"), Answer(start.PerformClick));
         Assert.True(start.Visible);
-    }
-
-    [Fact]
-    public void J28_StatusWindowTakesTheUnitsResultAndIsClosedOnceTheRunIsOver()
-    {
-        const string unit = "J28-0001";
-        StatusWindowdlg dialog = null;
-        window.Form.BeginInvoke((Action)(() =>
-        {
-            dialog = new StatusWindowdlg { UnitID = unit, UnitType = Type, Network = Net, Configuration = "Speed", ErrorDescription = "" };
-            dialog.ShowDialog(window.Form);
-        }));
-        Func<string, Control> field = name => Field<Control>(dialog, name);
-        Assert.True(SpinWait.SpinUntil(() => { bool up = false; Ui(() => up = dialog != null && dialog.Visible); return up; }, 10000));
-        Ui(() => Assert.Equal(new[] { unit, Type, "Speed", Net, Text("AP_Status_InProgress"), "False" },
-            new[] { "txtUnitID", "txtUnitType", "txtConfig", "txtNetwork", "label10" }.Select(n => field(n).Text).Concat(new[] { field("button1").Enabled.ToString() })));
-
-        NetworkTests.Publish("Status", unit, new AEO("UnitID", unit, "Network", Net, "Type", Type, "Name", "Speed", "ErrorDescription", "", "Status", 2));
-        NetworkTests.Publish("Status.Close", unit, new AEO("UnitID", unit, "Completed", "true", "Count", 1, "Status", "2"));
-        Assert.True(SpinWait.SpinUntil(() => { bool done = false; Ui(() => done = field("button1").Enabled); return done; }, 5000));
-        Ui(() =>
-        {
-            Assert.Equal(Text("AP_Status_Succeeded"), field("label10").Text);
-            Assert.Equal(100, ((ProgressBar)field("progressBar1")).Value);
-            ((Button)field("button1")).PerformClick();
-            Assert.False(dialog.Visible);
-        });
     }
 
     /// <summary>
@@ -234,31 +509,31 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>
         const string unit = "J28-0002";
         string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
-        Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new AEO("Network", Net, "Display", Net)));
+        Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new AEO("Network", OtherNet, "Display", OtherNet)));
         Control page = Page("AutoparaSetup");
         NameValueCollection columns = new NameValueCollection(Field<Logger.UnitLoggerSetupState>(page, "m_settings").APParameterSettings);
-        string file = Field<StringDictionary>(page, "APFilesDict")[Net];
+        string file = Field<StringDictionary>(page, "APFilesDict")[OtherNet];
         AutoConfigureLogFileHandler files = new AutoConfigureLogFileHandler();
         files.EndOpr("AutoConfigureLogFileHandler");
         files.Ready.WaitOne();
         files.Reset();
         AEO data = null;
         EventHandler take = (s, e) => data = (AEO)e;
-        using (Seen opened = new Seen("Log", "AutoparaLog.Open"), written = new Seen("AutoparaLog.Entry", Net), shown = new Seen("Mmi", "Button.Show"))
+        using (Seen opened = new Seen("Log", "AutoparaLog.Open"), written = new Seen("AutoparaLog.Entry", OtherNet), shown = new Seen("Mmi", "Button.Show"))
         {
             // As the page announces a run and the configuration handler logs each unit's result.
-            AEO log = new AEO("UnitID", "", "Network", Net, "Type", "", "Directory", dir, "APFileName", file, "AutoParameters", columns, "APLogName", "AutoparaLog");
+            AEO log = new AEO("UnitID", "", "Network", OtherNet, "Type", "", "Directory", dir, "APFileName", file, "AutoParameters", columns, "APLogName", "AutoparaLog");
             NetworkTests.Publish("APLog", "New", log);
-            opened.WaitFor(a => a.Value("Network", "") == Net);
+            opened.WaitFor(a => a.Value("Network", "") == OtherNet);
             for (int line = 1; line <= 401; line++)
-                NetworkTests.Publish("Log", Net + ".AutoparaLog.Entry", new AEO("UnitID", unit, "Network", Net, "TotalUnits", 1,
-                    "Data", new object[] { line, DateTime.Now, Type, unit, "Speed", line % 2 == 0 ? "SUCCESS" : "FAIL", line % 2 == 0 ? "" : "term_eval_fail" }));
+                NetworkTests.Publish("Log", OtherNet + ".AutoparaLog.Entry", new AEO("UnitID", unit, "Network", OtherNet, "TotalUnits", 1,
+                    "Data", new object[] { line, DateTime.Now, Refused, unit, "Speed", line % 2 == 0 ? "SUCCESS" : "FAIL", line % 2 == 0 ? "" : "term_eval_fail" }));
             Assert.True(SpinWait.SpinUntil(() => written.Count == 401, 15000));
 
             // The display takes the log as its page subscribes it.
-            AEONum.TestIntegrity("Log").Event(Net + ".AutoparaLog").Add(take);
+            AEONum.TestIntegrity("Log").Event(OtherNet + ".AutoparaLog").Add(take);
             Assert.True(SpinWait.SpinUntil(() => data != null, 5000));
-            AEONum.TestIntegrity("Log").Event(Net + ".AutoparaLog").Remove(take);
+            AEONum.TestIntegrity("Log").Event(OtherNet + ".AutoparaLog").Remove(take);
             Logger.AutoParaLoggerDisplayControl display = (Logger.AutoParaLoggerDisplayControl)Page("AutoparaLog");
             Ui(() => { try { display.OnLoggerDataStart(null, data); } catch (NullReferenceException) { } });
             shown.WaitFor(a => a.Value("MenuItem", "") == "AutoparaLog.index_button" && a.Value("Visible", false));
@@ -266,9 +541,10 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>
 
             string[] csv = File.ReadAllLines(Path.Combine(dir, file));
             Assert.Equal(string.Join(";", columns.AllKeys.Select(k => columns[k])), csv[0]);
-            Assert.EndsWith(";" + Type + ";" + unit + ";Speed;FAIL;" + Text("term_eval_fail"), csv[1]);
+            Assert.EndsWith(";" + Refused + ";" + unit + ";Speed;FAIL;" + Text("term_eval_fail"), csv[1]);
             Assert.Equal(csv.Skip(1), Field<StringCollection>(display, "m_logData").Cast<string>());
         }
         Directory.Delete(dir, true);
     }
+
 }

@@ -809,10 +809,16 @@ namespace CoreModules
 
             if (param != null && param != m_Parameter)
             {
+                // A run started before the definition arrived begins with it.
+                bool waiting = m_Parameter == null;
                 m_Parameter = param;
                 if (m_upload && m_running)
                 {
                     UploadParameters();
+                }
+                else if (waiting && m_running)
+                {
+                    m_testHandler.Invoke(this, null);
                 }
             }
         }
@@ -893,7 +899,12 @@ namespace CoreModules
 
                                 m_LoopQueue.Push(new StackClass(node as XmlElement, 0, configurationName));
                                 m_running = true;
-                                m_testHandler.Invoke(this, null);
+                                // The definition is answered to this handler on the parameter
+                                // handler's thread and can come after the start.
+                                if (m_Parameter != null)
+                                {
+                                    m_testHandler.Invoke(this, null);
+                                }
                             }
                             else
                             {

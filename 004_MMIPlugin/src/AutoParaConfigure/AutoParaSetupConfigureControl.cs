@@ -1362,24 +1362,24 @@ namespace AutoParaConfigure
                 obj2.Add("UNo", logcounter);
                 Syncronized.Event("AutoparaLog.start", networkName).ItemSet(this, obj2);
                 // Invoke is synchronous, so this thread waits while the modal status dialog is
-                // open. Any earlier dialog is disposed first.
+                // open. Any earlier dialog is closed first; the call that showed it disposes it.
                 if (m_statusWindow)
                 {
                     MethodInvoker methodInvokerDelegate = delegate()
                     {
                         if (dialog != null)
                         {
-                            dialog.Dispose();
+                            dialog.Close();
                             dialog = null;
                         }
-                        dialog = new StatusWindowdlg();
+                        StatusWindowdlg shown = dialog = new StatusWindowdlg();
                         dialog.UnitID = unitName;
                         dialog.UnitType = unitType;
                         dialog.Network = networkName;
                         dialog.Configuration = selectedConfig;
                         dialog.ErrorDescription = "";
                         dialog.ShowDialog(this);
-                        dialog.Dispose();
+                        shown.Dispose();
                     };
                     this.Invoke(methodInvokerDelegate);
                 }
