@@ -242,9 +242,10 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         public void Dispose() { ev.Remove(add); }
     }
 
-    void SelectUnit(string unit, string type, string net)
+    /// <summary>Selects a unit of the licensed network as the tree does.</summary>
+    void SelectUnit(string unit)
     {
-        Ui(() => NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", net, "Type", type, "ProductName", "Fan drive", "UnitID", unit)));
+        Ui(() => NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", Net, "Type", Type, "ProductName", "Fan drive", "UnitID", unit)));
     }
 
     /// <summary>
@@ -259,7 +260,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).Lookup(Refused);
         string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
-        SelectUnit(Unit1, Type, Net);
+        SelectUnit(Unit1);
         window.Form.BeginInvoke((Action)(() => ((ToolStripMenuItem)window.Form.MainMenuStrip.Items["Network"]).DropDownItems["ExportConfiguration"].PerformClick()));
         ExportConfigurationDlg dialog = (ExportConfigurationDlg)Modal(f => f is ExportConfigurationDlg);
         ComboBox types = Field<ComboBox>(dialog, "ProductKey_comboBox"), configs = Field<ComboBox>(dialog, "Configuration_comboBox");
@@ -308,7 +309,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         using (Rows entries = new Rows(Unit1 + ".TestLog.Entry"))
         using (Seen result = new Seen("TestLog.Result", Unit1))
         {
-            SelectUnit(Unit1, Type, Net);
+            SelectUnit(Unit1);
             Ui(() => ((ToolStripMenuItem)window.Form.MainMenuStrip.Items["Unit"]).DropDownItems["TestLog.configure"].PerformClick());
             Ui(() => setup.OnMenuChange("Speed"));
             List<string> answered = Answer(Button("TestLog.start_button").PerformClick, () => result.Count > 0);
@@ -336,7 +337,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         TestAndConfiguration config = (TestAndConfiguration)Brimevel.GetObject("TestAndConfiguration", Type);
         using (Seen fatal = new Seen("Log", "Fatal"), started = new Seen("TestLog.Start", Unit2))
         {
-            SelectUnit(Unit2, Type, Net);
+            SelectUnit(Unit2);
             Ui(() => ((ToolStripMenuItem)window.Form.MainMenuStrip.Items["Unit"]).DropDownItems["TestLog.configure"].PerformClick());
             Ui(() => Assert.Throws<NullReferenceException>(() => setup.onDownload()));
             Assert.Empty(Answer(Button("TestLog.start_button").PerformClick));
@@ -344,7 +345,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
             Assert.Equal(0, started.Count);
         }
         // The page's upload for the name typed, to a unit it does not show.
-        SelectUnit(Unit1, Type, Net);
+        SelectUnit(Unit1);
         config.DeleteSection("Fan 2");
         config.CreateSection("Fan 2");
         config.Save();
