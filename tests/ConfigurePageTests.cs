@@ -53,6 +53,14 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
             ManualResetEvent shown = new ManualResetEvent(false);
             ui = new Thread(() =>
             {
+                // Ending a message loop raises Application.ApplicationExit, on which the pages of
+                // windows that earlier tests left behind drop their bus events, as at the program's
+                // exit; so do this window's pages when it closes.
+                using (Form ended = new Form())
+                {
+                    ended.Shown += (s, e) => ended.Close();
+                    Application.Run(ended);
+                }
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml("<moduleloader>" + string.Concat(new[] { "Configuration", "ProductKeys", "ParameterFileNames", "ParameterFile", "ParameterFileHandler", "NetworkHandler", "TestAndConfiguration", "AutoConfiguration" }
                     .Select(f => "<module assembly='CoreModules.dll' class='CoreModules." + f + "Factory'/>")) + "</moduleloader>");
@@ -177,9 +185,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
     /// </summary>
     NetworkHandler Licensed()
     {
-        // The connect begins with the units' definition files missing, as on a first scan.
-        foreach (string name in ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).List().Values)
-            File.Delete(name + ".enc");
+        DeleteDefinitionFiles();
         NetworkHandler network = NetworkTests.ConnectLicensed(Net);
         Brimevel.GetObject("ParameterFileHandler", Type);
         Answer(() => { });
@@ -195,10 +201,19 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         return network;
     }
 
+    /// <summary>Ends the network and removes the definition files that its connect wrote.</summary>
     void Terminate(NetworkHandler network)
     {
         NetworkTests.Publish("Network." + Net, "Terminate", new AEO());
         Assert.True(SpinWait.SpinUntil(() => !network.Thread.IsAlive, 10000));
+        DeleteDefinitionFiles();
+    }
+
+    /// <summary>A connect begins with the units' definition files missing, as on a first scan.</summary>
+    static void DeleteDefinitionFiles()
+    {
+        foreach (string name in ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).List().Values)
+            File.Delete(name + ".enc");
     }
 
     /// <summary>Motor.Speed as the stand-in holds it for the unit at the address.</summary>
