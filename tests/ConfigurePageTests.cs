@@ -377,7 +377,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         }
         Terminate(network);
         TestAndConfiguration read = new TestAndConfiguration("", ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).Lookup(Type) + "_cnf.xml");
-        Assert.Equal("<SET parameter=\"Motor.Speed\">200</SET>", read.GetSection("Fan 2").InnerXml);
+        Assert.Equal("<SET parameter=\"Motor.Speed\">" + Speed(2) + "</SET>", read.GetSection("Fan 2").InnerXml);
     }
 
     /// <summary>
