@@ -12,13 +12,14 @@ using Tools;
 using Xunit;
 
 /// <summary>
-/// J8: networks connected through NetworkHandler on the unit stand-in (TCP and the pty). The
-/// stand-in's units have no product key, so every run ends at the key check with the unit
-/// refused. J9 begins behind the check where the code takes what follows it from the bus: a
-/// definition loaded by the test is handed to the ParameterFile factory and published as
-/// "Parameter.Object" (as NetworkHandler does after an upload) and the unit is announced with
-/// "Unit.Parameter.New" (as the network tree does after "Unit","New"). Reads from the unit, writes
-/// and J10's file transfers stay behind the key and are refused.
+/// J8: networks connected through NetworkHandler on the unit stand-in (TCP and the pty). The DU200
+/// units of stubs/modbus/units.txt have no product key and are refused at the key check; the
+/// units of tests/licensed-units.txt, of a type a built-in default key covers, are registered.
+/// J9 and J10 run behind the check on those units: the test hands the definition it loaded itself
+/// to the ParameterFile factory and publishes it as "Parameter.Object" (as NetworkHandler does
+/// after an upload) and announces a unit with "Unit.Parameter.New" (as the network tree does after
+/// "Unit","New"); values are read from and written to the stand-in, and a definition file is
+/// downloaded to it and uploaded back, where the key cannot load the test's own bytes.
 /// </summary>
 public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedStandIn>
 {
@@ -116,16 +117,17 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
     /// Connects the licensed stand-in's network and returns once both units are registered. The
     /// first scan asks a unit for its definition file, which the key cannot load, and drops it;
     /// the test then puts bytes of its own under each name that the code chose for a definition
-    /// file, which NewUnit only checks for, and the rescan registers the units.
+    /// file, which NewUnit only checks for, and the rescan registers the units. Files left by an
+    /// earlier test are removed first.
     /// </summary>
     internal static NetworkHandler ConnectLicensed(string net)
     {
         using (Seen log = new Seen("Log", "All"), added = new Seen("Unit", "New"))
         {
+            DefinitionFiles(null);
             NetworkHandler handler = Connect(net, "Modbus/TCP");
             log.WaitFor(a => a.Value("Error", "").StartsWith("An attempt to request a Parameter Definition file from unit 101N-0001"));
-            foreach (string name in ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).List().Values)
-                File.WriteAllBytes(name + ".enc", Encoding.ASCII.GetBytes("tests' own definition file"));
+            DefinitionFiles(Encoding.ASCII.GetBytes("tests' own definition file"));
             Publish("Network." + net, "Rescan", new AEO());
             added.WaitFor(a => a.Value("UnitID", "") == "101N-0001");
             added.WaitFor(a => a.Value("UnitID", "") == "101N-0002");
@@ -133,10 +135,11 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
         }
     }
 
-    [Fact]
-    public void J8_TcpNetworkIdentifiesItsUnitsAndRefusesThemWithoutAKey()
+    /// <summary>Writes the bytes under each definition file name the code chose, or deletes the files.</summary>
+    static void DefinitionFiles(byte[] bytes)
     {
-        ScanRefusesBothUnits("127.0.0.1 " + standIn.Port, "Modbus/TCP");
+        foreach (string name in ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).List().Values)
+            if (bytes == null) File.Delete(name + ".enc"); else File.WriteAllBytes(name + ".enc", bytes);
     }
 
     [Fact]
@@ -219,59 +222,137 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
         return ack;
     }
 
-    [Fact]
-    public void J9_UnitParametersBehindTheCheckRunTheInitSectionServeComputedValuesAndRefuseUnitAccessWithoutAKey()
+    static AEO Set(string unit, object data)
     {
-        const string type = "J9V1.00", unit = "DU200-0001";
-        string net = "127.0.0.1 " + standIn.Port;
-        NetworkHandler network = Connect(net, "Modbus/TCP");
-        Brimevel.RegisterFactory(new ParameterFileHandlerFactory());
-        Brimevel.GetObject("ParameterFileHandler", type);
-        using (Seen loaded = new Seen("Unit.Parameter.Object", type), sets = new Seen("Unit.Parameter.Set", type),
-                    errors = new Seen("Error.unit", unit), values = new Seen("Unit.Value.List", unit))
-        {
-            Parameters p = LoadDefinition();
-            Brimevel.GetObject("ParameterFile", false, type, p);
-            Publish("Parameter.Object", type, new AEO("Type", type, "Parameter", p));
-            loaded.WaitFor(a => a.Value("Parameter", (object)null) == p);
-            Publish("Unit.Parameter.New", type, new AEO("UnitID", unit, "Type", type, "Network", net, "Info", new StringDictionary()));
+        return Ask("Unit.Parameter.Set", LicensedType, new AEO("Name", "Motor.Speed", "UnitID", unit, "Data", data));
+    }
 
-            // The init section is set for the new unit; without a key there is no write access.
-            sets.WaitFor(a => a.Value("Name", "") == "initialize.Mode");
+    static bool Holds(AEO list, string name, params byte[] data)
+    {
+        ParameterDataItem item;
+        return ((Dictionary<string, ParameterDataItem>)list.Value("ValueList", (object)null)).TryGetValue(name, out item) && item.Data.SequenceEqual(data);
+    }
+
+    /// <summary>
+    /// Starts the parameter handler of the licensed type, hands in the definition and announces
+    /// the unit. At its start the handler loads the local definition file with the key; the
+    /// test's own bytes there do not load, so it is dropped before the definition is handed in.
+    /// </summary>
+    static void StartParameters(string net, string unit, Parameters p)
+    {
+        Brimevel.RegisterFactory(new ParameterFileHandlerFactory());
+        using (Seen failed = new Seen("Error", "product.type"), loaded = new Seen("Unit.Parameter.Object", LicensedType))
+        {
+            Brimevel.GetObject("ParameterFileHandler", LicensedType);
+            failed.WaitFor(a => a.Value("EventID", "") == "parameter_file_load_failed");
+            Brimevel.GetObject("ParameterFile", false, LicensedType, p);
+            Publish("Parameter.Object", LicensedType, new AEO("Type", LicensedType, "Parameter", p));
+            loaded.WaitFor(a => a.Value("Parameter", (object)null) == p);
+        }
+        Publish("Unit.Parameter.New", LicensedType, new AEO("UnitID", unit, "Type", LicensedType, "Network", net, "Info", new StringDictionary()));
+    }
+
+    static IProtocol Driver(string net)
+    {
+        IProtocol driver = (IProtocol)Brimevel.GetObject("NetworkDriver", net, "Modbus/TCP");
+        driver.Open();
+        return driver;
+    }
+
+    [Fact]
+    public void J9_ParametersOfALicensedUnitAreReadFromAndWrittenToTheUnitWithinTheirLimits()
+    {
+        const string unit = "101N-0001";
+        string net = "127.0.0.1 " + licensed.Port;
+        NetworkHandler network = ConnectLicensed(net);
+        using (Seen errors = new Seen("Error.unit", unit), values = new Seen("Unit.Value.List", unit))
+        {
+            StartParameters(net, unit, LoadDefinition());
+            // The init section is set for the new unit; the definition grants no write right to it.
             errors.WaitFor(a => a.Value("EventID", "") == "parameter_access_denied");
 
-            AEO rated = Ask("Unit.Parameter.Request", type, new AEO("Name", "Motor.Rated", "UnitID", unit));
-            Assert.True(rated.Value("Ack", false));
-            values.WaitFor(a => ((Dictionary<string, ParameterDataItem>)a.Value("ValueList", (object)null)).ContainsKey("Motor.Rated"));
+            // Motor.Speed is read from the unit's first register, Motor.Rated computed from its init.
+            Assert.True(Ask("Unit.Parameter.Request", LicensedType, new AEO("Name", "Motor.Speed", "UnitID", unit)).Value("Ack", false));
+            values.WaitFor(a => Holds(a, "Motor.Speed", 0x05, 0xDC));
+            Assert.True(Ask("Unit.Parameter.Request", LicensedType, new AEO("Name", "Motor.Rated", "UnitID", unit)).Value("Ack", false));
+            values.WaitFor(a => Holds(a, "Motor.Rated", 0x05, 0xDC));
 
-            // The unit was refused by the network, so a value of the unit cannot be read from it.
-            AEO speed = Ask("Unit.Parameter.Request", type, new AEO("Name", "Motor.Speed", "UnitID", unit));
-            Assert.False(speed.Value("Ack", true));
-            Assert.Equal("inf_communication_error", speed.Value("Info", ""));
-
-            // Access is checked before the limits: even a value above max is refused for access.
-            AEO set = Ask("Unit.Parameter.Set", type, new AEO("Name", "Motor.Speed", "UnitID", unit, "Data", 2000));
-            Assert.Equal("inf_access_denied", set.Value("Info", ""));
+            AEO set = Set(unit, 800);
+            Assert.True(set.Value("Ack", false));
+            Assert.Equal("", set.Value("Info", "?"));
+            Assert.Equal("inf_value_above_max", Set(unit, 1001).Value("Info", ""));
+            errors.WaitFor(a => a.Value("EventID", "") == "parameter_above_max");
+            Assert.Equal("inf_value_below_min", Set(unit, 9).Value("Info", ""));
+            errors.WaitFor(a => a.Value("EventID", "") == "parameter_below_min");
         }
-        Publish("Terminate", type, new AEO());
+        Publish("Terminate", LicensedType, new AEO());
+        Terminate(network, net);
+        // The unit holds the value written, not the refused ones.
+        IProtocol driver = Driver(net);
+        Assert.Equal(new byte[] { 0x03, 0x20 }, driver.ReadMultipleRegisters(1, 1, 2));
+        driver.Close();
+    }
+
+    [Fact]
+    public void J9_AValueOfAUnitThatStopsAnsweringTimesOutAndItsReadDeletesTheUnits()
+    {
+        const string unit = "101N-0001";
+        int port = UnitStandIn.FreePort();
+        System.Diagnostics.Process own = UnitStandIn.Start(Path.Combine(licensed.Stubs, "modbus", "modbusunit"),
+            string.Format("{0} -t {1}", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "licensed-units.txt"), port));
+        own.StandardOutput.ReadLine();
+        string net = "127.0.0.1 " + port;
+        NetworkHandler network = ConnectLicensed(net);
+        using (Seen timeouts = new Seen("Unit.Value.Timeout", unit), deleted = new Seen("Unit", "Delete"))
+        {
+            StartParameters(net, unit, ToolsTests.Load(Definition.Replace("min=", "refresh=\"1\" min=")));
+            Assert.True(Ask("Unit.Parameter.Request", LicensedType, new AEO("Name", "Motor.Speed", "UnitID", unit)).Value("Ack", false));
+            own.Kill();
+            own.WaitForExit();
+            // The value is a second old; the page then reads it again, and the unit does not answer.
+            timeouts.WaitFor(a => Holds(a, "Motor.Speed", 0x05, 0xDC));
+            AEO read = Ask("Unit.Parameter.Request", LicensedType, new AEO("Name", "Motor.Speed", "UnitID", unit));
+            Assert.False(read.Value("Ack", true));
+            Assert.Equal("inf_communication_error", read.Value("Info", ""));
+            deleted.WaitFor(a => a.Value("UnitID", "") == unit && a.Value("Network", "") == net);
+            deleted.WaitFor(a => a.Value("UnitID", "") == "101N-0002" && a.Value("Network", "") == net);
+        }
+        own.Dispose();
+        Publish("Terminate", LicensedType, new AEO());
         Terminate(network, net);
     }
 
     [Fact]
-    public void J10_UploadAndDownloadOfADefinitionFileAreRefusedForAUnitWithoutAKey()
+    public void J10_ADefinitionFileIsDownloadedIntoTheUnitsFileRecordsAndItsUploadIsLoadedWithTheKey()
     {
-        const string type = "DU200V1.04M200A31", unit = "DU200-0001";
-        string net = "127.0.0.1 " + standIn.Port, dest = Path.GetTempFileName();
+        const string unit = "101N-0001";
+        string net = "127.0.0.1 " + licensed.Port, dest = Path.GetTempFileName();
         File.Delete(dest);
-        using (Seen upload = new Seen("Unit.Parameter.File.Upload.Error", type), download = new Seen("Unit.Parameter.File.Download.Error", type))
+        // A length of 32 in the two-byte header, then 32 bytes that are no definition.
+        byte[] file = new byte[34];
+        new Random(10).NextBytes(file);
+        file[0] = 32;
+        file[1] = 0;
+        NetworkHandler network = ConnectLicensed(net);
+        DefinitionFiles(file);
+        using (Seen errors = new Seen("Error.unit", unit), download = new Seen("Unit.Parameter.File.Download.Error", LicensedType),
+                    upload = new Seen("Unit.Parameter.File.Upload.Error", LicensedType), log = new Seen("Log", "Error"))
         {
-            NetworkHandler network = Connect(net, "Modbus/TCP");
-            Publish("Network." + net, "Request.Parameter.File", new AEO("UnitID", unit, "Type", type, "Destination", dest));
-            upload.WaitFor(a => a.Value("UnitID", "") == unit);
-            Publish("Network." + net, "Download.Parameter.File", new AEO("UnitID", unit, "Type", type));
+            Publish("Network." + net, "Download.Parameter.File", new AEO("UnitID", unit, "Type", LicensedType));
+            // Download.Error is sent on every path; success shows on the unit's error event.
             download.WaitFor(a => a.Value("UnitID", "") == unit);
+            errors.WaitFor(a => a.Value("EventID", "") == "download_succeded" && a.Value("Network", "") == net);
+
+            Publish("Network." + net, "Request.Parameter.File", new AEO("UnitID", unit, "Type", LicensedType, "Destination", dest));
+            upload.WaitFor(a => a.Value("UnitID", "") == unit);
+            log.WaitFor(a => a.Value("Error", "") == string.Format("Unable to store Parameter Definition file {0}.", dest) && a.Value("Exception", (object)null) is System.Xml.XmlException);
             Assert.False(File.Exists(dest));
-            Terminate(network, net);
         }
+        DefinitionFiles(null);
+        Terminate(network, net);
+        // The unit's file records hold the file from record 1, header included.
+        IProtocol driver = Driver(net);
+        Assert.Equal(file, driver.ReadFile(1, 6, 1, 1, file.Length));
+        driver.Close();
     }
 }
