@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Xml;
 using ALRATO;
@@ -11,16 +13,22 @@ using Xunit;
 using Seen = NetworkTests.Seen;
 
 /// <summary>
-/// J11-J13. The stand-in's unit type has no product key, so UnitConfigurationHandler ends at the
-/// key check as it starts (the TestAndConfiguration factory refuses the type), and with it every
-/// configuration run and the network's automatic parametrising. What needs no key runs for real:
-/// a configuration saved under the type's file name and read back, the product ids listed from
-/// the saved files, and the unit logger with its CSV, whose parameter columns show "-" because
-/// log access comes from the key.
+/// J11-J13 on the licensed stand-in: its network registers both units, whose type a built-in
+/// default key covers, and they are announced to the type's parameter handler, which holds the
+/// test's own definition (as the network tree does); the key grants the definition's access
+/// class 0. Configurations run against a unit (nested TEST sections, SLEEP, SET, GET, EVAL) and
+/// are uploaded from it, the network's automatic parametrising configures both units in turn
+/// and writes the network CSV, and the unit logger writes the unit's values. A type without a
+/// key is still refused at the check, and its logger rows show "-".
 /// </summary>
-public class ConfigTests
+public class ConfigTests : IClassFixture<LicensedStandIn>
 {
-    const string Type = "DU200V1.04M200A31", Net = "127.0.0.1 502";
+    const string Type = NetworkTests.LicensedType, Unit1 = "101N-0001", Unit2 = "101N-0002";
+    const string Definition = @"<ECC><GROUP>
+<GROUP name=""Motor"" dname=""#Motor""><PM name=""Speed"" dname=""#Speed"" address=""2"" min=""10"" max=""1000""/><PM name=""Mode"" dname=""#Mode"" address=""3""/></GROUP>
+</GROUP><ACCESS><CLASS name=""0""><PM name=""Motor"" access=""R""/><PM name=""Motor.Speed"" access=""CL""/><PM name=""Motor.Mode"" access=""CL""/></CLASS></ACCESS></ECC>";
+
+    readonly LicensedStandIn licensed;
 
     static ConfigTests()
     {
@@ -28,13 +36,82 @@ public class ConfigTests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "ConfigTests" + Guid.NewGuid().ToString("N")));
     }
 
-    public ConfigTests()
+    public ConfigTests(LicensedStandIn licensed)
     {
+        this.licensed = licensed;
         Brimevel.RegisterFactory(new ConfigurationFactory());
         Brimevel.RegisterFactory(new ProductKeysFactory());
         Brimevel.RegisterFactory(new ParameterFileNamesFactory());
+        Brimevel.RegisterFactory(new ParameterFileFactory());
+        Brimevel.RegisterFactory(new ParameterFileHandlerFactory());
+        Brimevel.RegisterFactory(new NetworkHandlerFactory());
         Brimevel.RegisterFactory(new TestAndConfigurationFactory());
         Brimevel.RegisterFactory(new AutoConfigurationFactory());
+    }
+
+    /// <summary>
+    /// The licensed network with both units announced to the type's parameter handler, which gets
+    /// the test's definition through the ParameterFile factory and "Parameter.Object".
+    /// </summary>
+    sealed class Bench : IDisposable
+    {
+        public readonly string Net;
+        readonly NetworkHandler network;
+        readonly Demo parameters;
+
+        public Bench(LicensedStandIn standIn, bool define = true)
+        {
+            Net = "127.0.0.1 " + standIn.Port;
+            AEO[] units;
+            using (Seen added = new Seen("Unit", "New"))
+            {
+                network = NetworkTests.ConnectLicensed(Net);
+                units = new[] { added.WaitFor(a => a.Value("UnitID", "") == Unit1), added.WaitFor(a => a.Value("UnitID", "") == Unit2) };
+            }
+            parameters = (Demo)Brimevel.GetObject("ParameterFileHandler", Type);
+            foreach (AEO unit in units)
+                NetworkTests.Publish("Unit.Parameter.New", Type, unit);
+            if (define)
+                Define();
+        }
+
+        public void Define()
+        {
+            Tools.Parameters p = ToolsTests.Load(Definition);
+            using (Seen loaded = new Seen("Unit.Parameter.Object", Type))
+            {
+                Brimevel.GetObject("ParameterFile", false, Type, p);
+                NetworkTests.Publish("Parameter.Object", Type, new AEO("Type", Type, "Parameter", p));
+                loaded.WaitFor(a => a.Value("Parameter", (object)null) == p);
+            }
+        }
+
+        public void Dispose()
+        {
+            NetworkTests.Publish("Terminate", Type, new AEO());
+            Assert.True(SpinWait.SpinUntil(() => !parameters.Thread.IsAlive, 10000));
+            NetworkTests.Publish("Network." + Net, "Terminate", new AEO());
+            Assert.True(SpinWait.SpinUntil(() => !network.Thread.IsAlive, 10000));
+        }
+    }
+
+    /// <summary>Records the rows of one bus event in order.</summary>
+    sealed class Rows : IDisposable
+    {
+        readonly Esi ev;
+        readonly EventHandler handler;
+        readonly List<object[]> rows = new List<object[]>();
+
+        public Rows(string obj, string name)
+        {
+            ev = AEONum.TestIntegrity(obj).Event(name);
+            handler = (s, e) => { lock (rows) rows.Add((object[])((AEO)e).Value("Data", (object)null)); };
+            ev.Add(handler);
+        }
+
+        public object[][] All { get { lock (rows) return rows.ToArray(); } }
+
+        public void Dispose() { ev.Remove(handler); }
     }
 
     static T Start<T>(T module, string name) where T : Demo
@@ -50,45 +127,188 @@ public class ConfigTests
         return ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).Lookup(type) + "_cnf.xml";
     }
 
-    static object[] Row(AEO a)
+    /// <summary>A section of the type's configurations, as the configure page makes one, with the given steps.</summary>
+    static void Section(string name, string steps)
     {
-        return (object[])a.Value("Data", (object)null);
+        TestAndConfiguration config = (TestAndConfiguration)Brimevel.GetObject("TestAndConfiguration", Type);
+        config.DeleteSection(name);
+        XmlDocumentFragment body = config.Document.CreateDocumentFragment();
+        body.InnerXml = steps;
+        config.CreateSection(name).AppendChild(body);
+        config.Save();
     }
 
-    static AEO LogStart(string unit, string dir)
+    /// <summary>Runs a configuration on a unit as the configure page starts it; returns its result.</summary>
+    static AEO Run(string unit, string net, AEO start, Action started = null)
     {
-        NameValueCollection columns = new NameValueCollection();
-        columns.Add("line.number", "Line");
-        columns.Add("pc.time", "Time");
-        columns.Add("Motor.Speed", "Speed");
-        AEO start = new AEO("Parameters", columns, "FileName", unit, "Directory", dir, "LogInterval", 1, "UnitID", unit, "Network", Net, "Type", Type);
-        start.Add("LogName", "UnitLog");
-        NetworkTests.Publish("Parameter.Object", Type, new AEO("Type", Type, "Parameter", NetworkTests.LoadDefinition()));
-        return start;
+        UnitConfigurationHandler handler = Start(new UnitConfigurationHandler(Type, unit, net), "UnitTest" + unit);
+        using (Seen result = new Seen("TestLog.Result", unit))
+        {
+            start.Add("UnitID", unit);
+            start.Add("Network", net);
+            start.Add("Type", Type);
+            NetworkTests.Publish("TestLog.Start", unit, start);
+            if (started != null)
+                started();
+            AEO done = result.WaitFor(a => true, 30000);
+            Assert.True(SpinWait.SpinUntil(() => !handler.Thread.IsAlive, 5000));
+            return done;
+        }
+    }
+
+    static string Step(object[] row)
+    {
+        return row[2] + " " + row[3];
     }
 
     [Fact]
-    public void J11_ConfigurationHandlerIsRefusedAtTheKeyCheckAndAConfigurationSavedUnderTheTypesFileReadsBack()
+    public void J11_ConfigurationHandlerOfATypeWithoutAKeyIsRefusedAtTheKeyCheck()
     {
         using (Seen fatal = new Seen("Log", "Fatal"))
         {
-            UnitConfigurationHandler handler = new UnitConfigurationHandler(Type, "DU200-0001", Net);
+            UnitConfigurationHandler handler = new UnitConfigurationHandler("DU200V1.04M200A31", "DU200-0001", "127.0.0.1 502");
             handler.EndOpr("UnitTest DU200-0001");
             fatal.WaitFor(a => a.Value("Exception", (object)null) is ProductKeyMissingException);
             Assert.True(SpinWait.SpinUntil(() => !handler.Thread.IsAlive, 5000));
             handler.Test();
         }
+    }
 
-        string file = CnfFile(Type);
-        TestAndConfiguration saved = new TestAndConfiguration(Type, file);
-        saved.AddElementToSection(saved.CreateSection("Speed"), "SET", "Motor.Speed", "500", "Motor - Speed");
-        saved.Save();
-        TestAndConfiguration read = new TestAndConfiguration("", file);
-        Assert.Equal(Type, read.ProductType);
-        Assert.Equal(new[] { "Speed" }, read.GetNameList());
-        XmlElement set = (XmlElement)read.GetSection("Speed").LastChild;
-        Assert.Equal("Motor.Speed", set.GetAttribute("parameter"));
-        Assert.Equal("500", set.InnerText);
+    [Fact]
+    public void J11_ConfigurationRunsItsStepsAgainstTheUnitAndUploadSavesTheValuesItThenHolds()
+    {
+        using (Bench bench = new Bench(licensed))
+        {
+            Section("Run", @"<TEST name='Outer' loop='2'><TEST name='Inner' loop='3'><SLEEP>100</SLEEP><EVAL parameter='Motor.Speed' min='10'/></TEST><!-- new speed -->
+<SET parameter='Motor.Speed'>600</SET></TEST><GET parameter='Motor.Speed'/><EVAL parameter='Motor.Speed' min='600' max='600'/>");
+            using (Rows log = new Rows("Log", Unit1 + ".TestLog.Entry"))
+            {
+                Assert.True(Run(Unit1, bench.Net, new AEO("Name", "Run")).Value("Success", false));
+                Assert.Equal(new[] { "START Run", "TEST Outer", "TEST Inner", "EVAL Motor - Speed", "END Inner", "SET Motor - Speed", "END Outer",
+                                     "GET Motor - Speed", "EVAL Motor - Speed", "END Run", "RESULT " }, log.All.Select(Step));
+                Assert.Equal(500.0, log.All[3][5]);
+                Assert.Equal(600.0, log.All[8][5]);
+            }
+
+            Section("FromUnit", "<SET parameter='Motor.Speed'>1</SET>");
+            Assert.True(Run(Unit1, bench.Net, new AEO("Name", "FromUnit", "Upload", true)).Value("Success", false));
+            TestAndConfiguration file = new TestAndConfiguration("", CnfFile(Type));
+            Assert.Equal(Type, file.ProductType);
+            XmlElement saved = file.GetSection("FromUnit");
+            Assert.Equal(new[] { "Motor.Speed", "Motor.Mode" }, saved.SelectNodes("SET").Cast<XmlElement>().Select(e => e.GetAttribute("parameter")));
+            XmlElement speed = (XmlElement)saved.FirstChild;
+            Assert.Equal("600", speed.InnerText);
+            Assert.Equal("Motor - Speed", speed.GetAttribute("text"));
+        }
+    }
+
+    /// <summary>
+    /// A run started before the type's definition arrives begins when it does; a failing EVAL
+    /// with onfail CONTINUE lets the run go on, which then fails; a SET above the parameter's max
+    /// is refused and ends the run before its next step.
+    /// </summary>
+    [Fact]
+    public void ARunWaitsForTheDefinitionAndAFailingStepEndsItUnlessItContinues()
+    {
+        using (Bench bench = new Bench(licensed, false))
+        using (Rows log = new Rows("Log", Unit2 + ".TestLog.Entry"))
+        {
+            Section("Rules", "<EVAL parameter='Motor.Speed' max='100' onfail='CONTINUE'/><SET parameter='Motor.Speed'>2000</SET><SLEEP>100</SLEEP>");
+            Assert.False(Run(Unit2, bench.Net, new AEO("Name", "Rules"), bench.Define).Value("Success", true));
+            Assert.Equal(new[] { "START Rules", "EVAL Speed", "SET Motor - Speed", "RESULT " }, log.All.Select(Step));
+            Assert.Equal("term_eval_fail", log.All[1][8]);
+            Assert.Equal("inf_value_above_max", log.All[2][8]);
+        }
+    }
+
+    [Fact]
+    public void J12_AutomaticParametrisingConfiguresBothUnitsInTurnAndTheNetworkCsvGetsTheirRows()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        AutoConfigureLogFileHandler files = Start(new AutoConfigureLogFileHandler(), "AutoConfigureLogFileHandler");
+        using (Bench bench = new Bench(licensed))
+        using (Seen opened = new Seen("Log", "AutoparaLog.Open"), complete = new Seen("AutoparaLog.UnitConfigComplete", bench.Net),
+                    result = new Seen("AutoparaLog.Result", bench.Net))
+        {
+            Section("Auto", "<SET parameter='Motor.Mode'>1</SET><EVAL parameter='Motor.Mode' min='1' max='1'/>");
+            NameValueCollection columns = new NameValueCollection();
+            foreach (string key in new[] { "line.number", "pc.time", "TL_UnitType", "TL_UnitID", "TL_Configuration", "TL_Result", "error.text" })
+                columns.Add(key, key.Replace("TL_", ""));
+            NetworkTests.Publish("APLog", "New", new AEO("UnitID", "", "Network", bench.Net, "Type", "", "Directory", dir, "APFileName", "network.csv",
+                "AutoParameters", columns, "APLogName", "AutoparaLog", "AutoConfigure", "True"));
+            opened.WaitFor(a => a.Value("Network", "") == bench.Net);
+            // As the auto parametrising page runs each unit: its handler, TestLog.Start, then AutoparaLog.start.
+            int no = 0;
+            foreach (string unit in new[] { Unit1, Unit2 })
+            {
+                no++;
+                UnitConfigurationHandler handler = Start(new UnitConfigurationHandler(Type, unit, bench.Net, no, no), "UnitTest " + unit);
+                handler.NetworkUnitcount = 2;
+                NetworkTests.Publish("TestLog.Start", unit, new AEO("Name", "Auto", "UnitID", unit, "Network", bench.Net, "Type", Type, "AutoConfigure", true,
+                    "APLogName", "AutoparaLog", "ShowStatus", false));
+                AEO start = new AEO("UnitID", unit, "Network", bench.Net, "Type", Type, "Directory", dir, "APFileName", "network.csv", "APLogName", "AutoparaLog");
+                start.Add("AutoConfigure", "True");
+                start.Add("Name", "Auto");
+                start.Add("LastUnit", 2);
+                NetworkTests.Publish("AutoparaLog.start", bench.Net, start);
+                complete.WaitFor(a => a.Value("UnitID", "") == unit, 30000);
+                Assert.True(SpinWait.SpinUntil(() => !handler.Thread.IsAlive, 5000));
+                Assert.Equal(no - 1, result.Count);
+            }
+            Assert.True(result.WaitFor(a => a.Value("UnitID", "") == Unit2).Value("Success", false));
+        }
+        files.Start(5000);
+        string[] lines = File.ReadAllLines(Path.Combine(dir, "network.csv"));
+        Assert.Equal("line.number;pc.time;UnitType;UnitID;Configuration;Result;error.text", lines[0]);
+        Assert.Matches("^1;.*;" + Type + ";" + Unit1 + ";Auto;SUCCESS;-$", lines[1]);
+        Assert.Matches("^2;.*;" + Type + ";" + Unit2 + ";Auto;SUCCESS;-$", lines[2]);
+        Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public void J13_UnitLoggerWritesTheUnitsValuesToTheUnitCsvUntilStopped()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        LogFileHandler files = Start(new LogFileHandler(), "LogFileHandler");
+        using (Bench bench = new Bench(licensed))
+        {
+            LoggerHandler logger = Start(new LoggerHandler(Unit2, Type, bench.Net), "Logger" + Unit2);
+            AEO start = LogStart(Unit2, dir, bench.Net);
+            using (Seen opened = new Seen("Log", "UnitLog.Open"), rows = new Seen("Log", Unit2 + ".UnitLog.Entry"))
+            {
+                NetworkTests.Publish("Log", "New", start);
+                opened.WaitFor(a => a.Value("UnitID", "") == Unit2);
+                NetworkTests.Publish("UnitLog.Start", Unit2, start);
+                rows.WaitFor(a => Row(a)[0].Equals(2));
+                NetworkTests.Publish("UnitLog.Stop", Unit2, new AEO("UnitID", Unit2));
+                Assert.True(SpinWait.SpinUntil(() => !logger.Thread.IsAlive, 5000));
+            }
+        }
+        files.Start(5000);
+        string[] lines = File.ReadAllLines(Path.Combine(dir, Unit2));
+        Assert.Equal("Line;Time;Speed", lines[0]);
+        Assert.StartsWith("1;", lines[1]);
+        Assert.EndsWith(";200", lines[1]);
+        Assert.StartsWith("2;", lines[2]);
+        Directory.Delete(dir, true);
+    }
+
+    static object[] Row(AEO a)
+    {
+        return (object[])a.Value("Data", (object)null);
+    }
+
+    static AEO LogStart(string unit, string dir, string net)
+    {
+        NameValueCollection columns = new NameValueCollection();
+        columns.Add("line.number", "Line");
+        columns.Add("pc.time", "Time");
+        columns.Add("Motor.Speed", "Speed");
+        AEO start = new AEO("Parameters", columns, "FileName", unit, "Directory", dir, "LogInterval", 1, "UnitID", unit, "Network", net, "Type", Type);
+        start.Add("LogName", "UnitLog");
+        return start;
     }
 
     [Fact]
@@ -102,47 +322,21 @@ public class ConfigTests
         Assert.Contains("J12B", list);
     }
 
-    [Fact]
-    public void J13_UnitLoggerWritesARowPerIntervalToTheUnitCsvUntilStopped()
-    {
-        const string unit = "J13-0001";
-        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        LogFileHandler files = Start(new LogFileHandler(), "LogFileHandler");
-        LoggerHandler logger = Start(new LoggerHandler(unit, Type, Net), "Logger" + unit);
-        AEO start = LogStart(unit, dir);
-        using (Seen opened = new Seen("Log", "UnitLog.Open"), rows = new Seen("Log", unit + ".UnitLog.Entry"))
-        {
-            NetworkTests.Publish("Log", "New", start);
-            opened.WaitFor(a => a.Value("UnitID", "") == unit);
-            NetworkTests.Publish("UnitLog.Start", unit, start);
-            rows.WaitFor(a => Row(a)[0].Equals(2));
-            NetworkTests.Publish("UnitLog.Stop", unit, new AEO("UnitID", unit));
-            Assert.True(SpinWait.SpinUntil(() => !logger.Thread.IsAlive, 5000));
-        }
-        files.Start(5000);
-        string[] lines = File.ReadAllLines(Path.Combine(dir, unit));
-        Assert.Equal("Line;Time;Speed", lines[0]);
-        Assert.StartsWith("1;", lines[1]);
-        Assert.EndsWith(";-", lines[1]);
-        Assert.StartsWith("2;", lines[2]);
-        Directory.Delete(dir, true);
-    }
-
     /// <summary>
     /// line.number counts the rows written and pc.time is the PC's time; the unit announced before
-    /// the start leaves the logger to its start, and while the unit is away no row is written.
+    /// the start leaves the logger to its start, and while the unit is away no row is written. A
+    /// type without a key has no log access, so its parameter columns show "-".
     /// </summary>
     [Fact]
     public void LoggerRowsCarryTheirPseudoColumnsStartAfterAnEarlyAnnouncementAndPauseWhileTheUnitIsAway()
     {
-        const string unit = "J13-0002";
-        LoggerHandler logger = Start(new LoggerHandler(unit, Type, Net), "Logger" + unit);
+        const string unit = "J13-0002", type = "DU200V1.04M200A31";
+        LoggerHandler logger = Start(new LoggerHandler(unit, type, "127.0.0.1 502"), "Logger" + unit);
         using (Seen rows = new Seen("Log", unit + ".UnitLog.Entry"))
         {
-            AEO start = LogStart(unit, "");
+            NetworkTests.Publish("Parameter.Object", type, new AEO("Type", type, "Parameter", NetworkTests.LoadDefinition()));
             NetworkTests.Publish("Unit", "New", new AEO("UnitID", unit));
-            NetworkTests.Publish("UnitLog.Start", unit, start);
+            NetworkTests.Publish("UnitLog.Start", unit, LogStart(unit, "", "127.0.0.1 502"));
             object[] first = Row(rows.WaitFor(a => Row(a)[0].Equals(1)));
             Assert.IsType<DateTime>(first[1]);
             Assert.Equal("-", first[2]);

@@ -809,6 +809,11 @@ namespace CoreModules
 
             if (param != null && param != m_Parameter)
             {
+                // A run started before the first definition arrived begins here.
+                if (m_Parameter == null && m_running && !m_upload)
+                {
+                    m_testHandler.Invoke(this, null);
+                }
                 m_Parameter = param;
                 if (m_upload && m_running)
                 {
@@ -893,7 +898,11 @@ namespace CoreModules
 
                                 m_LoopQueue.Push(new StackClass(node as XmlElement, 0, configurationName));
                                 m_running = true;
-                                m_testHandler.Invoke(this, null);
+                                // Without a definition yet, the first step runs when it arrives.
+                                if (m_Parameter != null)
+                                {
+                                    m_testHandler.Invoke(this, null);
+                                }
                             }
                             else
                             {
@@ -1785,11 +1794,13 @@ namespace CoreModules
             /// </summary>
             public void Next()
             {
+                XmlNode node = Element;
                 do
                 {
-                    Element = Element.NextSibling as XmlElement;
+                    node = node.NextSibling;
                 }
-                while (Element != null && !(Element is XmlElement));
+                while (node != null && !(node is XmlElement));
+                Element = node as XmlElement;
             }
         }
     }
