@@ -229,7 +229,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
         AutoConfigureLogFileHandler files = Start(new AutoConfigureLogFileHandler(), "AutoConfigureLogFileHandler");
         using (Bench bench = new Bench(licensed))
         using (Seen opened = new Seen("Log", "AutoparaLog.Open"), complete = new Seen("AutoparaLog.UnitConfigComplete", bench.Net),
-                    result = new Seen("AutoparaLog.Result", bench.Net))
+                    result = new Seen("AutoparaLog.Result", bench.Net), written = new Seen("AutoparaLog.Entry", bench.Net))
         {
             Section("Auto", "<SET parameter='Motor.Mode'>1</SET><EVAL parameter='Motor.Mode' min='1' max='1'/>");
             NameValueCollection columns = new NameValueCollection();
@@ -257,6 +257,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
                 Assert.Equal(no - 1, result.Count);
             }
             Assert.True(result.WaitFor(a => a.Value("UnitID", "") == Unit2).Value("Success", false));
+            written.WaitFor(a => a.Value("UnitID", "") == Unit2);
         }
         files.Start(5000);
         string[] lines = File.ReadAllLines(Path.Combine(dir, "network.csv"));
@@ -276,12 +277,12 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
         {
             LoggerHandler logger = Start(new LoggerHandler(Unit2, Type, bench.Net), "Logger" + Unit2);
             AEO start = LogStart(Unit2, dir, bench.Net);
-            using (Seen opened = new Seen("Log", "UnitLog.Open"), rows = new Seen("Log", Unit2 + ".UnitLog.Entry"))
+            using (Seen opened = new Seen("Log", "UnitLog.Open"), written = new Seen("UnitLog.Entry", Unit2))
             {
                 NetworkTests.Publish("Log", "New", start);
                 opened.WaitFor(a => a.Value("UnitID", "") == Unit2);
                 NetworkTests.Publish("UnitLog.Start", Unit2, start);
-                rows.WaitFor(a => Row(a)[0].Equals(2));
+                written.WaitFor(a => a.Value("Data", "").StartsWith("2;"));
                 NetworkTests.Publish("UnitLog.Stop", Unit2, new AEO("UnitID", Unit2));
                 Assert.True(SpinWait.SpinUntil(() => !logger.Thread.IsAlive, 5000));
             }
