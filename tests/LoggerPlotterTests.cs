@@ -1,9 +1,12 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization.Formatters.Binary;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using System.Windows.Forms;
 using ALRATO;
@@ -11,20 +14,34 @@ using CoreModules;
 using LogFile;
 using Logger;
 using Plotter;
+using Renrenia;
+using Tools;
+using Xceed.Chart.Core;
 using Xunit;
 using Seen = NetworkTests.Seen;
 
 /// <summary>
 /// J25 logger pages and J26 plotter as the main window hosts them, on a UI thread of their own.
-/// The stand-in's units are refused for lack of a product key (NetworkHandler.NewUnit), so a run
-/// from the start ends with no unit to select. Behind that, the setup pages and the plot display
-/// look the key up again as they take a unit (LoggerSetupPageControl.OnInitPage,
-/// PlotterSetupControl.OnInitPage, PlotterDisplayControl.OnInitPage) and take their start, stop,
-/// plot, save and print commands only under the key's product type: those steps end there. The
-/// log display needs no key: it shows the unit's CSV as LogFileHandler writes it.
+/// The DU200 units are refused for lack of a product key (NetworkHandler.NewUnit); given one
+/// anyway, the setup pages look the key up again as they take it and start, plot and save
+/// nothing. Behind the check, the licensed stand-in's unit 101N-0001 is registered by its network
+/// and its handler gets a definition the test loaded; the pages' browsers are given a loaded
+/// document (PageEngine), and the user's choices are made through the methods the pages' script
+/// calls. The log display needs no key: it shows the unit's CSV as LogFileHandler writes it.
 /// </summary>
-public class LoggerPlotterTests
+public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
 {
+    readonly LicensedStandIn licensed;
+
+    public LoggerPlotterTests(LicensedStandIn licensed)
+    {
+        this.licensed = licensed;
+        Brimevel.RegisterFactory(new ProductKeysFactory());
+        Brimevel.RegisterFactory(new ParameterFileNamesFactory());
+        Brimevel.RegisterFactory(new ParameterFileFactory());
+        Brimevel.RegisterFactory(new NetworkHandlerFactory());
+    }
+
     const string Type = "DU200V1.04M200A31", Net = "127.0.0.1 502";
 
     static AEO Unit(string unit)
@@ -134,26 +151,225 @@ public class LoggerPlotterTests
         File.Delete(plot);
     }
 
+    const string LicensedType = NetworkTests.LicensedType, Licensed = "101N-0001";
+
+    /// <summary>Class 0 may log and plot the Motor group and Speed in it, not Rated.</summary>
+    const string Definition = @"<ECC><GROUP><GROUP name=""Motor"" dname=""#Motor"">
+<PM name=""Speed"" address=""1"" unit=""#rpm""/><PM name=""Rated"" address=""2""/>
+</GROUP></GROUP><ACCESS><CLASS name=""0""><PM name=""Motor"" access=""P""/><PM name=""Motor.Speed"" access=""P""/></CLASS></ACCESS></ECC>";
+
     /// <summary>
-    /// A plot file begins as PlotterControl.SaveChart writes it; the viewer reads that header and
-    /// stops at the key check of the file's unit type.
+    /// Stands in for the browser engine that Mono lacks, with the page loaded: it keeps the HTML
+    /// written into elements found by id, their attributes ("id@name") and the scripts run
+    /// ("script"); a reload completes the document again, as an engine would.
+    /// </summary>
+    sealed class PageEngine : RealProxy
+    {
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+        static readonly FieldInfo Host = typeof(WebBrowserBase).GetField("webHost", Private), Ready = typeof(WebBrowserBase).GetField("documentReady", Private);
+        readonly WebBrowser browser;
+        readonly Dictionary<string, string> html;
+        readonly string id;
+
+        PageEngine(Type type, WebBrowser browser, Dictionary<string, string> html, string id) : base(type)
+        {
+            this.browser = browser;
+            this.html = html;
+            this.id = id;
+        }
+
+        /// <summary>Loads the page of the named browser under the control and returns the HTML by element.</summary>
+        public static Dictionary<string, string> Load(Control owner, string browserName)
+        {
+            WebBrowser browser = (WebBrowser)owner.Controls.Find(browserName, true)[0];
+            Dictionary<string, string> html = new Dictionary<string, string>();
+            Host.SetValue(browser, new PageEngine(Host.FieldType, browser, html, null).GetTransparentProxy());
+            Completed(browser);
+            return html;
+        }
+
+        static void Completed(WebBrowser browser)
+        {
+            Ready.SetValue(browser, true);
+            typeof(WebBrowser).GetMethod("OnDocumentCompleted", Private).Invoke(browser, new object[] { new WebBrowserDocumentCompletedEventArgs(null) });
+        }
+
+        public override IMessage Invoke(IMessage message)
+        {
+            IMethodCallMessage call = (IMethodCallMessage)message;
+            Type type = ((MethodInfo)call.MethodBase).ReturnType;
+            object result = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+            if (call.MethodName == "GetElementById")
+                result = new PageEngine(type, browser, html, (string)call.Args[0]).GetTransparentProxy();
+            else if (call.MethodName == "get_InnerHTML" || call.MethodName == "GetAttribute")
+                result = html.TryGetValue(id + (call.ArgCount == 0 ? "" : "@" + call.Args[0]), out string text) ? text : null;
+            else if (call.MethodName == "set_InnerHTML")
+                html[id] = (string)call.Args[0];
+            else if (call.MethodName == "SetAttribute")
+                html[id + "@" + call.Args[0]] = (string)call.Args[1];
+            else if (call.MethodName == "InvokeScript")
+                html["script"] = (html.TryGetValue("script", out string run) ? run : "") + call.Args[0] + "\n";
+            else if (call.MethodName == "Reload")
+                browser.BeginInvoke(new Action(() => Completed(browser)));
+            else if (type.IsInterface)
+                result = new PageEngine(type, browser, html, null).GetTransparentProxy();
+            return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+        }
+    }
+
+    /// <summary>
+    /// Connects the licensed stand-in and hands the unit's handler a definition loaded by the test,
+    /// as the network tree and an upload do. Returns the network.
+    /// </summary>
+    NetworkHandler ConnectWithDefinition(string net)
+    {
+        NetworkHandler network = NetworkTests.ConnectLicensed(net);
+        Brimevel.RegisterFactory(new ParameterFileHandlerFactory());
+        using (Seen failed = new Seen("Error", "product.type"))
+        {
+            // The handler first loads the unit's own definition file, which holds the test's bytes.
+            Brimevel.GetObject("ParameterFileHandler", LicensedType);
+            failed.WaitFor(a => a.Value("EventID", "") == "parameter_file_load_failed");
+        }
+        Parameters p = ToolsTests.Load(Definition);
+        Brimevel.GetObject("ParameterFile", false, LicensedType, p);
+        NetworkTests.Publish("Parameter.Object", LicensedType, new AEO("Type", LicensedType, "Parameter", p));
+        NetworkTests.Publish("Unit.Parameter.New", LicensedType, new AEO("UnitID", Licensed, "Type", LicensedType, "Network", net, "Info", new StringDictionary()));
+        return network;
+    }
+
+    /// <summary>The points of Speed's line in the plot.</summary>
+    static ArrayList Points(PlotterDisplayControl display)
+    {
+        return ScreenTests.Field<Dictionary<string, LineSeries>>(display, "m_LineSeries").TryGetValue("Motor.Speed", out LineSeries line) ? line.Values : new ArrayList();
+    }
+
+    static LogFileHandler StartFiles()
+    {
+        LogFileHandler files = new LogFileHandler();
+        files.EndOpr("LogFileHandler");
+        files.Ready.WaitOne();
+        files.Reset();
+        return files;
+    }
+
+    static void Terminate(NetworkHandler network, string net)
+    {
+        NetworkTests.Publish("Terminate", LicensedType, new AEO());
+        NetworkTests.Publish("Network." + net, "Terminate", new AEO());
+        Assert.True(SpinWait.SpinUntil(() => !network.Thread.IsAlive, 10000));
+    }
+
+    /// <summary>
+    /// Selects the licensed unit on the shown pages; the logger page offers Speed, not Rated, and
+    /// the user ticks it, types an interval of 0 and presses start, which raises the interval to 1.
+    /// </summary>
+    static void StartLog(LoggerControl logger, string net)
+    {
+        Dictionary<string, string> page = PageEngine.Load(logger, "Logger_webBrowser");
+        NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", net, "Type", LicensedType, "UnitID", Licensed));
+        Pump(() => page.ContainsKey("script") && page["script"].Contains("selectParameter(\"Motor.Speed\")"));
+        Assert.DoesNotContain("Motor.Rated", page["script"]);
+        ScreenTests.Field<LoggerSetupPageControl>(logger, "loggerSetupPage").OnSelectParameter("Motor.Speed", "TRUE");
+        page["loginterval@value"] = "0";
+        NetworkTests.Publish("Mmi", "Button.Start", new AEO("MenuItem", "UnitLog.start"));
+        Pump(() => page["loginterval@value"] == "1");
+    }
+
+    /// <summary>
+    /// The logger page takes the unit, its definition and the user's choices and starts the log:
+    /// the CSV gets a row each second with Speed as the unit holds it. Stop offers start again.
     /// </summary>
     [Fact]
-    public void J26_ViewerReadsTheSavedPlotsHeaderAndStopsAtTheKeyCheck()
+    public void J25_LoggerPageStartsALogOfTheLicensedUnitWhoseRowsCarryItsValues()
     {
-        string file = Path.GetTempFileName();
-        using (FileStream fs = File.Create(file))
-            foreach (object value in new object[] { "J26-0001", 1, "J26-0001", Type, false, true })
-                new BinaryFormatter().Serialize(fs, value);
+        string net = "127.0.0.1 " + licensed.Port, dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        LogFileHandler files = StartFiles();
         ScreenTests.OnUi(() =>
         {
-            using (PlotterViewCtrl view = new PlotterViewCtrl())
-            using (FileStream fs = File.OpenRead(file))
+            ((SystemConfiguration)Brimevel.GetObject("SystemConfiguration")).SetElement("LoggerPage", "Directory", dir);
+            NetworkHandler network = ConnectWithDefinition(net);
+            using (Form host = new Form())
+            using (Seen buttons = new Seen("Mmi", "Button.Show"), rows = new Seen("UnitLog.Entry", Licensed))
             {
-                Assert.Equal(Type, Assert.Throws<ProductKeyMissingException>(() => view.LoadChart(fs)).Message);
-                Assert.Equal("J26-0001 " + ScreenTests.Text("PS_Saved"), view.UnitName);
+                LoggerControl logger = new LoggerControl();
+                host.Controls.Add(logger);
+                host.Show();
+                StartLog(logger, net);
+                Pump(() => rows.Count >= 3);
+                buttons.WaitFor(a => a.Value("MenuItem", "") == "UnitLog.stop_button");
+                buttons.Clear();
+                NetworkTests.Publish("Mmi", "Button.Start", new AEO("MenuItem", "UnitLog.stop"));
+                Pump(() => buttons.Count > 0);
+                Assert.Equal("UnitLog.start_button", buttons.WaitFor(a => a.Value("Visible", false)).Value("MenuItem", ""));
+                string[] csv = File.ReadAllLines(Directory.GetFiles(dir).Single());
+                Assert.Equal("Line;Time;Motor / Motor.Speed [rpm]", csv[0]);
+                Assert.Equal(new[] { "1", "2", "3" }, csv.Skip(1).Take(3).Select(l => l.Split(';')[0]));
+                Assert.All(csv.Skip(1), l => Assert.EndsWith(";1500", l));
             }
+            Terminate(network, net);
         });
-        File.Delete(file);
+        files.Start(5000);
+        Directory.Delete(dir, true);
+    }
+
+    /// <summary>
+    /// With the log running, the plot setup offers the logged parameter with a line colour; Speed
+    /// ticked and the plot viewed, the display draws each new row, the plot is saved through the
+    /// menu, and the viewer opens the saved file with its points.
+    /// </summary>
+    [Fact]
+    public void J26_PlotOfTheLicensedUnitFollowsTheLogIsSavedAndOpensInTheViewer()
+    {
+        string net = "127.0.0.1 " + licensed.Port, dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        string plot = Path.Combine(dir, "fan.plt");
+        Directory.CreateDirectory(dir);
+        LogFileHandler files = StartFiles();
+        ScreenTests.OnUi(() =>
+        {
+            ((SystemConfiguration)Brimevel.GetObject("SystemConfiguration")).SetElement("LoggerPage", "Directory", dir);
+            NetworkHandler network = ConnectWithDefinition(net);
+            using (Form host = new Form())
+            using (Seen buttons = new Seen("Mmi", "Button.Show"), plots = new Seen("UnitPlot.Start", Licensed))
+            {
+                LoggerControl logger = new LoggerControl();
+                PlotterControl plotter = new PlotterControl();
+                host.Controls.Add(logger);
+                host.Controls.Add(plotter);
+                host.Show();
+                Dictionary<string, string> setupPage = PageEngine.Load(plotter, "setup_webBrowser");
+                StartLog(logger, net);
+                Pump(() => setupPage.ContainsKey("script") && setupPage["script"].Contains("SetLineColor('Motor.Speed'"));
+                Assert.Contains("SetView", setupPage["header0"]);
+                PlotterSetupControl setup = ScreenTests.Field<PlotterSetupControl>(plotter, "PlotterSetup");
+                setup.OnSelectParameter("Motor.Speed", "TRUE");
+                buttons.WaitFor(a => a.Value("MenuItem", "") == "UnitPlot.view_button" && a.Value("Visible", false));
+                NetworkTests.Publish("Mmi.View", Licensed, new AEO("MenuItem", "UnitPlot.view"));
+                Pump(() => plots.Count > 0);
+                PlotterDisplayControl display = ScreenTests.Field<PlotterDisplayControl>(plotter, "Plotter");
+                Func<StringCollection> data = () => ScreenTests.Field<StringCollection>(display, "m_logData");
+                Pump(() => data().Count >= 3 && Points(display).Count >= 2);
+                Assert.All(Points(display).Cast<object>(), y => Assert.Equal(1500.0, y));
+                Assert.Equal(new[] { ScreenTests.Text("PC_SavePlot") },
+                    ScreenTests.Answering(() => NetworkTests.Publish("Mmi", "Menu", new AEO("MenuItem", "show_plot_export_dialog")), plot));
+                NetworkTests.Publish("Mmi", "Button.Start", new AEO("MenuItem", "UnitLog.stop"));
+
+                // The viewer drops rows less than a second after the one before, then plots the rest.
+                using (PlotterViewCtrl view = new PlotterViewCtrl())
+                {
+                    view.LoadChart(File.OpenRead(plot));
+                    Assert.Equal(Licensed + " " + ScreenTests.Text("PS_Saved"), view.UnitName);
+                    PlotterDisplayControl shown = ScreenTests.Field<PlotterDisplayControl>(view, "plotterDispalyControl1");
+                    string[] rows = ScreenTests.Field<StringCollection>(shown, "m_logData").Cast<string>().ToArray();
+                    Assert.Equal(data()[0], rows[0]);
+                    Assert.All(rows.Zip(rows.Skip(1), (a, b) => DateTime.Parse(b.Split(';')[1]) - DateTime.Parse(a.Split(';')[1])), d => Assert.True(d.TotalSeconds >= 1));
+                    Assert.Equal(Enumerable.Repeat((object)1500.0, rows.Length), Points(shown).Cast<object>());
+                }
+            }
+            Terminate(network, net);
+        });
+        files.Start(5000);
+        Directory.Delete(dir, true);
     }
 }
