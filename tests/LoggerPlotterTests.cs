@@ -7,6 +7,8 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Windows.Forms;
 using ALRATO;
@@ -22,12 +24,14 @@ using Seen = NetworkTests.Seen;
 
 /// <summary>
 /// J25 logger pages and J26 plotter as the main window hosts them, on a UI thread of their own.
-/// The DU200 units are refused for lack of a product key (NetworkHandler.NewUnit); given one
-/// anyway, the setup pages look the key up again as they take it and start, plot and save
-/// nothing. Behind the check, the licensed stand-in's unit 101N-0001 is registered by its network
-/// and its handler gets a definition the test loaded; the pages' browsers are given a loaded
-/// document (PageEngine), and the user's choices are made through the methods the pages' script
-/// calls. The log display needs no key: it shows the unit's CSV as LogFileHandler writes it.
+/// The DU200 units are refused for lack of a product key (NetworkHandler.NewUnit); given such a
+/// unit anyway, the pages look the key up again as they take it (LoggerSetupPageControl,
+/// PlotterSetupControl and PlotterDisplayControl OnInitPage), so no log starts and no plot is set
+/// up or saved, and the viewer refuses a saved plot of its type. Behind the check, the licensed
+/// stand-in's unit 101N-0001 is registered by its network and its handler gets a definition the
+/// test loaded; the pages' browsers are given a loaded document (PageEngine) and the user's
+/// choices are made through the methods the pages' script calls. The log display needs no key: it
+/// shows the unit's CSV as LogFileHandler writes it.
 /// </summary>
 public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
 {
@@ -61,16 +65,138 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
         NetworkTests.Publish("Log", unit + ".UnitLog.Entry", new AEO("UnitID", unit, "Type", Type, "Network", Net, "Data", new object[] { line, DateTime.Now, line * 10 }));
     }
 
+    const string LicensedType = NetworkTests.LicensedType, Licensed = "101N-0001";
+
+    /// <summary>Class 0 may log and plot the Motor group and Speed in it, not Rated.</summary>
+    const string Definition = @"<ECC><GROUP><GROUP name=""Motor"" dname=""#Motor"">
+<PM name=""Speed"" address=""1"" unit=""#rpm""/><PM name=""Rated"" address=""2""/>
+</GROUP></GROUP><ACCESS><CLASS name=""0""><PM name=""Motor"" access=""P""/><PM name=""Motor.Speed"" access=""P""/></CLASS></ACCESS></ECC>";
+
+    /// <summary>
+    /// Stands in for the browser engine that Mono lacks, with the page loaded: it keeps the HTML
+    /// written into elements found by id, their attributes ("id@name") and the scripts run
+    /// ("script"); a reload completes the document again, as an engine would.
+    /// </summary>
+    sealed class PageEngine : RealProxy
+    {
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+        static readonly FieldInfo Host = typeof(WebBrowserBase).GetField("webHost", Private), Ready = typeof(WebBrowserBase).GetField("documentReady", Private);
+        readonly WebBrowser browser;
+        readonly Dictionary<string, string> html;
+        readonly string id;
+
+        PageEngine(Type type, WebBrowser browser, Dictionary<string, string> html, string id) : base(type)
+        {
+            this.browser = browser;
+            this.html = html;
+            this.id = id;
+        }
+
+        /// <summary>Loads the page of the named browser under the control and returns the HTML by element.</summary>
+        public static Dictionary<string, string> Load(Control owner, string browserName)
+        {
+            WebBrowser browser = (WebBrowser)owner.Controls.Find(browserName, true)[0];
+            Dictionary<string, string> html = new Dictionary<string, string>();
+            Host.SetValue(browser, new PageEngine(Host.FieldType, browser, html, null).GetTransparentProxy());
+            Completed(browser);
+            return html;
+        }
+
+        static void Completed(WebBrowser browser)
+        {
+            Ready.SetValue(browser, true);
+            typeof(WebBrowser).GetMethod("OnDocumentCompleted", Private).Invoke(browser, new object[] { new WebBrowserDocumentCompletedEventArgs(null) });
+        }
+
+        public override IMessage Invoke(IMessage message)
+        {
+            IMethodCallMessage call = (IMethodCallMessage)message;
+            Type type = ((MethodInfo)call.MethodBase).ReturnType;
+            object result = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+            if (call.MethodName == "GetElementById")
+                result = new PageEngine(type, browser, html, (string)call.Args[0]).GetTransparentProxy();
+            else if (call.MethodName == "get_InnerHTML" || call.MethodName == "GetAttribute")
+                result = html.TryGetValue(id + (call.ArgCount == 0 ? "" : "@" + call.Args[0]), out string text) ? text : null;
+            else if (call.MethodName == "set_InnerHTML")
+                html[id] = (string)call.Args[0];
+            else if (call.MethodName == "SetAttribute")
+                html[id + "@" + call.Args[0]] = (string)call.Args[1];
+            else if (call.MethodName == "InvokeScript")
+                html["script"] = (html.TryGetValue("script", out string run) ? run : "") + call.Args[0] + "\n";
+            else if (call.MethodName == "Reload")
+                browser.BeginInvoke(new Action(() => Completed(browser)));
+            else if (type.IsInterface)
+                result = new PageEngine(type, browser, html, null).GetTransparentProxy();
+            return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+        }
+    }
+
+    /// <summary>
+    /// Connects the licensed stand-in and hands the unit's handler a definition loaded by the test,
+    /// as the network tree and an upload do. Returns the network.
+    /// </summary>
+    static NetworkHandler ConnectWithDefinition(string net)
+    {
+        NetworkHandler network = NetworkTests.ConnectLicensed(net);
+        Brimevel.RegisterFactory(new ParameterFileHandlerFactory());
+        using (Seen failed = new Seen("Error", "product.type"))
+        {
+            // The handler first loads the unit's own definition file, which holds the test's bytes.
+            Brimevel.GetObject("ParameterFileHandler", LicensedType);
+            failed.WaitFor(a => a.Value("EventID", "") == "parameter_file_load_failed");
+        }
+        Parameters p = ToolsTests.Load(Definition);
+        Brimevel.GetObject("ParameterFile", false, LicensedType, p);
+        NetworkTests.Publish("Parameter.Object", LicensedType, new AEO("Type", LicensedType, "Parameter", p));
+        NetworkTests.Publish("Unit.Parameter.New", LicensedType, new AEO("UnitID", Licensed, "Type", LicensedType, "Network", net, "Info", new StringDictionary()));
+        return network;
+    }
+
+    /// <summary>The points of Speed's line in the plot.</summary>
+    static ArrayList Points(PlotterDisplayControl display)
+    {
+        return ScreenTests.Field<Dictionary<string, LineSeries>>(display, "m_LineSeries").TryGetValue("Motor.Speed", out LineSeries line) ? line.Values : new ArrayList();
+    }
+
+    static LogFileHandler StartFiles()
+    {
+        LogFileHandler files = new LogFileHandler();
+        files.EndOpr("LogFileHandler");
+        files.Ready.WaitOne();
+        files.Reset();
+        return files;
+    }
+
+    static void Terminate(NetworkHandler network, string net)
+    {
+        NetworkTests.Publish("Terminate", LicensedType, new AEO());
+        NetworkTests.Publish("Network." + net, "Terminate", new AEO());
+        Assert.True(SpinWait.SpinUntil(() => !network.Thread.IsAlive, 10000));
+    }
+
+    /// <summary>
+    /// Selects the licensed unit on the shown pages; the logger page offers Speed, not Rated, and
+    /// the user ticks it, types an interval of 0 and presses start, which raises the interval to 1.
+    /// </summary>
+    static void StartLog(LoggerControl logger, string net)
+    {
+        Dictionary<string, string> page = PageEngine.Load(logger, "Logger_webBrowser");
+        NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", net, "Type", LicensedType, "UnitID", Licensed));
+        Pump(() => page.ContainsKey("script") && page["script"].Contains("selectParameter(\"Motor.Speed\")"));
+        Assert.DoesNotContain("Motor.Rated", page["script"]);
+        ScreenTests.Field<LoggerSetupPageControl>(logger, "loggerSetupPage").OnSelectParameter("Motor.Speed", "TRUE");
+        page["loginterval@value"] = "0";
+        NetworkTests.Publish("Mmi", "Button.Start", new AEO("MenuItem", "UnitLog.start"));
+        Pump(() => page["loginterval@value"] == "1");
+    }
+
     [Fact]
     public void J25_LogDisplayShowsTheUnitsCsvPagesThroughItsIndexFollowsNewRowsAndExportsThem()
     {
         const string unit = "J25-0001";
         string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
-        LogFileHandler files = new LogFileHandler();
-        files.EndOpr("LogFileHandler");
-        files.Ready.WaitOne();
-        files.Reset();
+        LogFileHandler files = StartFiles();
         ScreenTests.OnUi(() =>
         {
             using (Form host = new Form())
@@ -149,131 +275,6 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
             }
         });
         File.Delete(plot);
-    }
-
-    const string LicensedType = NetworkTests.LicensedType, Licensed = "101N-0001";
-
-    /// <summary>Class 0 may log and plot the Motor group and Speed in it, not Rated.</summary>
-    const string Definition = @"<ECC><GROUP><GROUP name=""Motor"" dname=""#Motor"">
-<PM name=""Speed"" address=""1"" unit=""#rpm""/><PM name=""Rated"" address=""2""/>
-</GROUP></GROUP><ACCESS><CLASS name=""0""><PM name=""Motor"" access=""P""/><PM name=""Motor.Speed"" access=""P""/></CLASS></ACCESS></ECC>";
-
-    /// <summary>
-    /// Stands in for the browser engine that Mono lacks, with the page loaded: it keeps the HTML
-    /// written into elements found by id, their attributes ("id@name") and the scripts run
-    /// ("script"); a reload completes the document again, as an engine would.
-    /// </summary>
-    sealed class PageEngine : RealProxy
-    {
-        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        static readonly FieldInfo Host = typeof(WebBrowserBase).GetField("webHost", Private), Ready = typeof(WebBrowserBase).GetField("documentReady", Private);
-        readonly WebBrowser browser;
-        readonly Dictionary<string, string> html;
-        readonly string id;
-
-        PageEngine(Type type, WebBrowser browser, Dictionary<string, string> html, string id) : base(type)
-        {
-            this.browser = browser;
-            this.html = html;
-            this.id = id;
-        }
-
-        /// <summary>Loads the page of the named browser under the control and returns the HTML by element.</summary>
-        public static Dictionary<string, string> Load(Control owner, string browserName)
-        {
-            WebBrowser browser = (WebBrowser)owner.Controls.Find(browserName, true)[0];
-            Dictionary<string, string> html = new Dictionary<string, string>();
-            Host.SetValue(browser, new PageEngine(Host.FieldType, browser, html, null).GetTransparentProxy());
-            Completed(browser);
-            return html;
-        }
-
-        static void Completed(WebBrowser browser)
-        {
-            Ready.SetValue(browser, true);
-            typeof(WebBrowser).GetMethod("OnDocumentCompleted", Private).Invoke(browser, new object[] { new WebBrowserDocumentCompletedEventArgs(null) });
-        }
-
-        public override IMessage Invoke(IMessage message)
-        {
-            IMethodCallMessage call = (IMethodCallMessage)message;
-            Type type = ((MethodInfo)call.MethodBase).ReturnType;
-            object result = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
-            if (call.MethodName == "GetElementById")
-                result = new PageEngine(type, browser, html, (string)call.Args[0]).GetTransparentProxy();
-            else if (call.MethodName == "get_InnerHTML" || call.MethodName == "GetAttribute")
-                result = html.TryGetValue(id + (call.ArgCount == 0 ? "" : "@" + call.Args[0]), out string text) ? text : null;
-            else if (call.MethodName == "set_InnerHTML")
-                html[id] = (string)call.Args[0];
-            else if (call.MethodName == "SetAttribute")
-                html[id + "@" + call.Args[0]] = (string)call.Args[1];
-            else if (call.MethodName == "InvokeScript")
-                html["script"] = (html.TryGetValue("script", out string run) ? run : "") + call.Args[0] + "\n";
-            else if (call.MethodName == "Reload")
-                browser.BeginInvoke(new Action(() => Completed(browser)));
-            else if (type.IsInterface)
-                result = new PageEngine(type, browser, html, null).GetTransparentProxy();
-            return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
-        }
-    }
-
-    /// <summary>
-    /// Connects the licensed stand-in and hands the unit's handler a definition loaded by the test,
-    /// as the network tree and an upload do. Returns the network.
-    /// </summary>
-    NetworkHandler ConnectWithDefinition(string net)
-    {
-        NetworkHandler network = NetworkTests.ConnectLicensed(net);
-        Brimevel.RegisterFactory(new ParameterFileHandlerFactory());
-        using (Seen failed = new Seen("Error", "product.type"))
-        {
-            // The handler first loads the unit's own definition file, which holds the test's bytes.
-            Brimevel.GetObject("ParameterFileHandler", LicensedType);
-            failed.WaitFor(a => a.Value("EventID", "") == "parameter_file_load_failed");
-        }
-        Parameters p = ToolsTests.Load(Definition);
-        Brimevel.GetObject("ParameterFile", false, LicensedType, p);
-        NetworkTests.Publish("Parameter.Object", LicensedType, new AEO("Type", LicensedType, "Parameter", p));
-        NetworkTests.Publish("Unit.Parameter.New", LicensedType, new AEO("UnitID", Licensed, "Type", LicensedType, "Network", net, "Info", new StringDictionary()));
-        return network;
-    }
-
-    /// <summary>The points of Speed's line in the plot.</summary>
-    static ArrayList Points(PlotterDisplayControl display)
-    {
-        return ScreenTests.Field<Dictionary<string, LineSeries>>(display, "m_LineSeries").TryGetValue("Motor.Speed", out LineSeries line) ? line.Values : new ArrayList();
-    }
-
-    static LogFileHandler StartFiles()
-    {
-        LogFileHandler files = new LogFileHandler();
-        files.EndOpr("LogFileHandler");
-        files.Ready.WaitOne();
-        files.Reset();
-        return files;
-    }
-
-    static void Terminate(NetworkHandler network, string net)
-    {
-        NetworkTests.Publish("Terminate", LicensedType, new AEO());
-        NetworkTests.Publish("Network." + net, "Terminate", new AEO());
-        Assert.True(SpinWait.SpinUntil(() => !network.Thread.IsAlive, 10000));
-    }
-
-    /// <summary>
-    /// Selects the licensed unit on the shown pages; the logger page offers Speed, not Rated, and
-    /// the user ticks it, types an interval of 0 and presses start, which raises the interval to 1.
-    /// </summary>
-    static void StartLog(LoggerControl logger, string net)
-    {
-        Dictionary<string, string> page = PageEngine.Load(logger, "Logger_webBrowser");
-        NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", net, "Type", LicensedType, "UnitID", Licensed));
-        Pump(() => page.ContainsKey("script") && page["script"].Contains("selectParameter(\"Motor.Speed\")"));
-        Assert.DoesNotContain("Motor.Rated", page["script"]);
-        ScreenTests.Field<LoggerSetupPageControl>(logger, "loggerSetupPage").OnSelectParameter("Motor.Speed", "TRUE");
-        page["loginterval@value"] = "0";
-        NetworkTests.Publish("Mmi", "Button.Start", new AEO("MenuItem", "UnitLog.start"));
-        Pump(() => page["loginterval@value"] == "1");
     }
 
     /// <summary>
@@ -371,5 +372,64 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
         });
         files.Start(5000);
         Directory.Delete(dir, true);
+    }
+
+    /// <summary>
+    /// Behind the check, a start with no parameter chosen starts no log: the page warns and offers
+    /// start again.
+    /// </summary>
+    [Fact]
+    public void J25_StartWithNothingChosenWarnsAndStartsNoLog()
+    {
+        ScreenTests.OnUi(() =>
+        {
+            using (Form host = new Form())
+            using (Seen buttons = new Seen("Mmi", "Button.Show"), logs = new Seen("Log", "New"))
+            {
+                LoggerControl logger = new LoggerControl();
+                host.Controls.Add(logger);
+                host.Show();
+                PageEngine.Load(logger, "Logger_webBrowser");
+                NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", Net, "Type", LicensedType, "UnitID", "101N-0009"));
+                Pump(() => buttons.Count > 0);
+                ScreenTests.Field<LoggerSetupPageControl>(logger, "loggerSetupPage").OnSelectParameter("Motor.Speed", "FALSE");
+                buttons.Clear();
+                Assert.Equal(new[] { ScreenTests.Text("LG_NoSelectionHeader") }, ScreenTests.Answering(() =>
+                {
+                    NetworkTests.Publish("Mmi", "Button.Start", new AEO("MenuItem", "UnitLog.start"));
+                    Pump(() => buttons.Count > 0);
+                }));
+                Assert.Equal("UnitLog.start_button", buttons.WaitFor(a => a.Value("Visible", false)).Value("MenuItem", ""));
+                Assert.Equal(0, logs.Count);
+            }
+        });
+    }
+
+    /// <summary>
+    /// The viewer refuses a plot file whose header holds another stream version, a type other than
+    /// text, number or flag, or a unit type without a key (the DU200), before it reads any plot.
+    /// </summary>
+    [Fact]
+    public void J26_ViewerRefusesAnotherVersionForeignTypesAndAnUnlicensedType()
+    {
+        string file = Path.GetTempFileName();
+        Func<object[], Exception> open = header =>
+        {
+            using (FileStream fs = File.Create(file))
+                foreach (object value in header)
+                    new BinaryFormatter().Serialize(fs, value);
+            Exception refused = null;
+            ScreenTests.OnUi(() =>
+            {
+                using (PlotterViewCtrl view = new PlotterViewCtrl())
+                using (FileStream fs = File.OpenRead(file))
+                    refused = Record.Exception(() => view.LoadChart(fs));
+            });
+            return refused;
+        };
+        Assert.IsType<MMIPlugin.UnknownFileFormatException>(open(new object[] { "J26-0001", 2 }));
+        Assert.IsType<SerializationException>(open(new object[] { DateTime.Now, 1 }));
+        Assert.Equal(Type, Assert.IsType<ProductKeyMissingException>(open(new object[] { "J26-0001", 1, "J26-0001", Type, false, true })).Message);
+        File.Delete(file);
     }
 }
