@@ -279,7 +279,8 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
 
     /// <summary>
     /// The logger page takes the unit, its definition and the user's choices and starts the log:
-    /// the CSV gets a row each second with Speed as the unit holds it. Stop offers start again.
+    /// the CSV gets a row each second with Speed as the unit holds it. Stop ends the rows and
+    /// offers start again.
     /// </summary>
     [Fact]
     public void J25_LoggerPageStartsALogOfTheLicensedUnitWhoseRowsCarryItsValues()
@@ -304,6 +305,10 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
                 NetworkTests.Publish("Mmi", "Button.Start", new AEO("MenuItem", "UnitLog.stop"));
                 Pump(() => buttons.Count > 0);
                 Assert.Equal("UnitLog.start_button", buttons.WaitFor(a => a.Value("Visible", false)).Value("MenuItem", ""));
+                Thread.Sleep(1200);
+                int written = rows.Count;
+                Thread.Sleep(1500);
+                Assert.Equal(written, rows.Count);
                 string[] csv = File.ReadAllLines(Directory.GetFiles(dir).Single());
                 Assert.Equal("Line;Time;Motor / Motor.Speed [rpm]", csv[0]);
                 Assert.Equal(new[] { "1", "2", "3" }, csv.Skip(1).Take(3).Select(l => l.Split(';')[0]));
@@ -366,6 +371,12 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
                     Assert.Equal(data()[0], rows[0]);
                     Assert.All(rows.Zip(rows.Skip(1), (a, b) => DateTime.Parse(b.Split(';')[1]) - DateTime.Parse(a.Split(';')[1])), d => Assert.True(d.TotalSeconds >= 1));
                     Assert.Equal(Enumerable.Repeat((object)1500.0, rows.Length), Points(shown).Cast<object>());
+
+                    // Its setup and back: the plot is drawn again from the saved rows.
+                    ScreenTests.Field<Button>(view, "configure_button").PerformClick();
+                    Assert.Equal(0, Points(shown).Count);
+                    ScreenTests.Field<Button>(view, "view_button").PerformClick();
+                    Assert.Equal(rows.Length, Points(shown).Count);
                 }
             }
             Terminate(network, net);
