@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
@@ -132,12 +133,20 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
     }
 
     /// <summary>
-    /// Connects the licensed stand-in and hands the unit's handler a definition loaded by the test,
-    /// as the network tree and an upload do. Returns the network.
+    /// Connects the licensed stand-in, whose units are registered at once as the definition file
+    /// that the network only checks for holds the test's bytes, and hands the unit's handler a
+    /// definition loaded by the test, as the network tree and an upload do. Returns the network.
     /// </summary>
     static NetworkHandler ConnectWithDefinition(string net)
     {
-        NetworkHandler network = NetworkTests.ConnectLicensed(net);
+        File.WriteAllBytes(((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).Lookup(LicensedType) + ".enc", Encoding.ASCII.GetBytes("tests' own definition file"));
+        ((SystemConfiguration)Brimevel.GetObject("SystemConfiguration")).SetElement(net, "COM_Protocol", "Modbus/TCP");
+        NetworkHandler network;
+        using (Seen added = new Seen("Unit", "New"))
+        {
+            network = (NetworkHandler)Brimevel.GetObject("NetworkHandler", net);
+            added.WaitFor(a => a.Value("UnitID", "") == Licensed);
+        }
         Brimevel.RegisterFactory(new ParameterFileHandlerFactory());
         using (Seen failed = new Seen("Error", "product.type"))
         {
