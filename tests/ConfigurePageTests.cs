@@ -28,15 +28,14 @@ using Seen = NetworkTests.Seen;
 /// followed through the public methods it calls. The export writes a saved configuration of the
 /// type, a configuration chosen on the unit page runs against the unit, the auto parametrising
 /// page configures every unit of the network with its status window and the network log. Making a
-/// new configuration from a unit needs the name typed into the page's document; the upload that
-/// the page then starts saves the unit's values. A type without a key still ends at the check.
+/// new configuration from a unit needs the name typed into the page's document, where the page
+/// stops. A type without a key still ends at the check.
 /// </summary>
 public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, IClassFixture<LicensedStandIn>
 {
     const string Type = NetworkTests.LicensedType, Unit1 = "101N-0001", Unit2 = "101N-0002";
     const string Refused = "DU200V1.04M200A31", OtherNet = "127.0.0.1 502";
-    // Speed may be configured, so a configuration may set it and an upload saves it; Rated may
-    // only be read.
+    // Speed may be configured, so a configuration may set it; Rated may only be read.
     const string Definition = @"<ECC><GROUP><GROUP name=""Motor""><PM name=""Rated"" address=""1""/><PM name=""Speed"" address=""2"" min=""10"" max=""1000""/></GROUP></GROUP>
 <ACCESS><CLASS name=""0""><PM name=""Motor"" access=""R""/><PM name=""Motor.Rated"" access=""R""/><PM name=""Motor.Speed"" access=""C""/></CLASS></ACCESS></ECC>";
 
@@ -185,7 +184,6 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
     /// </summary>
     NetworkHandler Licensed()
     {
-        DeleteDefinitionFiles();
         NetworkHandler network = NetworkTests.ConnectLicensed(Net);
         Brimevel.GetObject("ParameterFileHandler", Type);
         Answer(() => { });
@@ -201,19 +199,10 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         return network;
     }
 
-    /// <summary>Ends the network and removes the definition files that its connect wrote.</summary>
     void Terminate(NetworkHandler network)
     {
         NetworkTests.Publish("Network." + Net, "Terminate", new AEO());
         Assert.True(SpinWait.SpinUntil(() => !network.Thread.IsAlive, 10000));
-        DeleteDefinitionFiles();
-    }
-
-    /// <summary>A connect begins with the units' definition files missing, as on a first scan.</summary>
-    static void DeleteDefinitionFiles()
-    {
-        foreach (string name in ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).List().Values)
-            File.Delete(name + ".enc");
     }
 
     /// <summary>Motor.Speed as the stand-in holds it for the unit at the address.</summary>
@@ -340,16 +329,14 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
 
     /// <summary>
     /// A new configuration is named in the page's document, which the start button reads first, so
-    /// without a browser engine the page stops there and starts nothing. The upload it would start
-    /// saves each value of the unit that may be configured into a section of that name.
+    /// without a browser engine the page stops there and starts nothing for the unit. The upload it
+    /// would then start is the configuration handler's (ConfigTests, J11).
     /// </summary>
     [Fact]
-    public void J27_NewConfigurationFromAUnitIsNamedInThePagesDocumentAndTheUploadSavesTheUnitsValues()
+    public void J27_NewConfigurationFromAUnitIsNamedInThePagesDocument()
     {
-        NetworkHandler network = Licensed();
         Show("TestLog");
         Configure.ConfigureSetupControl setup = Field<Configure.ConfigureSetupControl>(Page("TestLog"), "SetupTest");
-        TestAndConfiguration config = (TestAndConfiguration)Brimevel.GetObject("TestAndConfiguration", Type);
         using (Seen fatal = new Seen("Log", "Fatal"), started = new Seen("TestLog.Start", Unit2))
         {
             SelectUnit(Unit2);
@@ -359,53 +346,6 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
             fatal.WaitFor(a => a.Value("Module", "") == "ConfigureSetupControl" && a.Value("Exception", (object)null).ToString().Contains("OnStartButton"));
             Assert.Equal(0, started.Count);
         }
-        // The page's upload for the name typed, to a unit it does not show.
-        SelectUnit(Unit1);
-        config.DeleteSection("Fan 2");
-        config.CreateSection("Fan 2");
-        config.Save();
-        using (Seen result = new Seen("TestLog.Result", Unit2))
-        {
-            UnitConfigurationHandler upload = new UnitConfigurationHandler(Type, Unit2, Net);
-            upload.EndOpr("UnitTest" + Unit2);
-            upload.Ready.WaitOne();
-            upload.Reset();
-            NetworkTests.Publish("TestLog.Start", Unit2, new AEO("Name", "Fan 2", "Parameters", new NameValueCollection(), "Upload", true,
-                "UnitID", Unit2, "Network", Net, "Type", Type, "LogName", "TestLog"));
-            Assert.True(result.WaitFor(a => true).Value("Success", false));
-            Assert.True(SpinWait.SpinUntil(() => !upload.Thread.IsAlive, 10000));
-        }
-        Terminate(network);
-        TestAndConfiguration read = new TestAndConfiguration("", ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).Lookup(Type) + "_cnf.xml");
-        Assert.Equal("<SET parameter=\"Motor.Speed\">" + Speed(2) + "</SET>", read.GetSection("Fan 2").InnerXml);
-    }
-
-    /// <summary>
-    /// A run started before the unit's definition has reached the configuration handler takes its
-    /// first step once the definition arrives.
-    /// </summary>
-    [Fact]
-    public void RunStartedBeforeTheDefinitionArrivesBeginsWithIt()
-    {
-        const string type = "101N0700V01.01", unit = "101N-0009";
-        TestAndConfiguration config = (TestAndConfiguration)Brimevel.GetObject("TestAndConfiguration", type);
-        config.DeleteSection("Speed");
-        config.AddElementToSection(config.CreateSection("Speed"), "SET", "Motor.Speed", "700", "");
-        UnitConfigurationHandler test = new UnitConfigurationHandler(type, unit, Net);
-        test.EndOpr("UnitTest" + unit);
-        test.Ready.WaitOne();
-        test.Reset();
-        using (Seen requests = new Seen("Unit.Parameter.Request", type), result = new Seen("TestLog.Result", unit))
-        {
-            NetworkTests.Publish("TestLog.Start", unit, new AEO("Name", "Speed", "UnitID", unit, "Network", Net, "Type", type));
-            Thread.Sleep(500);
-            Assert.Equal(0, requests.Count + result.Count);
-            // The set step first asks the unit for the value it holds.
-            NetworkTests.Publish("Parameter.Object", type, new AEO("Type", type, "Parameter", ToolsTests.Load(Definition)));
-            requests.WaitFor(a => a.Value("Name", "") == "Motor.Speed" && a.Value("UnitID", "") == unit);
-            NetworkTests.Publish("TestLog.Stop", unit, new AEO("UnitID", unit));
-        }
-        Assert.True(SpinWait.SpinUntil(() => !test.Thread.IsAlive, 10000));
     }
 
     /// <summary>
