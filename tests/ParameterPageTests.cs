@@ -1,27 +1,296 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Resources;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using ALRATO;
 using CoreModules;
 using MMIPlugin;
 using Renrenia;
+using Shell;
+using Tools;
 using Xunit;
 
 /// <summary>
-/// J18 parameter page, J22 copy application, J24 download definitions. Run from the start, each
-/// ends where the stand-in's units are refused for lack of a product key (NetworkHandler.NewUnit,
-/// J8's tests), so no unit reaches the tree, its unit menu or the page. Behind that, the page
-/// takes its definition, values and copy requests only after its own key (OnInitPage,
-/// InitProductKey) and the tree offers the download only from the key's flag (OnSelectUnit).
-/// What runs without a key is the copy's status dialog, driven by the bus as the page sends it.
+/// J18 parameter page, J22 copy application, J24 download definitions, behind the key check. The
+/// main window's tree connects the licensed stand-in (two units of a type that a built-in default
+/// key covers) and a unit and its pages are selected through the tree's methods that its page
+/// calls; the parameter page gets the definition the test loaded ("Parameter.Object" on the type
+/// the tree gives the unit). Mono's WebBrowser has no engine and the page's handlers write into
+/// its document from the first selection on, so the loaded document is stood in for
+/// (PageEngine). The page shows the unit's values read from the stand-in and writes one through
+/// SetItemValue as its script does. The copy is between two applications of one unit: the
+/// definition's COPY command, run by the unit's parameter handler, raises
+/// "Unit.Application.Copy", and the page reads the source's registers and writes them to the
+/// destination's. The status dialog the page shows is driven by the bus as the page sends it.
+/// The tree offers the download of definitions only from the key's flag, which the product's
+/// default key does not set: the menu item is disabled.
 /// </summary>
-public class ParameterPageTests
+public class ParameterPageTests : IClassFixture<LicensedStandIn>
 {
+    readonly LicensedStandIn licensed;
+
+    public ParameterPageTests(LicensedStandIn licensed)
+    {
+        this.licensed = licensed;
+        Brimevel.RegisterFactory(new ProductKeysFactory());
+        Brimevel.RegisterFactory(new ParameterFileNamesFactory());
+        Brimevel.RegisterFactory(new ParameterFileFactory());
+        Brimevel.RegisterFactory(new ParameterFileHandlerFactory());
+        Brimevel.RegisterFactory(new NetworkHandlerFactory());
+    }
+
     static string Text(string key)
     {
         return new ResourceManager("MMIPlugin.Resources.MMIPlug-in", typeof(CopyApplicationDlg).Assembly).GetString(key);
+    }
+
+    /// <summary>
+    /// Motor: Speed (limits 10..1000) and Rated, read only. Apps: two applications of two
+    /// registers, the source and destination chosen by number, and a command whose entry 1 copies
+    /// "App"+From to "App"+To.
+    /// </summary>
+    const string Definition = @"<ECC><DEFINES><ENUM name=""Copy""><ITEM name=""0"">#Idle</ITEM><ITEM name=""1"" command=""COPY(@Apps.From,@Apps.To,@Apps.Prefix)"">#Copy</ITEM></ENUM></DEFINES>
+<GROUP><GROUP name=""Motor"" dname=""#Parameter"" display=""#Value""><PM name=""Speed"" address=""1"" min=""10"" max=""1000""/><PM name=""Rated"" address=""2""/></GROUP>
+<GROUP name=""Apps"" dname=""#Parameter"" display=""#Value""><PM name=""From"" address=""11""/><PM name=""To"" address=""12""/><PM name=""Prefix"" init=""#App""/>
+<PM name=""App1"" address=""5"" array=""2""/><PM name=""App2"" address=""7"" array=""2""/><PM name=""Copy"" address=""13"" display=""$Copy[@Apps.Copy]""/></GROUP></GROUP>
+<ACCESS><CLASS name=""0""><PM name=""Motor.Speed"" access=""RWD""/><PM name=""Motor.Rated"" access=""RD""/><PM name=""Apps.From"" access=""RWD""/>
+<PM name=""Apps.To"" access=""RWD""/><PM name=""Apps.Copy"" access=""RWD""/><PM name=""Apps.App1"" access=""RWD""/><PM name=""Apps.App2"" access=""RWD""/></CLASS></ACCESS></ECC>";
+
+    /// <summary>
+    /// Stands in for the browser engine that Mono lacks, with the page loaded: it keeps the HTML
+    /// written into the body ("body") and into the elements found by id.
+    /// </summary>
+    sealed class PageEngine : RealProxy
+    {
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+        static readonly FieldInfo Host = typeof(WebBrowserBase).GetField("webHost", Private), Ready = typeof(WebBrowserBase).GetField("documentReady", Private);
+        readonly WebBrowser browser;
+        readonly Dictionary<string, string> html;
+        readonly string id;
+
+        PageEngine(Type type, WebBrowser browser, Dictionary<string, string> html, string id) : base(type)
+        {
+            this.browser = browser;
+            this.html = html;
+            this.id = id;
+        }
+
+        public static Dictionary<string, string> Load(Form form, string browserName)
+        {
+            WebBrowser browser = (WebBrowser)form.Controls.Find(browserName, true)[0];
+            Dictionary<string, string> html = new Dictionary<string, string> { { "body", "" }, { "script", "" } };
+            Host.SetValue(browser, new PageEngine(Host.FieldType, browser, html, null).GetTransparentProxy());
+            Ready.SetValue(browser, true);
+            typeof(WebBrowser).GetMethod("OnDocumentCompleted", Private).Invoke(browser, new object[] { new WebBrowserDocumentCompletedEventArgs(null) });
+            return html;
+        }
+
+        public override IMessage Invoke(IMessage message)
+        {
+            IMethodCallMessage call = (IMethodCallMessage)message;
+            Type type = ((MethodInfo)call.MethodBase).ReturnType;
+            object result = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+            if (call.MethodName == "get_Body" || call.MethodName == "GetElementById")
+                result = new PageEngine(type, browser, html, call.ArgCount == 0 ? "body" : (string)call.Args[0]).GetTransparentProxy();
+            else if (call.MethodName == "get_InnerHTML")
+                result = html.ContainsKey(id) ? html[id] : null;
+            else if (call.MethodName == "set_InnerHTML")
+                html[id] = (string)call.Args[0];
+            else if (call.MethodName == "InvokeScript")
+                html["script"] += string.Join("|", call.Args.Select(a => a is object[] ? string.Join("|", (object[])a) : a)) + "\n";
+            else if (call.MethodName == "Reload")
+                Ready.SetValue(browser, true);
+            else if (type.IsInterface)
+                result = new PageEngine(type, browser, html, null).GetTransparentProxy();
+            return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+        }
+    }
+
+    /// <summary>
+    /// Runs the window until the condition holds, closing each modal window the code opens as a
+    /// user would (the copy status dialog closes itself) and keeping the texts they showed.
+    /// </summary>
+    static void Until(Func<bool> condition, List<string> shown = null, int ms = 20000)
+    {
+        HashSet<Form> seen = new HashSet<Form>();
+        using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 })
+        {
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form modal in Application.OpenForms.Cast<Form>().Where(f => f.Modal && !(f is CopyApplicationDlg) && seen.Add(f)).ToList())
+                {
+                    shown?.Add(modal.Text);
+                    modal.Close();
+                }
+            };
+            timer.Start();
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition() && watch.ElapsedMilliseconds < ms)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+        Assert.True(condition());
+    }
+
+    static void DropDefinitionFiles()
+    {
+        foreach (string name in ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).List().Values)
+            File.Delete(name + ".enc");
+    }
+
+    static void PutDefinitionFiles()
+    {
+        foreach (string name in ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).List().Values)
+            File.WriteAllBytes(name + ".enc", Encoding.ASCII.GetBytes("tests' own definition file"));
+    }
+
+    /// <summary>
+    /// The main window with the tree's and the parameter page's documents loaded; the licensed
+    /// network is connected through the tree ("Network","New"), unit 101N-0001 is selected, the
+    /// test's definition is handed in on the unit's type, and the body runs with the tree, the
+    /// page and the page's HTML. A unit is registered only where a definition file of its type
+    /// exists (NetworkHandler.NewUnit); the file is the test's own bytes, which the type's
+    /// parameter handler, created by the tree for the first unit, fails to load and deletes
+    /// (reported in a message box), so it is put back for the second unit.
+    /// </summary>
+    void OnLicensedUnit(Action<DorreviaTreeControl, ParameterPageControl, Dictionary<string, string>> body, Action<DorreviaTreeControl> beforeSelect = null)
+    {
+        string net = "127.0.0.1 " + licensed.Port, type = null;
+        ((SystemConfiguration)Brimevel.GetObject("SystemConfiguration")).SetElement(net, "COM_Protocol", "Modbus/TCP");
+        DropDefinitionFiles();
+        using (NetworkTests.Seen log = new NetworkTests.Seen("Log", "All"), added = new NetworkTests.Seen("Unit", "New"),
+                    loadFailed = new NetworkTests.Seen("Error", "product.type"), selected = new NetworkTests.Seen("Navigation", "Select.Unit"))
+        using (MainForm form = new MainForm())
+        {
+            try
+            {
+                form.Show();
+                PageEngine.Load(form, "DorreviaTree_webBrowser");
+                Dictionary<string, string> page = PageEngine.Load(form, "Parameter_WebBrowser");
+                DorreviaTreeControl tree = (DorreviaTreeControl)form.Controls.Find("DorreviaTreeControl", true)[0];
+                NetworkTests.Publish("Network", "New", new AEO("Name", net, "Display", "Bench"));
+                log.WaitFor(a => a.Value("Error", "").StartsWith("An attempt to request a Parameter Definition file from unit 101N-0001"));
+                PutDefinitionFiles();
+                NetworkTests.Publish("Network." + net, "Rescan", new AEO());
+                Until(() => added.Count > 0 && loadFailed.Count > 0);
+                PutDefinitionFiles();
+                NetworkTests.Publish("Network." + net, "Rescan", new AEO());
+                added.WaitFor(a => a.Value("UnitID", "") == "101N-0002");
+
+                beforeSelect?.Invoke(tree);
+                tree.OnSelectUnit(net, "101N-0001");
+                type = selected.WaitFor(a => a.Value("UnitID", "") == "101N-0001").Value("Type", "");
+                Parameters p = ToolsTests.Load(Definition);
+                Brimevel.GetObject("ParameterFile", false, type, p);
+                NetworkTests.Publish("Parameter.Object", type, new AEO("Type", type, "Parameter", p));
+                body(tree, (ParameterPageControl)form.Controls.Find("ParameterPageControl", true)[0], page);
+            }
+            finally
+            {
+                NetworkTests.Publish("Network", "Delete", new AEO("Name", net));
+                Until(() => Brimevel.GetObject("NetworkDriver", net) == null);
+                if (type != null)
+                    NetworkTests.Publish("Terminate", type, new AEO());
+                DropDefinitionFiles();
+                form.Close();
+            }
+        }
+    }
+
+    [Fact]
+    public void J18_ParameterPageShowsTheUnitsValuesAndWritesOneWithinItsLimits()
+    {
+        OnLicensedUnit((tree, page, html) =>
+        {
+            using (NetworkTests.Seen errors = new NetworkTests.Seen("Error.unit", "101N-0001"))
+            {
+                tree.OnSelectUnitMenu("127.0.0.1 " + licensed.Port, "101N-0001", "Motor");
+                // Speed as the unit holds it, above the definition's maximum; Rated read only.
+                Until(() => html["body"].Contains("id='Motor.Rated'"));
+                Assert.Matches("<input class='numInputAboweMax' type='text' value=\"1500\"[^>]*title=\"Range: 10 to 1000\"", html["body"]);
+                Assert.Matches("<p title=\"[^\"]*\" class='numInput'>500</p>", html["body"]);
+
+                page.SetItemValue("Motor.Speed", "600");
+                Until(() => html["script"].Contains("SetEntry(\"Motor.Speed\",\"600\",\"numInput\""));
+                page.SetItemValue("Motor.Speed", "5");
+                Assert.Equal("parameter_below_min", errors.WaitFor(a => true).Value("EventID", ""));
+                Assert.DoesNotContain("SetEntry(\"Motor.Speed\",\"5\"", html["script"]);
+            }
+        });
+    }
+
+    /// <summary>
+    /// The source and destination chosen on the page, the definition's copy command has the unit's
+    /// parameter handler raise "Unit.Application.Copy"; the page reads App1 from the unit and
+    /// writes it to App2 of the same unit, and sends the result once the data written back
+    /// matches. The same application as source and destination is refused with a warning.
+    /// </summary>
+    [Fact]
+    public void J22_CopyCommandCopiesOneApplicationOfTheUnitToAnother()
+    {
+        OnLicensedUnit((tree, page, html) =>
+        {
+            List<string> shown = new List<string>();
+            using (NetworkTests.Seen copy = new NetworkTests.Seen("Unit.Application.Copy", "CopyApplication"),
+                        status = new NetworkTests.Seen("CopyApplication", "Status.Show"))
+            {
+                tree.OnSelectUnitMenu("127.0.0.1 " + licensed.Port, "101N-0001", "Apps");
+                Until(() => html["body"].Contains("id='Apps.App2'"));
+                page.SetItemValue("Apps.From", "1");
+                page.SetItemValue("Apps.To", "1");
+                page.SetItemValue("Apps.Copy", "1");
+                // Both applications have the same size, so the warning is the one for the same application.
+                Until(() => shown.Count > 0, shown);
+                Assert.Equal(Text("CA_Header"), shown.Single());
+                Assert.Equal(0, status.Count);
+
+                copy.Clear();
+                page.SetItemValue("Apps.To", "2");
+                page.SetItemValue("Apps.Copy", "1");
+                AEO started = copy.WaitFor(a => true);
+                Assert.Equal("App1", started.Value("Source", ""));
+                Assert.Equal("App2", started.Value("Destination", ""));
+                Until(() => status.Count > 0);
+                Assert.Equal(CopyAppStats.SUCCESS, status.WaitFor(a => true).Value("Status", -1));
+
+                AEO read = null;
+                NetworkTests.Publish("Unit.Parameter.Request", NetworkTests.LicensedType, new AEO("Name", "Apps.App2", "UnitID", "101N-0001",
+                    "AckHandler", new EventHandler((s, e) => read = (AEO)e)));
+                Until(() => read != null);
+                Assert.Equal(new byte[] { 0, 5, 0, 6 }, ((Dictionary<string, ParameterDataItem>)read.Value("ValueList", (object)null))["Apps.App2"].Data);
+            }
+        });
+    }
+
+    static ToolStripItem DownloadItem(DorreviaTreeControl tree)
+    {
+        tree.OnUnitContext();
+        WebBrowser browser = (WebBrowser)tree.Controls.Find("DorreviaTree_webBrowser", true)[0];
+        ToolStripItem download = browser.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Name == "downloadToolStripMenuItem");
+        tree.OnUnitContextEnd();
+        return download;
+    }
+
+    /// <summary>
+    /// The unit's menu offers the download of definitions (enabled as built) only where the key
+    /// of the unit's type grants it (DorreviaTreeControl.OnSelectUnit); the product's default key
+    /// does not, so selecting the unit disables it.
+    /// </summary>
+    [Fact]
+    public void J24_DownloadOfDefinitionsIsNotOfferedForTheDefaultKey()
+    {
+        OnLicensedUnit((tree, page, html) => Assert.False(DownloadItem(tree).Enabled), tree => Assert.True(DownloadItem(tree).Enabled));
     }
 
     [Fact]
