@@ -54,12 +54,12 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
     }
 
     /// <summary>
-    /// Motor: Speed (limits 10..1000) and Rated, read only. Apps: two applications of two
+    /// Motor: Speed (limits 10..1000, step 50) and Rated, read only. Apps: two applications of two
     /// registers, the source and destination chosen by number, and a command whose entry 1 copies
     /// "App"+From to "App"+To.
     /// </summary>
     const string Definition = @"<ECC><DEFINES><ENUM name=""Copy""><ITEM name=""0"">#Idle</ITEM><ITEM name=""1"" command=""COPY(@Apps.From,@Apps.To,@Apps.Prefix)"">#Copy</ITEM></ENUM></DEFINES>
-<GROUP><GROUP name=""Motor"" dname=""#Parameter"" display=""#Value""><PM name=""Speed"" address=""1"" min=""10"" max=""1000""/><PM name=""Rated"" address=""2""/></GROUP>
+<GROUP><GROUP name=""Motor"" dname=""#Parameter"" display=""#Value""><PM name=""Speed"" address=""1"" min=""10"" max=""1000"" step=""50""/><PM name=""Rated"" address=""2""/></GROUP>
 <GROUP name=""Apps"" dname=""#Parameter"" display=""#Value""><PM name=""From"" address=""11""/><PM name=""To"" address=""12""/><PM name=""Prefix"" init=""#App""/>
 <PM name=""App1"" address=""5"" array=""2""/><PM name=""App2"" address=""7"" array=""2""/><PM name=""Copy"" address=""13"" display=""$Copy[@Apps.Copy]""/></GROUP></GROUP>
 <ACCESS><CLASS name=""0""><PM name=""Motor.Speed"" access=""RWD""/><PM name=""Motor.Rated"" access=""RD""/><PM name=""Apps.From"" access=""RWD""/>
@@ -209,7 +209,7 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
     }
 
     [Fact]
-    public void J18_ParameterPageShowsTheUnitsValuesAndWritesOneWithinItsLimits()
+    public void J18_ParameterPageShowsTheUnitsValuesAndWritesAndStepsOneWithinItsLimits()
     {
         OnLicensedUnit((tree, page, html) =>
         {
@@ -226,6 +226,15 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
                 page.SetItemValue("Motor.Speed", "5");
                 Assert.Equal("parameter_below_min", errors.WaitFor(a => true).Value("EventID", ""));
                 Assert.DoesNotContain("SetEntry(\"Motor.Speed\",\"5\"", html["script"]);
+
+                // A step is shown at once and written once the steps stop; none goes past a limit.
+                page.OnItemDown("Motor.Speed", "600");
+                Assert.Contains("SetValue(\"Motor.Speed\",\"550\")", html["script"]);
+                Until(() => html["script"].Contains("SetEntry(\"Motor.Speed\",\"550\""));
+                page.OnItemUp("Motor.Speed", "990");
+                page.OnItemDown("Motor.Speed", "40");
+                Assert.DoesNotContain("\"1040\"", html["script"]);
+                Assert.DoesNotContain("\"-10\"", html["script"]);
             }
         });
     }
