@@ -15,24 +15,23 @@ using ALRATO;
 using CoreModules;
 using MMIPlugin;
 using Renrenia;
-using Shell;
 using Tools;
 using Xunit;
 
 /// <summary>
-/// J18 parameter page, J22 copy application, J24 download definitions, behind the key check. The
-/// main window's tree connects the licensed stand-in (two units of a type that a built-in default
-/// key covers) and a unit and its pages are selected through the tree's methods that its page
-/// calls; the parameter page gets the definition the test loaded ("Parameter.Object" on the type
-/// the tree gives the unit). Mono's WebBrowser has no engine and the page's handlers write into
-/// its document from the first selection on, so the loaded document is stood in for
-/// (PageEngine). The page shows the unit's values read from the stand-in and writes one through
-/// SetItemValue as its script does. The copy is between two applications of one unit: the
-/// definition's COPY command, run by the unit's parameter handler, raises
-/// "Unit.Application.Copy", and the page reads the source's registers and writes them to the
-/// destination's. The status dialog the page shows is driven by the bus as the page sends it.
-/// The tree offers the download of definitions only from the key's flag, which the product's
-/// default key does not set: the menu item is disabled.
+/// J18 parameter page, J22 copy application, J24 download definitions, behind the key check. A
+/// window holds the network tree and the parameter page as the main window does; the tree
+/// connects the licensed stand-in (two units of a type that a built-in default key covers), and
+/// a unit and its pages are selected through the tree's methods that its page calls. The
+/// parameter page gets the definition the test loaded ("Parameter.Object" on the type the tree
+/// gives the unit). Mono's WebBrowser has no engine and the page's handlers write into its
+/// document from the first selection on, so a loaded document is stood in for (PageEngine). The
+/// page shows the unit's values read from the stand-in, writes and steps one as its script does.
+/// The copy is between two applications of one unit: the definition's COPY command, run by the
+/// unit's parameter handler, raises "Unit.Application.Copy", and the page reads the source's
+/// registers and writes them to the destination's. The copy's status dialog is driven by the bus
+/// as the page sends it. The tree offers the download of definitions only where the key of the
+/// unit's type grants it; the product's default key does not, so the menu item is disabled.
 /// </summary>
 public class ParameterPageTests : IClassFixture<LicensedStandIn>
 {
@@ -46,6 +45,12 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
         Brimevel.RegisterFactory(new ParameterFileFactory());
         Brimevel.RegisterFactory(new ParameterFileHandlerFactory());
         Brimevel.RegisterFactory(new NetworkHandlerFactory());
+        // The page encodes its HTML with System.Web's HttpUtility. Under Mono, the encoder it takes
+        // from the web configuration replaces the process's configuration system, after which a
+        // module loader started later in the test run finds no "moduleloader" section; the
+        // default encoder, which that configuration would name, is set beforehand.
+        Type encoder = Type.GetType("System.Web.Util.HttpEncoder, System.Web, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a");
+        encoder.GetProperty("Current").SetValue(null, encoder.GetProperty("Default").GetValue(null));
     }
 
     static string Text(string key)
@@ -156,10 +161,10 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
     }
 
     /// <summary>
-    /// The main window with the tree's and the parameter page's documents loaded; the licensed
-    /// network is connected through the tree ("Network","New"), unit 101N-0001 is selected, the
-    /// test's definition is handed in on the unit's type, and the body runs with the tree, the
-    /// page and the page's HTML. A unit is registered only where a definition file of its type
+    /// The tree and the parameter page in a window, their documents loaded; the licensed network
+    /// is connected through the tree ("Network","New"), unit 101N-0001 is selected, the test's
+    /// definition is handed in on the unit's type, and the body runs with the tree, the page and
+    /// the page's HTML. A unit is registered only where a definition file of its type
     /// exists (NetworkHandler.NewUnit); the file is the test's own bytes, which the type's
     /// parameter handler, created by the tree for the first unit, fails to load and deletes
     /// (reported in a message box), so it is put back for the second unit.
@@ -171,14 +176,17 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
         DropDefinitionFiles();
         using (NetworkTests.Seen log = new NetworkTests.Seen("Log", "All"), added = new NetworkTests.Seen("Unit", "New"),
                     loadFailed = new NetworkTests.Seen("Error", "product.type"), selected = new NetworkTests.Seen("Navigation", "Select.Unit"))
-        using (MainForm form = new MainForm())
+        using (Form form = new Form())
+        using (DorreviaTreeControl tree = new DorreviaTreeControl { Dock = DockStyle.Left })
+        using (ParameterPageControl parameters = new ParameterPageControl { Dock = DockStyle.Fill })
         {
             try
             {
+                form.Controls.Add(parameters);
+                form.Controls.Add(tree);
                 form.Show();
                 PageEngine.Load(form, "DorreviaTree_webBrowser");
                 Dictionary<string, string> page = PageEngine.Load(form, "Parameter_WebBrowser");
-                DorreviaTreeControl tree = (DorreviaTreeControl)form.Controls.Find("DorreviaTreeControl", true)[0];
                 NetworkTests.Publish("Network", "New", new AEO("Name", net, "Display", "Bench"));
                 log.WaitFor(a => a.Value("Error", "").StartsWith("An attempt to request a Parameter Definition file from unit 101N-0001"));
                 PutDefinitionFiles();
@@ -194,7 +202,7 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
                 Parameters p = ToolsTests.Load(Definition);
                 Brimevel.GetObject("ParameterFile", false, type, p);
                 NetworkTests.Publish("Parameter.Object", type, new AEO("Type", type, "Parameter", p));
-                body(tree, (ParameterPageControl)form.Controls.Find("ParameterPageControl", true)[0], page);
+                body(tree, parameters, page);
             }
             finally
             {
