@@ -72,7 +72,8 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
 
     /// <summary>
     /// Stands in for the browser engine that Mono lacks, with the page loaded: it keeps the HTML
-    /// written into the body ("body") and into the elements found by id.
+    /// written into the body ("body") and into the elements found by id, and the scripts the page
+    /// is asked to run ("script").
     /// </summary>
     sealed class PageEngine : RealProxy
     {
@@ -122,7 +123,7 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
 
     /// <summary>
     /// Runs the window until the condition holds, closing each modal window the code opens as a
-    /// user would (the copy status dialog closes itself) and keeping the texts they showed.
+    /// user would (the copy status dialog closes itself) and keeping their captions.
     /// </summary>
     static void Until(Func<bool> condition, List<string> shown = null, int ms = 20000)
     {
