@@ -128,7 +128,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
     }
 
     /// <summary>A section of the type's configurations, as the configure page makes one, with the given steps.</summary>
-    static void Section(string name, string steps)
+    internal static TestAndConfiguration Section(string name, string steps)
     {
         TestAndConfiguration config = (TestAndConfiguration)Brimevel.GetObject("TestAndConfiguration", Type);
         config.DeleteSection(name);
@@ -136,6 +136,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
         body.InnerXml = steps;
         config.CreateSection(name).AppendChild(body);
         config.Save();
+        return config;
     }
 
     /// <summary>Runs a configuration on a unit as the configure page starts it; returns its result.</summary>

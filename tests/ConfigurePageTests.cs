@@ -215,18 +215,6 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         return data[0] << 8 | data[1];
     }
 
-    /// <summary>A configuration of the licensed type, saved through the factory the pages use.</summary>
-    static TestAndConfiguration Save(string name, string steps)
-    {
-        TestAndConfiguration config = (TestAndConfiguration)Brimevel.GetObject("TestAndConfiguration", Type);
-        config.DeleteSection(name);
-        XmlDocumentFragment body = config.Document.CreateDocumentFragment();
-        body.InnerXml = steps;
-        config.CreateSection(name).AppendChild(body);
-        config.Save();
-        return config;
-    }
-
     /// <summary>The rows logged on "Log",name from the column after the time on.</summary>
     sealed class Rows : IDisposable
     {
@@ -260,7 +248,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
     [Fact]
     public void J21_SavedConfigurationOfTheUnitsTypeIsExportedToTheFileChosen()
     {
-        TestAndConfiguration saved = Save("Basic Setup", "<SET parameter='Motor.Speed'>700</SET>");
+        TestAndConfiguration saved = ConfigTests.Section("Basic Setup", "<SET parameter='Motor.Speed'>700</SET>");
         ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).Lookup(Refused);
         string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
@@ -305,7 +293,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
     [Fact]
     public void J27_ConfigurationChosenOnTheUnitPageRunsAgainstTheUnit()
     {
-        Save("Speed", "<SET parameter='Motor.Speed'>700</SET><TEST name='Check' loop='1'><SLEEP>100</SLEEP><GET parameter='Motor.Speed'/>" +
+        ConfigTests.Section("Speed", "<SET parameter='Motor.Speed'>700</SET><TEST name='Check' loop='1'><SLEEP>100</SLEEP><GET parameter='Motor.Speed'/>" +
             "<EVAL parameter='Motor.Speed' min='600' max='800'/></TEST>");
         NetworkHandler network = Licensed();
         Show("TestLog");
@@ -357,7 +345,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
     [Fact]
     public void J28_AutoParametrisingConfiguresEachUnitOfTheNetworkWithTheStatusWindow()
     {
-        Save("Fans", "<SET parameter='Motor.Speed'>800</SET><EVAL parameter='Motor.Speed' min='800' max='800'/>");
+        ConfigTests.Section("Fans", "<SET parameter='Motor.Speed'>800</SET><EVAL parameter='Motor.Speed' min='800' max='800'/>");
         NetworkHandler network = Licensed();
         AutoParaConfigure.AutoParaSetupConfigureControl page = (AutoParaConfigure.AutoParaSetupConfigureControl)Page("AutoparaSetup");
         string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));

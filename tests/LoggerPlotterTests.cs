@@ -6,8 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Reflection;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
@@ -74,65 +72,6 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
 </GROUP></GROUP><ACCESS><CLASS name=""0""><PM name=""Motor"" access=""P""/><PM name=""Motor.Speed"" access=""P""/></CLASS></ACCESS></ECC>";
 
     /// <summary>
-    /// Stands in for the browser engine that Mono lacks, with the page loaded: it keeps the HTML
-    /// written into elements found by id, their attributes ("id@name") and the scripts run
-    /// ("script"); a reload completes the document again, as an engine would.
-    /// </summary>
-    sealed class PageEngine : RealProxy
-    {
-        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        static readonly FieldInfo Host = typeof(WebBrowserBase).GetField("webHost", Private), Ready = typeof(WebBrowserBase).GetField("documentReady", Private);
-        readonly WebBrowser browser;
-        readonly Dictionary<string, string> html;
-        readonly string id;
-
-        PageEngine(Type type, WebBrowser browser, Dictionary<string, string> html, string id) : base(type)
-        {
-            this.browser = browser;
-            this.html = html;
-            this.id = id;
-        }
-
-        /// <summary>Loads the page of the named browser under the control and returns the HTML by element.</summary>
-        public static Dictionary<string, string> Load(Control owner, string browserName)
-        {
-            WebBrowser browser = (WebBrowser)owner.Controls.Find(browserName, true)[0];
-            Dictionary<string, string> html = new Dictionary<string, string>();
-            Host.SetValue(browser, new PageEngine(Host.FieldType, browser, html, null).GetTransparentProxy());
-            Completed(browser);
-            return html;
-        }
-
-        static void Completed(WebBrowser browser)
-        {
-            Ready.SetValue(browser, true);
-            typeof(WebBrowser).GetMethod("OnDocumentCompleted", Private).Invoke(browser, new object[] { new WebBrowserDocumentCompletedEventArgs(null) });
-        }
-
-        public override IMessage Invoke(IMessage message)
-        {
-            IMethodCallMessage call = (IMethodCallMessage)message;
-            Type type = ((MethodInfo)call.MethodBase).ReturnType;
-            object result = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
-            if (call.MethodName == "GetElementById")
-                result = new PageEngine(type, browser, html, (string)call.Args[0]).GetTransparentProxy();
-            else if (call.MethodName == "get_InnerHTML" || call.MethodName == "GetAttribute")
-                result = html.TryGetValue(id + (call.ArgCount == 0 ? "" : "@" + call.Args[0]), out string text) ? text : null;
-            else if (call.MethodName == "set_InnerHTML")
-                html[id] = (string)call.Args[0];
-            else if (call.MethodName == "SetAttribute")
-                html[id + "@" + call.Args[0]] = (string)call.Args[1];
-            else if (call.MethodName == "InvokeScript")
-                html["script"] = (html.TryGetValue("script", out string run) ? run : "") + call.Args[0] + "\n";
-            else if (call.MethodName == "Reload")
-                browser.BeginInvoke(new Action(() => Completed(browser)));
-            else if (type.IsInterface)
-                result = new PageEngine(type, browser, html, null).GetTransparentProxy();
-            return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
-        }
-    }
-
-    /// <summary>
     /// Connects the licensed stand-in, whose units are registered at once as the definition file
     /// that the network only checks for holds the test's bytes, and hands the unit's handler a
     /// definition loaded by the test, as the network tree and an upload do. Returns the network.
@@ -189,7 +128,7 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
     /// </summary>
     static void StartLog(LoggerControl logger, string net)
     {
-        Dictionary<string, string> page = PageEngine.Load(logger, "Logger_webBrowser");
+        Dictionary<string, string> page = PageTests.PageEngine.Load(logger, "Logger_webBrowser", true);
         NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", net, "Type", LicensedType, "UnitID", Licensed));
         Pump(() => page.ContainsKey("script") && page["script"].Contains("selectParameter(\"Motor.Speed\")"));
         Assert.DoesNotContain("Motor.Rated", page["script"]);
@@ -353,7 +292,7 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
                 host.Controls.Add(logger);
                 host.Controls.Add(plotter);
                 host.Show();
-                Dictionary<string, string> setupPage = PageEngine.Load(plotter, "setup_webBrowser");
+                Dictionary<string, string> setupPage = PageTests.PageEngine.Load(plotter, "setup_webBrowser", true);
                 StartLog(logger, net);
                 Pump(() => setupPage.ContainsKey("script") && setupPage["script"].Contains("SetLineColor('Motor.Speed'"));
                 Assert.Contains("SetView", setupPage["header0"]);
@@ -409,7 +348,7 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
                 LoggerControl logger = new LoggerControl();
                 host.Controls.Add(logger);
                 host.Show();
-                PageEngine.Load(logger, "Logger_webBrowser");
+                PageTests.PageEngine.Load(logger, "Logger_webBrowser", true);
                 NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", Net, "Type", LicensedType, "UnitID", "101N-0009"));
                 Pump(() => buttons.Count > 0);
                 ScreenTests.Field<LoggerSetupPageControl>(logger, "loggerSetupPage").OnSelectParameter("Motor.Speed", "FALSE");

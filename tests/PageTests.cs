@@ -35,32 +35,41 @@ public class PageTests : IClassFixture<UnitStandIn>
 
     /// <summary>
     /// Stands in for the browser engine that Mono lacks, with the page loaded: it keeps the HTML
-    /// written into the body ("body") and into the elements found by id; a reload keeps the page.
+    /// written into the body ("body") and into the elements found by id, their attributes
+    /// ("id@name") and the scripts the page is asked to run ("script"); with reloadCompletes a
+    /// reload completes the document again, as an engine would.
     /// </summary>
-    sealed class PageEngine : RealProxy
+    internal sealed class PageEngine : RealProxy
     {
         const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
         static readonly FieldInfo Host = typeof(WebBrowserBase).GetField("webHost", Private), Ready = typeof(WebBrowserBase).GetField("documentReady", Private);
         readonly WebBrowser browser;
         readonly Dictionary<string, string> html;
         readonly string id;
+        readonly bool reloadCompletes;
 
-        PageEngine(Type type, WebBrowser browser, Dictionary<string, string> html, string id) : base(type)
+        PageEngine(Type type, WebBrowser browser, Dictionary<string, string> html, string id, bool reloadCompletes) : base(type)
         {
             this.browser = browser;
             this.html = html;
             this.id = id;
+            this.reloadCompletes = reloadCompletes;
         }
 
-        /// <summary>Loads the page of the form's named browser and returns the HTML by element.</summary>
-        public static Dictionary<string, string> Load(Form form, string browserName)
+        /// <summary>Loads the page of the named browser under the control and returns the HTML by element.</summary>
+        public static Dictionary<string, string> Load(Control owner, string browserName, bool reloadCompletes = false)
         {
-            WebBrowser browser = (WebBrowser)form.Controls.Find(browserName, true)[0];
-            Dictionary<string, string> html = new Dictionary<string, string> { { "body", "" } };
-            Host.SetValue(browser, new PageEngine(Host.FieldType, browser, html, null).GetTransparentProxy());
+            WebBrowser browser = (WebBrowser)owner.Controls.Find(browserName, true)[0];
+            Dictionary<string, string> html = new Dictionary<string, string> { { "body", "" }, { "script", "" } };
+            Host.SetValue(browser, new PageEngine(Host.FieldType, browser, html, null, reloadCompletes).GetTransparentProxy());
+            Completed(browser);
+            return html;
+        }
+
+        static void Completed(WebBrowser browser)
+        {
             Ready.SetValue(browser, true);
             typeof(WebBrowser).GetMethod("OnDocumentCompleted", Private).Invoke(browser, new object[] { new WebBrowserDocumentCompletedEventArgs(null) });
-            return html;
         }
 
         public override IMessage Invoke(IMessage message)
@@ -69,32 +78,42 @@ public class PageTests : IClassFixture<UnitStandIn>
             Type type = ((MethodInfo)call.MethodBase).ReturnType;
             object result = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
             if (call.MethodName == "get_Body" || call.MethodName == "GetElementById")
-                result = new PageEngine(type, browser, html, call.ArgCount == 0 ? "body" : (string)call.Args[0]).GetTransparentProxy();
-            else if (call.MethodName == "get_InnerHTML")
-                result = html.ContainsKey(id) ? html[id] : null;
+                result = new PageEngine(type, browser, html, call.ArgCount == 0 ? "body" : (string)call.Args[0], reloadCompletes).GetTransparentProxy();
+            else if (call.MethodName == "get_InnerHTML" || call.MethodName == "GetAttribute")
+                result = html.TryGetValue(id + (call.ArgCount == 0 ? "" : "@" + call.Args[0]), out string text) ? text : null;
             else if (call.MethodName == "set_InnerHTML")
                 html[id] = (string)call.Args[0];
+            else if (call.MethodName == "SetAttribute")
+                html[id + "@" + call.Args[0]] = (string)call.Args[1];
+            else if (call.MethodName == "InvokeScript")
+                html["script"] += string.Join("|", call.Args.Select(a => a is object[] ? string.Join("|", (object[])a) : a)) + "\n";
+            else if (call.MethodName == "Reload" && reloadCompletes)
+                browser.BeginInvoke(new Action(() => Completed(browser)));
             else if (call.MethodName == "Reload")
                 Ready.SetValue(browser, true);
             else if (type.IsInterface)
-                result = new PageEngine(type, browser, html, null).GetTransparentProxy();
+                result = new PageEngine(type, browser, html, null, reloadCompletes).GetTransparentProxy();
             return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
         }
     }
 
     /// <summary>
     /// Runs the window until the condition holds, closing each modal window the code opens as a
-    /// user would; returns how many were closed.
+    /// user would (the copy status dialog closes itself) and keeping their captions; returns how
+    /// many were closed.
     /// </summary>
-    static int Until(Func<bool> condition, int ms = 20000)
+    internal static int Until(Func<bool> condition, List<string> shown = null, int ms = 20000)
     {
         HashSet<Form> closed = new HashSet<Form>();
         using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 })
         {
             timer.Tick += (s, e) =>
             {
-                foreach (Form modal in Application.OpenForms.Cast<Form>().Where(f => f.Modal && closed.Add(f)).ToList())
+                foreach (Form modal in Application.OpenForms.Cast<Form>().Where(f => f.Modal && !(f is CopyApplicationDlg) && closed.Add(f)).ToList())
+                {
+                    shown?.Add(modal.Text);
                     modal.Close();
+                }
             };
             timer.Start();
             Stopwatch watch = Stopwatch.StartNew();

@@ -4,10 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Resources;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -70,85 +67,6 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
 <ACCESS><CLASS name=""0""><PM name=""Motor.Speed"" access=""RWD""/><PM name=""Motor.Rated"" access=""RD""/><PM name=""Apps.From"" access=""RWD""/>
 <PM name=""Apps.To"" access=""RWD""/><PM name=""Apps.Copy"" access=""RWD""/><PM name=""Apps.App1"" access=""RWD""/><PM name=""Apps.App2"" access=""RWD""/></CLASS></ACCESS></ECC>";
 
-    /// <summary>
-    /// Stands in for the browser engine that Mono lacks, with the page loaded: it keeps the HTML
-    /// written into the body ("body") and into the elements found by id, and the scripts the page
-    /// is asked to run ("script").
-    /// </summary>
-    sealed class PageEngine : RealProxy
-    {
-        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        static readonly FieldInfo Host = typeof(WebBrowserBase).GetField("webHost", Private), Ready = typeof(WebBrowserBase).GetField("documentReady", Private);
-        readonly WebBrowser browser;
-        readonly Dictionary<string, string> html;
-        readonly string id;
-
-        PageEngine(Type type, WebBrowser browser, Dictionary<string, string> html, string id) : base(type)
-        {
-            this.browser = browser;
-            this.html = html;
-            this.id = id;
-        }
-
-        public static Dictionary<string, string> Load(Form form, string browserName)
-        {
-            WebBrowser browser = (WebBrowser)form.Controls.Find(browserName, true)[0];
-            Dictionary<string, string> html = new Dictionary<string, string> { { "body", "" }, { "script", "" } };
-            Host.SetValue(browser, new PageEngine(Host.FieldType, browser, html, null).GetTransparentProxy());
-            Ready.SetValue(browser, true);
-            typeof(WebBrowser).GetMethod("OnDocumentCompleted", Private).Invoke(browser, new object[] { new WebBrowserDocumentCompletedEventArgs(null) });
-            return html;
-        }
-
-        public override IMessage Invoke(IMessage message)
-        {
-            IMethodCallMessage call = (IMethodCallMessage)message;
-            Type type = ((MethodInfo)call.MethodBase).ReturnType;
-            object result = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
-            if (call.MethodName == "get_Body" || call.MethodName == "GetElementById")
-                result = new PageEngine(type, browser, html, call.ArgCount == 0 ? "body" : (string)call.Args[0]).GetTransparentProxy();
-            else if (call.MethodName == "get_InnerHTML")
-                result = html.ContainsKey(id) ? html[id] : null;
-            else if (call.MethodName == "set_InnerHTML")
-                html[id] = (string)call.Args[0];
-            else if (call.MethodName == "InvokeScript")
-                html["script"] += string.Join("|", call.Args.Select(a => a is object[] ? string.Join("|", (object[])a) : a)) + "\n";
-            else if (call.MethodName == "Reload")
-                Ready.SetValue(browser, true);
-            else if (type.IsInterface)
-                result = new PageEngine(type, browser, html, null).GetTransparentProxy();
-            return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
-        }
-    }
-
-    /// <summary>
-    /// Runs the window until the condition holds, closing each modal window the code opens as a
-    /// user would (the copy status dialog closes itself) and keeping their captions.
-    /// </summary>
-    static void Until(Func<bool> condition, List<string> shown = null, int ms = 20000)
-    {
-        HashSet<Form> seen = new HashSet<Form>();
-        using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 })
-        {
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form modal in Application.OpenForms.Cast<Form>().Where(f => f.Modal && !(f is CopyApplicationDlg) && seen.Add(f)).ToList())
-                {
-                    shown?.Add(modal.Text);
-                    modal.Close();
-                }
-            };
-            timer.Start();
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition() && watch.ElapsedMilliseconds < ms)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-        }
-        Assert.True(condition());
-    }
-
     static void DropDefinitionFiles()
     {
         foreach (string name in ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).List().Values)
@@ -186,13 +104,13 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
                 form.Controls.Add(parameters);
                 form.Controls.Add(tree);
                 form.Show();
-                PageEngine.Load(form, "DorreviaTree_webBrowser");
-                Dictionary<string, string> page = PageEngine.Load(form, "Parameter_WebBrowser");
+                PageTests.PageEngine.Load(form, "DorreviaTree_webBrowser");
+                Dictionary<string, string> page = PageTests.PageEngine.Load(form, "Parameter_WebBrowser");
                 NetworkTests.Publish("Network", "New", new AEO("Name", net, "Display", "Bench"));
                 log.WaitFor(a => a.Value("Error", "").StartsWith("An attempt to request a Parameter Definition file from unit 101N-0001"));
                 PutDefinitionFiles();
                 NetworkTests.Publish("Network." + net, "Rescan", new AEO());
-                Until(() => added.Count > 0 && loadFailed.Count > 0);
+                PageTests.Until(() => added.Count > 0 && loadFailed.Count > 0);
                 PutDefinitionFiles();
                 NetworkTests.Publish("Network." + net, "Rescan", new AEO());
                 added.WaitFor(a => a.Value("UnitID", "") == "101N-0002");
@@ -208,7 +126,7 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
             finally
             {
                 NetworkTests.Publish("Network", "Delete", new AEO("Name", net));
-                Until(() => Brimevel.GetObject("NetworkDriver", net) == null);
+                PageTests.Until(() => Brimevel.GetObject("NetworkDriver", net) == null);
                 if (type != null)
                     NetworkTests.Publish("Terminate", type, new AEO());
                 DropDefinitionFiles();
@@ -226,12 +144,12 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
             {
                 tree.OnSelectUnitMenu("127.0.0.1 " + licensed.Port, "101N-0001", "Motor");
                 // Speed as the unit holds it, above the definition's maximum; Rated read only.
-                Until(() => html["body"].Contains("id='Motor.Rated'"));
+                PageTests.Until(() => html["body"].Contains("id='Motor.Rated'"));
                 Assert.Matches("<input class='numInputAboweMax' type='text' value=\"1500\"[^>]*title=\"Range: 10 to 1000\"", html["body"]);
                 Assert.Matches("<p title=\"[^\"]*\" class='numInput'>500</p>", html["body"]);
 
                 page.SetItemValue("Motor.Speed", "600");
-                Until(() => html["script"].Contains("SetEntry(\"Motor.Speed\",\"600\",\"numInput\""));
+                PageTests.Until(() => html["script"].Contains("SetEntry(\"Motor.Speed\",\"600\",\"numInput\""));
                 page.SetItemValue("Motor.Speed", "5");
                 Assert.Equal("parameter_below_min", errors.WaitFor(a => true).Value("EventID", ""));
                 Assert.DoesNotContain("SetEntry(\"Motor.Speed\",\"5\"", html["script"]);
@@ -239,7 +157,7 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
                 // A step is shown at once and written once the steps stop; none goes past a limit.
                 page.OnItemDown("Motor.Speed", "600");
                 Assert.Contains("SetValue(\"Motor.Speed\",\"550\")", html["script"]);
-                Until(() => html["script"].Contains("SetEntry(\"Motor.Speed\",\"550\""));
+                PageTests.Until(() => html["script"].Contains("SetEntry(\"Motor.Speed\",\"550\""));
                 page.OnItemUp("Motor.Speed", "990");
                 page.OnItemDown("Motor.Speed", "40");
                 Assert.DoesNotContain("\"1040\"", html["script"]);
@@ -264,12 +182,12 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
                         status = new NetworkTests.Seen("CopyApplication", "Status.Show"))
             {
                 tree.OnSelectUnitMenu("127.0.0.1 " + licensed.Port, "101N-0001", "Apps");
-                Until(() => html["body"].Contains("id='Apps.App2'"));
+                PageTests.Until(() => html["body"].Contains("id='Apps.App2'"));
                 page.SetItemValue("Apps.From", "1");
                 page.SetItemValue("Apps.To", "1");
                 page.SetItemValue("Apps.Copy", "1");
                 // Both applications have the same size, so the warning is the one for the same application.
-                Until(() => shown.Count > 0, shown);
+                PageTests.Until(() => shown.Count > 0, shown);
                 Assert.Equal(Text("CA_Header"), shown.Single());
                 Assert.Equal(0, status.Count);
 
@@ -279,13 +197,13 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
                 AEO started = copy.WaitFor(a => true);
                 Assert.Equal("App1", started.Value("Source", ""));
                 Assert.Equal("App2", started.Value("Destination", ""));
-                Until(() => status.Count > 0);
+                PageTests.Until(() => status.Count > 0);
                 Assert.Equal(CopyAppStats.SUCCESS, status.WaitFor(a => true).Value("Status", -1));
 
                 AEO read = null;
                 NetworkTests.Publish("Unit.Parameter.Request", NetworkTests.LicensedType, new AEO("Name", "Apps.App2", "UnitID", "101N-0001",
                     "AckHandler", new EventHandler((s, e) => read = (AEO)e)));
-                Until(() => read != null);
+                PageTests.Until(() => read != null);
                 Assert.Equal(new byte[] { 0, 5, 0, 6 }, ((Dictionary<string, ParameterDataItem>)read.Value("ValueList", (object)null))["Apps.App2"].Data);
             }
         });
