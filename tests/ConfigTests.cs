@@ -122,7 +122,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
         return module;
     }
 
-    static string CnfFile(string type)
+    internal static string CnfFile(string type)
     {
         return ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).Lookup(type) + "_cnf.xml";
     }

@@ -25,11 +25,12 @@ using Seen = NetworkTests.Seen;
 /// as "Parameter.Object" and the units are announced to the parameter handler as the tree does.
 /// The tree and the pages draw into their documents, which Mono's browser does not have, so a unit
 /// is selected with "Navigation","Select.Unit" as the tree publishes it and a page's script is
-/// followed through the public methods it calls. The export writes a saved configuration of the
-/// type, a configuration chosen on the unit page runs against the unit, the auto parametrising
-/// page configures every unit of the network with its status window and the network log. Making a
-/// new configuration from a unit needs the name typed into the page's document, where the page
-/// stops. A type without a key still ends at the check.
+/// followed through the public methods it calls; where the page reads what the user typed into
+/// its document, the stand-in page engine of PageTests holds it. The export writes a saved
+/// configuration of the type, a configuration chosen on the unit page runs against the unit, a new
+/// one named on the page is made from the unit, the auto parametrising page configures every unit
+/// of the network with its status window and the network log. A type without a key still ends at
+/// the check.
 /// </summary>
 public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, IClassFixture<LicensedStandIn>
 {
@@ -316,24 +317,29 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
     }
 
     /// <summary>
-    /// A new configuration is named in the page's document, which the start button reads first, so
-    /// without a browser engine the page stops there and starts nothing for the unit. The upload it
-    /// would then start is the configuration handler's (ConfigTests, J11).
+    /// A new configuration named on the page (in its document, which the stand-in page engine
+    /// holds) is made from the unit: the start uploads the unit's values into a section of that
+    /// name in the type's configurations.
     /// </summary>
     [Fact]
-    public void J27_NewConfigurationFromAUnitIsNamedInThePagesDocument()
+    public void J27_NewConfigurationNamedOnThePageIsMadeFromTheUnit()
     {
+        NetworkHandler network = Licensed();
         Show("TestLog");
         Configure.ConfigureSetupControl setup = Field<Configure.ConfigureSetupControl>(Page("TestLog"), "SetupTest");
-        using (Seen fatal = new Seen("Log", "Fatal"), started = new Seen("TestLog.Start", Unit2))
+        Dictionary<string, string> page = null;
+        Ui(() => page = PageTests.PageEngine.Load(setup, "ConfigureSetup_webBrowser"));
+        using (Seen result = new Seen("TestLog.Result", Unit2))
         {
             SelectUnit(Unit2);
             Ui(() => ((ToolStripMenuItem)window.Form.MainMenuStrip.Items["Unit"]).DropDownItems["TestLog.configure"].PerformClick());
-            Ui(() => Assert.Throws<NullReferenceException>(() => setup.onDownload()));
-            Assert.Empty(Answer(Button("TestLog.start_button").PerformClick));
-            fatal.WaitFor(a => a.Value("Module", "") == "ConfigureSetupControl" && a.Value("Exception", (object)null).ToString().Contains("OnStartButton"));
-            Assert.Equal(0, started.Count);
+            Ui(() => setup.onDownload());
+            page["configname@value"] = "From unit";
+            Answer(Button("TestLog.start_button").PerformClick, () => result.Count > 0);
         }
+        Terminate(network);
+        XmlElement made = new TestAndConfiguration("", ConfigTests.CnfFile(Type)).GetSection("From unit");
+        Assert.Equal(Speed(2).ToString(), made.SelectSingleNode("SET[@parameter='Motor.Speed']").InnerText);
     }
 
     /// <summary>
