@@ -77,13 +77,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
 
         public void Define()
         {
-            Tools.Parameters p = ToolsTests.Load(Definition);
-            using (Seen loaded = new Seen("Unit.Parameter.Object", Type))
-            {
-                Brimevel.GetObject("ParameterFile", false, Type, p);
-                NetworkTests.Publish("Parameter.Object", Type, new AEO("Type", Type, "Parameter", p));
-                loaded.WaitFor(a => a.Value("Parameter", (object)null) == p);
-            }
+            NetworkTests.HandIn(Type, ToolsTests.Load(Definition));
         }
 
         public void Dispose()

@@ -188,13 +188,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         NetworkHandler network = NetworkTests.ConnectLicensed(Net);
         Brimevel.GetObject("ParameterFileHandler", Type);
         Answer(() => { });
-        using (Seen loaded = new Seen("Unit.Parameter.Object", Type))
-        {
-            Parameters p = ToolsTests.Load(Definition);
-            Brimevel.GetObject("ParameterFile", false, Type, p);
-            NetworkTests.Publish("Parameter.Object", Type, new AEO("Type", Type, "Parameter", p));
-            loaded.WaitFor(a => a.Value("Parameter", (object)null) == p);
-        }
+        NetworkTests.HandIn(Type, ToolsTests.Load(Definition));
         foreach (string unit in new[] { Unit1, Unit2 })
             NetworkTests.Publish("Unit.Parameter.New", Type, new AEO("UnitID", unit, "Type", Type, "Network", Net, "Info", new StringDictionary()));
         return network;

@@ -16,7 +16,6 @@ using LogFile;
 using Logger;
 using Plotter;
 using Renrenia;
-using Tools;
 using Xceed.Chart.Core;
 using Xunit;
 using Seen = NetworkTests.Seen;
@@ -86,17 +85,7 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
             network = (NetworkHandler)Brimevel.GetObject("NetworkHandler", net);
             added.WaitFor(a => a.Value("UnitID", "") == Licensed);
         }
-        Brimevel.RegisterFactory(new ParameterFileHandlerFactory());
-        using (Seen failed = new Seen("Error", "product.type"))
-        {
-            // The handler first loads the unit's own definition file, which holds the test's bytes.
-            Brimevel.GetObject("ParameterFileHandler", LicensedType);
-            failed.WaitFor(a => a.Value("EventID", "") == "parameter_file_load_failed");
-        }
-        Parameters p = ToolsTests.Load(Definition);
-        Brimevel.GetObject("ParameterFile", false, LicensedType, p);
-        NetworkTests.Publish("Parameter.Object", LicensedType, new AEO("Type", LicensedType, "Parameter", p));
-        NetworkTests.Publish("Unit.Parameter.New", LicensedType, new AEO("UnitID", Licensed, "Type", LicensedType, "Network", net, "Info", new StringDictionary()));
+        NetworkTests.StartParameters(net, Licensed, ToolsTests.Load(Definition));
         return network;
     }
 

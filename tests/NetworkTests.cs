@@ -238,18 +238,31 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
     /// the unit. At its start the handler loads the local definition file with the key; the
     /// test's own bytes there do not load, so it is dropped before the definition is handed in.
     /// </summary>
-    static void StartParameters(string net, string unit, Parameters p)
+    internal static void StartParameters(string net, string unit, Parameters p)
     {
         Brimevel.RegisterFactory(new ParameterFileHandlerFactory());
-        using (Seen failed = new Seen("Error", "product.type"), loaded = new Seen("Unit.Parameter.Object", LicensedType))
+        using (Seen failed = new Seen("Error", "product.type"))
         {
             Brimevel.GetObject("ParameterFileHandler", LicensedType);
             failed.WaitFor(a => a.Value("EventID", "") == "parameter_file_load_failed");
-            Brimevel.GetObject("ParameterFile", false, LicensedType, p);
-            Publish("Parameter.Object", LicensedType, new AEO("Type", LicensedType, "Parameter", p));
+        }
+        HandIn(LicensedType, p);
+        Publish("Unit.Parameter.New", LicensedType, new AEO("UnitID", unit, "Type", LicensedType, "Network", net, "Info", new StringDictionary()));
+    }
+
+    /// <summary>
+    /// Hands the type's parameter handler a definition loaded by the test, as NetworkHandler does
+    /// after an upload: the ParameterFile factory, then "Parameter.Object"; returns once the
+    /// handler has taken it.
+    /// </summary>
+    internal static void HandIn(string type, Parameters p)
+    {
+        using (Seen loaded = new Seen("Unit.Parameter.Object", type))
+        {
+            Brimevel.GetObject("ParameterFile", false, type, p);
+            Publish("Parameter.Object", type, new AEO("Type", type, "Parameter", p));
             loaded.WaitFor(a => a.Value("Parameter", (object)null) == p);
         }
-        Publish("Unit.Parameter.New", LicensedType, new AEO("UnitID", unit, "Type", LicensedType, "Network", net, "Info", new StringDictionary()));
     }
 
     static IProtocol Driver(string net)
