@@ -37,8 +37,7 @@ namespace CoreModules
             try
             {
                 // If the configuration cannot be read, m_WorkingFolder stays the relative
-                // "ParameterFileNames" and m_xmlFileName stays null, and File.Exists then returns
-                // false for the null path.
+                // "ParameterFileNames" and m_xmlFileName is placed in that folder.
                 SystemConfiguration systemConfig = Renrenia.Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
                 string xmlFileName = systemConfig.GetElement(m_ModuleName, "FileName", "ParameterFileNames.xml");
                 // The XML path - Determine the path (Local app data\Tool4Cool\ParameterFileNames)  
@@ -54,6 +53,8 @@ namespace CoreModules
             catch (Exception e)
             {
                 ALRATO.AEONum.Log("Error", m_ModuleName, "Could not read configuration.", e);
+                if (m_xmlFileName == null)
+                    m_xmlFileName = Path.Combine(m_WorkingFolder, defaultxmlFileName);
             }
             // Trailing backslashes are removed so that the names built with m_DefaultName have
             // exactly one separator.
