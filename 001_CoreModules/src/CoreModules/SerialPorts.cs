@@ -64,9 +64,9 @@ namespace CoreModules
 		private static UIntPtr OpenKey()
 		{
 			UIntPtr HKey;
-			// The access mask goes in the options argument and KEY_QUERY_VALUE in the sam
+			// The options argument is zero and the read access mask goes in the sam
 			// argument; returns UIntPtr.Zero on any failure so callers test a single value.
-			if (RegOpenKeyEx((UIntPtr)HKEY_LOCAL_MACHINE, SERIALCOMM, (uint)RegistryRights.ReadKey, (int)SamDesired.KEY_QUERY_VALUE, out HKey) != ERROR_SUCCESS)
+			if (RegOpenKeyEx((UIntPtr)HKEY_LOCAL_MACHINE, SERIALCOMM, 0, (int)RegistryRights.ReadKey, out HKey) != ERROR_SUCCESS)
 			{
 				return UIntPtr.Zero;
 			}
