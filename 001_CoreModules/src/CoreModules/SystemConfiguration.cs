@@ -291,9 +291,11 @@ namespace CoreModules
                 // strMatchVal keeps the value from the previous call.
                 if (xmlMatchValueNodeType == 1)
                 {
-                    // A node without that attribute throws NullReferenceException here instead of
-                    // being skipped.
-                    strMatchVal = node.Attributes[xmlMatchValueNodeName].InnerText;
+                    // A node without that attribute is skipped.
+                    XmlAttribute matchAttr = node.Attributes[xmlMatchValueNodeName];
+                    if (matchAttr == null)
+                        continue;
+                    strMatchVal = matchAttr.InnerText;
                 }
                 else if (xmlMatchValueNodeType == 2)
                 {
