@@ -301,9 +301,9 @@ namespace CoreModules
             {
                 m_LoopQueue.Clear();
             }
-            // Tells the parameter service for this unit type to drop its session when the handler
-            // shuts down.
-            AEO args = new AEO("Unit.Parameter.ClearSession", "");
+            // Tells the parameter service for this unit type to drop this unit's session values when
+            // the handler shuts down.
+            AEO args = new AEO("Unit.Parameter.ClearSession", "", "UnitID", m_unitName);
             Event("Unit.Parameter.ClearSession", m_unitType).ItemSet(this, args);
 
             base.ExitInstance();

@@ -398,7 +398,7 @@ namespace CoreModules {
                             // A caller-supplied Ack is kept. Without one, the ack defaults to
                             // true.
                             args.Data[(object)"Ack"] = args.Value("Ack", true);
-                            SendAck(args, "");
+                            SendAck(args, args.Value("Ack", true) ? "" : "inf_communication_error");
                             if(args.Value("Ack", true)) {
                                 string name = arg.Value("Name", "");
                                 object defaultValue = null;
@@ -702,6 +702,7 @@ namespace CoreModules {
         }
 
         private void OnParameterSessionClear(object sender, AEO baseValue) {
+            SetSession(baseValue.Value("UnitID", ""));
             if(m_CurrentSession != null && m_CurrentSession.ParmInfo != null && m_CurrentSession.ParmInfo.Values != null) {
                 m_CurrentSession.ParmInfo.Values.Clear();
             }
@@ -732,6 +733,7 @@ namespace CoreModules {
                 Dictionary<string, AEO> validationDic = m_CurrentSession.ParameterValidation.Peek();
                 if(validationDic != null) {
                     validationDic.Remove(paramName);
+                    m_CurrentSession.ParameterNames.Peek().Data[(object)"Ack"] = false;
                     // A failed write is acknowledged negatively once, when its last outstanding
                     // value has failed or been confirmed. The queues then move on to the next
                     // pending request.
