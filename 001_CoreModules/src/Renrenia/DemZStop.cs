@@ -152,8 +152,9 @@ namespace Renrenia
                         }
                     }
                 }
-                catch
+                catch (Exception e)
                 {
+                    ALRATO.AEONum.Log("Fatal", "ModuleLoader", "Unable to load the modules", e);
                     return false;
                 }
 
