@@ -196,11 +196,9 @@ namespace Tools
 					if (m_arg1 != dependson) {
 						m_arg1.Update(attribute, ParamInfo, dependson);
 					}
-					// Here the key is built from the selector's double value via ToString, not
-					// from its String form, so a key of "1.0" would not match 1; Update on the
+					// Here the key is the selector's String form, as used by the reads; Update on the
 					// chosen item is skipped when it is the source itself, to avoid looping back.
-					double d = m_arg1.Double("value", ParamInfo);
-					string s = d.ToString();
+					string s = m_arg1.String("value", ParamInfo);
 					IValue iv;
 					
 					if (m_EnumItemMap.TryGetValue(s, out iv) && iv != dependson) {
