@@ -524,7 +524,7 @@ namespace Tools
 							return (sbyte)Convert.ToByte(a);
 						}
 
-						return Convert.ToUInt64(a);
+						return (long)Convert.ToUInt64(a);
 					}
 					case FuncType.CHAR:
 					{
