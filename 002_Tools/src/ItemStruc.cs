@@ -139,11 +139,11 @@ namespace Tools
 
         public IValue Object(string objectName)
         {
-            // A leading "." makes the first segment empty, so the second lookup only finds a field
-            // stored under the empty name. At most 100 segments are split; the rest stays in the
-            // last one.
+            // A leading "." makes the first segment empty, standing in for this structure's name,
+            // so the lookup starts at the second segment. At most 100 segments are split; the rest
+            // stays in the last one.
             string[] nameParts = objectName.Trim().Insert(0, ".").Split(new char[] { '.' }, 100);
-            return Object(nameParts, 0);
+            return Object(nameParts, 1);
         }
 
         public IValue Object(String[] objectName, int level)
@@ -178,7 +178,7 @@ namespace Tools
             {
                 // Each level first steps past the segment that named this structure, so a path
                 // starts with this structure's own name. For "S.a.b", S looks up "a" and a nested
-                // structure is given level 2.
+                // structure is given level 1.
                 level++;
                 if (objectName.Length - level > 0)
                 {
@@ -186,7 +186,7 @@ namespace Tools
                     // it.
                     IValue item = m_StrucItemMap[objectName[level]];
                     if (item != null)
-                        return item.Attributes.Object(objectName, ++level, attribute, ParamInfo);
+                        return item.Attributes.Object(objectName, level, attribute, ParamInfo);
                     throw new ArgumentNullException();
                 }
                 else
@@ -221,7 +221,7 @@ namespace Tools
                 {
                     IValue item = m_StrucItemMap[objectName[level]];
                     if (item != null)
-                        return item.Attributes.Double(objectName, ++level, attribute, ParamInfo);
+                        return item.Attributes.Double(objectName, level, attribute, ParamInfo);
                     else
                         throw new ArgumentNullException();
                 }
@@ -252,7 +252,7 @@ namespace Tools
                 {
                     IValue item = m_StrucItemMap[objectName[level]];
                     if (item != null)
-                        return item.Attributes.String(objectName, ++level, attribute, ParamInfo);
+                        return item.Attributes.String(objectName, level, attribute, ParamInfo);
                     else
                         throw new ArgumentNullException();
                 }
