@@ -405,10 +405,12 @@ namespace Tools
 				iv = Attribute("valid");
 				if (iv != null)
 				{
+					object previous = paramType.GetObject(dataItem, index * si + m_index, m_len);
 					paramType.SetObject(Value, dataItem, index * si + m_index, m_len);
 					if (Math.Truncate(iv.Double("value", ParamInfo)) != 0) {
 						return;
 					}
+					paramType.SetObject(previous, dataItem, index * si + m_index, m_len);
 				}
 
 				// When display is an enum, the value's text must be one of its item keys.
@@ -507,7 +509,8 @@ namespace Tools
                         ParameterDataItem dataItem;
                         if (!ParamInfo.Values.TryGetValue(m_objectName, out dataItem)) {
                                 // On the fly creation of parameterDataItem
-                                Byte[] buffer = new Byte[Attributes.Len * Attributes.Size + Attributes.Size % 2];
+                                int stride = m_objSize > m_size ? m_objSize : m_size;
+                                Byte[] buffer = new Byte[Attributes.Len * stride + m_index + Attributes.Size % 2];
                                 Array.Clear(buffer, 0, buffer.Length);
                                 dataItem = new ParameterDataItem(buffer, 0, Address);
                                 ParamInfo.Values[m_objectName] = dataItem;
