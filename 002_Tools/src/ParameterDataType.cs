@@ -328,10 +328,10 @@ namespace Tools
                     String strval2 = objval as String;
 
                     int lenset = 0;
-                    int lenval =0;
+                    int lenval = arrayIndex;
                     Byte[] convByte = new Byte[1];
                     // Writes len bytes padded with zeros; characters above 255 make Convert.ToByte
-                    // throw. Positions start at 0, not at arrayIndex.
+                    // throw. Positions start at arrayIndex.
                     while (lenset < len)
                     {
                         char ch = '\0';
