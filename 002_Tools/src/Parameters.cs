@@ -142,7 +142,7 @@ namespace Tools
 						result.Configure = (result.Configure || a.Configure);
 						result.Plot = (result.Plot || a.Plot);
 					}
-					accessRights >>= 1;
+					accessRights = (int) ((uint) accessRights >> 1);
 				}
 			}
 			return result;
@@ -875,8 +875,8 @@ namespace Tools
 						}
 					}
 					for(i = 0; i < ops.Count; i++) {
-						// mul and div
-						if(ops[i] == FuncType.MUL || ops[i] == FuncType.DIV) {
+						// mul, div and mod
+						if(ops[i] == FuncType.MUL || ops[i] == FuncType.DIV || ops[i] == FuncType.MOD) {
 							for(j = i + 1; j < args.Count; j++) {
 								if(args[j] != null) {
 									break;
@@ -923,7 +923,7 @@ namespace Tools
 			m = m_RegMatch.Double.Match(Value.Remove(0, pos));
 			if(m.Success) {
 				pos = pos + m.Index + m.Value.Length;
-				return new ItemValue("", Convert.ToDouble(m.Value));
+				return new ItemValue("", Convert.ToDouble(m.Value, System.Globalization.CultureInfo.InvariantCulture));
 			}
 			m = m_RegMatch.Hex.Match(Value.Remove(0, pos));
 			if(m.Success) {
@@ -949,7 +949,7 @@ namespace Tools
 				else {
 					if(Value[pos] == '-') {
 						pos++;
-						result = ReadOperator(Value, ref pos, Defines);
+						result = ReadValue(Value, ref pos, Defines);
 						if(result == null) {
 							throw (new Exception("Value or function expected: (-value/-func)"));
 						}
