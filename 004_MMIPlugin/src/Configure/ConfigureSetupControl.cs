@@ -985,6 +985,7 @@ namespace Configure
         {
             if (!onNewConfig() || string.IsNullOrEmpty(this.m_settings.SelectedConfiguration))
             {
+                messageForm.Close();
                 Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new AEO("MenuItem", "TestLog.start_button", "Visible", true));
                 return;
             }
