@@ -120,6 +120,7 @@ namespace LogFile
             FileStream fs = new FileStream(FilePath, FileMode.OpenOrCreate
                                                    , FileAccess.ReadWrite
                                                    , FileShare.Read);
+            fs.Seek(0, SeekOrigin.End);
             m_sw = new StreamWriter(fs, Encoding.Unicode);
             // The header is written only into an empty file, so reopening an existing log never
             // adds a second header line.
@@ -203,7 +204,8 @@ namespace LogFile
                 }
 
                 // Check for error entries - need translation
-                if (m_parameters.GetKey(index) == "error.text")
+                if (m_parameters != null && index < m_parameters.Count
+                    && m_parameters.GetKey(index) == "error.text")
                 {
                     string errorEntry = temp[index];
                     if (!string.IsNullOrEmpty(errorEntry))
