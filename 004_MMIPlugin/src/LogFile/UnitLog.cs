@@ -126,7 +126,7 @@ namespace LogFile
             // Other processes may read the file while it is open, but none may write to it. The
             // writer shares this stream with readLog.
             FileStream stream = new FileStream(FilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
-            m_sw = new System.IO.StreamWriter(stream, System.Text.Encoding.Unicode);
+            m_sw = new System.IO.StreamWriter(stream, stream.Length == 0 ? System.Text.Encoding.Unicode : new System.Text.UnicodeEncoding(false, false));
             // Only a new or empty file gets a header line. An existing file keeps its own.
             if (stream.Length == 0)
             {// write log file headers
