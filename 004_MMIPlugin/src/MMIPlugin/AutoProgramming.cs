@@ -396,7 +396,21 @@ namespace MMIPlugin
                 sb.Append(content, 0, content.Length);
                 sb.Append(productTypes);
                 // Replaces the whole body of the navigated page with the generated markup.
-                webBrowser_AutoProgramming.Document.Body.InnerHtml = sb.ToString();
+                string html = sb.ToString();
+                WebBrowserDocumentCompletedEventHandler completedHandler = null;
+                completedHandler = delegate(object s, WebBrowserDocumentCompletedEventArgs args)
+                {
+                    webBrowser_AutoProgramming.DocumentCompleted -= completedHandler;
+                    try
+                    {
+                        webBrowser_AutoProgramming.Document.Body.InnerHtml = html;
+                    }
+                    catch (Exception ex)
+                    {
+                        Syncronized.Log("Exception", "Failed to show setuppage !", ex);
+                    }
+                };
+                webBrowser_AutoProgramming.DocumentCompleted += completedHandler;
             }
             catch (Exception x)
             {
