@@ -185,13 +185,13 @@ namespace MMIPlugin
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show("Error:" + ex);
 
             }
             finally
             {
-                // The dialog closes whether or not the file was written, and exceptions are
-                // swallowed.
+                // The dialog closes whether or not the file was written; any error is shown
+                // first.
                 Close();
             }
         }
