@@ -161,9 +161,10 @@ namespace MMIPlugin
                             }
                             catch
                             {
-                                // A missing or non-numeric setting falls back to 502. So does one
-                                // outside Minimum..Maximum, because setting Value then throws.
-                                num.Value = 502;
+                                // A missing or non-numeric setting falls back to 502, kept within
+                                // Minimum..Maximum. So does one outside Minimum..Maximum, because
+                                // setting Value then throws.
+                                num.Value = Math.Max(num.Minimum, Math.Min(num.Maximum, 502));
                             }
 
                             num.Enabled = controlStatus;
@@ -280,8 +281,8 @@ namespace MMIPlugin
                                 MyTcpProtocol.SetSetting(entry.Key as string, entry.Value as string);
 
                         // The new link's node range is compared with every other existing link to
-                        // the same host and port. A clash is found when the other link's FirstNode
-                        // or LastNode lies inside the new range. A new range of 1..10 against an
+                        // the same host and port. A clash is found when the two node ranges share
+                        // any node. A new range of 1..10 against an
                         // existing 5..20 is refused, because 5 falls in 1..10.
                         for (int i = 1; i <= MAX_CONNECTIONS; ++i)
                         {
@@ -293,7 +294,8 @@ namespace MMIPlugin
                                 if (TempTcpProtocol != null)
                                 {
                                     if ((TempTcpProtocol.FirstNode >= MyTcpProtocol.FirstNode && TempTcpProtocol.FirstNode <= MyTcpProtocol.LastNode) 
-                                        || (TempTcpProtocol.LastNode >= MyTcpProtocol.FirstNode && TempTcpProtocol.LastNode <= MyTcpProtocol.LastNode))
+                                        || (TempTcpProtocol.LastNode >= MyTcpProtocol.FirstNode && TempTcpProtocol.LastNode <= MyTcpProtocol.LastNode)
+                                        || (MyTcpProtocol.FirstNode >= TempTcpProtocol.FirstNode && MyTcpProtocol.FirstNode <= TempTcpProtocol.LastNode))
                                     {
                                         // Every exit after the accessor was created repeats the
                                         // GetObject call for the same name with an empty protocol
