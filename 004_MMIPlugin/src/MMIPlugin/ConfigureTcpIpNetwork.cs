@@ -147,6 +147,7 @@ namespace MMIPlugin
             // 
             // OK_button
             // 
+            this.OK_button.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.OK_button.ImeMode = System.Windows.Forms.ImeMode.NoControl;
             this.OK_button.Location = new System.Drawing.Point(170, 165);
             this.OK_button.Name = "OK_button";
