@@ -731,7 +731,10 @@ namespace MMIPlugin
 
 				// Clear selection
 				if (m_SelectedNetwork == name)
+				{
 					m_SelectedNetwork = "";
+					m_SelectedUnit = "";
+				}
 
 				try
 				{
