@@ -127,7 +127,7 @@ namespace MMIPlugin
                             }
                             catch
                             {
-                                numeric.Value = 502;
+                                numeric.Value = Math.Min(Math.Max(502m, numeric.Minimum), numeric.Maximum);
                             }
                             // Attached after the initial value for the same reason as the
                             // drop-down: only user edits are recorded.
