@@ -121,7 +121,8 @@ namespace MMIPlugin
             }
             else
             {
-                if ((Protocol == null) && (NetworkInfo_webBrowser.Document.Body.InnerHtml != null))
+                if ((Protocol == null) && (NetworkInfo_webBrowser.Document.Body.InnerHtml != null)
+                    && (Brimevel.GetObject("NetworkDriver", m_unitNetwork.Replace(@"\", "").Replace(".", ""), "Modbus/RTU") as IProtocol) == null)
                 {
                     string strHtml = NetworkInfo_webBrowser.Document.Body.InnerHtml.ToString();
                     string s1 = m_unitNetwork.Replace(@"\", "");
@@ -552,10 +553,14 @@ namespace MMIPlugin
                     m_unitNetwork = newUnitNetwork;
                     string connectedPath = string.Format("Network.{0}", m_unitNetwork);
                     m_ConnectedHandler = Syncronized.Test(connectedPath, "Connected", new Heb(OnConnectedNetwork));
-                    this.BuildPage();
+                    if (m_PageFinished)
+                        this.BuildPage();
                 }
                 // The page is rebuilt even when the same network is selected again.
-                this.BuildPage();
+                if (m_PageFinished)
+                    this.BuildPage();
+                else
+                    m_RefreshPage = true;
 
                 string checkAutoConfig = string.Empty;
 
