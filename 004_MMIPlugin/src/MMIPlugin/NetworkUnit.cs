@@ -45,7 +45,7 @@ namespace MMIPlugin
         public bool APCompleted
         {
             get { return m_APCompleted; }
-            set { m_APCompleted = true; }
+            set { m_APCompleted = value; }
         }
 
         /// <summary>
