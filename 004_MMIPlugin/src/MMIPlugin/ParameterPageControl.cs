@@ -204,6 +204,7 @@ namespace MMIPlugin
         private double m_Min;
         private double m_Max;
         private bool IsTLP = false;
+        private bool m_TLPRetry = false;
 		#endregion Member Variables
 
         #region Constructor / Destructor
@@ -1115,12 +1116,19 @@ namespace MMIPlugin
             
 		    if (IsTLP == true)
             {
+                if (m_TLPRetry)
+                {
+                    m_TLPRetry = false;
+                    return;
+                }
+                m_TLPRetry = true;
                 List<object> list = new List<object> { parameterDir };
                 Thread TLPthread = new Thread(DisplayPlot);
                 TLPthread.Start(list);
             }
 		    else
             {
+                m_TLPRetry = false;
                 AEO args1 = new AEO(
                                 "UnitID", m_unitName,
                                 "Type", m_unitType,
@@ -1238,7 +1246,7 @@ namespace MMIPlugin
         {
             List<Object> paramdetails = (List<Object>)value;
             string parameterDir = Convert.ToString(paramdetails[0]);
-            OnViewTempLoggerPlot(parameterDir);
+            Invoke((MethodInvoker)(() => OnViewTempLoggerPlot(parameterDir)));
         }
 
 	    public List<string> GetTempPlotData(string itemname, IValue en, string parameterDir, int lineID)
@@ -2631,7 +2639,8 @@ namespace MMIPlugin
 				Parameter_WebBrowser.Document.Title = string.Format(MMIPlug_in.LG_PrintHeader, m_unitName);
 				Syncronized.Test("ProductKey", "List", new Heb(OnProductKeyList));
 				InitProductKey();
-				Syncronized.Test("Parameter.Object", m_ProductKey.ProductTypeID(m_unitType), new Heb(OnParameterList));
+				if (m_ProductKey != null)
+					Syncronized.Test("Parameter.Object", m_ProductKey.ProductTypeID(m_unitType), new Heb(OnParameterList));
 				Syncronized.Test("Unit.Value.List", m_unitName, new Heb(OnValueList));
 				Syncronized.Test("Unit.Value.Timeout", m_unitName, new Heb(OnValueTimeout));
 				Syncronized.Test("UnitPage", "Current", new Heb(OnPageSet));
