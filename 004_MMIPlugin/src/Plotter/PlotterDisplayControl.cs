@@ -1057,6 +1057,7 @@ namespace Plotter
             int scrollindex;
 
             BinaryFormatter bformatter = new BinaryFormatter();
+            bformatter.Binder = new PlotterSetupControl.PlotterStreamBinder();
             IsActiveTempLogger = (bool)bformatter.Deserialize(stream);
 
             isTimePlot = (bool)bformatter.Deserialize(stream);

@@ -204,12 +204,12 @@ namespace Plotter
         /// <summary>
         /// Limits the types that may be read from a plotter content file.
         /// </summary>
-        private sealed class PlotterStreamBinder : SerializationBinder
+        internal sealed class PlotterStreamBinder : SerializationBinder
         {
             private static readonly string[] AllowedPrefixes = new string[] {
                 "System.Collections.", "System.Globalization." };
             private static readonly string[] AllowedTypes = new string[] {
-                "System.String", "System.Int32", "System.Boolean",
+                "System.String", "System.Int32", "System.Boolean", "System.Double", "System.DateTime",
                 "System.StringComparer", "System.OrdinalComparer", "System.CultureAwareComparer" };
 
             public override Type BindToType(string assemblyName, string typeName)
