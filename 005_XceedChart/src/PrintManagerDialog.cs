@@ -550,6 +550,9 @@ namespace Xceed.Chart
 			Scale2DObjectsUpDown.Value = (decimal)m_PrintManager.Scale2DObjects;
 
 			AutomaticQualityScaleCheckBox.Checked = m_PrintManager.AutomaticQualityScale;
+			PrintGrayScaleCheckBox.Checked = m_PrintManager.PrintGrayScale;
+			PrintBackgroundFrameCheckBox.Checked = m_PrintManager.PrintBackgroundFrame;
+			CopiesUpDown.Value = (decimal)m_PrintManager.Copies;
 
 			defaultPrinterIndex = m_PrintManager.EnumerateInstalledPrinters( printerList );
 			
@@ -686,8 +689,10 @@ namespace Xceed.Chart
 			// than rounds.
 			m_PrintManager.Margins				= new Margins( (int)((float)LeftMarginUpDown.Value*100), (int)((float)RightMarginUpDown.Value*100),
 				(int)((float)TopMarginUpDown.Value*100), (int)((float)BottomMarginUpDown.Value*100) );
-			m_PrintManager.PaperSize			= PaperSizesCombo.SelectedItem.ToString();
-			m_PrintManager.PaperSource			= PaperSourcesCombo.SelectedItem.ToString();
+			if( PaperSizesCombo.SelectedItem != null )
+				m_PrintManager.PaperSize			= PaperSizesCombo.SelectedItem.ToString();
+			if( PaperSourcesCombo.SelectedItem != null )
+				m_PrintManager.PaperSource			= PaperSourcesCombo.SelectedItem.ToString();
 			m_PrintManager.AutomaticQualityScale = (AutomaticQualityScaleCheckBox.CheckState == CheckState.Checked)? true : false;
 			// The manual scale is copied even when automatic scaling is checked and the box is
 			// disabled.
