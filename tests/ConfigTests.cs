@@ -291,6 +291,41 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
         Directory.Delete(dir, true);
     }
 
+    /// <summary>
+    /// A log file that already holds rows keeps them when a log opens it again, for the unit log
+    /// and the network's auto parametrising log; the new rows follow in the file's own encoding.
+    /// </summary>
+    [Fact]
+    public void ReopenedLogFilesKeepTheirRowsAndAppendTheNewOnes()
+    {
+        const string net = "127.0.0.1 5099";
+        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, Unit2), "Line;Time;Speed\r\n1;earlier;100\r\n", System.Text.Encoding.Unicode);
+        File.WriteAllText(Path.Combine(dir, "network.csv"), "Line;Result\r\n1;SUCCESS\r\n", System.Text.Encoding.Unicode);
+        LogFileHandler files = Start(new LogFileHandler(), "LogFileHandler");
+        AutoConfigureLogFileHandler networkFiles = Start(new AutoConfigureLogFileHandler(), "AutoConfigureLogFileHandler");
+        using (Seen opened = new Seen("Log", "UnitLog.Open"), networkOpened = new Seen("Log", "AutoparaLog.Open"),
+                    written = new Seen("UnitLog.Entry", Unit2), networkWritten = new Seen("AutoparaLog.Entry", net))
+        {
+            NetworkTests.Publish("Log", "New", LogStart(Unit2, dir, net));
+            NameValueCollection columns = new NameValueCollection { { "line.number", "Line" }, { "TL_Result", "Result" } };
+            NetworkTests.Publish("APLog", "New", new AEO("UnitID", "", "Network", net, "Type", "", "Directory", dir, "APFileName", "network.csv",
+                "AutoParameters", columns, "APLogName", "AutoparaLog"));
+            opened.WaitFor(a => a.Value("UnitID", "") == Unit2);
+            networkOpened.WaitFor(a => a.Value("Network", "") == net);
+            NetworkTests.Publish("Log", Unit2 + ".UnitLog.Entry", new AEO("UnitID", Unit2, "Data", new object[] { 2, "now", 200 }));
+            NetworkTests.Publish("Log", net + ".AutoparaLog.Entry", new AEO("UnitID", Unit2, "Network", net, "Data", new object[] { 2, "SUCCESS" }));
+            written.WaitFor(a => true);
+            networkWritten.WaitFor(a => true);
+        }
+        files.Start(5000);
+        networkFiles.Start(5000);
+        Assert.Equal(new[] { "Line;Time;Speed", "1;earlier;100", "2;now;200" }, File.ReadAllLines(Path.Combine(dir, Unit2)));
+        Assert.Equal(new[] { "Line;Result", "1;SUCCESS", "2;SUCCESS" }, File.ReadAllLines(Path.Combine(dir, "network.csv")));
+        Directory.Delete(dir, true);
+    }
+
     static object[] Row(AEO a)
     {
         return (object[])a.Value("Data", (object)null);

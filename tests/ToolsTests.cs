@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using Tools;
 using Xunit;
 
@@ -13,6 +15,7 @@ public class ToolsTests
 <GROUP><GROUP name=""Motor"">
 <PM name=""Speed"" address=""1"" min=""10"" max=""1000"" display=""@Motor.Speed/10""/>
 <PM name=""Mode"" address=""2"" display=""$Mode[@Motor.Mode]""/>
+<PM name=""Level"" address=""3"" min=""10"" max=""100"" valid=""@Motor.Mode""/>
 </GROUP></GROUP>
 <ACCESS><CLASS name=""0""><PM name=""Motor.Speed"" access=""D""/></CLASS><CLASS name=""1""><PM name=""Motor.Speed"" access=""W""/></CLASS></ACCESS>
 </ECC>";
@@ -58,6 +61,39 @@ public class ToolsTests
         Assert.Equal(2, Assert.Throws<ParameterOutOfRangeException>(() => mode.SetValue(2, data)).Value);
         speed.SetValue(10, data);
         Assert.Equal(10.0, speed.Double("value", data));
+
+        // While Mode is off the limits apply and a refused value leaves the last one in place.
+        IValue level = P.Parameter.Attributes.Object("Motor.Level");
+        mode.SetValue(0, data);
+        level.SetValue(20, data);
+        Assert.Throws<ParameterBelowMinException>(() => level.SetValue(5, data));
+        Assert.Equal(20.0, level.Double("value", data));
+        mode.SetValue(1, data);
+        level.SetValue(5, data);
+        Assert.Equal(5.0, level.Double("value", data));
+    }
+
+    [Fact]
+    public void ExpressionsBindModuloAndNegationTightlyAndReadDecimalsWithADot()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        Parameters p;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            p = Load(Definition.Replace("<PM name=\"Level\"", "<PM name=\"Sum\" address=\"4\" display=\"@Motor.Speed+7%4\"/>"
+                + "<PM name=\"Negated\" address=\"5\" display=\"-@Motor.Speed+1\"/>"
+                + "<PM name=\"Half\" address=\"6\" display=\"@Motor.Speed*0.5\"/><PM name=\"Level\""));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        ParameterData data = new ParameterData();
+        data.Values["Motor.Speed"] = new ParameterDataItem(new byte[] { 0x01, 0xF4 }, 0, 1);
+        Assert.Equal(503.0, p.Parameter.Attributes.Double("Motor.Sum", "display", data));
+        Assert.Equal(-499.0, p.Parameter.Attributes.Double("Motor.Negated", "display", data));
+        Assert.Equal(250.0, p.Parameter.Attributes.Double("Motor.Half", "display", data));
     }
 
     [Fact]
@@ -69,6 +105,8 @@ public class ToolsTests
         Assert.True(both.Display && both.Write);
         Assert.False(P.GetAccessRights("Motor.Mode", 3).Read);
         Assert.False(P.GetAccessRights("Motor.Speed", 4).Read);
+        Task<Access> all = Task.Run(() => P.GetAccessRights("Motor.Speed", -1));
+        Assert.True(all.Wait(5000) && all.Result.Display && all.Result.Write);
     }
 
     [Fact]
