@@ -9,7 +9,7 @@ using Renrenia;
 using Xunit;
 
 /// <summary>
-/// Jobs J1-J4 of 001_CoreModules and the rules they rest on. The modules come from the
+/// Jobs J1-J4 of CoreModules and the rules they rest on. The modules come from the
 /// "moduleloader" section of Tests.dll.config; user data and the system log go to a fresh
 /// temporary folder.
 /// </summary>

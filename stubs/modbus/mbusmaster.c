@@ -1,5 +1,5 @@
 /*
- * libmbusmaster: stand-in for the native Modbus master library that 003_mbusmaster
+ * libmbusmaster: stand-in for the native Modbus master library that mbusmaster
  * (MbusMasterFunctions and the FieldTalk protocol classes) binds to as "libmbusmaster.dll".
  * Only the entry points those classes call for the drivers in ModbusRtu.cs and ModbusTcp.cs:
  * Modbus RTU over a serial device (termios, CRC-16, replies framed by function code) and
