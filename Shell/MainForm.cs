@@ -18,7 +18,7 @@ namespace Shell
     public class MainForm : Form
     {
         #region Variables
-        DenomMod Syncronized = new DenomMod("MainForm");
+        EventModule Syncronized = new EventModule("MainForm");
         ResourceManager m_resources = new ResourceManager("MMIPlugin.Resources.MMIPlug-in", typeof(Navigation).Assembly);
         DorreviaTreeControl m_tree;
         ToolStrip m_buttons;

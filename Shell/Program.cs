@@ -16,17 +16,17 @@ namespace Shell
         static void Main()
         {
             Application.EnableVisualStyles();
-            DemzStop loader = Load(new DemzStop());
+            ModuleLoader loader = Load(new ModuleLoader());
             Application.Run(new MainForm());
             loader.Stop();
-            DemZTest.Stop();
+            ModuleList.Stop();
         }
 
         /// <summary>
         /// Starts the loader and returns once it has raised "ModuleLoader","Finished", so the
         /// pages find the factories registered.
         /// </summary>
-        public static DemzStop Load(DemzStop loader)
+        public static ModuleLoader Load(ModuleLoader loader)
         {
             ManualResetEvent finished = new ManualResetEvent(false);
             EventHandler done = delegate(object sender, EventArgs e) { if (sender == loader) finished.Set(); };

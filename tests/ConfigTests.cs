@@ -39,14 +39,14 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
     public ConfigTests(LicensedStandIn licensed)
     {
         this.licensed = licensed;
-        Brimevel.RegisterFactory(new ConfigurationFactory());
-        Brimevel.RegisterFactory(new ProductKeysFactory());
-        Brimevel.RegisterFactory(new ParameterFileNamesFactory());
-        Brimevel.RegisterFactory(new ParameterFileFactory());
-        Brimevel.RegisterFactory(new ParameterFileHandlerFactory());
-        Brimevel.RegisterFactory(new NetworkHandlerFactory());
-        Brimevel.RegisterFactory(new TestAndConfigurationFactory());
-        Brimevel.RegisterFactory(new AutoConfigurationFactory());
+        FactoryRegistry.RegisterFactory(new ConfigurationFactory());
+        FactoryRegistry.RegisterFactory(new ProductKeysFactory());
+        FactoryRegistry.RegisterFactory(new ParameterFileNamesFactory());
+        FactoryRegistry.RegisterFactory(new ParameterFileFactory());
+        FactoryRegistry.RegisterFactory(new ParameterFileHandlerFactory());
+        FactoryRegistry.RegisterFactory(new NetworkHandlerFactory());
+        FactoryRegistry.RegisterFactory(new TestAndConfigurationFactory());
+        FactoryRegistry.RegisterFactory(new AutoConfigurationFactory());
     }
 
     /// <summary>
@@ -57,7 +57,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
     {
         public readonly string Net;
         readonly NetworkHandler network;
-        readonly Demo parameters;
+        readonly ModuleBase parameters;
 
         public Bench(LicensedStandIn standIn, bool define = true)
         {
@@ -68,7 +68,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
                 network = NetworkTests.ConnectLicensed(Net);
                 units = new[] { added.WaitFor(a => a.Value("UnitID", "") == Unit1), added.WaitFor(a => a.Value("UnitID", "") == Unit2) };
             }
-            parameters = (Demo)Brimevel.GetObject("ParameterFileHandler", Type);
+            parameters = (ModuleBase)FactoryRegistry.GetObject("ParameterFileHandler", Type);
             foreach (AEO unit in units)
                 NetworkTests.Publish("Unit.Parameter.New", Type, unit);
             if (define)
@@ -108,7 +108,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
         public void Dispose() { ev.Remove(handler); }
     }
 
-    static T Start<T>(T module, string name) where T : Demo
+    static T Start<T>(T module, string name) where T : ModuleBase
     {
         module.EndOpr(name);
         module.Ready.WaitOne();
@@ -118,13 +118,13 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
 
     internal static string CnfFile(string type)
     {
-        return ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).Lookup(type) + "_cnf.xml";
+        return ((ParameterFileNames)FactoryRegistry.GetObject("ParameterFileNames")).Lookup(type) + "_cnf.xml";
     }
 
     /// <summary>A section of the type's configurations, as the configure page makes one, with the given steps.</summary>
     internal static TestAndConfiguration Section(string name, string steps)
     {
-        TestAndConfiguration config = (TestAndConfiguration)Brimevel.GetObject("TestAndConfiguration", Type);
+        TestAndConfiguration config = (TestAndConfiguration)FactoryRegistry.GetObject("TestAndConfiguration", Type);
         config.DeleteSection(name);
         XmlDocumentFragment body = config.Document.CreateDocumentFragment();
         body.InnerXml = steps;
@@ -348,7 +348,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
         new TestAndConfiguration("J12A", CnfFile("J12A")).Save();
         new TestAndConfiguration("J12B", CnfFile("J12B")).Save();
         new TestAndConfiguration("J12A", CnfFile("J12C")).Save();
-        string[] list = ((AutoConfigurations)Brimevel.GetObject("AutoConfigurations")).GetUnitNameList();
+        string[] list = ((AutoConfigurations)FactoryRegistry.GetObject("AutoConfigurations")).GetUnitNameList();
         Assert.Single(list, "J12A");
         Assert.Contains("J12B", list);
     }

@@ -64,7 +64,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml("<moduleloader>" + string.Concat(new[] { "Configuration", "ProductKeys", "ParameterFileNames", "ParameterFile", "ParameterFileHandler", "NetworkHandler", "TestAndConfiguration", "AutoConfiguration" }
                     .Select(f => "<module assembly='CoreModules.dll' class='CoreModules." + f + "Factory'/>")) + "</moduleloader>");
-                Program.Load(new DemzStop(new TestFezDemo(doc.DocumentElement)));
+                Program.Load(new ModuleLoader(new ModuleLoaderConfiguration(doc.DocumentElement)));
                 Form = new MainForm();
                 Form.Shown += (s, e) => shown.Set();
                 Application.Run(Form);
@@ -186,7 +186,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
     NetworkHandler Licensed()
     {
         NetworkHandler network = NetworkTests.ConnectLicensed(Net);
-        Brimevel.GetObject("ParameterFileHandler", Type);
+        FactoryRegistry.GetObject("ParameterFileHandler", Type);
         Answer(() => { });
         NetworkTests.HandIn(Type, ToolsTests.Load(Definition));
         foreach (string unit in new[] { Unit1, Unit2 })
@@ -203,7 +203,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
     /// <summary>Motor.Speed as the stand-in holds it for the unit at the address.</summary>
     int Speed(int address)
     {
-        IProtocol driver = (IProtocol)Brimevel.GetObject("NetworkDriver", Net, "Modbus/TCP");
+        IProtocol driver = (IProtocol)FactoryRegistry.GetObject("NetworkDriver", Net, "Modbus/TCP");
         driver.Open();
         byte[] data = driver.ReadMultipleRegisters(address, 2, 2);
         driver.Close();
@@ -244,7 +244,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
     public void J21_SavedConfigurationOfTheUnitsTypeIsExportedToTheFileChosen()
     {
         TestAndConfiguration saved = ConfigTests.Section("Basic Setup", "<SET parameter='Motor.Speed'>700</SET>");
-        ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).Lookup(Refused);
+        ((ParameterFileNames)FactoryRegistry.GetObject("ParameterFileNames")).Lookup(Refused);
         string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         SelectUnit(Unit1);
@@ -277,7 +277,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         Assert.Equal(Type, exported.ProductType);
         Assert.Equal(new[] { "Basic Setup" }, exported.GetNameList());
         Assert.Equal(saved.GetSection("Basic Setup").InnerXml, exported.GetSection("Basic Setup").InnerXml);
-        Assert.Equal(dir, ((SystemConfiguration)Brimevel.GetObject("SystemConfiguration")).GetElement("export_config", "path", ""));
+        Assert.Equal(dir, ((SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration")).GetElement("export_config", "path", ""));
         Directory.Delete(dir, true);
     }
 
@@ -350,7 +350,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         AutoParaConfigure.AutoParaSetupConfigureControl page = (AutoParaConfigure.AutoParaSetupConfigureControl)Page("AutoparaSetup");
         string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
-        ((SystemConfiguration)Brimevel.GetObject("SystemConfiguration")).SetElementToSection("Network", "id", Net, 1, "directory", dir);
+        ((SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration")).SetElementToSection("Network", "id", Net, 1, "directory", dir);
         AutoConfigureLogFileHandler files = new AutoConfigureLogFileHandler();
         files.EndOpr("AutoConfigureLogFileHandler");
         files.Ready.WaitOne();

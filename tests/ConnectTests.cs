@@ -26,9 +26,9 @@ public class ConnectTests : IClassFixture<UnitStandIn>
     {
         this.standIn = standIn;
         UnitStandIn.Start("sh", Path.Combine(standIn.Stubs, "serialports", "serialcomm.sh") + " " + standIn.Pty).WaitForExit();
-        Brimevel.RegisterFactory(new ProductKeysFactory());
-        Brimevel.RegisterFactory(new ParameterFileNamesFactory());
-        Brimevel.RegisterFactory(new NetworkHandlerFactory());
+        FactoryRegistry.RegisterFactory(new ProductKeysFactory());
+        FactoryRegistry.RegisterFactory(new ParameterFileNamesFactory());
+        FactoryRegistry.RegisterFactory(new NetworkHandlerFactory());
     }
 
     static void OnUi(Action body)
@@ -130,7 +130,7 @@ public class ConnectTests : IClassFixture<UnitStandIn>
 
     static IProtocol Driver(string name)
     {
-        return (IProtocol)Brimevel.GetObject("NetworkDriver", name);
+        return (IProtocol)FactoryRegistry.GetObject("NetworkDriver", name);
     }
 
     [Fact]
@@ -186,7 +186,7 @@ public class ConnectTests : IClassFixture<UnitStandIn>
                         Thread.Sleep(100);
                     }
                     Assert.Equal("500", Driver(serial).Settings["COM_Timeout"]);
-                    Assert.Equal("Bench", ((SystemConfiguration)Brimevel.GetObject("SystemConfiguration")).GetElement(tcp, "host_description", ""));
+                    Assert.Equal("Bench", ((SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration")).GetElement(tcp, "host_description", ""));
                     form.Close();
                 }
             });
@@ -212,7 +212,7 @@ public class ConnectTests : IClassFixture<UnitStandIn>
         List<string> published = new List<string>(), messages = new List<string>();
         EventHandler onNew = (s, e) => published.Add(((AEO)e).Value("Name", ""));
         // The link already open, with the default node range 1 to 2.
-        Brimevel.GetObject("NetworkDriver", first, "Modbus/TCP");
+        FactoryRegistry.GetObject("NetworkDriver", first, "Modbus/TCP");
         AEONum.TestIntegrity("Network").Event("New").Add(onNew);
         try
         {
@@ -256,8 +256,8 @@ public class ConnectTests : IClassFixture<UnitStandIn>
         finally
         {
             AEONum.TestIntegrity("Network").Event("New").Remove(onNew);
-            Brimevel.GetObject("NetworkDriver", first, "");
-            Brimevel.GetObject("NetworkDriver", second, "");
+            FactoryRegistry.GetObject("NetworkDriver", first, "");
+            FactoryRegistry.GetObject("NetworkDriver", second, "");
         }
     }
 }

@@ -26,7 +26,7 @@ public class CoreTests
         config.Save();
     }
 
-    static DemzStop Load(DemzStop loader)
+    static ModuleLoader Load(ModuleLoader loader)
     {
         ManualResetEvent finished = new ManualResetEvent(false);
         EventHandler done = (s, e) => { if (s == loader) finished.Set(); };
@@ -50,10 +50,10 @@ public class CoreTests
         SystemLogHandler started = null;
         EventHandler updated = (s, e) => started = s as SystemLogHandler;
         AEONum.TestIntegrity("log").Event("updated").Add(updated);
-        DemzStop loader = Load(new DemzStop());
+        ModuleLoader loader = Load(new ModuleLoader());
         AEONum.TestIntegrity("log").Event("updated").Remove(updated);
 
-        Assert.IsType<ProductKeys>(Brimevel.GetObject("ProductKeys"));
+        Assert.IsType<ProductKeys>(FactoryRegistry.GetObject("ProductKeys"));
         Assert.True(started.Thread.IsAlive);
         loader.Terminate();
         Assert.False(started.Thread.IsAlive);
@@ -65,7 +65,7 @@ public class CoreTests
         // Log files are named to the second: a second of its own keeps other loaders' handlers
         // from saving over this file.
         Thread.Sleep(1000);
-        DemzStop loader = Load(new DemzStop());
+        ModuleLoader loader = Load(new ModuleLoader());
         string text = "entry " + Guid.NewGuid();
         AEONum.Log("Info", "CoreTests", text);
         Assert.True(SpinWait.SpinUntil(() => LogText().Contains(text), 5000));
@@ -75,8 +75,8 @@ public class CoreTests
     [Fact]
     public void J3_ConfigurationIsSavedAndReadBackFromItsFile()
     {
-        DemzStop loader = Load(new DemzStop());
-        SystemConfiguration config = (SystemConfiguration)Brimevel.GetObject("SystemConfiguration");
+        ModuleLoader loader = Load(new ModuleLoader());
+        SystemConfiguration config = (SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration");
         config.SetElement("CoreTests", "Baud Rate", "19200");
         config.Save();
         loader.Terminate();
@@ -86,8 +86,8 @@ public class CoreTests
     [Fact]
     public void J4_ProductKeysAreAddedListedLookedUpAndDeletedAndAMalformedKeyIsRefused()
     {
-        DemzStop loader = Load(new DemzStop());
-        ProductKeys keys = (ProductKeys)Brimevel.GetObject("ProductKeys");
+        ModuleLoader loader = Load(new ModuleLoader());
+        ProductKeys keys = (ProductKeys)FactoryRegistry.GetObject("ProductKeys");
         const string type = "999X0001V01.00";
         int listed = 0;
         EventHandler onList = (s, e) => listed++;
@@ -97,11 +97,11 @@ public class CoreTests
         Assert.Equal(1, listed);
         Assert.Equal("not a key", keys.Lookup(type));
         Assert.Equal("not a key", keys.List()["999X000?V01.??"]);
-        Assert.Throws<ProductKeyInvalidException>(() => Brimevel.GetObject("TestAndConfiguration", type));
+        Assert.Throws<ProductKeyInvalidException>(() => FactoryRegistry.GetObject("TestAndConfiguration", type));
 
         keys.Delete("999X000?V01.??");
         Assert.Null(keys.Lookup(type));
-        Assert.Throws<ProductKeyMissingException>(() => Brimevel.GetObject("TestAndConfiguration", type));
+        Assert.Throws<ProductKeyMissingException>(() => FactoryRegistry.GetObject("TestAndConfiguration", type));
         AEONum.TestIntegrity("ProductKey").Event("List").Remove(onList);
         loader.Terminate();
     }
@@ -115,7 +115,7 @@ public class CoreTests
             "<module assembly='MMIPlugin.dll' class='LogFile.LogFileHandler' name='LogFileHandler'/>" +
             "<module assembly='MMIPlugin.dll' class='LogFile.AutoConfigureLogFileHandler' name='AutoConfigureLogFileHandler'/>" +
             "</moduleloader>");
-        DemzStop loader = Load(new DemzStop(new TestFezDemo(doc.DocumentElement)));
+        ModuleLoader loader = Load(new ModuleLoader(new ModuleLoaderConfiguration(doc.DocumentElement)));
         Directory.CreateDirectory(Root);
         System.Collections.Specialized.NameValueCollection columns = new System.Collections.Specialized.NameValueCollection();
         columns.Add("speed", "Speed");
@@ -140,7 +140,7 @@ public class CoreTests
     [Fact]
     public void ModuleSubscriptionRunsOnTheModuleThreadUntilUnsubscribed()
     {
-        DenomMod module = new DenomMod(1000, 1000, true);
+        EventModule module = new EventModule(1000, 1000, true);
         module.EndOpr("CoreTests");
         module.Ready.WaitOne();
         module.Reset();
@@ -168,19 +168,19 @@ public class CoreTests
         bool logged = false;
         EventHandler updated = (s, e) => logged = true;
         AEONum.TestIntegrity("log").Event("updated").Add(updated);
-        Load(new DemzStop(new TestFezDemo(doc.DocumentElement)));
+        Load(new ModuleLoader(new ModuleLoaderConfiguration(doc.DocumentElement)));
         AEONum.TestIntegrity("log").Event("updated").Remove(updated);
 
         Assert.False(logged);
-        Assert.IsType<AutoConfigurations>(Brimevel.GetObject("AutoConfigurations"));
+        Assert.IsType<AutoConfigurations>(FactoryRegistry.GetObject("AutoConfigurations"));
     }
 
     [Fact]
     public void RegisteringAFactoryUnderATakenNameReplacesIt()
     {
-        Brimevel.RegisterFactory(new ConfigurationFactory());
-        object first = Brimevel.GetObject("SystemConfiguration");
-        Brimevel.RegisterFactory(new ConfigurationFactory());
-        Assert.NotSame(first, Brimevel.GetObject("SystemConfiguration"));
+        FactoryRegistry.RegisterFactory(new ConfigurationFactory());
+        object first = FactoryRegistry.GetObject("SystemConfiguration");
+        FactoryRegistry.RegisterFactory(new ConfigurationFactory());
+        Assert.NotSame(first, FactoryRegistry.GetObject("SystemConfiguration"));
     }
 }

@@ -38,10 +38,10 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
     public LoggerPlotterTests(LicensedStandIn licensed)
     {
         this.licensed = licensed;
-        Brimevel.RegisterFactory(new ProductKeysFactory());
-        Brimevel.RegisterFactory(new ParameterFileNamesFactory());
-        Brimevel.RegisterFactory(new ParameterFileFactory());
-        Brimevel.RegisterFactory(new NetworkHandlerFactory());
+        FactoryRegistry.RegisterFactory(new ProductKeysFactory());
+        FactoryRegistry.RegisterFactory(new ParameterFileNamesFactory());
+        FactoryRegistry.RegisterFactory(new ParameterFileFactory());
+        FactoryRegistry.RegisterFactory(new NetworkHandlerFactory());
     }
 
     const string Type = "DU200V1.04M200A31", Net = "127.0.0.1 502";
@@ -77,12 +77,12 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
     /// </summary>
     static NetworkHandler ConnectWithDefinition(string net)
     {
-        File.WriteAllBytes(((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).Lookup(LicensedType) + ".enc", Encoding.ASCII.GetBytes("tests' own definition file"));
-        ((SystemConfiguration)Brimevel.GetObject("SystemConfiguration")).SetElement(net, "COM_Protocol", "Modbus/TCP");
+        File.WriteAllBytes(((ParameterFileNames)FactoryRegistry.GetObject("ParameterFileNames")).Lookup(LicensedType) + ".enc", Encoding.ASCII.GetBytes("tests' own definition file"));
+        ((SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration")).SetElement(net, "COM_Protocol", "Modbus/TCP");
         NetworkHandler network;
         using (Seen added = new Seen("Unit", "New"))
         {
-            network = (NetworkHandler)Brimevel.GetObject("NetworkHandler", net);
+            network = (NetworkHandler)FactoryRegistry.GetObject("NetworkHandler", net);
             added.WaitFor(a => a.Value("UnitID", "") == Licensed);
         }
         NetworkTests.StartParameters(net, Licensed, ToolsTests.Load(Definition));
@@ -227,7 +227,7 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
         LogFileHandler files = StartFiles();
         ScreenTests.OnUi(() =>
         {
-            ((SystemConfiguration)Brimevel.GetObject("SystemConfiguration")).SetElement("LoggerPage", "Directory", dir);
+            ((SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration")).SetElement("LoggerPage", "Directory", dir);
             NetworkHandler network = ConnectWithDefinition(net);
             using (Form host = new Form())
             using (Seen buttons = new Seen("Mmi", "Button.Show"), rows = new Seen("UnitLog.Entry", Licensed))
@@ -271,7 +271,7 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
         LogFileHandler files = StartFiles();
         ScreenTests.OnUi(() =>
         {
-            ((SystemConfiguration)Brimevel.GetObject("SystemConfiguration")).SetElement("LoggerPage", "Directory", dir);
+            ((SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration")).SetElement("LoggerPage", "Directory", dir);
             NetworkHandler network = ConnectWithDefinition(net);
             using (Form host = new Form())
             using (Seen buttons = new Seen("Mmi", "Button.Show"), plots = new Seen("UnitPlot.Start", Licensed))

@@ -52,10 +52,10 @@ public class UnitStandIn : IDisposable
             string.Format("{0} -t {1} -s {2}", data ?? Path.Combine(Stubs, "modbus", "units.txt"), Port, unitSide));
         unit.StandardOutput.ReadLine();
         unit.StandardOutput.ReadLine();
-        Brimevel.RegisterFactory(new ConfigurationFactory());
-        Brimevel.RegisterFactory(new ModbusRtuFactory());
-        Brimevel.RegisterFactory(new ModbusTcpFactory());
-        Brimevel.RegisterFactory(new NetworkDriverFactory());
+        FactoryRegistry.RegisterFactory(new ConfigurationFactory());
+        FactoryRegistry.RegisterFactory(new ModbusRtuFactory());
+        FactoryRegistry.RegisterFactory(new ModbusTcpFactory());
+        FactoryRegistry.RegisterFactory(new NetworkDriverFactory());
     }
 
     public static int FreePort()
@@ -109,12 +109,12 @@ public class ModbusTests : IClassFixture<UnitStandIn>
 
     IProtocol Tcp(int port)
     {
-        return (IProtocol)Brimevel.GetObject("NetworkDriver", "127.0.0.1 " + port, "Modbus/TCP");
+        return (IProtocol)FactoryRegistry.GetObject("NetworkDriver", "127.0.0.1 " + port, "Modbus/TCP");
     }
 
     IProtocol Rtu()
     {
-        IProtocol driver = (IProtocol)Brimevel.GetObject("NetworkDriver", standIn.Pty, "Modbus/RTU");
+        IProtocol driver = (IProtocol)FactoryRegistry.GetObject("NetworkDriver", standIn.Pty, "Modbus/RTU");
         driver.SetSetting("COM_Baud", "19200");
         return driver;
     }

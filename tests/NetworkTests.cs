@@ -34,10 +34,10 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
     {
         this.standIn = standIn;
         this.licensed = licensed;
-        Brimevel.RegisterFactory(new ProductKeysFactory());
-        Brimevel.RegisterFactory(new ParameterFileNamesFactory());
-        Brimevel.RegisterFactory(new ParameterFileFactory());
-        Brimevel.RegisterFactory(new NetworkHandlerFactory());
+        FactoryRegistry.RegisterFactory(new ProductKeysFactory());
+        FactoryRegistry.RegisterFactory(new ParameterFileNamesFactory());
+        FactoryRegistry.RegisterFactory(new ParameterFileFactory());
+        FactoryRegistry.RegisterFactory(new NetworkHandlerFactory());
     }
 
     /// <summary>Records the arguments of one bus event.</summary>
@@ -69,7 +69,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
         public void Dispose() { ev.Remove(handler); }
     }
 
-    static SystemConfiguration Config { get { return (SystemConfiguration)Brimevel.GetObject("SystemConfiguration"); } }
+    static SystemConfiguration Config { get { return (SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration"); } }
 
     internal static void Publish(string obj, string name, AEO args)
     {
@@ -79,7 +79,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
     static NetworkHandler Connect(string net, string protocol)
     {
         Config.SetElement(net, "COM_Protocol", protocol);
-        return (NetworkHandler)Brimevel.GetObject("NetworkHandler", net);
+        return (NetworkHandler)FactoryRegistry.GetObject("NetworkHandler", net);
     }
 
     static void Terminate(NetworkHandler handler, string net)
@@ -138,7 +138,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
     /// <summary>Writes the bytes under each definition file name the code chose, or deletes the files.</summary>
     static void DefinitionFiles(byte[] bytes)
     {
-        foreach (string name in ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).List().Values)
+        foreach (string name in ((ParameterFileNames)FactoryRegistry.GetObject("ParameterFileNames")).List().Values)
             if (bytes == null) File.Delete(name + ".enc"); else File.WriteAllBytes(name + ".enc", bytes);
     }
 
@@ -240,10 +240,10 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
     /// </summary>
     internal static void StartParameters(string net, string unit, Parameters p)
     {
-        Brimevel.RegisterFactory(new ParameterFileHandlerFactory());
+        FactoryRegistry.RegisterFactory(new ParameterFileHandlerFactory());
         using (Seen failed = new Seen("Error", "product.type"))
         {
-            Brimevel.GetObject("ParameterFileHandler", LicensedType);
+            FactoryRegistry.GetObject("ParameterFileHandler", LicensedType);
             failed.WaitFor(a => a.Value("EventID", "") == "parameter_file_load_failed");
         }
         HandIn(LicensedType, p);
@@ -259,7 +259,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
     {
         using (Seen loaded = new Seen("Unit.Parameter.Object", type))
         {
-            Brimevel.GetObject("ParameterFile", false, type, p);
+            FactoryRegistry.GetObject("ParameterFile", false, type, p);
             Publish("Parameter.Object", type, new AEO("Type", type, "Parameter", p));
             loaded.WaitFor(a => a.Value("Parameter", (object)null) == p);
         }
@@ -267,7 +267,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
 
     static IProtocol Driver(string net)
     {
-        IProtocol driver = (IProtocol)Brimevel.GetObject("NetworkDriver", net, "Modbus/TCP");
+        IProtocol driver = (IProtocol)FactoryRegistry.GetObject("NetworkDriver", net, "Modbus/TCP");
         driver.Open();
         return driver;
     }

@@ -28,9 +28,9 @@ public class PageTests : IClassFixture<UnitStandIn>
     public PageTests(UnitStandIn standIn)
     {
         this.standIn = standIn;
-        Brimevel.RegisterFactory(new ProductKeysFactory());
-        Brimevel.RegisterFactory(new ParameterFileNamesFactory());
-        Brimevel.RegisterFactory(new NetworkHandlerFactory());
+        FactoryRegistry.RegisterFactory(new ProductKeysFactory());
+        FactoryRegistry.RegisterFactory(new ParameterFileNamesFactory());
+        FactoryRegistry.RegisterFactory(new NetworkHandlerFactory());
     }
 
     /// <summary>
@@ -137,8 +137,8 @@ public class PageTests : IClassFixture<UnitStandIn>
 
     static NetworkHandler Connect(string net, string protocol)
     {
-        ((SystemConfiguration)Brimevel.GetObject("SystemConfiguration")).SetElement(net, "COM_Protocol", protocol);
-        return (NetworkHandler)Brimevel.GetObject("NetworkHandler", net);
+        ((SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration")).SetElement(net, "COM_Protocol", protocol);
+        return (NetworkHandler)FactoryRegistry.GetObject("NetworkHandler", net);
     }
 
     static void Terminate(NetworkHandler handler, string net)
@@ -159,13 +159,13 @@ public class PageTests : IClassFixture<UnitStandIn>
     public void J16_SelectingAConnectedNetworkShowsItsSettingsAndNodeRange()
     {
         string net = standIn.Pty;
-        ((SystemConfiguration)Brimevel.GetObject("SystemConfiguration")).SetElement(net + "_RTU", "COM_Baud", "19200");
+        ((SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration")).SetElement(net + "_RTU", "COM_Baud", "19200");
         using (MainForm form = new MainForm())
         {
             DorreviaTreeControl tree = Show(form);
             Dictionary<string, string> page = PageEngine.Load(form, "NetworkInfo_webBrowser");
             NetworkHandler handler = Connect(net, "Modbus/RTU");
-            Until(() => ((IProtocol)Brimevel.GetObject("NetworkDriver", net))?.IsOpen() == true);
+            Until(() => ((IProtocol)FactoryRegistry.GetObject("NetworkDriver", net))?.IsOpen() == true);
             tree.OnSelectNetwork(net);
             Until(() => page["body"].Contains("<table"));
             Assert.Equal(new[] { net + "|", "Status|Connected", "Protocol|Modbus/RTU", "Baud rate|19200", "Data bits|8", "Stop bits|1",

@@ -37,11 +37,11 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
     public ParameterPageTests(LicensedStandIn licensed)
     {
         this.licensed = licensed;
-        Brimevel.RegisterFactory(new ProductKeysFactory());
-        Brimevel.RegisterFactory(new ParameterFileNamesFactory());
-        Brimevel.RegisterFactory(new ParameterFileFactory());
-        Brimevel.RegisterFactory(new ParameterFileHandlerFactory());
-        Brimevel.RegisterFactory(new NetworkHandlerFactory());
+        FactoryRegistry.RegisterFactory(new ProductKeysFactory());
+        FactoryRegistry.RegisterFactory(new ParameterFileNamesFactory());
+        FactoryRegistry.RegisterFactory(new ParameterFileFactory());
+        FactoryRegistry.RegisterFactory(new ParameterFileHandlerFactory());
+        FactoryRegistry.RegisterFactory(new NetworkHandlerFactory());
         // The page encodes its HTML with System.Web's HttpUtility. Under Mono, the encoder it takes
         // from the web configuration replaces the process's configuration system, after which a
         // module loader started later in the test run finds no "moduleloader" section; the
@@ -69,13 +69,13 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
 
     static void DropDefinitionFiles()
     {
-        foreach (string name in ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).List().Values)
+        foreach (string name in ((ParameterFileNames)FactoryRegistry.GetObject("ParameterFileNames")).List().Values)
             File.Delete(name + ".enc");
     }
 
     static void PutDefinitionFiles()
     {
-        foreach (string name in ((ParameterFileNames)Brimevel.GetObject("ParameterFileNames")).List().Values)
+        foreach (string name in ((ParameterFileNames)FactoryRegistry.GetObject("ParameterFileNames")).List().Values)
             File.WriteAllBytes(name + ".enc", Encoding.ASCII.GetBytes("tests' own definition file"));
     }
 
@@ -91,7 +91,7 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
     void OnLicensedUnit(Action<DorreviaTreeControl, ParameterPageControl, Dictionary<string, string>> body, Action<DorreviaTreeControl> beforeSelect = null)
     {
         string net = "127.0.0.1 " + licensed.Port, type = null;
-        ((SystemConfiguration)Brimevel.GetObject("SystemConfiguration")).SetElement(net, "COM_Protocol", "Modbus/TCP");
+        ((SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration")).SetElement(net, "COM_Protocol", "Modbus/TCP");
         DropDefinitionFiles();
         using (NetworkTests.Seen log = new NetworkTests.Seen("Log", "All"), added = new NetworkTests.Seen("Unit", "New"),
                     loadFailed = new NetworkTests.Seen("Error", "product.type"), selected = new NetworkTests.Seen("Navigation", "Select.Unit"))
@@ -119,14 +119,14 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
                 tree.OnSelectUnit(net, "101N-0001");
                 type = selected.WaitFor(a => a.Value("UnitID", "") == "101N-0001").Value("Type", "");
                 Parameters p = ToolsTests.Load(Definition);
-                Brimevel.GetObject("ParameterFile", false, type, p);
+                FactoryRegistry.GetObject("ParameterFile", false, type, p);
                 NetworkTests.Publish("Parameter.Object", type, new AEO("Type", type, "Parameter", p));
                 body(tree, parameters, page);
             }
             finally
             {
                 NetworkTests.Publish("Network", "Delete", new AEO("Name", net));
-                PageTests.Until(() => Brimevel.GetObject("NetworkDriver", net) == null);
+                PageTests.Until(() => FactoryRegistry.GetObject("NetworkDriver", net) == null);
                 if (type != null)
                     NetworkTests.Publish("Terminate", type, new AEO());
                 DropDefinitionFiles();
@@ -270,7 +270,7 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
     [Fact]
     public void PathChosenInTheNavigationBarBecomesTheUnitsCurrentPage()
     {
-        Brimevel.RegisterFactory(new ProductKeysFactory());
+        FactoryRegistry.RegisterFactory(new ProductKeysFactory());
         using (NetworkTests.Seen current = new NetworkTests.Seen("UnitPage", "Current"))
         using (Navigation bar = new Navigation())
         {

@@ -36,7 +36,7 @@ public class ScreenTests
                 "<module assembly='CoreModules.dll' class='CoreModules.ConfigurationFactory'/>" +
                 "<module assembly='CoreModules.dll' class='CoreModules.ProductKeysFactory'/>" +
                 "</moduleloader>");
-            DemzStop loader = new DemzStop(new TestFezDemo(doc.DocumentElement));
+            ModuleLoader loader = new ModuleLoader(new ModuleLoaderConfiguration(doc.DocumentElement));
             ManualResetEvent finished = new ManualResetEvent(false);
             EventHandler done = (s, e) => { if (s == loader) finished.Set(); };
             AEONum.TestIntegrity("ModuleLoader").Event("Finished").Add(done);
@@ -95,7 +95,7 @@ public class ScreenTests
     {
         OnUi(() =>
         {
-            ProductKeys keys = (ProductKeys)Brimevel.GetObject("ProductKeys");
+            ProductKeys keys = (ProductKeys)FactoryRegistry.GetObject("ProductKeys");
             using (ProductKeyManagement dialog = new ProductKeyManagement())
             {
                 dialog.Show();
@@ -135,7 +135,7 @@ public class ScreenTests
         File.WriteAllText(plain, "<ECC><GROUP><GROUP name='Motor'><PM name='Speed' address='1'/></GROUP></GROUP></ECC>");
         OnUi(() =>
         {
-            SystemConfiguration config = (SystemConfiguration)Brimevel.GetObject("SystemConfiguration");
+            SystemConfiguration config = (SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration");
             config.SetElement("parmfile", "dst", dir);
             using (Form host = new Form())
             {

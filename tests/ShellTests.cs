@@ -20,8 +20,8 @@ public class ShellTests
             "<module assembly='CoreModules.dll' class='CoreModules.ConfigurationFactory'/>" +
             "<module assembly='CoreModules.dll' class='CoreModules.ProductKeysFactory'/>" +
             "</moduleloader>");
-        Program.Load(new DemzStop(new TestFezDemo(doc.DocumentElement)));
-        SystemConfiguration config = (SystemConfiguration)Brimevel.GetObject("SystemConfiguration");
+        Program.Load(new ModuleLoader(new ModuleLoaderConfiguration(doc.DocumentElement)));
+        SystemConfiguration config = (SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration");
         config.SetElement("Networks", "Names", "J14");
         config.SetElement("Networks", "Display", "J14 line");
         AEO restored = null, started = null, menu = null;

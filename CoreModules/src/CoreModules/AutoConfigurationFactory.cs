@@ -3,7 +3,7 @@ using Renrenia;
 
 namespace CoreModules
 {
-	public class AutoConfigurationFactory: IReal
+	public class AutoConfigurationFactory: IFactory
 	{
 		private AutoConfigurations m_AutoConfiguration = null;
 		

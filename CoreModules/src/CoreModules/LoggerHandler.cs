@@ -11,7 +11,7 @@ namespace CoreModules
     /// <summary>
     /// Renrenia for our LoggerHandler module.
     /// </summary>
-    public class LoggerHandler : Renrenia.DenomMod
+    public class LoggerHandler : Renrenia.EventModule
     {
 		const string XML_DISPLAY_NAME = "dname";
 		const string XML_VALUE = "value";
@@ -62,7 +62,7 @@ namespace CoreModules
 			m_unitNetwork = network;
         }
 
-        #region DenomMod.InitInstance implementation
+        #region EventModule.InitInstance implementation
         protected override void InitInstance()
         {
             OnProductKeyList(this, null);
@@ -84,7 +84,7 @@ namespace CoreModules
         }
         #endregion
 
-        #region DenomMod.ExitInstance implementation
+        #region EventModule.ExitInstance implementation
         protected override void ExitInstance()
         {
 			if (m_UpdateTimer != null)
@@ -111,7 +111,7 @@ namespace CoreModules
         {
             bool isNewType = false;
 
-			ProductKeys keyList = Renrenia.Brimevel.GetObject("ProductKeys", new object[0]) as ProductKeys;
+			ProductKeys keyList = Renrenia.FactoryRegistry.GetObject("ProductKeys", new object[0]) as ProductKeys;
             string licenseKey = keyList.Lookup(m_unitType);
 
             m_ParmInfo.Access = 0;

@@ -6,7 +6,7 @@ namespace CoreModules
     /// <summary>
     /// Creates a new Modbus/RTU handler for each call; no instances are cached.
     /// </summary>
-    public class ModbusRtuFactory : IReal
+    public class ModbusRtuFactory : IFactory
     {
 
         #region IRealObject Members
@@ -27,7 +27,7 @@ namespace CoreModules
 
         #endregion
 
-        #region IReal Members
+        #region IFactory Members
 
         public string Name
         {

@@ -152,7 +152,7 @@ namespace CoreModules
             // Strips the Win32 device prefix, so "\\.\COM12" gives the section "COM12_RTU" and
             // "COM3" gives "COM3_RTU".
             m_ConfigSettings = string.Format("{0}_RTU", m_NetworkName.Replace(@"\\.\", ""));
-            SystemConfiguration config = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+            SystemConfiguration config = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
             // Unlike the settings below, the baud rate is read with no fallback to
             // SERIAL_BITSPRSECOND.
             m_Settings[BITSPRSECOND] = config.GetElement_NoDefault(m_ConfigSettings, BITSPRSECOND);
@@ -509,7 +509,7 @@ namespace CoreModules
         {
             if (m_Settings.ContainsKey(name))
             {
-                SystemConfiguration config = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+                SystemConfiguration config = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
 
                 config.SetElement(m_ConfigSettings, name, value);
                 m_Settings[name] = value;

@@ -413,7 +413,7 @@ namespace CoreModules
             // "Net", port 502 and cnf 1 give "Net_TCP502_1".
             m_ConfigSettings = String.Format("{0}_TCP{1}_{2}", m_NetworkName, port, cnfNumber);
 
-            SystemConfiguration config = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+            SystemConfiguration config = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
 
             m_Settings[RETRYCOUNT] = config.GetElement(m_ConfigSettings, RETRYCOUNT, TCP_RETRYCOUNT);
             m_Settings[TIMEOUT] = config.GetElement(m_ConfigSettings, TIMEOUT, TCP_TIMEOUT);
@@ -477,7 +477,7 @@ namespace CoreModules
                 throw new ProtocolException("serial_argument_error", "SetSetting", PROTOCOLNAME, m_NetworkName, String.Format("Invalid setting: {0}",name));
             }
 
-            SystemConfiguration config = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+            SystemConfiguration config = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
             config.SetElement(m_ConfigSettings, name, value);
 
             m_Settings[name] = value;

@@ -5,7 +5,7 @@ namespace CoreModules
 {
 	public class ModbusTcpFactory
 		:
-	IReal
+	IFactory
 	{
 		public object GetObject(object[] args)
 		{

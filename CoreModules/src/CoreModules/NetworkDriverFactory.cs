@@ -6,7 +6,7 @@ namespace CoreModules
     /// Caches one IProtocol per connection id and builds them through the factory registry under
     /// the protocol name.
     /// </summary>
-    public class NetworkDriverFactory : Renrenia.IReal
+    public class NetworkDriverFactory : Renrenia.IFactory
     {
         private Dictionary<string, IProtocol> m_NetworkDrivers;
 
@@ -14,7 +14,7 @@ namespace CoreModules
         {
             m_NetworkDrivers = new Dictionary<string, IProtocol>();
         }
-        #region IReal Members
+        #region IFactory Members
         /// <summary>
         /// Creates instances of IProtocol objects.
         /// </summary>
@@ -48,7 +48,7 @@ namespace CoreModules
                 {
                     // The id is passed as the single factory argument to the protocol's own
                     // factory.
-                    element = Renrenia.Brimevel.GetObject(name, id) as IProtocol;
+                    element = Renrenia.FactoryRegistry.GetObject(name, id) as IProtocol;
                     if (element != null)
                     {
                         m_NetworkDrivers[id] = element;

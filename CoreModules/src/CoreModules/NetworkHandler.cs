@@ -22,7 +22,7 @@ namespace CoreModules
     /// By a periodic call of [OnNetworkRefreshHandler]
     /// the instance will scan through all addresses in the network and new units are registered.
     /// </summary>
-    public class NetworkHandler : DenomMod
+    public class NetworkHandler : EventModule
     {
         private string m_UnitNetworkPath;
         private string m_NetworkName;
@@ -124,14 +124,14 @@ namespace CoreModules
         /// Reference to a callback method, which handles regular (automatic) polling for units on the network, 
         /// and queues shorter, secondary refresh intervals.
         /// </summary>
-        /// <see cref="Renrenia/DenomMod/AddTimer"/>
+        /// <see cref="Renrenia/EventModule/AddTimer"/>
         private TimerCallback m_NetworkRefreshHandler;
 
         /// <summary>
         /// Reference to a callback method, that controls the individual intervalls, when the drivers polls 
         /// individual units as part of a refresh cycle.
         /// </summary>
-        /// <see cref="Renrenia/DenomMod/AddTimer"/>
+        /// <see cref="Renrenia/EventModule/AddTimer"/>
         private TimerCallback m_NetworkRefreshIntervalHandler;
 
         /// <summary>
@@ -212,17 +212,17 @@ namespace CoreModules
 
             Test("SystemEvent", "PowerModeChanged", new Heb(OnPowerModeChanged));
 
-            m_ParameterFileNames = Brimevel.GetObject("ParameterFileNames") as ParameterFileNames;
-            m_productKeys = Brimevel.GetObject("ProductKeys") as ProductKeys;
+            m_ParameterFileNames = FactoryRegistry.GetObject("ParameterFileNames") as ParameterFileNames;
+            m_productKeys = FactoryRegistry.GetObject("ProductKeys") as ProductKeys;
 
 
 
-            SystemConfiguration sysconfig = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+            SystemConfiguration sysconfig = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
 
             // The protocol defaults to Modbus/RTU when the network configuration has no
             // COM_Protocol entry.
             m_protocolName = sysconfig.GetElement(m_NetworkName, "COM_Protocol", "Modbus/RTU");
-            m_Protocol = Brimevel.GetObject("NetworkDriver", new object[] { m_NetworkName, m_protocolName }) as IProtocol;
+            m_Protocol = FactoryRegistry.GetObject("NetworkDriver", new object[] { m_NetworkName, m_protocolName }) as IProtocol;
 
             m_lastUnit = m_Protocol.LastNode;
             m_firstUnit = m_Protocol.FirstNode;
@@ -288,7 +288,7 @@ namespace CoreModules
                 m_Protocol = null;
             }
 
-            Brimevel.GetObject("NetworkDriver", new object[] { m_NetworkName, "" });
+            FactoryRegistry.GetObject("NetworkDriver", new object[] { m_NetworkName, "" });
 
             base.ExitInstance();
         }
@@ -435,8 +435,8 @@ namespace CoreModules
                 if (m_unitAddressLookup.Count == 0)
                 {
                     this.CloseNetwork();
-                    Brimevel.GetObject("NetworkDriver", new object[] { m_NetworkName, "" });
-                    this.m_Protocol = Brimevel.GetObject("NetworkDriver", new object[] { m_NetworkName, m_protocolName }) as IProtocol;
+                    FactoryRegistry.GetObject("NetworkDriver", new object[] { m_NetworkName, "" });
+                    this.m_Protocol = FactoryRegistry.GetObject("NetworkDriver", new object[] { m_NetworkName, m_protocolName }) as IProtocol;
                 }
 
                 int checkedRefreshRate = m_refreshRate < ((m_lastUnit - m_firstUnit + 1) * 2)
@@ -455,7 +455,7 @@ namespace CoreModules
         /// Resets [m_refreshUnit], used to position the scan across units on the bus to the first address. 
         /// Call the general OnNetworkRefreshIntervalHandler to start the poll, and set up the automatic refresh timers.
         /// </summary>
-        /// <see cref="DenomMod/AddTimer"/>
+        /// <see cref="EventModule/AddTimer"/>
         private void OnNetworkRefreshHandler(object state)
         {
             // Stop all timers
@@ -1501,7 +1501,7 @@ namespace CoreModules
                                     Tools.Parameters param = new Tools.Parameters();
                                     param.Load(tempfile, pk.Key);
 
-                                    Brimevel.GetObject("ParameterFile", new object[] { false, pk.ProductTypeID(networkIdInfo.UnitType), param });
+                                    FactoryRegistry.GetObject("ParameterFile", new object[] { false, pk.ProductTypeID(networkIdInfo.UnitType), param });
 
                                     System.IO.File.Copy(tempfile, dest, true);
 

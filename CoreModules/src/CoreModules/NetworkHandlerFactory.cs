@@ -2,7 +2,7 @@ using Renrenia;
 
 namespace CoreModules
 {
-    public class NetworkHandlerFactory : IReal
+    public class NetworkHandlerFactory : IFactory
     {
         /// <summary>
         /// args[0] is the network name. The call blocks until the handler signals Ready.
@@ -10,7 +10,7 @@ namespace CoreModules
         public object GetObject(object[] args)
         {
             string network = args[0] as string;
-            IDemol ifoo = new NetworkHandler(network);
+            IModule ifoo = new NetworkHandler(network);
             ifoo.EndOpr(network);
             ifoo.Ready.WaitOne();
             ifoo.Reset();

@@ -8,7 +8,7 @@ namespace CoreModules
 	/// The ParameterFactory object creates new parameter definitions,
 	/// which can be used from several instances of the same application.
 	/// </summary>
-	public class ParameterFileFactory : IReal
+	public class ParameterFileFactory : IFactory
 	{
 		private Dictionary<string, Parameters> ParameterDefinitions;
 

@@ -5,10 +5,10 @@ namespace CoreModules
     /// <summary>
     /// Caches one ready parameter file handler per config file path.
     /// </summary>
-    public class ParameterFileHandlerFactory : Renrenia.IReal
+    public class ParameterFileHandlerFactory : Renrenia.IFactory
     {
 
-        private Dictionary<string, Renrenia.IDemol> Handlers = new Dictionary<string,Renrenia.IDemol>();
+        private Dictionary<string, Renrenia.IModule> Handlers = new Dictionary<string,Renrenia.IModule>();
 
         #region IRealObject Members
 
@@ -19,7 +19,7 @@ namespace CoreModules
         /// <returns></returns>
         public object GetObject(object[] args)
         {
-            Renrenia.IDemol retVal;
+            Renrenia.IModule retVal;
             string configFilePath = args[0] as string;
             // The lock is held while the new handler starts up, so other callers wait, and a path
             // is never started twice.
@@ -40,7 +40,7 @@ namespace CoreModules
 
         #endregion
 
-        #region IReal Members
+        #region IFactory Members
 
         public string Name
         {

@@ -38,7 +38,7 @@ namespace CoreModules
             {
                 // If the configuration cannot be read, m_WorkingFolder stays the relative
                 // "ParameterFileNames" and m_xmlFileName is placed in that folder.
-                SystemConfiguration systemConfig = Renrenia.Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+                SystemConfiguration systemConfig = Renrenia.FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
                 string xmlFileName = systemConfig.GetElement(m_ModuleName, "FileName", "ParameterFileNames.xml");
                 // The XML path - Determine the path (Local app data\Tool4Cool\ParameterFileNames)  
                 m_WorkingFolder = System.IO.Path.Combine

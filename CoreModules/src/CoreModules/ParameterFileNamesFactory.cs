@@ -6,7 +6,7 @@ namespace CoreModules
 	/// <summary>
 	/// The ParameterFileNamesFactory object fetches a parameter file names object, which holds the current parameter file.
 	/// </summary>
-	public class ParameterFileNamesFactory : IReal
+	public class ParameterFileNamesFactory : IFactory
 	{
 		private ParameterFileNames m_FileNameXml = null;
 		

@@ -6,7 +6,7 @@ namespace CoreModules
     /// <summary>
     /// A class to handle retrieval of product keys.
     /// </summary>
-    public class ProductKeysFactory : Renrenia.IReal
+    public class ProductKeysFactory : Renrenia.IFactory
     {
         #region Private Data
 
@@ -26,7 +26,7 @@ namespace CoreModules
             {
                 if (m_ProductKeys == null)
                 {
-                    SystemConfiguration systemConfig = Renrenia.Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+                    SystemConfiguration systemConfig = Renrenia.FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
                     // A relative file name from the configuration, "ProductKeys.xml" by default,
                     // resolves against the current directory at the time of the first call, not
                     // the application folder.
@@ -41,7 +41,7 @@ namespace CoreModules
 
         #endregion
 
-        #region IReal Members
+        #region IFactory Members
 
         public string Name
         {

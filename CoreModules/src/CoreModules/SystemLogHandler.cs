@@ -9,7 +9,7 @@ using Renrenia;
 
 namespace CoreModules
 {
-	public class SystemLogHandler : DenomMod
+	public class SystemLogHandler : EventModule
 	{
 		private const string XmlFileHeader = 
 			@"<?xml version='1.0' encoding='utf-8' ?>" +
@@ -116,7 +116,7 @@ namespace CoreModules
 				
 				try {
 					// Read new file name from system configuration.
-					SystemConfiguration scop    = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+					SystemConfiguration scop    = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
                     // {0} is the working folder and {1} the timestamp text.
                     string defaultFileName      = scop.GetElement(m_ModuleName, "FileName", "{0}\\Log {1}.xml");
 					

@@ -7,7 +7,7 @@ namespace CoreModules
     /// Provides one TestAndConfiguration for each product type ID, cached for the life of the
     /// factory.
     /// </summary>
-    public class TestAndConfigurationFactory : Renrenia.IReal
+    public class TestAndConfigurationFactory : Renrenia.IFactory
     {
         private Dictionary<string, TestAndConfiguration> m_files = new Dictionary<string, TestAndConfiguration>();
         #region IRealObject Members
@@ -20,7 +20,7 @@ namespace CoreModules
         {
             // get the product Id key.
             string type = args[0] as string;
-            ProductKeys keys = Renrenia.Brimevel.GetObject("ProductKeys") as ProductKeys;
+            ProductKeys keys = Renrenia.FactoryRegistry.GetObject("ProductKeys") as ProductKeys;
             string key = keys.Lookup( type );
             if( !String.IsNullOrEmpty( key ) )
             {
@@ -36,7 +36,7 @@ namespace CoreModules
                         if( !m_files.TryGetValue( prdKey.ProductTypeID( type ), out tConfig ) )
                         {
 
-                            ParameterFileNames names = Renrenia.Brimevel.GetObject("ParameterFileNames") as ParameterFileNames;
+                            ParameterFileNames names = Renrenia.FactoryRegistry.GetObject("ParameterFileNames") as ParameterFileNames;
                             // Looking up the file name also creates and saves a new mapping when
                             // the type has none, so the "_cnf.xml" name always exists after this
                             // call.
@@ -55,7 +55,7 @@ namespace CoreModules
 
        #endregion
 
-        #region IReal Members
+        #region IFactory Members
 
         public string Name
         {

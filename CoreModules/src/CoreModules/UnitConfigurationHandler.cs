@@ -14,7 +14,7 @@ namespace CoreModules
     /// Core module for interpreting specified configuration files. The module is 
     /// capable of setting parameters and running validation tests of configured parameters.
     /// </summary>
-    public class UnitConfigurationHandler : DenomMod
+    public class UnitConfigurationHandler : EventModule
     {
         /// <summary>
         /// Name of the attribute inside the parameter definition where human-readable form 
@@ -250,7 +250,7 @@ namespace CoreModules
 
             InitProductKey();
 
-            m_Configure = Brimevel.GetObject("TestAndConfiguration", new object[] { m_unitType }) as TestAndConfiguration;
+            m_Configure = FactoryRegistry.GetObject("TestAndConfiguration", new object[] { m_unitType }) as TestAndConfiguration;
             m_testHandler = InitItem(TestHandler);
 
             m_parameterTimeoutHandler = new ParameterTimeoutHandler(OnParameterTimeout);
@@ -515,7 +515,7 @@ namespace CoreModules
             string key;
             bool result = false;
 
-            keylist = Brimevel.GetObject("ProductKeys") as ProductKeys;
+            keylist = FactoryRegistry.GetObject("ProductKeys") as ProductKeys;
             key = keylist.Lookup(m_unitType);
 
             m_parmInfo.Access = ParameterData.UserAccessLevel.None;

@@ -9,7 +9,7 @@ namespace CoreModules {
     using Renrenia;
     using ALRATO;
     using Tools;
-    public class UnitParameterFileHandler : DenomMod {
+    public class UnitParameterFileHandler : EventModule {
         //----------------------------------------------------------------------------
         // Manifests
         private const string XML_DISPLAY_NAME = "dname";
@@ -63,7 +63,7 @@ namespace CoreModules {
             // formatting do not follow the machine's regional settings.
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US", false);
             m_ProductKey = new ProductKey();
-            m_ParameterFileNames = Brimevel.GetObject("ParameterFileNames") as ParameterFileNames;
+            m_ParameterFileNames = FactoryRegistry.GetObject("ParameterFileNames") as ParameterFileNames;
             Test("Unit.Parameter.New", m_UnitType, new Heb(OnNewUnit));
             Test("Unit.Parameter.Delete", m_UnitType, new Heb(OnDeleteUnit));
             Test("Unit.Parameter.Request", m_UnitType, new Heb(OnRequestParameter));
@@ -594,7 +594,7 @@ namespace CoreModules {
         }
 
         private void OnProductKeyList(object sender, AEO baseValue) {
-            ProductKeys productKeys = Brimevel.GetObject("ProductKeys") as ProductKeys;
+            ProductKeys productKeys = FactoryRegistry.GetObject("ProductKeys") as ProductKeys;
             string productKeyList = productKeys.Lookup(m_UnitType);
             // No session is current, so product-key errors report only the unit type.
             SetSession("");
@@ -622,8 +622,8 @@ namespace CoreModules {
                 string destination = baseValue.Value("Destination", (string)null);
                 if(!string.IsNullOrEmpty(destination)) {
                     try {
-                        Brimevel.GetObject("ParameterFile", false, m_UnitType, null);
-                        m_Parameter = Brimevel.GetObject("ParameterFile", true, m_UnitType, destination, m_ProductKey.Key) as IParameter;
+                        FactoryRegistry.GetObject("ParameterFile", false, m_UnitType, null);
+                        m_Parameter = FactoryRegistry.GetObject("ParameterFile", true, m_UnitType, destination, m_ProductKey.Key) as IParameter;
                         AEO args = new AEO("Type", m_UnitType, "Parameter", m_Parameter);
                         Event("Parameter.Object", m_UnitType).ItemSet(this, args);
                         if(m_CurrentSession != null) DistributeValueList();

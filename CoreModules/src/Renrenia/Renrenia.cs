@@ -5,9 +5,9 @@ using ALRATO;
 namespace Renrenia
 {
     /// <summary>
-    /// IDemol Interface.
+    /// IModule Interface.
     /// </summary>
-    public interface IDemol
+    public interface IModule
     {
         /// <summary>
         /// Called before waiting on Ready, as NetworkHandlerFactory does.
@@ -36,9 +36,9 @@ namespace Renrenia
     public delegate void NoArgEventHandler();
 
     /// <summary>
-    /// IReal interface
+    /// IFactory interface
     /// </summary>
-    public interface IReal
+    public interface IFactory
     {
         object GetObject(object[] args);
         string Name { get; }

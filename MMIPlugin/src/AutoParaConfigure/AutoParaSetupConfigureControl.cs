@@ -116,7 +116,7 @@ namespace AutoParaConfigure
         /// <summary>
         /// To syncronize
         /// </summary>
-        private Renrenia.DenomMod Syncronized = new Renrenia.DenomMod("AutoParaConfigureSetupControl");
+        private Renrenia.EventModule Syncronized = new Renrenia.EventModule("AutoParaConfigureSetupControl");
         /// <summary>
         ///  autoparafile name to set logger setting
         /// </summary>
@@ -152,7 +152,7 @@ namespace AutoParaConfigure
             //Get Module path
             string moduleDir = Path.GetDirectoryName(Application.ExecutablePath);
             string pagePath = string.Format(@"{0}\documents\AutoConfigureSetup.htm", Application.StartupPath);
-            m_config = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+            m_config = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
 
             //Specifies whether drag-and-drop operations are limited to HTML pages or whether all documents are supported
             AutoParaConfigureSetup_webBrowser.AllowWebBrowserDrop = false;
@@ -237,7 +237,7 @@ namespace AutoParaConfigure
                 sbus.AppendFormat(UnitConfigHTML, MMIPlug_in.AP_UnitTypeCaption, MMIPlug_in.AP_SelectedConfigCaption);
                 sbus.AppendFormat("</tr>");
                 //Based on the unit types of the auto configurations
-                AutoConfigurations autoConfigs = Brimevel.GetObject("AutoConfigurations") as AutoConfigurations;
+                AutoConfigurations autoConfigs = FactoryRegistry.GetObject("AutoConfigurations") as AutoConfigurations;
                 strunittypes = autoConfigs.GetUnitNameList();
                 int unituse = 1;
                 foreach (string unitType in strunittypes)
@@ -245,7 +245,7 @@ namespace AutoParaConfigure
                     try
                     {
                         m_unitType = unitType;
-                        TestAndConfiguration _testAndConfiguration = Brimevel.GetObject("TestAndConfiguration", m_unitType) as TestAndConfiguration;
+                        TestAndConfiguration _testAndConfiguration = FactoryRegistry.GetObject("TestAndConfiguration", m_unitType) as TestAndConfiguration;
                         // A unit type whose configuration list cannot be read is treated as having
                         // none and gets no row.
                         unitConfigs = _testAndConfiguration.GetNameList();

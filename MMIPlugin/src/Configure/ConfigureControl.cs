@@ -15,7 +15,7 @@ namespace Configure
         private IContainer components;
         private ConfigureSetupControl SetupTest;
         private Logger.LoggerDisplayControl TestLog;
-        private Renrenia.DenomMod Syncronized = new Renrenia.DenomMod("UnitPageControl");
+        private Renrenia.EventModule Syncronized = new Renrenia.EventModule("UnitPageControl");
         private EventHandler m_view;
         private String m_unitName;
 
@@ -25,7 +25,7 @@ namespace Configure
             // Only unit selection is listened to here. View messages are subscribed per unit in
             // OnInitPage.
             Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
-            Application.ApplicationExit += ((Renrenia.Demo)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
+            Application.ApplicationExit += ((Renrenia.ModuleBase)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
         }
 
         protected override void Dispose(bool disposing)
@@ -75,7 +75,7 @@ namespace Configure
 
         private void Application_ApplicationExit(object sender, EventArgs e)
         {
-            ((Renrenia.Demo)Syncronized).Test();
+            ((Renrenia.ModuleBase)Syncronized).Test();
         }
 
         private void OnView(object sender, AEO baseValue)

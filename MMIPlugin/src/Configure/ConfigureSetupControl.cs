@@ -34,7 +34,7 @@ namespace Configure
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.WebBrowser ConfigureSetup_webBrowser;
 
-        DenomMod Syncronized = new DenomMod("ConfigureSetupControl");
+        EventModule Syncronized = new EventModule("ConfigureSetupControl");
 
         private SystemConfiguration m_config;
         private UnitLoggerSetupState m_settings;
@@ -73,7 +73,7 @@ namespace Configure
             this.m_settings = new UnitLoggerSetupState();
             string appRootPath = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
             string myFilePath = Path.Combine(appRootPath, @"Documents\ConfigureSetup.htm");
-            m_config = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+            m_config = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
 
             // These settings stop the hosted page from being replaced by a dropped file and remove
             // the browser's context menu and keyboard shortcuts.
@@ -166,7 +166,7 @@ namespace Configure
             // shows only the blank entry.
             try
             {
-                config = Brimevel.GetObject("TestAndConfiguration", m_unitType) as TestAndConfiguration;
+                config = FactoryRegistry.GetObject("TestAndConfiguration", m_unitType) as TestAndConfiguration;
                 configList = config.GetNameList();
             }
             catch
@@ -350,7 +350,7 @@ namespace Configure
                 return;
             }
 
-            TestAndConfiguration config = Brimevel.GetObject("TestAndConfiguration", m_unitType) as TestAndConfiguration;
+            TestAndConfiguration config = FactoryRegistry.GetObject("TestAndConfiguration", m_unitType) as TestAndConfiguration;
             try
             {
                 // The store is saved only when DeleteSection reports success.
@@ -393,7 +393,7 @@ namespace Configure
                 m_settings.ConfigTitle = (e.GetAttribute("value")).Trim();
                 e.SetAttribute("value", m_settings.ConfigTitle);
 
-                TestAndConfiguration config = Brimevel.GetObject("TestAndConfiguration", m_unitType) as TestAndConfiguration;
+                TestAndConfiguration config = FactoryRegistry.GetObject("TestAndConfiguration", m_unitType) as TestAndConfiguration;
                 try
                 {
                     if (string.IsNullOrEmpty(m_settings.ConfigTitle))
@@ -786,7 +786,7 @@ namespace Configure
                         if (e != null)
                         {
                             m_settings.ConfigTitle = (e.GetAttribute("value")).Trim();
-                            TestAndConfiguration config = Brimevel.GetObject("TestAndConfiguration", m_unitType) as TestAndConfiguration;
+                            TestAndConfiguration config = FactoryRegistry.GetObject("TestAndConfiguration", m_unitType) as TestAndConfiguration;
 
                             if (string.IsNullOrEmpty(m_settings.ConfigTitle))
                             {

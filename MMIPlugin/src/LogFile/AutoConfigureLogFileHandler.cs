@@ -13,7 +13,7 @@ namespace LogFile
     /// <summary>
     /// Class having logging functionality
     /// </summary>
-    public class AutoConfigureLogFileHandler : DenomMod
+    public class AutoConfigureLogFileHandler : EventModule
     {
 
         #region Constants
@@ -32,7 +32,7 @@ namespace LogFile
         {
             // Looked up once at construction; the "as" cast gives null if the object is missing or
             // of another type.
-            m_config = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+            m_config = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
         }
         /// <summary>
         /// Initialize.

@@ -8,7 +8,7 @@ namespace LogFile {
   /// <summary>
   /// Renders dispatched log and data events in a log file.
   /// </summary>
-  public class LogFileHandler : Renrenia.DenomMod {
+  public class LogFileHandler : Renrenia.EventModule {
     /// <summary>
     /// The collection of unit log file objects indexed by unit log name constructed from
     /// unit type, unit id and unit network id separated by '.'.

@@ -77,7 +77,7 @@ namespace Logger
         private System.Windows.Forms.WebBrowser AutoParaLogger_webBrowser;
         private SaveFileDialog saveFileDialog1;
 
-        Renrenia.DenomMod Syncronized = new Renrenia.DenomMod("UnitPageControl");
+        Renrenia.EventModule Syncronized = new Renrenia.EventModule("UnitPageControl");
         NameValueCollection m_parameters, m_units;
         StringCollection m_logData;
         bool m_subscribeForData;

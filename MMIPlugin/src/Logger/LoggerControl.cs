@@ -7,7 +7,7 @@ namespace Logger
     public partial class LoggerControl : UserControl
     {
         #region Variables
-        Renrenia.DenomMod Syncronized = new Renrenia.DenomMod("UnitPageControl");
+        Renrenia.EventModule Syncronized = new Renrenia.EventModule("UnitPageControl");
         EventHandler m_view = null;
         string m_unitName;
         #endregion

@@ -43,7 +43,7 @@ namespace Logger
         #endregion
 
         #region Variables
-         Renrenia.DenomMod Syncronized = new Renrenia.DenomMod("UnitPageControl");
+         Renrenia.EventModule Syncronized = new Renrenia.EventModule("UnitPageControl");
          
          /// <summary>
          /// Rows per log page. It is also the number of records each index row covers before the

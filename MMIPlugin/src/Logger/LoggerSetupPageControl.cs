@@ -103,8 +103,8 @@ namespace Logger
 
         private System.Windows.Forms.WebBrowser Logger_webBrowser;
 
-        private Renrenia.DenomMod Syncronized =
-                                      new Renrenia.DenomMod("LoggerPage");
+        private Renrenia.EventModule Syncronized =
+                                      new Renrenia.EventModule("LoggerPage");
         /// <summary>
         /// should logger show settings dialog
         /// </summary>
@@ -133,7 +133,7 @@ namespace Logger
             m_settings = new UnitLoggerSetupState();
     
             m_config =
-                    Renrenia.Brimevel.GetObject("SystemConfiguration")
+                    Renrenia.FactoryRegistry.GetObject("SystemConfiguration")
                        as SystemConfiguration;
 
             // Web browser behavior flags
@@ -858,7 +858,7 @@ namespace Logger
         {
             bool changed = false;
             ProductKeys keys =
-                    Renrenia.Brimevel.GetObject("ProductKeys")
+                    Renrenia.FactoryRegistry.GetObject("ProductKeys")
                        as ProductKeys;
             string key = keys.Lookup(m_unitType);
             // Access is reset to 0 before the lookup. A missing or invalid key leaves the access

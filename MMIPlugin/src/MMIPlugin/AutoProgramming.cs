@@ -49,7 +49,7 @@ namespace MMIPlugin
 
         private const int DOWNLOAD_TIMEOUT = 80000;
 
-        DenomMod Syncronized = new DenomMod("AutoParaConfigureSetupControl");
+        EventModule Syncronized = new EventModule("AutoParaConfigureSetupControl");
 
         /// <summary>
         /// The configuration object holding data for the setup
@@ -193,7 +193,7 @@ namespace MMIPlugin
 
 
                 m_settings = new UnitLoggerSetupState();
-                m_config = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+                m_config = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
 
                 // If the network has no directory entry, the user's Personal folder is used.
                 m_settings.Directory = m_config.GetElementFromSection(CNF_NETWORK, CNF_ID, unitNetwork, 1, "directory",
@@ -226,7 +226,7 @@ namespace MMIPlugin
                 productTypes.AppendFormat(headline, MMIPlug_in.AP_UnitTypeCaption, MMIPlug_in.AP_SelectedConfigCaption);
                 productTypes.AppendFormat(@"</tr>");
                 
-                AutoConfigurations unitdictionary = Brimevel.GetObject("AutoConfigurations") as AutoConfigurations;
+                AutoConfigurations unitdictionary = FactoryRegistry.GetObject("AutoConfigurations") as AutoConfigurations;
                 string[] unitList = unitdictionary.GetUnitNameList();
                 string[] names;
                 int i = 1;
@@ -238,7 +238,7 @@ namespace MMIPlugin
                         // entry of unitList, not the last rendered type.
                         m_unitType = unit;
                         TestAndConfiguration unitDict =
-                            Brimevel.GetObject("TestAndConfiguration", m_unitType) as TestAndConfiguration;
+                            FactoryRegistry.GetObject("TestAndConfiguration", m_unitType) as TestAndConfiguration;
                         names = unitDict.GetNameList();
                     }
                     catch

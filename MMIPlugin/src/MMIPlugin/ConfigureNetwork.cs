@@ -77,7 +77,7 @@ namespace MMIPlugin
 
             string SelectedSetting = ConectUsing_comboBox.SelectedItem as string; 
 
-            Renrenia.Brimevel.GetObject("SystemConfiguration");
+            Renrenia.FactoryRegistry.GetObject("SystemConfiguration");
 
             Options_tableLayoutPanel.Controls.Add(ConectUsing_label, 0, 0);
             Options_tableLayoutPanel.Controls.Add(ConectUsing_comboBox, 1, 0);
@@ -89,7 +89,7 @@ namespace MMIPlugin
             // Serial ports are addressed in the Windows device form, so "COM3" becomes "\\.\COM3".
             // With nothing selected yet, the name is just the prefix.
             m_network = "\\\\.\\" + ConectUsing_comboBox.Text;
-            m_Protocol = Renrenia.Brimevel.GetObject("NetworkDriver", m_network, protocol) as IProtocol;
+            m_Protocol = Renrenia.FactoryRegistry.GetObject("NetworkDriver", m_network, protocol) as IProtocol;
                         
             if (m_Protocol != null)
             {
@@ -245,7 +245,7 @@ namespace MMIPlugin
                 if (server_comboBox1.Visible == true)
                 {
                     string network = "";
-                    SystemConfiguration sysConfig = Renrenia.Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+                    SystemConfiguration sysConfig = Renrenia.FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
                     // Each TCP link is named "host port n", where n is the first suffix from 1
                     // upward that has no driver yet. With "plc1 502 1" and "plc1 502 2" already
                     // open, network becomes "plc1 502 3" and count is 3.
@@ -256,7 +256,7 @@ namespace MMIPlugin
                         {
                             network = string.Format("{0} {1} {2}", server_comboBox1.Text, Port_numericUpDown1.Value.ToString(), count);
                             
-                            IProtocol Protocol = Renrenia.Brimevel.GetObject("NetworkDriver", network) as IProtocol;
+                            IProtocol Protocol = Renrenia.FactoryRegistry.GetObject("NetworkDriver", network) as IProtocol;
                             if (Protocol == null)
                             {
                                 break;
@@ -273,7 +273,7 @@ namespace MMIPlugin
                         }
 
                         // create new accessor with our own unique path
-                        IProtocol MyTcpProtocol = Renrenia.Brimevel.GetObject("NetworkDriver", network, "Modbus/TCP") as IProtocol;
+                        IProtocol MyTcpProtocol = Renrenia.FactoryRegistry.GetObject("NetworkDriver", network, "Modbus/TCP") as IProtocol;
                         // The node range chosen on the panel belongs to this link (the baud rate
                         // only to a serial one), so the check below uses it.
                         foreach (DictionaryEntry entry in m_Settings)
@@ -290,7 +290,7 @@ namespace MMIPlugin
                             {
                                 string network2 = string.Format("{0} {1} {2}", server_comboBox1.Text, Port_numericUpDown1.Value.ToString(), i);
 
-                                IProtocol TempTcpProtocol = Renrenia.Brimevel.GetObject("NetworkDriver", network2) as IProtocol;
+                                IProtocol TempTcpProtocol = Renrenia.FactoryRegistry.GetObject("NetworkDriver", network2) as IProtocol;
                                 if (TempTcpProtocol != null)
                                 {
                                     if ((TempTcpProtocol.FirstNode >= MyTcpProtocol.FirstNode && TempTcpProtocol.FirstNode <= MyTcpProtocol.LastNode) 
@@ -300,7 +300,7 @@ namespace MMIPlugin
                                         // Every exit after the accessor was created repeats the
                                         // GetObject call for the same name with an empty protocol
                                         // before returning, here and in the two paths below.
-                                        Renrenia.Brimevel.GetObject("NetworkDriver", network, "");
+                                        Renrenia.FactoryRegistry.GetObject("NetworkDriver", network, "");
                                         MessageBox.Show(this, MMIPlugin.Resources.MMIPlug_in.CN_AlreadyOpen, MMIPlugin.Resources.MMIPlug_in.CN_ConnectNetwork, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                         return;
                                     }
@@ -313,7 +313,7 @@ namespace MMIPlugin
                         System.Net.IPAddress[] isIPAddress = System.Net.Dns.GetHostAddresses(server_comboBox1.Text);
                         if (isIPAddress == null)
                         {
-                                Renrenia.Brimevel.GetObject("NetworkDriver", network, "");
+                                Renrenia.FactoryRegistry.GetObject("NetworkDriver", network, "");
                                 MessageBox.Show(this, MMIPlugin.Resources.MMIPlug_in.CN_AddressError, MMIPlugin.Resources.MMIPlug_in.CN_ConnectNetwork, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                 return;
                         }
@@ -323,7 +323,7 @@ namespace MMIPlugin
                     catch(System.Net.Sockets.SocketException ex)
                     {
 
-                        Renrenia.Brimevel.GetObject("NetworkDriver", network, "");
+                        Renrenia.FactoryRegistry.GetObject("NetworkDriver", network, "");
                         MessageBox.Show(this, ex.Message, MMIPlugin.Resources.MMIPlug_in.CN_ConnectNetwork, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
                         
@@ -371,7 +371,7 @@ namespace MMIPlugin
                 }
                 else
                 {
-                    SystemConfiguration sysConfig = Renrenia.Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+                    SystemConfiguration sysConfig = Renrenia.FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
                     sysConfig.SetElement(ConectUsing_comboBox.Text, "COM_Protocol", "Modbus/RTU");
                     sysConfig.SetElement(ConectUsing_comboBox.Text, "host_description", Name_TextBox.Text);
                     sysConfig.Save();
@@ -392,7 +392,7 @@ namespace MMIPlugin
                     if (ConectUsing_comboBox.Text != "")
                     {
                         OK_button.Enabled = true;
-                        Renrenia.Brimevel.GetObject("NetworkDriver", m_network, "");
+                        Renrenia.FactoryRegistry.GetObject("NetworkDriver", m_network, "");
                         string Name = string.IsNullOrEmpty(Name_TextBox.Text.Trim()) ? ConectUsing_comboBox.Text : Name_TextBox.Text;
                         // The network is announced under its device path, e.g. "\\.\COM3" for
                         // COM3.
@@ -451,7 +451,7 @@ namespace MMIPlugin
 						if (ConectUsing_comboBox.FindStringExact(port) > 0)	//To avoid check for '0' position element which is not a port
 							continue;
 
-                        IProtocol Protocol = Renrenia.Brimevel.GetObject("NetworkDriver", "\\\\.\\" + port) as IProtocol;
+                        IProtocol Protocol = Renrenia.FactoryRegistry.GetObject("NetworkDriver", "\\\\.\\" + port) as IProtocol;
                         // A port is offered when it has no driver or its driver reports it is not
                         // open, and only if it is not already in the list.
                         if (Protocol == null && !p.Contains(port))
@@ -493,7 +493,7 @@ namespace MMIPlugin
         private void ConectUsing_comboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             string selectedSetting = ConectUsing_comboBox.SelectedItem as string;
-            SystemConfiguration sysConfig = Renrenia.Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+            SystemConfiguration sysConfig = Renrenia.FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
             try
             {
                 server_comboBox1.Visible = true;
@@ -591,7 +591,7 @@ namespace MMIPlugin
             int index = -1;
             string tR = ConectUsing_comboBox.SelectedItem as string;
             m_network = "\\\\.\\" + ConectUsing_comboBox.Text;
-            m_Protocol = Renrenia.Brimevel.GetObject("NetworkDriver", m_network, protocol) as IProtocol;
+            m_Protocol = Renrenia.FactoryRegistry.GetObject("NetworkDriver", m_network, protocol) as IProtocol;
             if (m_Protocol != null)
             {
                 Dictionary<string, object[]> it = m_Protocol.Options;
@@ -669,7 +669,7 @@ namespace MMIPlugin
             object[] param;
             int counter = 0;
             m_network = "\\\\.\\" + ConectUsing_comboBox.Text;
-            m_Protocol = Renrenia.Brimevel.GetObject("NetworkDriver", m_network, protocol) as IProtocol;
+            m_Protocol = Renrenia.FactoryRegistry.GetObject("NetworkDriver", m_network, protocol) as IProtocol;
             if (m_Protocol != null)
             {
                 ConfigNetworkoptions = m_Protocol.Options;
@@ -772,7 +772,7 @@ namespace MMIPlugin
             {
                 network = string.Format("{0} {1} {2}", server_comboBox1.Text, Port_numericUpDown1.Value.ToString(), count);
 
-                IProtocol Protocol = Renrenia.Brimevel.GetObject("NetworkDriver", network) as IProtocol;
+                IProtocol Protocol = Renrenia.FactoryRegistry.GetObject("NetworkDriver", network) as IProtocol;
                 if (Protocol == null)
                 {
                     break;
@@ -788,7 +788,7 @@ namespace MMIPlugin
         {
             if (!string.IsNullOrEmpty(server_comboBox1.Text.Trim()))
             {
-                SystemConfiguration sysConfig = Renrenia.Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+                SystemConfiguration sysConfig = Renrenia.FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
 
                 Port_numericUpDown1.Value = int.Parse(sysConfig.GetElement(GetConnectionName(), "host_port", "502"));
                 // Called again after the port was updated above, so this lookup uses the new port
@@ -834,7 +834,7 @@ namespace MMIPlugin
             {
                 // Same call with an empty protocol as the OK path makes after applying serial
                 // settings. Failures are ignored so the dialog can still close.
-                Renrenia.Brimevel.GetObject("NetworkDriver", m_network, "");
+                Renrenia.FactoryRegistry.GetObject("NetworkDriver", m_network, "");
             }
             catch (Exception)
             {

@@ -95,7 +95,7 @@ namespace MMIPlugin
 
                     // Serial drivers are registered under the Windows device path form \\.\COMn.
                     // The same prefix is used when the connection is announced.
-                    var prt = Brimevel.GetObject("NetworkDriver", "\\\\.\\" + port) as IProtocol;
+                    var prt = FactoryRegistry.GetObject("NetworkDriver", "\\\\.\\" + port) as IProtocol;
                     if (prt == null)
                     {
                         ConectUsing_comboBox.Items.Add(port);
@@ -136,7 +136,7 @@ namespace MMIPlugin
             {
                 name = string.Format("{0} {1} {2}", server_comboBox.Text, Port_numericUpDown.Value, protocol);
 
-                prt = Brimevel.GetObject("NetworkDriver", name) as IProtocol;
+                prt = FactoryRegistry.GetObject("NetworkDriver", name) as IProtocol;
                 if (prt == null)
                     break; // current protocol not exist
 
@@ -149,7 +149,7 @@ namespace MMIPlugin
         private void ConectUsing_comboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             var s = ConectUsing_comboBox.SelectedItem as string;
-            var sys_cfg = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+            var sys_cfg = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
 
             int i = 0;
             switch (s)
@@ -237,7 +237,7 @@ namespace MMIPlugin
         private void OK_button_Click(object sender, EventArgs e)
         {
             string protocol_name = "";
-            var sys_cfg = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+            var sys_cfg = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
 
             // The server box is visible only in TCP/IP mode; otherwise a serial port is being
             // opened.
@@ -252,7 +252,7 @@ namespace MMIPlugin
                         protocol_name = string.Format("{0} {1} {2}", server_comboBox.Text, Port_numericUpDown.Value,
                                                       protocol);
 
-                        prt = Brimevel.GetObject("NetworkDriver", protocol_name) as IProtocol;
+                        prt = FactoryRegistry.GetObject("NetworkDriver", protocol_name) as IProtocol;
                         if (prt == null)
                             break; // current protocol protocol not exist
 
@@ -272,7 +272,7 @@ namespace MMIPlugin
                     // This call passes the chosen protocol as a third argument. Every early return
                     // after this point repeats the call with an empty third argument for the same
                     // name.
-                    prt = Brimevel.GetObject("NetworkDriver", protocol_name, Protocol_comboBox.Text) as IProtocol;
+                    prt = FactoryRegistry.GetObject("NetworkDriver", protocol_name, Protocol_comboBox.Text) as IProtocol;
                     for (int p2 = 1; p2 <= MAX_CONNECTIONS; p2++)
                     {
                         // Skips the slot being opened so it is not compared with itself.
@@ -282,7 +282,7 @@ namespace MMIPlugin
                         string name = string.Format("{0} {1} {2}", server_comboBox.Text, Port_numericUpDown.Value,
                                                     p2);
 
-                        IProtocol prt2 = Brimevel.GetObject("NetworkDriver", name) as IProtocol;
+                        IProtocol prt2 = FactoryRegistry.GetObject("NetworkDriver", name) as IProtocol;
                         if (prt2 == null)
                             continue;
 
@@ -292,7 +292,7 @@ namespace MMIPlugin
                         if (prt2.FirstNode >= prt.FirstNode && prt2.FirstNode <= prt.LastNode
                             || prt2.LastNode >= prt.FirstNode && prt2.LastNode <= prt.LastNode)
                         {
-                            Brimevel.GetObject("NetworkDriver", protocol_name, "");
+                            FactoryRegistry.GetObject("NetworkDriver", protocol_name, "");
                             MessageBox.Show(this, Resources.MMIPlug_in.CN_AlreadyOpen,
                                             Resources.MMIPlug_in.CN_ConnectNetwork,
                                             MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -305,7 +305,7 @@ namespace MMIPlugin
                     host = Dns.GetHostAddresses(server_comboBox.Text);
                     if (host == null)
                     {
-                        Brimevel.GetObject("NetworkDriver", protocol_name, "");
+                        FactoryRegistry.GetObject("NetworkDriver", protocol_name, "");
                         MessageBox.Show(this, Resources.MMIPlug_in.CN_AddressError,
                                         Resources.MMIPlug_in.CN_ConnectNetwork,
                                         MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -314,7 +314,7 @@ namespace MMIPlugin
                 }
                 catch (SocketException ex)
                 {
-                    Brimevel.GetObject("NetworkDriver", protocol_name, "");
+                    FactoryRegistry.GetObject("NetworkDriver", protocol_name, "");
                     MessageBox.Show(this, ex.Message, Resources.MMIPlug_in.CN_ConnectNetwork,
                                     MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
@@ -381,7 +381,7 @@ namespace MMIPlugin
         {
             if (!string.IsNullOrEmpty(server_comboBox.Text.Trim()))
             {
-                var sys_cfg = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+                var sys_cfg = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
                 // Reads the settings stored under the next free connection name. A slot that was
                 // saved before and is now closed gets its port and description back; otherwise the
                 // defaults apply.

@@ -18,7 +18,7 @@ namespace MMIPlugin
         /// </summary>
         private System.ComponentModel.IContainer components = null;
 
-        Renrenia.DenomMod Syncronized = new Renrenia.DenomMod("CopyApplicationDlg");
+        Renrenia.EventModule Syncronized = new Renrenia.EventModule("CopyApplicationDlg");
         public CopyApplicationDlg()
         {
             InitializeComponent();

@@ -65,7 +65,7 @@ namespace MMIPlugin
             try
             {
                 string typeconfigname = GetTypeConfigName(typeid);
-                SystemConfiguration brimevel_System = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+                SystemConfiguration brimevel_System = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
                 int access_right = 0;
 
                 // The default "0" clears every class box when no rights are stored for this key.
@@ -116,7 +116,7 @@ namespace MMIPlugin
     /// </summary>
     private void GetMenu(string menuName, string item,  ComboBox menu)
     {
-         SystemConfiguration brimevel_System = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+         SystemConfiguration brimevel_System = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
          // The lookup name is "_" plus the item with '?' turned into '_', for example "T1?"
          // becomes "_T1_". SaveMenu builds the same form, so lists written there are read back
          // here.
@@ -140,7 +140,7 @@ namespace MMIPlugin
 
     private void GetIdMenu( ComboBox menu)
     {
-        SystemConfiguration brimevel_System = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+        SystemConfiguration brimevel_System = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
         string typeid = brimevel_System.GetElement(XML_PRODUCT_TYPE, "idlist", "");
         
         // The list is cleared so that opening the drop-down again does not add the ids twice.
@@ -175,7 +175,7 @@ namespace MMIPlugin
 
     private void SaveMenu(string menuName, string item, ComboBox menu)
     {
-        SystemConfiguration brimevel_System = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+        SystemConfiguration brimevel_System = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
         string[] menuItems = new string[menu.Items.Count];
         menu.Items.CopyTo(menuItems, 0);
 
@@ -201,7 +201,7 @@ namespace MMIPlugin
 
         string appname = ApplicationName_comboBox.Text.Trim();
         string modname = ModelName_comboBox.Text.Trim();
-        SystemConfiguration brimevel_System = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+        SystemConfiguration brimevel_System = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
 
         if (string.IsNullOrEmpty(appname) && ApplicationName_comboBox.SelectedItem != null)
         {
@@ -377,7 +377,7 @@ namespace MMIPlugin
         {
             OpenFileDialog openFileDialog = new OpenFileDialog();
 
-            SystemConfiguration brimevel_System = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+            SystemConfiguration brimevel_System = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
             string dir = brimevel_System.GetElement("parmfile", "src", "");
             if (!string.IsNullOrEmpty(dir))
             {
@@ -500,7 +500,7 @@ namespace MMIPlugin
             string molecule = subType2_textBox.Text.Trim();
             string appname = ApplicationName2_comboBox.Text.Trim();
             string modname = ModelName2_comboBox.Text.Trim();
-            SystemConfiguration brimevel_System = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+            SystemConfiguration brimevel_System = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
 
             if (string.IsNullOrEmpty(appname) && ApplicationName2_comboBox.SelectedItem != null)
             {

@@ -28,8 +28,8 @@ namespace MMIPlugin
 	[PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
 	public class DorreviaTreeControl : UserControl
 	{
-		//Demo objects
-		DenomMod Syncronized = new DenomMod("DorreviaTreeControl");
+		//ModuleBase objects
+		EventModule Syncronized = new EventModule("DorreviaTreeControl");
 
 		// XML names for parameter information
 		private const string XML_DISPLAY_NAME = "dname";
@@ -268,7 +268,7 @@ namespace MMIPlugin
 			// shifts every later pair.
 			string[] networks = new string[m_networkLookup.Count];
 			string[] displays = new string[m_networkLookup.Count];
-			SystemConfiguration baseModul = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+			SystemConfiguration baseModul = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
 			int index = 0;
 			foreach (KeyValuePair<string, TreeNetworkItem> current in m_networkLookup)
 			{
@@ -305,7 +305,7 @@ namespace MMIPlugin
 			if (!m_networksLoaded)
 			{
 				m_networksLoaded = true;
-				SystemConfiguration baseModul = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+				SystemConfiguration baseModul = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
 				string[] networks = baseModul.GetElement("Networks", "Names", "").Split(',');
 				string[] displays = baseModul.GetElement("Networks", "Display", "").Split(',');
 				for (int index = 0; index < networks.Length; index++)
@@ -686,7 +686,7 @@ namespace MMIPlugin
 				if (!m_networkLookup.ContainsKey(name))
 				{
 					TreeNetworkItem item = new TreeNetworkItem(display);
-					Brimevel.GetObject("NetworkHandler", name);
+					FactoryRegistry.GetObject("NetworkHandler", name);
 					// NetworkId must be set before the item is stored, because AddUnit reads it
 					// from m_networkLookup.
 					item.NetworkId = AddNetwork(name, display);
@@ -962,7 +962,7 @@ namespace MMIPlugin
 							networkItem.UnitLookup.Add(unitID, unit);
 
 							// Load parameter info.
-							Brimevel.GetObject("ParameterFileHandler", unitTypeInfo.ProductKey.ProductTypeID(type));
+							FactoryRegistry.GetObject("ParameterFileHandler", unitTypeInfo.ProductKey.ProductTypeID(type));
 
 							// Add message stop/start logging
 							unit.startLogHandler = Syncronized.Test("UnitLog.Start", unitID, m_startLoggerHandler);
@@ -1138,7 +1138,7 @@ namespace MMIPlugin
 					&& networkItem.UnitLookup.TryGetValue(unitID, out currentUnit))
 				{
 					// Get type id
-					ProductKeys productKeys = Brimevel.GetObject("ProductKeys") as ProductKeys;
+					ProductKeys productKeys = FactoryRegistry.GetObject("ProductKeys") as ProductKeys;
 					string keySymbol = productKeys.Lookup(type);
 					// Without a product key symbol no parameter-delete event is sent, but the unit
 					// is still removed from the tree and lookup.

@@ -34,7 +34,7 @@ namespace MMIPlugin
             m_unitType = m_UnitType;
             InitializeComponent();
 	    // Must be set before PopulateListBox, which reads the product list from it.
-	    m_keys = Brimevel.GetObject("ParameterFileNames") as ParameterFileNames;
+	    m_keys = FactoryRegistry.GetObject("ParameterFileNames") as ParameterFileNames;
             PopulateListBox(m_unitType);
         }
 
@@ -158,7 +158,7 @@ namespace MMIPlugin
 	    String[] configs2;   
             try
             {
-                m_Configure = Brimevel.GetObject("TestAndConfiguration", pKey) as TestAndConfiguration;
+                m_Configure = FactoryRegistry.GetObject("TestAndConfiguration", pKey) as TestAndConfiguration;
 		configs2 = m_Configure.GetNameList();
             }
             catch (Exception)
@@ -202,7 +202,7 @@ namespace MMIPlugin
                 // grab the currently selected configuration name 
                 // create the default file name out of that
                 String configName = Configuration_comboBox.SelectedItem as String;
-                SystemConfiguration cfg = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+                SystemConfiguration cfg = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
                 String location = cfg.GetElement("export_config", "path", "");
 
                 // A remembered folder that no longer exists is ignored, and the dialog's own

@@ -38,7 +38,7 @@ namespace MMIPlugin
             m_network = network;
             // If the lookup yields nothing that is an IProtocol, no rows are built and the panel
             // stays empty.
-            m_Protocol = Renrenia.Brimevel.GetObject("NetworkDriver",network, protocolName) as IProtocol;
+            m_Protocol = Renrenia.FactoryRegistry.GetObject("NetworkDriver",network, protocolName) as IProtocol;
             if (m_Protocol != null)
             {
 
@@ -189,7 +189,7 @@ namespace MMIPlugin
 
         private void NetworkAdvanceSettings_FormClosing(object sender, FormClosingEventArgs e)
         {
-            Object protocol = Renrenia.Brimevel.GetObject("NetworkDriver", m_network, "");
+            Object protocol = Renrenia.FactoryRegistry.GetObject("NetworkDriver", m_network, "");
         }
 
     }
@@ -285,7 +285,7 @@ namespace MMIPlugin
         }
 
         #endregion
-        Renrenia.DenomMod Syncronized = new Renrenia.DenomMod("UnitPageControl");
+        Renrenia.EventModule Syncronized = new Renrenia.EventModule("UnitPageControl");
         String m_parameterDir = "";
         public Navigation()
         {
@@ -343,7 +343,7 @@ namespace MMIPlugin
             m_unitType = baseValue.Value("Type","");
             m_unitName = baseValue.Value("UnitID","");
             m_network = baseValue.Value("Network","");
-            ProductKeys productKeys = Renrenia.Brimevel.GetObject("ProductKeys") as ProductKeys;
+            ProductKeys productKeys = Renrenia.FactoryRegistry.GetObject("ProductKeys") as ProductKeys;
             var productKeyText = productKeys.Lookup(m_unitType);
             if (!String.IsNullOrEmpty(productKeyText))
             {

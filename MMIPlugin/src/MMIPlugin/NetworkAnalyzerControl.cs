@@ -32,7 +32,7 @@ namespace MMIPlugin
         /// </summary>
         private string m_unitNetwork;
 
-        private Renrenia.DenomMod Syncronized = new Renrenia.DenomMod("NetworkAnalyzerControl");
+        private Renrenia.EventModule Syncronized = new Renrenia.EventModule("NetworkAnalyzerControl");
         /// <summary>
         /// Set once the browser document can be written. Until then a build request is deferred
         /// through m_RefreshPage.
@@ -104,12 +104,12 @@ namespace MMIPlugin
             NetworkAnalyzer_webBrowser.DocumentTitleChanged += new EventHandler(Parameter_WebBrowser_DocumentTitleChanged);
             //Load the NetworkAnalyzer page
             string selectedPage = string.Format("{0}\\documents\\networkanalyzer.htm", Application.StartupPath);
-            m_UpdateRespTime = ((Renrenia.Demo)Syncronized).AddTimer(OnUpdateRespTime);
+            m_UpdateRespTime = ((Renrenia.ModuleBase)Syncronized).AddTimer(OnUpdateRespTime);
             // Created stopped (-1 is Timeout.Infinite); OnSelectNetwork starts it.
             m_Timer = new System.Threading.Timer(m_UpdateRespTime, null, -1, -1);
 
             // The callback is prepared once here; OnNewError creates a timer for each error.
-            m_deleteUnit = ((Renrenia.Demo)Syncronized).AddTimer(OnDeleteTimer);
+            m_deleteUnit = ((Renrenia.ModuleBase)Syncronized).AddTimer(OnDeleteTimer);
 
             // Navigation is asynchronous. The body is written only after DocumentCompleted or
             // DocumentTitleChanged has set m_PageFinished.
@@ -126,7 +126,7 @@ namespace MMIPlugin
             Syncronized.Test("Unit", "NetworkAnalyzer.DevRespTime", new ALRATO.Heb(OnDeviceResponseTime));
             Syncronized.Test("Network", "Error.Counter", new ALRATO.Heb(OnError));
 
-            Application.ApplicationExit += ((Renrenia.Demo)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
+            Application.ApplicationExit += ((Renrenia.ModuleBase)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
         }
 
         /// <summary>
@@ -144,8 +144,8 @@ namespace MMIPlugin
                 m_deleteUnitTimer.Dispose();
                 m_deleteUnitTimer = null;
             }
-            ((Renrenia.Demo)Syncronized).EndLoop = true;
-            ((Renrenia.Demo)Syncronized).Test();
+            ((Renrenia.ModuleBase)Syncronized).EndLoop = true;
+            ((Renrenia.ModuleBase)Syncronized).Test();
         }
 
         private void OnSelectNetwork(object sender, ALRATO.AEO baseValue)

@@ -33,7 +33,7 @@ namespace MMIPlugin
             "<tr><td></td></tr>" +
             "</table>";
 
-        DenomMod Syncronized = new DenomMod("NetworkInfoControl");
+        EventModule Syncronized = new EventModule("NetworkInfoControl");
         private string m_unitNetwork;
         private bool m_PageFinished;
         private bool m_RefreshPage;
@@ -107,13 +107,13 @@ namespace MMIPlugin
             string descriptionText;
             string selected;
 
-            SystemConfiguration systemConfig = Brimevel.GetObject("SystemConfiguration") as SystemConfiguration;
+            SystemConfiguration systemConfig = FactoryRegistry.GetObject("SystemConfiguration") as SystemConfiguration;
             // The protocol name falls back to "Modbus/RTU" when the network has no COM_Protocol
             // entry.
             protocolName = systemConfig.GetElement(m_unitNetwork, "COM_Protocol", "Modbus/RTU");
 
             // A driver registered under the network's full name is tried first.
-            IProtocol Protocol = Brimevel.GetObject("NetworkDriver", m_unitNetwork) as IProtocol;
+            IProtocol Protocol = FactoryRegistry.GetObject("NetworkDriver", m_unitNetwork) as IProtocol;
 
             if (Protocol != null)
             {
@@ -122,7 +122,7 @@ namespace MMIPlugin
             else
             {
                 if ((Protocol == null) && (NetworkInfo_webBrowser.Document.Body.InnerHtml != null)
-                    && (Brimevel.GetObject("NetworkDriver", m_unitNetwork.Replace(@"\", "").Replace(".", ""), "Modbus/RTU") as IProtocol) == null)
+                    && (FactoryRegistry.GetObject("NetworkDriver", m_unitNetwork.Replace(@"\", "").Replace(".", ""), "Modbus/RTU") as IProtocol) == null)
                 {
                     string strHtml = NetworkInfo_webBrowser.Document.Body.InnerHtml.ToString();
                     string s1 = m_unitNetwork.Replace(@"\", "");
@@ -144,7 +144,7 @@ namespace MMIPlugin
                     string noHyphen = m_unitNetwork.Replace(@"\", "");
                     noHyphen = noHyphen.Replace(".", "");
 
-                    Protocol = Brimevel.GetObject("NetworkDriver", noHyphen, "Modbus/RTU") as IProtocol;
+                    Protocol = FactoryRegistry.GetObject("NetworkDriver", noHyphen, "Modbus/RTU") as IProtocol;
                     
                     if (Protocol!=null)
                     {
@@ -318,7 +318,7 @@ namespace MMIPlugin
         /// </summary>
         private void GetBDRFromXML(ref string selected,ref string[] baudSelected)
         {
-            CoreModules.SystemConfiguration sysConfig = Brimevel.GetObject("SystemConfiguration") as CoreModules.SystemConfiguration;
+            CoreModules.SystemConfiguration sysConfig = FactoryRegistry.GetObject("SystemConfiguration") as CoreModules.SystemConfiguration;
             string selNetwork = m_unitNetwork.Replace(@"\", "");
             selNetwork = selNetwork.Replace(".", "");
 

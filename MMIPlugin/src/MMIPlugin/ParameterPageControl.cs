@@ -168,7 +168,7 @@ namespace MMIPlugin
 		private bool m_applyStyle;
 		private bool m_reloadPage;
 		private int m_updateInterval = 500;
-		private DenomMod Syncronized = new DenomMod("UnitPageControl");
+		private EventModule Syncronized = new EventModule("UnitPageControl");
 		private IValue m_SourceApp = null;
 		private IValue m_DestinationApp = null;
 		private EventHandler m_CopyAppHandler = null;
@@ -231,15 +231,15 @@ namespace MMIPlugin
 			Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
 			Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
 
-			m_FocusHandler = ((Demo)Syncronized).AddTimer(OnFocusHandler);
+			m_FocusHandler = ((ModuleBase)Syncronized).AddTimer(OnFocusHandler);
 			m_Timer = new System.Threading.Timer(m_FocusHandler, null, -1, -1);
 
-			m_UpdateHandler = ((Demo)Syncronized).AddTimer(OnUpdateHandler);
+			m_UpdateHandler = ((ModuleBase)Syncronized).AddTimer(OnUpdateHandler);
 			m_UpdateTimer = new System.Threading.Timer(m_UpdateHandler, null, -1, -1);
 			m_UpdateTimer.Change(m_updateInterval, -1);
 
-			m_StepHandler = ((Demo)Syncronized).AddTimer(OnStepHandler);
-			Application.ApplicationExit += ((Demo)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
+			m_StepHandler = ((ModuleBase)Syncronized).AddTimer(OnStepHandler);
+			Application.ApplicationExit += ((ModuleBase)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
 		}
 
 		#endregion Constructor / Destructor
@@ -280,8 +280,8 @@ namespace MMIPlugin
 
 		private void Application_ApplicationExit(object sender, EventArgs e)
 		{
-			((Demo)Syncronized).EndLoop = true;
-			((Demo)Syncronized).Test();
+			((ModuleBase)Syncronized).EndLoop = true;
+			((ModuleBase)Syncronized).Test();
 			if (m_UpdateTimer != null)
 			{
 				m_UpdateTimer.Dispose();
@@ -2223,7 +2223,7 @@ namespace MMIPlugin
 		private bool InitProductKey()
 		{
 			bool test = false;
-			ProductKeys products = Brimevel.GetObject("ProductKeys") as ProductKeys;
+			ProductKeys products = FactoryRegistry.GetObject("ProductKeys") as ProductKeys;
 			string key = products.Lookup(m_unitType);
 			m_ParmInfo.Access = ParameterData.UserAccessLevel.None;
 			if (!(String.IsNullOrEmpty(key)))
@@ -2622,7 +2622,7 @@ namespace MMIPlugin
 				CloseTLgraph();
 				m_reloadPage = false;
 				Parameter_WebBrowser.Update();
-				((Demo)Syncronized).Test();
+				((ModuleBase)Syncronized).Test();
 				m_ParmInfo.Values = new Dictionary<string, ParameterDataItem>();
 				m_ParmInfo.Index.Clear();
 				m_PageFinished = false;
@@ -2682,7 +2682,7 @@ namespace MMIPlugin
 			{
 				m_unitName = null;
 				Parameter_WebBrowser.Refresh();
-				((Demo)Syncronized).Test();
+				((ModuleBase)Syncronized).Test();
 				Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
 				if (m_refreshUnitName != null)
 				{
@@ -2716,7 +2716,7 @@ namespace MMIPlugin
 			m_parameterDir = "";
 			Parameter_WebBrowser.Document.Body.InnerHtml = MMIPlug_in.PL_Working;
 			m_reloadPage = false;
-			((Demo)Syncronized).Test();
+			((ModuleBase)Syncronized).Test();
 			Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
 			Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
 			Syncronized.Test("Network", "Delete", new Heb(OnDeleteNetwork));

@@ -191,7 +191,7 @@ namespace MMIPlugin
 
             // If the registered object is not a ProductKeys, m_keys is null and PopulateListBox
             // throws on its first call.
-            m_keys = Renrenia.Brimevel.GetObject("ProductKeys") as CoreModules.ProductKeys;
+            m_keys = Renrenia.FactoryRegistry.GetObject("ProductKeys") as CoreModules.ProductKeys;
 
             PopulateListBox();
         }

@@ -15,7 +15,7 @@ namespace MMIPlugin
     public partial class StatusWindowdlg : Form
     {
         //Static form variables
-        Renrenia.DenomMod Syncronized = new Renrenia.DenomMod("StatusWindowdlg");
+        Renrenia.EventModule Syncronized = new Renrenia.EventModule("StatusWindowdlg");
         TestAndConfiguration testAndConfiguration = new TestAndConfiguration(null, null);
         BackgroundWorker backgroundWorker;
 
@@ -152,7 +152,7 @@ namespace MMIPlugin
         {
            
 
-            TestAndConfiguration test1 = Brimevel.GetObject("TestAndConfiguration", m_unitType) as TestAndConfiguration;
+            TestAndConfiguration test1 = FactoryRegistry.GetObject("TestAndConfiguration", m_unitType) as TestAndConfiguration;
 
 
             System.Xml.XmlElement services = test1.GetSection(m_configuration);

@@ -30,7 +30,7 @@ namespace MMIPlugin
         {
             // Reset first, so if the lookup throws, IsOk stays false.
             m_keyOk = false;
-            ProductKeys keys = Brimevel.GetObject("ProductKeys") as ProductKeys;
+            ProductKeys keys = FactoryRegistry.GetObject("ProductKeys") as ProductKeys;
 
             string key = keys.Lookup(m_type);
             if (key == null)

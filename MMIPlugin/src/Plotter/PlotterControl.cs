@@ -18,7 +18,7 @@ namespace Plotter
     /// </summary>
     public class PlotterControl : UserControl
     {
-        DenomMod Syncronized = new DenomMod("UnitPageControl");
+        EventModule Syncronized = new EventModule("UnitPageControl");
         private EventHandler m_view;
         private string m_userFileName = "";
         private string m_unitName;

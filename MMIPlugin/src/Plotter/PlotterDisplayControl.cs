@@ -73,7 +73,7 @@ namespace Plotter
 
 
 
-        Renrenia.DenomMod Syncronized = new DenomMod("UnitPageControl");
+        Renrenia.EventModule Syncronized = new EventModule("UnitPageControl");
 
         NameValueCollection m_parameters;
         NameValueCollection m_units;
@@ -211,7 +211,7 @@ namespace Plotter
         bool InitProductKey()
         {
             bool oldaoption = false;
-            ProductKeys prodsarr = Brimevel.GetObject("ProductKeys") as ProductKeys;
+            ProductKeys prodsarr = FactoryRegistry.GetObject("ProductKeys") as ProductKeys;
             string UnitType = prodsarr.Lookup(m_unitType);
             m_ParmInfo.Access = 0;
             if (!String.IsNullOrEmpty(UnitType))

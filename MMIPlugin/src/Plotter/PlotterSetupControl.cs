@@ -48,7 +48,7 @@ namespace Plotter
         private bool m_loadControlState;
         private System.ComponentModel.IContainer components;
         private WebBrowser setup_webBrowser;
-        private DenomMod Syncronized = new DenomMod("PlotterPage");
+        private EventModule Syncronized = new EventModule("PlotterPage");
         private bool m_ShowOptions = true;
         private bool m_configChanged = true;
 
@@ -102,7 +102,7 @@ namespace Plotter
             InitializeComponent();
             m_ParameterSettings = new System.Collections.Specialized.NameValueCollection();
             m_settings = new UnitPlotterSetupState("");
-            m_config = Renrenia.Brimevel.GetObject("SystemConfiguration", new object[0]) as SystemConfiguration;
+            m_config = Renrenia.FactoryRegistry.GetObject("SystemConfiguration", new object[0]) as SystemConfiguration;
 
             // initialize the web browser.
             this.setup_webBrowser.AllowWebBrowserDrop = false;
@@ -125,13 +125,13 @@ namespace Plotter
             Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
             Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
             this.Disposed += new EventHandler(PlotterSetupPage_Disposed);
-            Application.ApplicationExit += ((Demo)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
+            Application.ApplicationExit += ((ModuleBase)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
         }
 
         private void Application_ApplicationExit(object sender, EventArgs e)
         {
-            ((Demo)Syncronized).EndLoop = true;
-            ((Demo)Syncronized).Test();
+            ((ModuleBase)Syncronized).EndLoop = true;
+            ((ModuleBase)Syncronized).Test();
         }
 
         #endregion
@@ -159,7 +159,7 @@ namespace Plotter
         public void LoadControlState(System.IO.Stream stream)
         {
             m_loadControlState = true;
-            ((Demo)Syncronized).Test();
+            ((ModuleBase)Syncronized).Test();
             int version;
             BinaryFormatter binFormat = new BinaryFormatter();
             binFormat.Binder = new PlotterStreamBinder();
@@ -272,7 +272,7 @@ namespace Plotter
                 setup_webBrowser.Dispose();
                 setup_webBrowser = null;
             }
-            ((Demo)Syncronized).Test();
+            ((ModuleBase)Syncronized).Test();
 
         }
         /// <summary>
@@ -662,7 +662,7 @@ namespace Plotter
         private bool InitProductKey()
         {
             bool changed = false;
-            ProductKeys keys = Renrenia.Brimevel.GetObject("ProductKeys", new object[0]) as ProductKeys;
+            ProductKeys keys = Renrenia.FactoryRegistry.GetObject("ProductKeys", new object[0]) as ProductKeys;
 
             string key = keys.Lookup(m_unitType);
             m_ParmInfo.Access = 0;
@@ -910,7 +910,7 @@ namespace Plotter
                 m_PlotterSettings[unitName] = m_settings;
                 m_ParameterSettings = new System.Collections.Specialized.NameValueCollection();
                 m_settings.IsRunning = false;
-                ((Demo)Syncronized).Test();
+                ((ModuleBase)Syncronized).Test();
                 m_Parameter = null;
                 m_PageFinished = false;
                 m_unitLoggerStarted = false;
@@ -1083,7 +1083,7 @@ namespace Plotter
 
                 m_unitName = "";
                 setup_webBrowser.Document.Body.InnerHtml = "";
-                ((Demo)Syncronized).Test();
+                ((ModuleBase)Syncronized).Test();
                 Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
             }
         }
@@ -1091,7 +1091,7 @@ namespace Plotter
         private void OnSelectNetwork(object sender, AEO baseValue)
         {
             m_unitName = "";
-            ((Demo)Syncronized).Test();
+            ((ModuleBase)Syncronized).Test();
             Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
             Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
         }

@@ -37,7 +37,7 @@ namespace Plotter
         private PlotterDisplayControl plotterDispalyControl1;
         private PlotterSetupControl plotterSetupControl1;
 
-        DenomMod Syncronized = new DenomMod("UnitPageControl");
+        EventModule Syncronized = new EventModule("UnitPageControl");
 
 
         private string m_Plottittle = string.Empty;
@@ -131,7 +131,7 @@ namespace Plotter
             // Not used here, but it must be read to advance the stream to the control states.
             m_IsTimeplot = (bool)formatter.Deserialize(fs);
 
-            CoreModules.ProductKeys keys = Renrenia.Brimevel.GetObject("ProductKeys") as CoreModules.ProductKeys;
+            CoreModules.ProductKeys keys = Renrenia.FactoryRegistry.GetObject("ProductKeys") as CoreModules.ProductKeys;
 
             // Load the parameterfile for this device type
             string key = keys.Lookup(m_unitType);
@@ -150,7 +150,7 @@ namespace Plotter
             }
 
             // The returned object is not kept.
-            Renrenia.Brimevel.GetObject("ParameterFileHandler", pk.ProductTypeID(m_unitType));
+            Renrenia.FactoryRegistry.GetObject("ParameterFileHandler", pk.ProductTypeID(m_unitType));
 
             // Temp-logger files hold no setup state and cannot be reconfigured, so the configure
             // button stays hidden.

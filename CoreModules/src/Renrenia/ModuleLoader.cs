@@ -9,30 +9,30 @@ namespace Renrenia
     /// Loads every module listed in the configuration, registers those that are factories, and
     /// drives the rest through their name, wait-for-ready and reset steps.
     /// </summary>
-    public class DemzStop
+    public class ModuleLoader
     {
         #region instance variables
-        private TestFezDemo m_config;
+        private ModuleLoaderConfiguration m_config;
         private ArrayList m_modules = new ArrayList();
         public System.Threading.Thread m_ThreadObj;
         #endregion
 
         #region Public Methods
-        public DemzStop()
+        public ModuleLoader()
         {
-            m_config = TestFezDemo.GetConfiguration();
+            m_config = ModuleLoaderConfiguration.GetConfiguration();
         }
 
         /// <summary>
         /// A null configuration falls back to the one the configuration class provides, so m_config
         /// is only null if that call also returns null.
         /// </summary>
-        public DemzStop(TestFezDemo config)
+        public ModuleLoader(ModuleLoaderConfiguration config)
         {
             m_config = config;
             if (config == null)
             {
-                m_config = TestFezDemo.GetConfiguration();
+                m_config = ModuleLoaderConfiguration.GetConfiguration();
             }
         }
 
@@ -65,17 +65,17 @@ namespace Renrenia
         }
         #endregion
         /// <summary>
-        /// A module is only named, awaited and reset when the created object is an IDemol and a
+        /// A module is only named, awaited and reset when the created object is an IModule and a
         /// name is given; otherwise null is returned, even if an object was created.
         /// </summary>
-        public IDemol CreateModule(string DllName, string ClassName, string ModuleName)
+        public IModule CreateModule(string DllName, string ClassName, string ModuleName)
         {
 
             object tempVar = CreateModule(DllName, ClassName);
-            IDemol retVal = null;
-            if ((tempVar is IDemol) && ModuleName != null)
+            IModule retVal = null;
+            if ((tempVar is IModule) && ModuleName != null)
             {
-                retVal = tempVar as IDemol;
+                retVal = tempVar as IModule;
                 retVal.EndOpr(ModuleName);
                 // This blocks until the module signals Ready, because Reset must not run before
                 // the module has started up.
@@ -92,14 +92,14 @@ namespace Renrenia
         /// </summary>
         public void Terminate()
         {
-            foreach (IDemol Module in m_modules)
+            foreach (IModule Module in m_modules)
             {
                 (Module).Start(3000);
             }
         }
         public void UnSubscribe()
         {
-            foreach (IDemol Module in m_modules)
+            foreach (IModule Module in m_modules)
             {
                 (Module).Test();
             }
@@ -119,11 +119,11 @@ namespace Renrenia
         {
             if (m_config != null)
             {
-                IDemol module = null;
+                IModule module = null;
                 object dmod = null;
                 try
                 {
-                    foreach (TestFezDemo.ModuleInfo mod in m_config.Modules)
+                    foreach (ModuleLoaderConfiguration.ModuleInfo mod in m_config.Modules)
                     {
                         // Try to load the module into memory.
                         dmod = CreateModule(mod.AssemblyFile, mod.ClassName);
@@ -132,18 +132,18 @@ namespace Renrenia
 
                             // Factories are registered and never added to m_modules, so Terminate
                             // and UnSubscribe do not reach them.
-                            if (dmod is IReal)
+                            if (dmod is IFactory)
                             {
-                                Brimevel.RegisterFactory(dmod as IReal);
+                                FactoryRegistry.RegisterFactory(dmod as IFactory);
                             }
                             else
-                                if (dmod is IDemol)
+                                if (dmod is IModule)
                                 {
                                     string name = (string)mod.Properties?["name"];
-                                    // An IDemol with no "name" property is created but dropped.
+                                    // An IModule with no "name" property is created but dropped.
                                     if (name != null)
                                     {
-                                        module = dmod as IDemol;
+                                        module = dmod as IModule;
                                         module.EndOpr(name);
                                         // Add it to the list.
                                         m_modules.Add(dmod);
@@ -161,11 +161,11 @@ namespace Renrenia
 
                 // All modules are named first and only then awaited, so they start up side by
                 // side; every one must be Ready before any is reset.
-                foreach (IDemol Module in m_modules)
+                foreach (IModule Module in m_modules)
                 {
                     Module.Ready.WaitOne();
                 }
-                foreach (IDemol Module in m_modules)
+                foreach (IModule Module in m_modules)
                 {
                     Module.Reset();
                 }

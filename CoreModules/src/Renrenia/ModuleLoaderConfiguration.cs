@@ -7,7 +7,7 @@ namespace Renrenia {
     /// Holds the plug-in module entries read from the "moduleloader" configuration section, one
     /// ModuleInfo per usable "module" element.
     /// </summary>
-    public class TestFezDemo {
+    public class ModuleLoaderConfiguration {
         /// <summary>
         /// Node containing the configuration information
         /// </summary>
@@ -16,13 +16,13 @@ namespace Renrenia {
         private const string ATTR_ASSEMBLY = "assembly";
         private const string ATTR_CLASS = "class";
         private System.Collections.ArrayList modules = new System.Collections.ArrayList();
-        public static TestFezDemo GetConfiguration() {
+        public static ModuleLoaderConfiguration GetConfiguration() {
             // If the section is absent, GetConfig returns null, so the constructor receives null
             // and Modules stays empty.
-            return new TestFezDemo(((System.Xml.XmlNode)(System.Configuration.ConfigurationSettings.GetConfig(TAG_MODULERUNNER))));
+            return new ModuleLoaderConfiguration(((System.Xml.XmlNode)(System.Configuration.ConfigurationSettings.GetConfig(TAG_MODULERUNNER))));
         }
 
-        public TestFezDemo(System.Xml.XmlNode node) {
+        public ModuleLoaderConfiguration(System.Xml.XmlNode node) {
             System.Xml.XmlElement elem = node as System.Xml.XmlElement;
             if ((elem != null)) {
                 // GetElementsByTagName matches "module" elements at any depth, not only direct
@@ -47,10 +47,10 @@ namespace Renrenia {
                                     System.Xml.XmlAttribute attr = ((System.Xml.XmlAttribute)(enumerator.Current));
                                     System.String index_1 = attr.Name;
                                     switch (index_1) {
-                                        case TestFezDemo.ATTR_ASSEMBLY:
+                                        case ModuleLoaderConfiguration.ATTR_ASSEMBLY:
                                             asmfile = attr.Value;
                                             break;
-                                        case TestFezDemo.ATTR_CLASS:
+                                        case ModuleLoaderConfiguration.ATTR_CLASS:
                                             classname = attr.Value;
                                             break;
                                         default:
@@ -79,7 +79,7 @@ namespace Renrenia {
                                    && ((classname != null) 
                                    && (!(asmfile == "") 
                                    && (!(classname == ""))))))) {
-                                ModuleInfo minfo = new TestFezDemo.ModuleInfo(asmfile, classname, properties);
+                                ModuleInfo minfo = new ModuleLoaderConfiguration.ModuleInfo(asmfile, classname, properties);
                                 this.modules.Add(minfo);
                             }
                         }
@@ -147,7 +147,7 @@ namespace CoreModules {
     using Renrenia;
     
     
-    public class ConfigurationFactory : Renrenia.IReal {
+    public class ConfigurationFactory : Renrenia.IFactory {
         private SystemConfiguration m_configuration;
 
         public object GetObject(object[] args) {

@@ -12,7 +12,7 @@ namespace Renrenia
 {
 	// For a list of security permissions see http://msdn.microsoft.com/en-us/library/system.security.permissions.securitypermission.aspx
 	[SecurityPermissionAttribute(SecurityAction.Demand, ControlThread = true)]  
-	public class Demo : IQHX, IDisposable, IDemol
+	public class ModuleBase : IQHX, IDisposable, IModule
 	{
 		protected string    m_ModuleName;
 		public Thread       m_ThreadObj;
@@ -72,7 +72,7 @@ namespace Renrenia
 		}
 		
 		/// Initializes a new instance of the Renrenia Module class.
-		public Demo(int watchDogInterval, int watchDogMaxPollInterval, bool resetIfDead)
+		public ModuleBase(int watchDogInterval, int watchDogMaxPollInterval, bool resetIfDead)
 		{
 			m_resetIfDead = resetIfDead;
 			m_watchDogInterval = watchDogInterval;
@@ -95,7 +95,7 @@ namespace Renrenia
 		/// This constructor creates only the end flag, its mutex and the queue. It creates no
 		/// worker thread, events or timer.
 		/// </summary>
-		public Demo()
+		public ModuleBase()
 		{
 			m_EndLoop = false;
 			m_EndLoopMutex = new Mutex();
@@ -159,7 +159,7 @@ namespace Renrenia
 					ExitInstance();
 			}
 			
-			DemZTest.Remove(this);
+			ModuleList.Remove(this);
 		}
 		
 		/// <summary>
@@ -358,7 +358,7 @@ namespace Renrenia
 				InitInstance();
 				m_ModuleReady.Set();
 				m_ModuleRun.WaitOne();
-				DemZTest.Add(this);
+				ModuleList.Add(this);
 				while (!EndLoop) {
 					while (!QueueEmpty) {
 						try {
@@ -384,7 +384,7 @@ namespace Renrenia
 			catch (Exception ex) {
 				AEONum.Log("Fatal", m_ThreadObj.Name, "Unhandled exception.", ex);
 			}
-			DemZTest.Remove(this);
+			ModuleList.Remove(this);
 			// Ready is manual-reset, so it stays set. It is also set here when InitInstance threw
 			// before the first Set.
 			m_ModuleReady.Set();
@@ -484,18 +484,18 @@ namespace Renrenia
 
 namespace Renrenia
 {
-	public class DenomMod : Demo
+	public class EventModule : ModuleBase
 	{
 		private const string m_ConfigSection = "modulesSection";
 		
 		private Hashtable m_Events = new Hashtable();
 		
-		public DenomMod(int watchDogInterval, int watchDogMaxPollInterval, bool resetIfDead) : 
+		public EventModule(int watchDogInterval, int watchDogMaxPollInterval, bool resetIfDead) : 
 			base(watchDogInterval, watchDogMaxPollInterval, resetIfDead)
 		{
 		}
 		
-		public DenomMod(string name)
+		public EventModule(string name)
 		{
 			m_ModuleName = name;
 		}

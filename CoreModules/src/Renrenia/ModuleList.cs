@@ -6,14 +6,14 @@ namespace Renrenia
     /// A process-wide list of modules to stop; access is locked on the list, and every entry is
     /// stopped and removed by Stop().
     /// </summary>
-    public class DemZTest
+    public class ModuleList
     {
         #region instance variables
-        private static List<IDemol> m_ModuleList = new List<IDemol>();
+        private static List<IModule> m_ModuleList = new List<IModule>();
         #endregion
 
         #region Public Methods
-        public static void Add(IDemol obj)
+        public static void Add(IModule obj)
         {
             lock (m_ModuleList)
             {
@@ -21,7 +21,7 @@ namespace Renrenia
             }
         }
 
-        public static void Remove(IDemol obj)
+        public static void Remove(IModule obj)
         {
             lock (m_ModuleList)
             {
@@ -29,7 +29,7 @@ namespace Renrenia
             }
         }
 
-        public static void Stop(IDemol obj)
+        public static void Stop(IModule obj)
         {
             try
             {

@@ -3,14 +3,14 @@ namespace Renrenia
     /// <summary>
     /// Registry of named object factories.
     /// </summary>
-    public class Brimevel
+    public class FactoryRegistry
     {
         /// <summary>
         /// Keyed by factory name; all access is static and unsynchronized.
         /// </summary>
         static System.Collections.Hashtable m_Factories = new System.Collections.Hashtable();
 
-        public static void RegisterFactory(IReal factory)
+        public static void RegisterFactory(IFactory factory)
         {
             // Registering a second factory under the same name replaces the first.
             m_Factories[factory.Name] = factory;
@@ -28,8 +28,8 @@ namespace Renrenia
             object factory = m_Factories[Name];
             if (factory != null)
             {
-                IReal realizer = factory as IReal;
-                // Anything stored here came in through RegisterFactory, so the cast to IReal is
+                IFactory realizer = factory as IFactory;
+                // Anything stored here came in through RegisterFactory, so the cast to IFactory is
                 // expected to succeed.
                 return realizer.GetObject(args);
             }
