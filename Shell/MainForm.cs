@@ -51,10 +51,10 @@ namespace Shell
 
             // Subscribed before the pages exist, so a button a page asks for while it is created
             // is not missed.
-            Syncronized.Test("Mmi", "Page", new Heb(OnPage));
-            Syncronized.Test("Mmi", "Button.Show", new Heb(OnButtonShow));
-            Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
-            Syncronized.Test("Navigation", "Select.Unit", new Heb(OnSelectUnit));
+            Syncronized.Test("Mmi", "Page", new NamedEventHandler(OnPage));
+            Syncronized.Test("Mmi", "Button.Show", new NamedEventHandler(OnButtonShow));
+            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnSelectUnit));
 
             AddPage("NetworkInfo", ResourceText("NI_Title"), false, new NetworkInfoControl());
             AddPage("NetworkAnalyzer", "Network analyzer", false, new NetworkAnalyzerControl());
@@ -160,7 +160,7 @@ namespace Shell
         /// Brings forward the page asked for; a page the window does not hold is left to its
         /// owner.
         /// </summary>
-        void OnPage(object sender, AEO baseValue)
+        void OnPage(object sender, NamedEventArgs baseValue)
         {
             TabPage tab;
             if (baseValue.Value("Visible", true) && m_pageLookup.TryGetValue(baseValue.Value("MenuItem", ""), out tab))
@@ -171,7 +171,7 @@ namespace Shell
         /// Shows or hides the button "&lt;Page&gt;.&lt;command&gt;_button", adding it on first
         /// request.
         /// </summary>
-        void OnButtonShow(object sender, AEO baseValue)
+        void OnButtonShow(object sender, NamedEventArgs baseValue)
         {
             string menuItem = baseValue.Value("MenuItem", "");
             ToolStripItem[] found = m_buttons.Items.Find(menuItem, false);
@@ -192,7 +192,7 @@ namespace Shell
         /// <summary>
         /// A network page is shown for a network unless one already is.
         /// </summary>
-        void OnSelectNetwork(object sender, AEO baseValue)
+        void OnSelectNetwork(object sender, NamedEventArgs baseValue)
         {
             m_unitName = "";
             m_unitType = "";
@@ -204,7 +204,7 @@ namespace Shell
         /// <summary>
         /// A unit page is shown for a unit unless one already is.
         /// </summary>
-        void OnSelectUnit(object sender, AEO baseValue)
+        void OnSelectUnit(object sender, NamedEventArgs baseValue)
         {
             m_unitName = baseValue.Value("UnitID", "");
             m_unitType = baseValue.Value("Type", "");
@@ -228,23 +228,23 @@ namespace Shell
             {
                 case "view":
                 case "configure":
-                    Syncronized.Event("Mmi.View", m_unitName).ItemSet(this, new AEO("MenuItem", command));
+                    Syncronized.Event("Mmi.View", m_unitName).ItemSet(this, new NamedEventArgs("MenuItem", command));
                     break;
                 case "index":
-                    Syncronized.Event("Mmi", command).ItemSet(this, new AEO("MenuItem", command));
+                    Syncronized.Event("Mmi", command).ItemSet(this, new NamedEventArgs("MenuItem", command));
                     break;
                 case "close":
-                    Syncronized.Event("Mmi", "Button.Close").ItemSet(this, new AEO("MenuItem", menuItem));
+                    Syncronized.Event("Mmi", "Button.Close").ItemSet(this, new NamedEventArgs("MenuItem", menuItem));
                     break;
                 default:
-                    Syncronized.Event("Mmi", "Button.Start").ItemSet(this, new AEO("MenuItem", command));
+                    Syncronized.Event("Mmi", "Button.Start").ItemSet(this, new NamedEventArgs("MenuItem", command));
                     break;
             }
         }
 
         void OnMmiMenu(object sender, EventArgs e)
         {
-            Syncronized.Event("Mmi", "Menu").ItemSet(this, new AEO("MenuItem", ((ToolStripItem)sender).Name));
+            Syncronized.Event("Mmi", "Menu").ItemSet(this, new NamedEventArgs("MenuItem", ((ToolStripItem)sender).Name));
         }
 
         /// <summary>
@@ -254,7 +254,7 @@ namespace Shell
         {
             string menuItem = ((ToolStripItem)sender).Name;
             m_pages.SelectedTab = m_pageLookup[menuItem.Substring(0, menuItem.IndexOf('.'))];
-            Syncronized.Event("Mmi.View", m_unitName).ItemSet(this, new AEO("MenuItem", menuItem));
+            Syncronized.Event("Mmi.View", m_unitName).ItemSet(this, new NamedEventArgs("MenuItem", menuItem));
         }
 
         void OnConnectNetwork(object sender, EventArgs e)

@@ -62,14 +62,14 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
         public Bench(LicensedStandIn standIn, bool define = true)
         {
             Net = "127.0.0.1 " + standIn.Port;
-            AEO[] units;
+            NamedEventArgs[] units;
             using (Seen added = new Seen("Unit", "New"))
             {
                 network = NetworkTests.ConnectLicensed(Net);
                 units = new[] { added.WaitFor(a => a.Value("UnitID", "") == Unit1), added.WaitFor(a => a.Value("UnitID", "") == Unit2) };
             }
             parameters = (ModuleBase)FactoryRegistry.GetObject("ParameterFileHandler", Type);
-            foreach (AEO unit in units)
+            foreach (NamedEventArgs unit in units)
                 NetworkTests.Publish("Unit.Parameter.New", Type, unit);
             if (define)
                 Define();
@@ -82,9 +82,9 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
 
         public void Dispose()
         {
-            NetworkTests.Publish("Terminate", Type, new AEO());
+            NetworkTests.Publish("Terminate", Type, new NamedEventArgs());
             Assert.True(SpinWait.SpinUntil(() => !parameters.Thread.IsAlive, 10000));
-            NetworkTests.Publish("Network." + Net, "Terminate", new AEO());
+            NetworkTests.Publish("Network." + Net, "Terminate", new NamedEventArgs());
             Assert.True(SpinWait.SpinUntil(() => !network.Thread.IsAlive, 10000));
         }
     }
@@ -92,14 +92,14 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
     /// <summary>Records the rows of one bus event in order.</summary>
     sealed class Rows : IDisposable
     {
-        readonly Esi ev;
+        readonly IEvent ev;
         readonly EventHandler handler;
         readonly List<object[]> rows = new List<object[]>();
 
         public Rows(string obj, string name)
         {
-            ev = AEONum.TestIntegrity(obj).Event(name);
-            handler = (s, e) => { lock (rows) rows.Add((object[])((AEO)e).Value("Data", (object)null)); };
+            ev = EventBus.TestIntegrity(obj).Event(name);
+            handler = (s, e) => { lock (rows) rows.Add((object[])((NamedEventArgs)e).Value("Data", (object)null)); };
             ev.Add(handler);
         }
 
@@ -134,7 +134,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
     }
 
     /// <summary>Runs a configuration on a unit as the configure page starts it; returns its result.</summary>
-    static AEO Run(string unit, string net, AEO start, Action started = null)
+    static NamedEventArgs Run(string unit, string net, NamedEventArgs start, Action started = null)
     {
         UnitConfigurationHandler handler = Start(new UnitConfigurationHandler(Type, unit, net), "UnitTest" + unit);
         using (Seen result = new Seen("TestLog.Result", unit))
@@ -145,7 +145,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
             NetworkTests.Publish("TestLog.Start", unit, start);
             if (started != null)
                 started();
-            AEO done = result.WaitFor(a => true, 30000);
+            NamedEventArgs done = result.WaitFor(a => true, 30000);
             Assert.True(SpinWait.SpinUntil(() => !handler.Thread.IsAlive, 5000));
             return done;
         }
@@ -178,7 +178,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
 <SET parameter='Motor.Speed'>600</SET></TEST><GET parameter='Motor.Speed'/><EVAL parameter='Motor.Speed' min='600' max='600'/>");
             using (Rows log = new Rows("Log", Unit1 + ".TestLog.Entry"))
             {
-                Assert.True(Run(Unit1, bench.Net, new AEO("Name", "Run")).Value("Success", false));
+                Assert.True(Run(Unit1, bench.Net, new NamedEventArgs("Name", "Run")).Value("Success", false));
                 Assert.Equal(new[] { "START Run", "TEST Outer", "TEST Inner", "EVAL Motor - Speed", "END Inner", "SET Motor - Speed", "END Outer",
                                      "GET Motor - Speed", "EVAL Motor - Speed", "END Run", "RESULT " }, log.All.Select(Step));
                 Assert.Equal(500.0, log.All[3][5]);
@@ -186,7 +186,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
             }
 
             Section("FromUnit", "<SET parameter='Motor.Speed'>1</SET>");
-            Assert.True(Run(Unit1, bench.Net, new AEO("Name", "FromUnit", "Upload", true)).Value("Success", false));
+            Assert.True(Run(Unit1, bench.Net, new NamedEventArgs("Name", "FromUnit", "Upload", true)).Value("Success", false));
             TestAndConfiguration file = new TestAndConfiguration("", CnfFile(Type));
             Assert.Equal(Type, file.ProductType);
             XmlElement saved = file.GetSection("FromUnit");
@@ -209,7 +209,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
         using (Rows log = new Rows("Log", Unit2 + ".TestLog.Entry"))
         {
             Section("Rules", "<EVAL parameter='Motor.Speed' max='100' onfail='CONTINUE'/><SET parameter='Motor.Speed'>2000</SET><SLEEP>100</SLEEP>");
-            Assert.False(Run(Unit2, bench.Net, new AEO("Name", "Rules"), bench.Define).Value("Success", true));
+            Assert.False(Run(Unit2, bench.Net, new NamedEventArgs("Name", "Rules"), bench.Define).Value("Success", true));
             Assert.Equal(new[] { "START Rules", "EVAL Speed", "SET Motor - Speed", "RESULT " }, log.All.Select(Step));
             Assert.Equal("term_eval_fail", log.All[1][8]);
             Assert.Equal("inf_value_above_max", log.All[2][8]);
@@ -230,7 +230,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
             NameValueCollection columns = new NameValueCollection();
             foreach (string key in new[] { "line.number", "pc.time", "TL_UnitType", "TL_UnitID", "TL_Configuration", "TL_Result", "error.text" })
                 columns.Add(key, key.Replace("TL_", ""));
-            NetworkTests.Publish("APLog", "New", new AEO("UnitID", "", "Network", bench.Net, "Type", "", "Directory", dir, "APFileName", "network.csv",
+            NetworkTests.Publish("APLog", "New", new NamedEventArgs("UnitID", "", "Network", bench.Net, "Type", "", "Directory", dir, "APFileName", "network.csv",
                 "AutoParameters", columns, "APLogName", "AutoparaLog", "AutoConfigure", "True"));
             opened.WaitFor(a => a.Value("Network", "") == bench.Net);
             // As the auto parametrising page runs each unit: its handler, TestLog.Start, then AutoparaLog.start.
@@ -240,9 +240,9 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
                 no++;
                 UnitConfigurationHandler handler = Start(new UnitConfigurationHandler(Type, unit, bench.Net, no, no), "UnitTest " + unit);
                 handler.NetworkUnitcount = 2;
-                NetworkTests.Publish("TestLog.Start", unit, new AEO("Name", "Auto", "UnitID", unit, "Network", bench.Net, "Type", Type, "AutoConfigure", true,
+                NetworkTests.Publish("TestLog.Start", unit, new NamedEventArgs("Name", "Auto", "UnitID", unit, "Network", bench.Net, "Type", Type, "AutoConfigure", true,
                     "APLogName", "AutoparaLog", "ShowStatus", false));
-                AEO start = new AEO("UnitID", unit, "Network", bench.Net, "Type", Type, "Directory", dir, "APFileName", "network.csv", "APLogName", "AutoparaLog");
+                NamedEventArgs start = new NamedEventArgs("UnitID", unit, "Network", bench.Net, "Type", Type, "Directory", dir, "APFileName", "network.csv", "APLogName", "AutoparaLog");
                 start.Add("AutoConfigure", "True");
                 start.Add("Name", "Auto");
                 start.Add("LastUnit", 2);
@@ -271,14 +271,14 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
         using (Bench bench = new Bench(licensed))
         {
             LoggerHandler logger = Start(new LoggerHandler(Unit2, Type, bench.Net), "Logger" + Unit2);
-            AEO start = LogStart(Unit2, dir, bench.Net);
+            NamedEventArgs start = LogStart(Unit2, dir, bench.Net);
             using (Seen opened = new Seen("Log", "UnitLog.Open"), written = new Seen("UnitLog.Entry", Unit2))
             {
                 NetworkTests.Publish("Log", "New", start);
                 opened.WaitFor(a => a.Value("UnitID", "") == Unit2);
                 NetworkTests.Publish("UnitLog.Start", Unit2, start);
                 written.WaitFor(a => a.Value("Data", "").StartsWith("2;"));
-                NetworkTests.Publish("UnitLog.Stop", Unit2, new AEO("UnitID", Unit2));
+                NetworkTests.Publish("UnitLog.Stop", Unit2, new NamedEventArgs("UnitID", Unit2));
                 Assert.True(SpinWait.SpinUntil(() => !logger.Thread.IsAlive, 5000));
             }
         }
@@ -310,12 +310,12 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
         {
             NetworkTests.Publish("Log", "New", LogStart(Unit2, dir, net));
             NameValueCollection columns = new NameValueCollection { { "line.number", "Line" }, { "TL_Result", "Result" } };
-            NetworkTests.Publish("APLog", "New", new AEO("UnitID", "", "Network", net, "Type", "", "Directory", dir, "APFileName", "network.csv",
+            NetworkTests.Publish("APLog", "New", new NamedEventArgs("UnitID", "", "Network", net, "Type", "", "Directory", dir, "APFileName", "network.csv",
                 "AutoParameters", columns, "APLogName", "AutoparaLog"));
             opened.WaitFor(a => a.Value("UnitID", "") == Unit2);
             networkOpened.WaitFor(a => a.Value("Network", "") == net);
-            NetworkTests.Publish("Log", Unit2 + ".UnitLog.Entry", new AEO("UnitID", Unit2, "Data", new object[] { 2, "now", 200 }));
-            NetworkTests.Publish("Log", net + ".AutoparaLog.Entry", new AEO("UnitID", Unit2, "Network", net, "Data", new object[] { 2, "SUCCESS" }));
+            NetworkTests.Publish("Log", Unit2 + ".UnitLog.Entry", new NamedEventArgs("UnitID", Unit2, "Data", new object[] { 2, "now", 200 }));
+            NetworkTests.Publish("Log", net + ".AutoparaLog.Entry", new NamedEventArgs("UnitID", Unit2, "Network", net, "Data", new object[] { 2, "SUCCESS" }));
             written.WaitFor(a => true);
             networkWritten.WaitFor(a => true);
         }
@@ -326,18 +326,18 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
         Directory.Delete(dir, true);
     }
 
-    static object[] Row(AEO a)
+    static object[] Row(NamedEventArgs a)
     {
         return (object[])a.Value("Data", (object)null);
     }
 
-    static AEO LogStart(string unit, string dir, string net)
+    static NamedEventArgs LogStart(string unit, string dir, string net)
     {
         NameValueCollection columns = new NameValueCollection();
         columns.Add("line.number", "Line");
         columns.Add("pc.time", "Time");
         columns.Add("Motor.Speed", "Speed");
-        AEO start = new AEO("Parameters", columns, "FileName", unit, "Directory", dir, "LogInterval", 1, "UnitID", unit, "Network", net, "Type", Type);
+        NamedEventArgs start = new NamedEventArgs("Parameters", columns, "FileName", unit, "Directory", dir, "LogInterval", 1, "UnitID", unit, "Network", net, "Type", Type);
         start.Add("LogName", "UnitLog");
         return start;
     }
@@ -365,22 +365,22 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
         LoggerHandler logger = Start(new LoggerHandler(unit, type, "127.0.0.1 502"), "Logger" + unit);
         using (Seen rows = new Seen("Log", unit + ".UnitLog.Entry"))
         {
-            NetworkTests.Publish("Parameter.Object", type, new AEO("Type", type, "Parameter", NetworkTests.LoadDefinition()));
-            NetworkTests.Publish("Unit", "New", new AEO("UnitID", unit));
+            NetworkTests.Publish("Parameter.Object", type, new NamedEventArgs("Type", type, "Parameter", NetworkTests.LoadDefinition()));
+            NetworkTests.Publish("Unit", "New", new NamedEventArgs("UnitID", unit));
             NetworkTests.Publish("UnitLog.Start", unit, LogStart(unit, "", "127.0.0.1 502"));
             object[] first = Row(rows.WaitFor(a => Row(a)[0].Equals(1)));
             Assert.IsType<DateTime>(first[1]);
             Assert.Equal("-", first[2]);
             rows.WaitFor(a => Row(a)[0].Equals(2));
 
-            NetworkTests.Publish("Unit", "Delete", new AEO("UnitID", unit));
+            NetworkTests.Publish("Unit", "Delete", new NamedEventArgs("UnitID", unit));
             Thread.Sleep(1200);
             int paused = rows.Count;
             Thread.Sleep(1200);
             Assert.Equal(paused, rows.Count);
-            NetworkTests.Publish("Unit", "New", new AEO("UnitID", unit));
+            NetworkTests.Publish("Unit", "New", new NamedEventArgs("UnitID", unit));
             rows.WaitFor(a => Row(a)[0].Equals(paused + 1), 3000);
-            NetworkTests.Publish("UnitLog.Stop", unit, new AEO("UnitID", unit));
+            NetworkTests.Publish("UnitLog.Stop", unit, new NamedEventArgs("UnitID", unit));
             Assert.True(SpinWait.SpinUntil(() => !logger.Thread.IsAlive, 5000));
         }
     }

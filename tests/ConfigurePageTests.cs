@@ -81,8 +81,8 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         /// </summary>
         public void Dispose()
         {
-            NetworkTests.Publish("Terminate", Type, new AEO());
-            Form.Invoke((Action)(() => NetworkTests.Publish("Navigation", "Select.Network", new AEO("Network", ""))));
+            NetworkTests.Publish("Terminate", Type, new NamedEventArgs());
+            Form.Invoke((Action)(() => NetworkTests.Publish("Navigation", "Select.Network", new NamedEventArgs("Network", ""))));
             Form.Invoke((Action)(() =>
             {
                 foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != Form).ToList())
@@ -128,7 +128,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
     /// </summary>
     void Show(string tab)
     {
-        Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new AEO("Network", "")));
+        Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new NamedEventArgs("Network", "")));
         Ui(() => ((TabControl)Page(tab).Parent.Parent).SelectedTab = (TabPage)Page(tab).Parent);
     }
 
@@ -190,13 +190,13 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         Answer(() => { });
         NetworkTests.HandIn(Type, ToolsTests.Load(Definition));
         foreach (string unit in new[] { Unit1, Unit2 })
-            NetworkTests.Publish("Unit.Parameter.New", Type, new AEO("UnitID", unit, "Type", Type, "Network", Net, "Info", new StringDictionary()));
+            NetworkTests.Publish("Unit.Parameter.New", Type, new NamedEventArgs("UnitID", unit, "Type", Type, "Network", Net, "Info", new StringDictionary()));
         return network;
     }
 
     void Terminate(NetworkHandler network)
     {
-        NetworkTests.Publish("Network." + Net, "Terminate", new AEO());
+        NetworkTests.Publish("Network." + Net, "Terminate", new NamedEventArgs());
         Assert.True(SpinWait.SpinUntil(() => !network.Thread.IsAlive, 10000));
     }
 
@@ -213,14 +213,14 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
     /// <summary>The rows logged on "Log",name from the column after the time on.</summary>
     sealed class Rows : IDisposable
     {
-        readonly Esi ev;
+        readonly IEvent ev;
         readonly EventHandler add;
         readonly List<string> items = new List<string>();
 
         public Rows(string name)
         {
-            ev = AEONum.TestIntegrity("Log").Event(name);
-            add = (s, e) => { lock (items) items.Add(string.Join(";", ((object[])((AEO)e).Value("Data", (object)null)).Skip(2))); };
+            ev = EventBus.TestIntegrity("Log").Event(name);
+            add = (s, e) => { lock (items) items.Add(string.Join(";", ((object[])((NamedEventArgs)e).Value("Data", (object)null)).Skip(2))); };
             ev.Add(add);
         }
 
@@ -232,7 +232,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
     /// <summary>Selects a unit of the licensed network as the tree does.</summary>
     void SelectUnit(string unit)
     {
-        Ui(() => NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", Net, "Type", Type, "ProductName", "Fan drive", "UnitID", unit)));
+        Ui(() => NetworkTests.Publish("Navigation", "Select.Unit", new NamedEventArgs("Network", Net, "Type", Type, "ProductName", "Fan drive", "UnitID", unit)));
     }
 
     /// <summary>
@@ -359,7 +359,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         using (Seen result = new Seen("AutoparaLog.Result", Net), written = new Seen("AutoparaLog.Entry", Net))
         {
             Show("AutoparaSetup");
-            Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new AEO("Network", Net, "Display", Net)));
+            Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new NamedEventArgs("Network", Net, "Display", Net)));
             // As the page's script calls them: the configuration for the type, the status window.
             Ui(() => { page.OnMenuChange("Fans", Type); page.Showstatuswindow(Net, "true"); });
             window.Form.BeginInvoke((Action)Button("AutoparaLog.start_button").PerformClick);
@@ -414,7 +414,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         Configure.ConfigureSetupControl setup = Field<Configure.ConfigureSetupControl>(page, "SetupTest");
         using (Seen fatal = new Seen("Log", "Fatal"), started = new Seen("TestLog.Start", unit))
         {
-            Ui(() => NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", OtherNet, "Type", Refused, "ProductName", "DU200", "UnitID", unit)));
+            Ui(() => NetworkTests.Publish("Navigation", "Select.Unit", new NamedEventArgs("Network", OtherNet, "Type", Refused, "ProductName", "DU200", "UnitID", unit)));
             Ui(() => ((ToolStripMenuItem)window.Form.MainMenuStrip.Items["Unit"]).DropDownItems["TestLog.configure"].PerformClick());
             Ui(() => Assert.True(setup.Visible && !Field<Control>(page, "TestLog").Visible));
 
@@ -424,7 +424,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
 
             Ui(() => setup.OnMenuChange("Speed"));
             window.Form.BeginInvoke((Action)start.PerformClick);
-            AEO run = started.WaitFor(a => a.Value("Name", "") == "Speed");
+            NamedEventArgs run = started.WaitFor(a => a.Value("Name", "") == "Speed");
             Assert.Contains("downloading", Answer(() => { }));
             Assert.Equal("TestLog", run.Value("LogName", ""));
             Assert.StartsWith(unit + " ", run.Value("FileName", ""));
@@ -436,7 +436,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
     public void J28_NetworkPageOffersItsStartAndRefusesARunWithoutAConfiguredUnit()
     {
         Show("AutoparaSetup");
-        Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new AEO("Network", OtherNet, "Display", OtherNet)));
+        Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new NamedEventArgs("Network", OtherNet, "Display", OtherNet)));
         ToolStripItem start = Button("AutoparaLog.start_button");
         Assert.True(start.Visible);
         Assert.Contains(Text("LG_Configuration"), Answer(start.PerformClick));
@@ -453,7 +453,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         const string unit = "J28-0002";
         string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
-        Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new AEO("Network", OtherNet, "Display", OtherNet)));
+        Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new NamedEventArgs("Network", OtherNet, "Display", OtherNet)));
         Control page = Page("AutoparaSetup");
         NameValueCollection columns = new NameValueCollection(Field<Logger.UnitLoggerSetupState>(page, "m_settings").APParameterSettings);
         string file = Field<StringDictionary>(page, "APFilesDict")[OtherNet];
@@ -461,23 +461,23 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         files.EndOpr("AutoConfigureLogFileHandler");
         files.Ready.WaitOne();
         files.Reset();
-        AEO data = null;
-        EventHandler take = (s, e) => data = (AEO)e;
+        NamedEventArgs data = null;
+        EventHandler take = (s, e) => data = (NamedEventArgs)e;
         using (Seen opened = new Seen("Log", "AutoparaLog.Open"), written = new Seen("AutoparaLog.Entry", OtherNet), shown = new Seen("Mmi", "Button.Show"))
         {
             // As the page announces a run and the configuration handler logs each unit's result.
-            AEO log = new AEO("UnitID", "", "Network", OtherNet, "Type", "", "Directory", dir, "APFileName", file, "AutoParameters", columns, "APLogName", "AutoparaLog");
+            NamedEventArgs log = new NamedEventArgs("UnitID", "", "Network", OtherNet, "Type", "", "Directory", dir, "APFileName", file, "AutoParameters", columns, "APLogName", "AutoparaLog");
             NetworkTests.Publish("APLog", "New", log);
             opened.WaitFor(a => a.Value("Network", "") == OtherNet);
             for (int line = 1; line <= 401; line++)
-                NetworkTests.Publish("Log", OtherNet + ".AutoparaLog.Entry", new AEO("UnitID", unit, "Network", OtherNet, "TotalUnits", 1,
+                NetworkTests.Publish("Log", OtherNet + ".AutoparaLog.Entry", new NamedEventArgs("UnitID", unit, "Network", OtherNet, "TotalUnits", 1,
                     "Data", new object[] { line, DateTime.Now, Refused, unit, "Speed", line % 2 == 0 ? "SUCCESS" : "FAIL", line % 2 == 0 ? "" : "term_eval_fail" }));
             Assert.True(SpinWait.SpinUntil(() => written.Count == 401, 15000));
 
             // The display takes the log as its page subscribes it.
-            AEONum.TestIntegrity("Log").Event(OtherNet + ".AutoparaLog").Add(take);
+            EventBus.TestIntegrity("Log").Event(OtherNet + ".AutoparaLog").Add(take);
             Assert.True(SpinWait.SpinUntil(() => data != null, 5000));
-            AEONum.TestIntegrity("Log").Event(OtherNet + ".AutoparaLog").Remove(take);
+            EventBus.TestIntegrity("Log").Event(OtherNet + ".AutoparaLog").Remove(take);
             Logger.AutoParaLoggerDisplayControl display = (Logger.AutoParaLoggerDisplayControl)Page("AutoparaLog");
             Ui(() => { try { display.OnLoggerDataStart(null, data); } catch (NullReferenceException) { } });
             shown.WaitFor(a => a.Value("MenuItem", "") == "AutoparaLog.index_button" && a.Value("Visible", false));

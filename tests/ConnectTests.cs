@@ -141,11 +141,11 @@ public class ConnectTests : IClassFixture<UnitStandIn>
         ConcurrentDictionary<string, string> refused = new ConcurrentDictionary<string, string>();
         EventHandler onUnit = (s, e) =>
         {
-            AEO unit = (AEO)e;
+            NamedEventArgs unit = (NamedEventArgs)e;
             var info = unit.Value("UnitInformation", (object)null) as System.Collections.Specialized.StringDictionary;
             refused[unit.Value("Network", "") + "|" + info["UnitID"]] = info["Error"];
         };
-        AEONum.TestIntegrity("Unit").Event("NetworkAnalyzer.Error.New").Add(onUnit);
+        EventBus.TestIntegrity("Unit").Event("NetworkAnalyzer.Error.New").Add(onUnit);
         try
         {
             OnUi(() =>
@@ -196,9 +196,9 @@ public class ConnectTests : IClassFixture<UnitStandIn>
         }
         finally
         {
-            AEONum.TestIntegrity("Unit").Event("NetworkAnalyzer.Error.New").Remove(onUnit);
-            AEONum.TestIntegrity("Network." + serial).Event("Terminate").ItemSet(this, null);
-            AEONum.TestIntegrity("Network." + tcp).Event("Terminate").ItemSet(this, null);
+            EventBus.TestIntegrity("Unit").Event("NetworkAnalyzer.Error.New").Remove(onUnit);
+            EventBus.TestIntegrity("Network." + serial).Event("Terminate").ItemSet(this, null);
+            EventBus.TestIntegrity("Network." + tcp).Event("Terminate").ItemSet(this, null);
             // The handlers drop their drivers as they end.
             Assert.True(SpinWait.SpinUntil(() => Driver(serial) == null && Driver(tcp) == null, 15000));
         }
@@ -210,10 +210,10 @@ public class ConnectTests : IClassFixture<UnitStandIn>
         string first = "127.0.0.1 " + standIn.Port + " 1", second = "127.0.0.1 " + standIn.Port + " 2";
         string unknownHost = Assert.ThrowsAny<System.Net.Sockets.SocketException>(() => System.Net.Dns.GetHostAddresses("no-such-host.invalid")).Message;
         List<string> published = new List<string>(), messages = new List<string>();
-        EventHandler onNew = (s, e) => published.Add(((AEO)e).Value("Name", ""));
+        EventHandler onNew = (s, e) => published.Add(((NamedEventArgs)e).Value("Name", ""));
         // The link already open, with the default node range 1 to 2.
         FactoryRegistry.GetObject("NetworkDriver", first, "Modbus/TCP");
-        AEONum.TestIntegrity("Network").Event("New").Add(onNew);
+        EventBus.TestIntegrity("Network").Event("New").Add(onNew);
         try
         {
             OnUi(() =>
@@ -255,7 +255,7 @@ public class ConnectTests : IClassFixture<UnitStandIn>
         }
         finally
         {
-            AEONum.TestIntegrity("Network").Event("New").Remove(onNew);
+            EventBus.TestIntegrity("Network").Event("New").Remove(onNew);
             FactoryRegistry.GetObject("NetworkDriver", first, "");
             FactoryRegistry.GetObject("NetworkDriver", second, "");
         }

@@ -30,7 +30,7 @@ public class CoreTests
     {
         ManualResetEvent finished = new ManualResetEvent(false);
         EventHandler done = (s, e) => { if (s == loader) finished.Set(); };
-        Esi ev = AEONum.TestIntegrity("ModuleLoader").Event("Finished");
+        IEvent ev = EventBus.TestIntegrity("ModuleLoader").Event("Finished");
         ev.Add(done);
         loader.Start();
         Assert.True(finished.WaitOne(10000));
@@ -49,9 +49,9 @@ public class CoreTests
     {
         SystemLogHandler started = null;
         EventHandler updated = (s, e) => started = s as SystemLogHandler;
-        AEONum.TestIntegrity("log").Event("updated").Add(updated);
+        EventBus.TestIntegrity("log").Event("updated").Add(updated);
         ModuleLoader loader = Load(new ModuleLoader());
-        AEONum.TestIntegrity("log").Event("updated").Remove(updated);
+        EventBus.TestIntegrity("log").Event("updated").Remove(updated);
 
         Assert.IsType<ProductKeys>(FactoryRegistry.GetObject("ProductKeys"));
         Assert.True(started.Thread.IsAlive);
@@ -67,7 +67,7 @@ public class CoreTests
         Thread.Sleep(1000);
         ModuleLoader loader = Load(new ModuleLoader());
         string text = "entry " + Guid.NewGuid();
-        AEONum.Log("Info", "CoreTests", text);
+        EventBus.Log("Info", "CoreTests", text);
         Assert.True(SpinWait.SpinUntil(() => LogText().Contains(text), 5000));
         loader.Terminate();
     }
@@ -91,7 +91,7 @@ public class CoreTests
         const string type = "999X0001V01.00";
         int listed = 0;
         EventHandler onList = (s, e) => listed++;
-        AEONum.TestIntegrity("ProductKey").Event("List").Add(onList);
+        EventBus.TestIntegrity("ProductKey").Event("List").Add(onList);
 
         keys.Add("999X000?V01.??", "not a key");
         Assert.Equal(1, listed);
@@ -102,7 +102,7 @@ public class CoreTests
         keys.Delete("999X000?V01.??");
         Assert.Null(keys.Lookup(type));
         Assert.Throws<ProductKeyMissingException>(() => FactoryRegistry.GetObject("TestAndConfiguration", type));
-        AEONum.TestIntegrity("ProductKey").Event("List").Remove(onList);
+        EventBus.TestIntegrity("ProductKey").Event("List").Remove(onList);
         loader.Terminate();
     }
 
@@ -120,20 +120,20 @@ public class CoreTests
         System.Collections.Specialized.NameValueCollection columns = new System.Collections.Specialized.NameValueCollection();
         columns.Add("speed", "Speed");
         columns.Add("torque", "Torque");
-        Action<string, AEO, string, string> check = (ev, setup, entry, file) =>
+        Action<string, NamedEventArgs, string, string> check = (ev, setup, entry, file) =>
         {
             ManualResetEvent opened = new ManualResetEvent(false);
             EventHandler onOpen = (s, e) => opened.Set();
-            AEONum.TestIntegrity("Log").Event("J13.Open").Add(onOpen);
+            EventBus.TestIntegrity("Log").Event("J13.Open").Add(onOpen);
             setup.Add("Directory", Root);
-            AEONum.TestIntegrity(ev).Event("New").ItemSet(this, setup);
+            EventBus.TestIntegrity(ev).Event("New").ItemSet(this, setup);
             Assert.True(opened.WaitOne(5000));
-            AEONum.TestIntegrity("Log").Event(entry).ItemSet(this, new AEO("Data", new object[] { 1500, 25 }));
+            EventBus.TestIntegrity("Log").Event(entry).ItemSet(this, new NamedEventArgs("Data", new object[] { 1500, 25 }));
             Assert.True(SpinWait.SpinUntil(() => { try { return File.ReadAllText(Path.Combine(Root, file)).Contains("1500;25"); } catch (IOException) { return false; } }, 5000));
             Assert.StartsWith("Speed;Torque", File.ReadAllText(Path.Combine(Root, file)));
         };
-        check("Log", new AEO("LogName", "J13", "UnitID", "U1", "Network", "N1", "FileName", "unit.csv", "Parameters", columns), "U1.J13.Entry", "unit.csv");
-        check("APLog", new AEO("APLogName", "J13", "UnitID", "U1", "Network", "N1", "APFileName", "network.csv", "AutoParameters", columns), "N1.J13.Entry", "network.csv");
+        check("Log", new NamedEventArgs("LogName", "J13", "UnitID", "U1", "Network", "N1", "FileName", "unit.csv", "Parameters", columns), "U1.J13.Entry", "unit.csv");
+        check("APLog", new NamedEventArgs("APLogName", "J13", "UnitID", "U1", "Network", "N1", "APFileName", "network.csv", "AutoParameters", columns), "N1.J13.Entry", "network.csv");
         loader.Terminate();
     }
 
@@ -146,14 +146,14 @@ public class CoreTests
         module.Reset();
         Thread ran = null;
         ManualResetEvent got = new ManualResetEvent(false);
-        EventHandler wrapper = module.Test("CoreTests", "Ping", new Heb((s, e) => { ran = Thread.CurrentThread; got.Set(); }));
-        Esi ping = AEONum.TestIntegrity("CoreTests").Event("Ping");
+        EventHandler wrapper = module.Test("CoreTests", "Ping", new NamedEventHandler((s, e) => { ran = Thread.CurrentThread; got.Set(); }));
+        IEvent ping = EventBus.TestIntegrity("CoreTests").Event("Ping");
 
-        Assert.True(ping.ItemSet(this, new AEO()));
+        Assert.True(ping.ItemSet(this, new NamedEventArgs()));
         Assert.True(got.WaitOne(5000));
         Assert.Same(module.Thread, ran);
         module.UnSubscribe(wrapper);
-        Assert.False(ping.ItemSet(this, new AEO()));
+        Assert.False(ping.ItemSet(this, new NamedEventArgs()));
         module.Start(3000);
     }
 
@@ -167,9 +167,9 @@ public class CoreTests
             "</moduleloader>");
         bool logged = false;
         EventHandler updated = (s, e) => logged = true;
-        AEONum.TestIntegrity("log").Event("updated").Add(updated);
+        EventBus.TestIntegrity("log").Event("updated").Add(updated);
         Load(new ModuleLoader(new ModuleLoaderConfiguration(doc.DocumentElement)));
-        AEONum.TestIntegrity("log").Event("updated").Remove(updated);
+        EventBus.TestIntegrity("log").Event("updated").Remove(updated);
 
         Assert.False(logged);
         Assert.IsType<AutoConfigurations>(FactoryRegistry.GetObject("AutoConfigurations"));

@@ -46,9 +46,9 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
 
     const string Type = "DU200V1.04M200A31", Net = "127.0.0.1 502";
 
-    static AEO Unit(string unit)
+    static NamedEventArgs Unit(string unit)
     {
-        return new AEO("Network", Net, "Type", Type, "ProductName", "DU200", "UnitID", unit);
+        return new NamedEventArgs("Network", Net, "Type", Type, "ProductName", "DU200", "UnitID", unit);
     }
 
     /// <summary>Handles what other threads hand to the controls until done holds.</summary>
@@ -60,7 +60,7 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
     /// <summary>A log row as LoggerHandler publishes it.</summary>
     static void Row(string unit, int line)
     {
-        NetworkTests.Publish("Log", unit + ".UnitLog.Entry", new AEO("UnitID", unit, "Type", Type, "Network", Net, "Data", new object[] { line, DateTime.Now, line * 10 }));
+        NetworkTests.Publish("Log", unit + ".UnitLog.Entry", new NamedEventArgs("UnitID", unit, "Type", Type, "Network", Net, "Data", new object[] { line, DateTime.Now, line * 10 }));
     }
 
     const string LicensedType = NetworkTests.LicensedType, Licensed = "101N-0001";
@@ -106,8 +106,8 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
 
     static void Terminate(NetworkHandler network, string net)
     {
-        NetworkTests.Publish("Terminate", LicensedType, new AEO());
-        NetworkTests.Publish("Network." + net, "Terminate", new AEO());
+        NetworkTests.Publish("Terminate", LicensedType, new NamedEventArgs());
+        NetworkTests.Publish("Network." + net, "Terminate", new NamedEventArgs());
         Assert.True(SpinWait.SpinUntil(() => !network.Thread.IsAlive, 10000));
     }
 
@@ -118,12 +118,12 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
     static void StartLog(LoggerControl logger, string net)
     {
         Dictionary<string, string> page = PageTests.PageEngine.Load(logger, "Logger_webBrowser", true);
-        NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", net, "Type", LicensedType, "UnitID", Licensed));
+        NetworkTests.Publish("Navigation", "Select.Unit", new NamedEventArgs("Network", net, "Type", LicensedType, "UnitID", Licensed));
         Pump(() => page.ContainsKey("script") && page["script"].Contains("selectParameter(\"Motor.Speed\")"));
         Assert.DoesNotContain("Motor.Rated", page["script"]);
         ScreenTests.Field<LoggerSetupPageControl>(logger, "loggerSetupPage").OnSelectParameter("Motor.Speed", "TRUE");
         page["loginterval@value"] = "0";
-        NetworkTests.Publish("Mmi", "Button.Start", new AEO("MenuItem", "UnitLog.start"));
+        NetworkTests.Publish("Mmi", "Button.Start", new NamedEventArgs("MenuItem", "UnitLog.start"));
         Pump(() => page["loginterval@value"] == "1");
     }
 
@@ -144,7 +144,7 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
                 host.Show();
                 // The log as the setup page starts it, then more rows than one page shows.
                 NameValueCollection columns = new NameValueCollection { { "line.number", "Line" }, { "pc.time", "Time" }, { "Motor.Speed", "Speed" } };
-                AEO start = new AEO("Parameters", columns, "Units", new NameValueCollection { { "Motor.Speed", "rpm" } },
+                NamedEventArgs start = new NamedEventArgs("Parameters", columns, "Units", new NameValueCollection { { "Motor.Speed", "rpm" } },
                     "FileName", unit + ".csv", "Directory", dir, "UnitID", unit, "Type", Type, "Network", Net);
                 start.Add("LogName", "UnitLog");
                 NetworkTests.Publish("Log", "New", start);
@@ -154,7 +154,7 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
                 written.WaitFor(a => a.Value("Data", "").StartsWith("401;"));
 
                 NetworkTests.Publish("Navigation", "Select.Unit", Unit(unit));
-                NetworkTests.Publish("Mmi.View", unit, new AEO("MenuItem", "UnitLog.view"));
+                NetworkTests.Publish("Mmi.View", unit, new NamedEventArgs("MenuItem", "UnitLog.view"));
                 LoggerDisplayControl display = ScreenTests.Field<LoggerDisplayControl>(page, "UnitLog");
                 Func<StringCollection> shown = () => ScreenTests.Field<StringCollection>(display, "m_logData");
                 Pump(() => shown() != null && shown().Count == 401);
@@ -203,12 +203,12 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
                 host.Show();
                 NetworkTests.Publish("Navigation", "Select.Unit", Unit(unit));
                 buttons.WaitFor(a => a.Value("MenuItem", "") == "UnitLog.start_button" && a.Value("Visible", false));
-                NetworkTests.Publish("Mmi", "Button.Start", new AEO("MenuItem", "UnitLog.start"));
-                NetworkTests.Publish("Mmi.View", unit, new AEO("MenuItem", "UnitPlot.view"));
+                NetworkTests.Publish("Mmi", "Button.Start", new NamedEventArgs("MenuItem", "UnitLog.start"));
+                NetworkTests.Publish("Mmi.View", unit, new NamedEventArgs("MenuItem", "UnitPlot.view"));
                 Assert.Equal(0, logs.Count);
                 Assert.Equal(0, plots.Count);
                 Assert.Equal(new[] { ScreenTests.Text("PC_SavePlot"), ScreenTests.Text("PS_SaveFailedHeader") },
-                    ScreenTests.Answering(() => NetworkTests.Publish("Mmi", "Menu", new AEO("MenuItem", "show_plot_export_dialog")), plot));
+                    ScreenTests.Answering(() => NetworkTests.Publish("Mmi", "Menu", new NamedEventArgs("MenuItem", "show_plot_export_dialog")), plot));
             }
         });
         File.Delete(plot);
@@ -239,7 +239,7 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
                 Pump(() => rows.Count >= 3);
                 buttons.WaitFor(a => a.Value("MenuItem", "") == "UnitLog.stop_button");
                 buttons.Clear();
-                NetworkTests.Publish("Mmi", "Button.Start", new AEO("MenuItem", "UnitLog.stop"));
+                NetworkTests.Publish("Mmi", "Button.Start", new NamedEventArgs("MenuItem", "UnitLog.stop"));
                 Pump(() => buttons.Count > 0);
                 Assert.Equal("UnitLog.start_button", buttons.WaitFor(a => a.Value("Visible", false)).Value("MenuItem", ""));
                 Thread.Sleep(1200);
@@ -288,15 +288,15 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
                 PlotterSetupControl setup = ScreenTests.Field<PlotterSetupControl>(plotter, "PlotterSetup");
                 setup.OnSelectParameter("Motor.Speed", "TRUE");
                 buttons.WaitFor(a => a.Value("MenuItem", "") == "UnitPlot.view_button" && a.Value("Visible", false));
-                NetworkTests.Publish("Mmi.View", Licensed, new AEO("MenuItem", "UnitPlot.view"));
+                NetworkTests.Publish("Mmi.View", Licensed, new NamedEventArgs("MenuItem", "UnitPlot.view"));
                 Pump(() => plots.Count > 0);
                 PlotterDisplayControl display = ScreenTests.Field<PlotterDisplayControl>(plotter, "Plotter");
                 Func<StringCollection> data = () => ScreenTests.Field<StringCollection>(display, "m_logData");
                 Pump(() => data().Count >= 3 && Points(display).Count >= 2);
                 Assert.All(Points(display).Cast<object>(), y => Assert.Equal(1500.0, y));
                 Assert.Equal(new[] { ScreenTests.Text("PC_SavePlot") },
-                    ScreenTests.Answering(() => NetworkTests.Publish("Mmi", "Menu", new AEO("MenuItem", "show_plot_export_dialog")), plot));
-                NetworkTests.Publish("Mmi", "Button.Start", new AEO("MenuItem", "UnitLog.stop"));
+                    ScreenTests.Answering(() => NetworkTests.Publish("Mmi", "Menu", new NamedEventArgs("MenuItem", "show_plot_export_dialog")), plot));
+                NetworkTests.Publish("Mmi", "Button.Start", new NamedEventArgs("MenuItem", "UnitLog.stop"));
 
                 // The viewer drops rows less than a second after the one before, then plots the rest.
                 using (PlotterViewCtrl view = new PlotterViewCtrl())
@@ -338,13 +338,13 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
                 host.Controls.Add(logger);
                 host.Show();
                 PageTests.PageEngine.Load(logger, "Logger_webBrowser", true);
-                NetworkTests.Publish("Navigation", "Select.Unit", new AEO("Network", Net, "Type", LicensedType, "UnitID", "101N-0009"));
+                NetworkTests.Publish("Navigation", "Select.Unit", new NamedEventArgs("Network", Net, "Type", LicensedType, "UnitID", "101N-0009"));
                 Pump(() => buttons.Count > 0);
                 ScreenTests.Field<LoggerSetupPageControl>(logger, "loggerSetupPage").OnSelectParameter("Motor.Speed", "FALSE");
                 buttons.Clear();
                 Assert.Equal(new[] { ScreenTests.Text("LG_NoSelectionHeader") }, ScreenTests.Answering(() =>
                 {
-                    NetworkTests.Publish("Mmi", "Button.Start", new AEO("MenuItem", "UnitLog.start"));
+                    NetworkTests.Publish("Mmi", "Button.Start", new NamedEventArgs("MenuItem", "UnitLog.start"));
                     Pump(() => buttons.Count > 0);
                 }));
                 Assert.Equal("UnitLog.start_button", buttons.WaitFor(a => a.Value("Visible", false)).Value("MenuItem", ""));

@@ -43,20 +43,20 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
     /// <summary>Records the arguments of one bus event.</summary>
     internal sealed class Seen : IDisposable
     {
-        readonly Esi ev;
+        readonly IEvent ev;
         readonly EventHandler handler;
-        readonly List<AEO> items = new List<AEO>();
+        readonly List<NamedEventArgs> items = new List<NamedEventArgs>();
 
         public Seen(string obj, string name)
         {
-            ev = AEONum.TestIntegrity(obj).Event(name);
-            handler = (s, e) => { if (e is AEO) lock (items) items.Add((AEO)e); };
+            ev = EventBus.TestIntegrity(obj).Event(name);
+            handler = (s, e) => { if (e is NamedEventArgs) lock (items) items.Add((NamedEventArgs)e); };
             ev.Add(handler);
         }
 
-        public AEO WaitFor(Func<AEO, bool> match, int ms = 15000)
+        public NamedEventArgs WaitFor(Func<NamedEventArgs, bool> match, int ms = 15000)
         {
-            AEO found = null;
+            NamedEventArgs found = null;
             SpinWait.SpinUntil(() => { lock (items) found = items.FirstOrDefault(match); return found != null; }, ms);
             Assert.NotNull(found);
             return found;
@@ -71,9 +71,9 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
 
     static SystemConfiguration Config { get { return (SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration"); } }
 
-    internal static void Publish(string obj, string name, AEO args)
+    internal static void Publish(string obj, string name, NamedEventArgs args)
     {
-        AEONum.TestIntegrity(obj).Event(name).ItemSet(null, args);
+        EventBus.TestIntegrity(obj).Event(name).ItemSet(null, args);
     }
 
     static NetworkHandler Connect(string net, string protocol)
@@ -84,11 +84,11 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
 
     static void Terminate(NetworkHandler handler, string net)
     {
-        Publish("Network." + net, "Terminate", new AEO());
+        Publish("Network." + net, "Terminate", new NamedEventArgs());
         Assert.True(SpinWait.SpinUntil(() => !handler.Thread.IsAlive, 10000));
     }
 
-    static StringDictionary Info(AEO a)
+    static StringDictionary Info(NamedEventArgs a)
     {
         return (StringDictionary)a.Value("UnitInformation", (object)null);
     }
@@ -100,7 +100,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
                     log = new Seen("Log", "All"), added = new Seen("Unit", "New"))
         {
             NetworkHandler handler = Connect(net, protocol);
-            AEO second = refused.WaitFor(a => Info(a)["address"] == "2");
+            NamedEventArgs second = refused.WaitFor(a => Info(a)["address"] == "2");
             Assert.Equal("DU200-0002", Info(second)["unitid"]);
             Assert.Equal("DU200-0001", Info(refused.WaitFor(a => Info(a)["address"] == "1"))["unitid"]);
             times.WaitFor(a => a.Value("NodeAddress", 0) == 2 && a.Value("Network", "") == net);
@@ -128,7 +128,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
             NetworkHandler handler = Connect(net, "Modbus/TCP");
             log.WaitFor(a => a.Value("Error", "").StartsWith("An attempt to request a Parameter Definition file from unit 101N-0001"));
             DefinitionFiles(Encoding.ASCII.GetBytes("tests' own definition file"));
-            Publish("Network." + net, "Rescan", new AEO());
+            Publish("Network." + net, "Rescan", new NamedEventArgs());
             added.WaitFor(a => a.Value("UnitID", "") == "101N-0001");
             added.WaitFor(a => a.Value("UnitID", "") == "101N-0002");
             return handler;
@@ -149,7 +149,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
         using (Seen added = new Seen("Unit", "New"))
         {
             NetworkHandler handler = ConnectLicensed(net);
-            AEO first = added.WaitFor(a => a.Value("UnitID", "") == "101N-0001");
+            NamedEventArgs first = added.WaitFor(a => a.Value("UnitID", "") == "101N-0001");
             Assert.Equal(LicensedType, first.Value("Type", ""));
             Assert.Equal(net, first.Value("Network", ""));
             Assert.Equal("Fan 1-1", first.Value("Display", ""));
@@ -175,15 +175,15 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
             refused.WaitFor(a => Info(a)["address"] == "2");
             // The next scan would start only seconds after the last node.
             refused.Clear();
-            Publish("Network." + net, "Rescan", new AEO());
+            Publish("Network." + net, "Rescan", new NamedEventArgs());
             refused.WaitFor(a => Info(a)["address"] == "1", 2500);
             refused.Clear();
-            Publish("Network." + net, "RefreshAddress", new AEO("Address", 1));
+            Publish("Network." + net, "RefreshAddress", new NamedEventArgs("Address", 1));
             refused.WaitFor(a => Info(a)["address"] == "1", 1500);
 
-            AEO configuration = null;
-            EventHandler subscriber = (s, e) => configuration = (AEO)e;
-            Esi ev = AEONum.TestIntegrity("Network." + net).Event("Configuration");
+            NamedEventArgs configuration = null;
+            EventHandler subscriber = (s, e) => configuration = (NamedEventArgs)e;
+            IEvent ev = EventBus.TestIntegrity("Network." + net).Event("Configuration");
             ev.Add(subscriber);
             ev.Remove(subscriber);
             Assert.True(SpinWait.SpinUntil(() => configuration != null, 5000));
@@ -199,7 +199,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
         using (Seen counter = new Seen("Network", "Error.Counter"), connected = new Seen("Network", "Connected"))
         {
             NetworkHandler handler = Connect(net, "Modbus/TCP");
-            AEO counted = counter.WaitFor(a => a.Value("Network", "") == net);
+            NamedEventArgs counted = counter.WaitFor(a => a.Value("Network", "") == net);
             var errors = (Dictionary<int, Dictionary<string, int>>)counted.Value("ErrorCounter", (object)null);
             Assert.True(errors[1]["tcp_connect_error"] >= 1);
             connected.WaitFor(a => a.Value("Network", "") == net && !a.Value("Status", true));
@@ -213,21 +213,21 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
     }
 
     /// <summary>Publishes a request with an AckHandler and returns the ack.</summary>
-    static AEO Ask(string ev, string type, AEO args)
+    static NamedEventArgs Ask(string ev, string type, NamedEventArgs args)
     {
-        AEO ack = null;
-        args.Add("AckHandler", new EventHandler((s, e) => ack = (AEO)e));
+        NamedEventArgs ack = null;
+        args.Add("AckHandler", new EventHandler((s, e) => ack = (NamedEventArgs)e));
         Publish(ev, type, args);
         Assert.True(SpinWait.SpinUntil(() => ack != null, 10000));
         return ack;
     }
 
-    static AEO Set(string unit, object data)
+    static NamedEventArgs Set(string unit, object data)
     {
-        return Ask("Unit.Parameter.Set", LicensedType, new AEO("Name", "Motor.Speed", "UnitID", unit, "Data", data));
+        return Ask("Unit.Parameter.Set", LicensedType, new NamedEventArgs("Name", "Motor.Speed", "UnitID", unit, "Data", data));
     }
 
-    static bool Holds(AEO list, string name, params byte[] data)
+    static bool Holds(NamedEventArgs list, string name, params byte[] data)
     {
         ParameterDataItem item;
         return ((Dictionary<string, ParameterDataItem>)list.Value("ValueList", (object)null)).TryGetValue(name, out item) && item.Data.SequenceEqual(data);
@@ -247,7 +247,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
             failed.WaitFor(a => a.Value("EventID", "") == "parameter_file_load_failed");
         }
         HandIn(LicensedType, p);
-        Publish("Unit.Parameter.New", LicensedType, new AEO("UnitID", unit, "Type", LicensedType, "Network", net, "Info", new StringDictionary()));
+        Publish("Unit.Parameter.New", LicensedType, new NamedEventArgs("UnitID", unit, "Type", LicensedType, "Network", net, "Info", new StringDictionary()));
     }
 
     /// <summary>
@@ -260,7 +260,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
         using (Seen loaded = new Seen("Unit.Parameter.Object", type))
         {
             FactoryRegistry.GetObject("ParameterFile", false, type, p);
-            Publish("Parameter.Object", type, new AEO("Type", type, "Parameter", p));
+            Publish("Parameter.Object", type, new NamedEventArgs("Type", type, "Parameter", p));
             loaded.WaitFor(a => a.Value("Parameter", (object)null) == p);
         }
     }
@@ -285,12 +285,12 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
             errors.WaitFor(a => a.Value("EventID", "") == "parameter_access_denied");
 
             // Motor.Speed is read from the unit's first register, Motor.Rated computed from its init.
-            Assert.True(Ask("Unit.Parameter.Request", LicensedType, new AEO("Name", "Motor.Speed", "UnitID", unit)).Value("Ack", false));
+            Assert.True(Ask("Unit.Parameter.Request", LicensedType, new NamedEventArgs("Name", "Motor.Speed", "UnitID", unit)).Value("Ack", false));
             values.WaitFor(a => Holds(a, "Motor.Speed", 0x05, 0xDC));
-            Assert.True(Ask("Unit.Parameter.Request", LicensedType, new AEO("Name", "Motor.Rated", "UnitID", unit)).Value("Ack", false));
+            Assert.True(Ask("Unit.Parameter.Request", LicensedType, new NamedEventArgs("Name", "Motor.Rated", "UnitID", unit)).Value("Ack", false));
             values.WaitFor(a => Holds(a, "Motor.Rated", 0x05, 0xDC));
 
-            AEO set = Set(unit, 800);
+            NamedEventArgs set = Set(unit, 800);
             Assert.True(set.Value("Ack", false));
             Assert.Equal("", set.Value("Info", "?"));
             Assert.Equal("inf_value_above_max", Set(unit, 1001).Value("Info", ""));
@@ -298,7 +298,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
             Assert.Equal("inf_value_below_min", Set(unit, 9).Value("Info", ""));
             errors.WaitFor(a => a.Value("EventID", "") == "parameter_below_min");
         }
-        Publish("Terminate", LicensedType, new AEO());
+        Publish("Terminate", LicensedType, new NamedEventArgs());
         Terminate(network, net);
         // The unit holds the value written, not the refused ones.
         IProtocol driver = Driver(net);
@@ -319,19 +319,19 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
         using (Seen timeouts = new Seen("Unit.Value.Timeout", unit), deleted = new Seen("Unit", "Delete"))
         {
             StartParameters(net, unit, ToolsTests.Load(Definition.Replace("min=", "refresh=\"1\" min=")));
-            Assert.True(Ask("Unit.Parameter.Request", LicensedType, new AEO("Name", "Motor.Speed", "UnitID", unit)).Value("Ack", false));
+            Assert.True(Ask("Unit.Parameter.Request", LicensedType, new NamedEventArgs("Name", "Motor.Speed", "UnitID", unit)).Value("Ack", false));
             own.Kill();
             own.WaitForExit();
             // The value is a second old; the page then reads it again, and the unit does not answer.
             timeouts.WaitFor(a => Holds(a, "Motor.Speed", 0x05, 0xDC));
-            AEO read = Ask("Unit.Parameter.Request", LicensedType, new AEO("Name", "Motor.Speed", "UnitID", unit));
+            NamedEventArgs read = Ask("Unit.Parameter.Request", LicensedType, new NamedEventArgs("Name", "Motor.Speed", "UnitID", unit));
             Assert.False(read.Value("Ack", true));
             Assert.Equal("inf_communication_error", read.Value("Info", ""));
             deleted.WaitFor(a => a.Value("UnitID", "") == unit && a.Value("Network", "") == net);
             deleted.WaitFor(a => a.Value("UnitID", "") == "101N-0002" && a.Value("Network", "") == net);
         }
         own.Dispose();
-        Publish("Terminate", LicensedType, new AEO());
+        Publish("Terminate", LicensedType, new NamedEventArgs());
         Terminate(network, net);
     }
 
@@ -351,12 +351,12 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
         using (Seen errors = new Seen("Error.unit", unit), download = new Seen("Unit.Parameter.File.Download.Error", LicensedType),
                     upload = new Seen("Unit.Parameter.File.Upload.Error", LicensedType), log = new Seen("Log", "Error"))
         {
-            Publish("Network." + net, "Download.Parameter.File", new AEO("UnitID", unit, "Type", LicensedType));
+            Publish("Network." + net, "Download.Parameter.File", new NamedEventArgs("UnitID", unit, "Type", LicensedType));
             // Download.Error is sent on every path; success shows on the unit's error event.
             download.WaitFor(a => a.Value("UnitID", "") == unit);
             errors.WaitFor(a => a.Value("EventID", "") == "download_succeded" && a.Value("Network", "") == net);
 
-            Publish("Network." + net, "Request.Parameter.File", new AEO("UnitID", unit, "Type", LicensedType, "Destination", dest));
+            Publish("Network." + net, "Request.Parameter.File", new NamedEventArgs("UnitID", unit, "Type", LicensedType, "Destination", dest));
             upload.WaitFor(a => a.Value("UnitID", "") == unit);
             log.WaitFor(a => a.Value("Error", "") == string.Format("Unable to store Parameter Definition file {0}.", dest) && a.Value("Exception", (object)null) is System.Xml.XmlException);
             Assert.False(File.Exists(dest));

@@ -106,13 +106,13 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
                 form.Show();
                 PageTests.PageEngine.Load(form, "DorreviaTree_webBrowser");
                 Dictionary<string, string> page = PageTests.PageEngine.Load(form, "Parameter_WebBrowser");
-                NetworkTests.Publish("Network", "New", new AEO("Name", net, "Display", "Bench"));
+                NetworkTests.Publish("Network", "New", new NamedEventArgs("Name", net, "Display", "Bench"));
                 log.WaitFor(a => a.Value("Error", "").StartsWith("An attempt to request a Parameter Definition file from unit 101N-0001"));
                 PutDefinitionFiles();
-                NetworkTests.Publish("Network." + net, "Rescan", new AEO());
+                NetworkTests.Publish("Network." + net, "Rescan", new NamedEventArgs());
                 PageTests.Until(() => added.Count > 0 && loadFailed.Count > 0);
                 PutDefinitionFiles();
-                NetworkTests.Publish("Network." + net, "Rescan", new AEO());
+                NetworkTests.Publish("Network." + net, "Rescan", new NamedEventArgs());
                 added.WaitFor(a => a.Value("UnitID", "") == "101N-0002");
 
                 beforeSelect?.Invoke(tree);
@@ -120,15 +120,15 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
                 type = selected.WaitFor(a => a.Value("UnitID", "") == "101N-0001").Value("Type", "");
                 Parameters p = ToolsTests.Load(Definition);
                 FactoryRegistry.GetObject("ParameterFile", false, type, p);
-                NetworkTests.Publish("Parameter.Object", type, new AEO("Type", type, "Parameter", p));
+                NetworkTests.Publish("Parameter.Object", type, new NamedEventArgs("Type", type, "Parameter", p));
                 body(tree, parameters, page);
             }
             finally
             {
-                NetworkTests.Publish("Network", "Delete", new AEO("Name", net));
+                NetworkTests.Publish("Network", "Delete", new NamedEventArgs("Name", net));
                 PageTests.Until(() => FactoryRegistry.GetObject("NetworkDriver", net) == null);
                 if (type != null)
-                    NetworkTests.Publish("Terminate", type, new AEO());
+                    NetworkTests.Publish("Terminate", type, new NamedEventArgs());
                 DropDefinitionFiles();
                 form.Close();
             }
@@ -194,15 +194,15 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
                 copy.Clear();
                 page.SetItemValue("Apps.To", "2");
                 page.SetItemValue("Apps.Copy", "1");
-                AEO started = copy.WaitFor(a => true);
+                NamedEventArgs started = copy.WaitFor(a => true);
                 Assert.Equal("App1", started.Value("Source", ""));
                 Assert.Equal("App2", started.Value("Destination", ""));
                 PageTests.Until(() => status.Count > 0);
                 Assert.Equal(CopyAppStats.SUCCESS, status.WaitFor(a => true).Value("Status", -1));
 
-                AEO read = null;
-                NetworkTests.Publish("Unit.Parameter.Request", NetworkTests.LicensedType, new AEO("Name", "Apps.App2", "UnitID", "101N-0001",
-                    "AckHandler", new EventHandler((s, e) => read = (AEO)e)));
+                NamedEventArgs read = null;
+                NetworkTests.Publish("Unit.Parameter.Request", NetworkTests.LicensedType, new NamedEventArgs("Name", "Apps.App2", "UnitID", "101N-0001",
+                    "AckHandler", new EventHandler((s, e) => read = (NamedEventArgs)e)));
                 PageTests.Until(() => read != null);
                 Assert.Equal(new byte[] { 0, 5, 0, 6 }, ((Dictionary<string, ParameterDataItem>)read.Value("ValueList", (object)null))["Apps.App2"].Data);
             }
@@ -247,8 +247,8 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
                     dialog.Shown += (s, e) =>
                     {
                         progress = status.Text;
-                        ThreadPool.QueueUserWorkItem(_ => AEONum.TestIntegrity("CopyApplication").Event("Status.Show")
-                            .ItemSet(null, new AEO("Status", CopyAppStats.SUCCESS)));
+                        ThreadPool.QueueUserWorkItem(_ => EventBus.TestIntegrity("CopyApplication").Event("Status.Show")
+                            .ItemSet(null, new NamedEventArgs("Status", CopyAppStats.SUCCESS)));
                     };
                     dialog.ShowDialog();
                     result = status.Text;
@@ -274,9 +274,9 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
         using (NetworkTests.Seen current = new NetworkTests.Seen("UnitPage", "Current"))
         using (Navigation bar = new Navigation())
         {
-            NetworkTests.Publish("Navigation", "Select.Unit", new AEO("UnitPage", "", "Type", NetworkTests.LicensedType, "UnitID", "101N-0001", "Network", "bench"));
+            NetworkTests.Publish("Navigation", "Select.Unit", new NamedEventArgs("UnitPage", "", "Type", NetworkTests.LicensedType, "UnitID", "101N-0001", "Network", "bench"));
             bar.SetDirectory("Motor");
-            AEO page = current.WaitFor(a => a.Value("UnitPage", "") == "Motor");
+            NamedEventArgs page = current.WaitFor(a => a.Value("UnitPage", "") == "Motor");
             Assert.Equal("101N-0001", page.Value("UnitID", ""));
             Assert.Equal("bench", page.Value("Network", ""));
         }

@@ -24,11 +24,11 @@ public class ShellTests
         SystemConfiguration config = (SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration");
         config.SetElement("Networks", "Names", "J14");
         config.SetElement("Networks", "Display", "J14 line");
-        AEO restored = null, started = null, menu = null;
-        EventHandler onNew = (s, e) => restored = (AEO)e, onStart = (s, e) => started = (AEO)e, onMenu = (s, e) => menu = (AEO)e;
-        AEONum.TestIntegrity("Network").Event("New").Add(onNew);
-        AEONum.TestIntegrity("Mmi").Event("Button.Start").Add(onStart);
-        AEONum.TestIntegrity("Mmi").Event("Menu").Add(onMenu);
+        NamedEventArgs restored = null, started = null, menu = null;
+        EventHandler onNew = (s, e) => restored = (NamedEventArgs)e, onStart = (s, e) => started = (NamedEventArgs)e, onMenu = (s, e) => menu = (NamedEventArgs)e;
+        EventBus.TestIntegrity("Network").Event("New").Add(onNew);
+        EventBus.TestIntegrity("Mmi").Event("Button.Start").Add(onStart);
+        EventBus.TestIntegrity("Mmi").Event("Menu").Add(onMenu);
 
         using (MainForm form = new MainForm())
         {
@@ -37,25 +37,25 @@ public class ShellTests
 
             TabPage page = (TabPage)form.Controls.Find("ParameterPage", true)[0];
             Assert.NotSame(page, ((TabControl)page.Parent).SelectedTab);
-            AEONum.TestIntegrity("Mmi").Event("Page").ItemSet(this, new AEO("MenuItem", "ParameterPage", "Visible", true));
+            EventBus.TestIntegrity("Mmi").Event("Page").ItemSet(this, new NamedEventArgs("MenuItem", "ParameterPage", "Visible", true));
             Assert.Same(page, ((TabControl)page.Parent).SelectedTab);
 
             ToolStrip buttons = (ToolStrip)form.Controls.Find("Buttons", true)[0];
-            AEONum.TestIntegrity("Mmi").Event("Button.Show").ItemSet(this, new AEO("MenuItem", "UnitLog.start_button", "Visible", true));
+            EventBus.TestIntegrity("Mmi").Event("Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "UnitLog.start_button", "Visible", true));
             ToolStripItem button = buttons.Items["UnitLog.start_button"];
             Assert.True(button.Visible);
             button.PerformClick();
             Assert.Equal("UnitLog.start", started.Value("MenuItem", ""));
-            AEONum.TestIntegrity("Mmi").Event("Button.Show").ItemSet(this, new AEO("MenuItem", "UnitLog.start_button", "Visible", false));
+            EventBus.TestIntegrity("Mmi").Event("Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "UnitLog.start_button", "Visible", false));
             Assert.False(button.Visible);
 
             ((ToolStripMenuItem)form.MainMenuStrip.Items["Page"]).DropDownItems["show_plot_export_dialog"].PerformClick();
             Assert.Equal("show_plot_export_dialog", menu.Value("MenuItem", ""));
             form.Close();
         }
-        AEONum.TestIntegrity("Network").Event("New").Remove(onNew);
-        AEONum.TestIntegrity("Mmi").Event("Button.Start").Remove(onStart);
-        AEONum.TestIntegrity("Mmi").Event("Menu").Remove(onMenu);
+        EventBus.TestIntegrity("Network").Event("New").Remove(onNew);
+        EventBus.TestIntegrity("Mmi").Event("Button.Start").Remove(onStart);
+        EventBus.TestIntegrity("Mmi").Event("Menu").Remove(onMenu);
         config.SetElement("Networks", "Names", "");
     }
 }

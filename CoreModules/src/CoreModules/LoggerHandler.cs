@@ -67,15 +67,15 @@ namespace CoreModules
         {
             OnProductKeyList(this, null);
  			m_ParmInfo.AddParameterTimeoutHandler(new ParameterTimeoutHandler(OnParameterTimeout));
-			Test("ProductKey", "List", new Heb(OnProductKeyList));
-			Test("Parameter.Object", m_unitType, new Heb(OnParameterList));
-			Test("UnitLog.Stop", m_unitName, new Heb(OnLoggerStop));
-			Test("Unit.Value.List", m_unitName, new Heb(OnValueList));
-			Test("UnitLog.Start", m_unitName, new Heb(OnLoggerStart));
-			Rename("UnitLog.Start", m_unitName, new Heb(OnLoggerStartSubscriber));
-			Test("Unit", "New", new Heb(OnNewUnit));
-			Test("Unit", "Delete", new Heb(OnDeleteUnit));
-			Test("Network", "Delete", new Heb(OnDeleteNetwork));
+			Test("ProductKey", "List", new NamedEventHandler(OnProductKeyList));
+			Test("Parameter.Object", m_unitType, new NamedEventHandler(OnParameterList));
+			Test("UnitLog.Stop", m_unitName, new NamedEventHandler(OnLoggerStop));
+			Test("Unit.Value.List", m_unitName, new NamedEventHandler(OnValueList));
+			Test("UnitLog.Start", m_unitName, new NamedEventHandler(OnLoggerStart));
+			Rename("UnitLog.Start", m_unitName, new NamedEventHandler(OnLoggerStartSubscriber));
+			Test("Unit", "New", new NamedEventHandler(OnNewUnit));
+			Test("Unit", "Delete", new NamedEventHandler(OnDeleteUnit));
+			Test("Network", "Delete", new NamedEventHandler(OnDeleteNetwork));
 
 			m_UpdateParameterLogHandler = AddTimer(new TimerCallback(OnUpdateParameterLogHandler));
 			m_LogTimer = new Timer(m_UpdateParameterLogHandler,null,Timeout.Infinite,Timeout.Infinite);
@@ -130,7 +130,7 @@ namespace CoreModules
         private void ErrorEvent(string eventId, Exception ex)
         {
             // report an error event
-            AEO evtInfo = new AEO(
+            NamedEventArgs evtInfo = new NamedEventArgs(
                     "EventID", eventId,
                     "UnitType", m_unitType,
                     "UnitID", m_unitName,
@@ -209,7 +209,7 @@ namespace CoreModules
 					}
 				}
 
-				AEO logEntry = new AEO(
+				NamedEventArgs logEntry = new NamedEventArgs(
 					"UnitID", m_unitName,
 					"Type", m_unitType,
 					"Network", m_unitNetwork,
@@ -224,7 +224,7 @@ namespace CoreModules
 			catch (ParameterMissingException pex)
 			{
 				// request missing parameter
-				AEO reqInfo = new AEO(
+				NamedEventArgs reqInfo = new NamedEventArgs(
 						"Name", pex.Message,
 						"UnitID", m_unitName
 						);
@@ -240,8 +240,8 @@ namespace CoreModules
 					XmlNode oNode = val.Attributes.Attr["@THIS"].Object(null, null) as XmlNode;
 					if (oNode != null)
 						innerEx = new Exception(oNode.OuterXml, innerEx);
-					AEONum.Log("Exception","LoggerHandler","UpdatePage failed",innerEx);
-					AEO errorInfo = new AEO(
+					EventBus.Log("Exception","LoggerHandler","UpdatePage failed",innerEx);
+					NamedEventArgs errorInfo = new NamedEventArgs(
 							"UnitID", m_unitName,
 							"Network", m_unitNetwork,
 							"Type", m_unitType
@@ -251,7 +251,7 @@ namespace CoreModules
 			}
 		}
 
-        private void OnValueList(object sender, AEO baseValue)
+        private void OnValueList(object sender, NamedEventArgs baseValue)
         {
             m_ParmInfo.Values = baseValue.Value<object>("ValueList", null) as Dictionary<string, ParameterDataItem>;
 			// A value list that arrives before the first line is written triggers an immediate
@@ -260,7 +260,7 @@ namespace CoreModules
 				OnUpdateParameterLogHandler(null);
         }
 
-        private void OnParameterList(object sender, AEO baseValue)
+        private void OnParameterList(object sender, NamedEventArgs baseValue)
         {
             IParameter param = baseValue.Value<object>("Parameter", null) as IParameter;
             if ((param != null) && (param != m_Parameter))
@@ -269,7 +269,7 @@ namespace CoreModules
             }
         }
 
-        private void OnProductKeyList(object sender, AEO baseValue)
+        private void OnProductKeyList(object sender, NamedEventArgs baseValue)
         {
             InitProductKey();
         }
@@ -278,7 +278,7 @@ namespace CoreModules
         /// Runs only once per instance: after a stop, m_loggerStopped blocks any restart. A
         /// LogInterval of 0 leaves the periodic timer disabled.
         /// </summary>
-        private void OnLoggerStart(object sender, AEO baseValue)
+        private void OnLoggerStart(object sender, NamedEventArgs baseValue)
         {
 			if (m_loggerStarted == false && m_loggerStopped == false)
 			{
@@ -300,7 +300,7 @@ namespace CoreModules
 		/// Disposes both timers and ends the module. A later OnNewUnit or OnDeleteUnit would then
 		/// call through null timers.
 		/// </summary>
-		private void OnLoggerStop(object sender, AEO baseValue)
+		private void OnLoggerStop(object sender, NamedEventArgs baseValue)
 		{
 			Log("Info", "UnitLog stopped.");
 			UnSubscribeAll();
@@ -326,7 +326,7 @@ namespace CoreModules
 		private void OnUpdateParameterHandler(Object state)
 		{
 			ParameterDataItem paramInfo = null;
-			AEO evtInfo = null;
+			NamedEventArgs evtInfo = null;
 
 			foreach (string paramName in m_DependencyList)
 			{
@@ -334,7 +334,7 @@ namespace CoreModules
 				{
 					if (paramInfo.IsTimeOut() && !paramInfo.IsRequested)
 					{
-						evtInfo = new AEO(
+						evtInfo = new NamedEventArgs(
 								"Name", paramName,
 								"UnitID", m_unitName
 								);
@@ -377,14 +377,14 @@ namespace CoreModules
 		/// Gives a newly added start subscriber the settings this logger was started with, but only
 		/// while it is running.
 		/// </summary>
-		private void OnLoggerStartSubscriber(object sender, AEO baseValue)
+		private void OnLoggerStartSubscriber(object sender, NamedEventArgs baseValue)
 		{
 			if (baseValue.Value<bool>("Added", false) && m_parameters != null && m_loggerStopped == false)
 			{
 				EventHandler OnLoggerStart = baseValue.Value<object>("Handler", null) as EventHandler;
 				if (OnLoggerStart != null)
 				{
-					AEO info = new AEO(
+					NamedEventArgs info = new NamedEventArgs(
 					   "UnitID", m_unitName,
                        "Type", m_unitType,
 					   "Network", m_unitNetwork,
@@ -405,7 +405,7 @@ namespace CoreModules
 		/// the timer fires immediately instead. A unit announced before the first start is left to
 		/// that start.
 		/// </summary>
-		private void OnNewUnit(object sender, AEO baseValue)
+		private void OnNewUnit(object sender, NamedEventArgs baseValue)
 		{
 			string unitId = baseValue.Value<string>("UnitID", ""); ;
 			if (m_unitName == unitId && m_loggerStarted == false && m_parameters != null)
@@ -418,7 +418,7 @@ namespace CoreModules
 		/// <summary>
 		/// Only pauses the timers; a later OnNewUnit for the same unit resumes them.
 		/// </summary>
-		private void OnDeleteUnit(object sender, AEO baseValue)
+		private void OnDeleteUnit(object sender, NamedEventArgs baseValue)
 		{
 			string unitId = baseValue.Value<string>("UnitID", ""); ;
 			if (m_unitName == unitId && m_loggerStarted == true)
@@ -432,7 +432,7 @@ namespace CoreModules
 		/// <summary>
 		/// Losing the network ends the logger for good, unlike deleting the unit.
 		/// </summary>
-		private void OnDeleteNetwork(object sender, AEO baseValue)
+		private void OnDeleteNetwork(object sender, NamedEventArgs baseValue)
 		{
 			string networkId = baseValue.Value<string>("Name", ""); ;
 			if (m_unitNetwork == networkId)

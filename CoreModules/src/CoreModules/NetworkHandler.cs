@@ -193,24 +193,24 @@ namespace CoreModules
             // This sets the culture only for the thread that runs InitInstance.
             Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US", false);
 
-            Test(m_UnitNetworkPath, "Request.Parameter.Value", new Heb(OnRequestParameterValue));
-            Test(m_UnitNetworkPath, "Request.Parameter.File", new Heb(OnRequestParameterFile));
-            Test(m_UnitNetworkPath, "Download.Parameter.File", new Heb(OnWriteParameterFile));
-            Test(m_UnitNetworkPath, "SetValue", new Heb(OnSetParameterValue));
-            Test(m_UnitNetworkPath, "Terminate", new Heb(OnTerminate));
-            Test(m_UnitNetworkPath, "RefreshNode", new Heb(OnRefresh));
-            Test(m_UnitNetworkPath, "RefreshAddress", new Heb(OnRefreshAddress));
-            Test(m_UnitNetworkPath, "Rescan", new Heb(OnRescan));
+            Test(m_UnitNetworkPath, "Request.Parameter.Value", new NamedEventHandler(OnRequestParameterValue));
+            Test(m_UnitNetworkPath, "Request.Parameter.File", new NamedEventHandler(OnRequestParameterFile));
+            Test(m_UnitNetworkPath, "Download.Parameter.File", new NamedEventHandler(OnWriteParameterFile));
+            Test(m_UnitNetworkPath, "SetValue", new NamedEventHandler(OnSetParameterValue));
+            Test(m_UnitNetworkPath, "Terminate", new NamedEventHandler(OnTerminate));
+            Test(m_UnitNetworkPath, "RefreshNode", new NamedEventHandler(OnRefresh));
+            Test(m_UnitNetworkPath, "RefreshAddress", new NamedEventHandler(OnRefreshAddress));
+            Test(m_UnitNetworkPath, "Rescan", new NamedEventHandler(OnRescan));
 
-            Test("ProductKey", "List", new Heb(OnRescan));
-            Test("Parameter", "Update", new Heb(OnRescan));
+            Test("ProductKey", "List", new NamedEventHandler(OnRescan));
+            Test("Parameter", "Update", new NamedEventHandler(OnRescan));
 
-            Rename(m_UnitNetworkPath, "Configuration", new Heb(OnNetworkConfigurationSubscriber));
-            Test(m_UnitNetworkPath, "Configuration.Change", new Heb(OnNetworkChange));
-            Test("Unit", "Delete", new Heb(OnDeleteUnit));
-            Test("Unit", "New", new Heb(OnNewUnit));
+            Rename(m_UnitNetworkPath, "Configuration", new NamedEventHandler(OnNetworkConfigurationSubscriber));
+            Test(m_UnitNetworkPath, "Configuration.Change", new NamedEventHandler(OnNetworkChange));
+            Test("Unit", "Delete", new NamedEventHandler(OnDeleteUnit));
+            Test("Unit", "New", new NamedEventHandler(OnNewUnit));
 
-            Test("SystemEvent", "PowerModeChanged", new Heb(OnPowerModeChanged));
+            Test("SystemEvent", "PowerModeChanged", new NamedEventHandler(OnPowerModeChanged));
 
             m_ParameterFileNames = FactoryRegistry.GetObject("ParameterFileNames") as ParameterFileNames;
             m_productKeys = FactoryRegistry.GetObject("ProductKeys") as ProductKeys;
@@ -483,14 +483,14 @@ namespace CoreModules
             {
                 unitInfo.IsClosed = true;
 
-                AEO item = new AEO("UnitID", unitInfo.UnitId,
+                NamedEventArgs item = new NamedEventArgs("UnitID", unitInfo.UnitId,
                                    "Type", unitInfo.UnitType,
                                    "Network", m_NetworkName,
                                    "NodeAddress", unitAddress);
 
                 Event("Unit", "Delete").ItemSet(this, item);
                 // Trigger refresh of unit info for the current device.
-                Event(m_UnitNetworkPath, "RefreshAddress").ItemSet(this, new AEO("Address", unitAddress));
+                Event(m_UnitNetworkPath, "RefreshAddress").ItemSet(this, new NamedEventArgs("Address", unitAddress));
             }
         }
 
@@ -557,7 +557,7 @@ namespace CoreModules
                 {
                     string nodeString = m_unitAddressLookup[networkIdInfo.UnitId].ToString();
 
-                    AEO item = new AEO("UnitID", networkIdInfo.UnitId,
+                    NamedEventArgs item = new NamedEventArgs("UnitID", networkIdInfo.UnitId,
                                        "Type", networkIdInfo.UnitType,
                                        "Network", m_NetworkName,
                                        "NodeAddress", nodeString);
@@ -588,7 +588,7 @@ namespace CoreModules
 
         private void SendNedworkConnectedStatus(bool status)
         {
-            AEO item = new AEO("Network", m_NetworkName,
+            NamedEventArgs item = new NamedEventArgs("Network", m_NetworkName,
                                "Status", status);
 
             Event("Network", "Connected").ItemSet(this, item);
@@ -606,7 +606,7 @@ namespace CoreModules
             // Error counters and the counter event are updated for every error. Logging is skipped
             // while logging is off, and for addresses with no open registered unit.
             UpdateErrorCounters(unitAddress, ex);
-            AEO item = new AEO("Network", m_NetworkName,
+            NamedEventArgs item = new NamedEventArgs("Network", m_NetworkName,
                                "ErrorCounter", m_errorCounter);
             Event("Network", "Error.Counter").ItemSet(this, item);
 
@@ -704,7 +704,7 @@ namespace CoreModules
             try
             {
                 unitInfo = m_Protocol.GetUnitIdentification(address);
-                AEO item = new AEO("Network", m_NetworkName,
+                NamedEventArgs item = new NamedEventArgs("Network", m_NetworkName,
                                     "NodeAddress", address,
                                     "DevRespTime", unitInfo["DeviceResponseTime"]);
 
@@ -826,7 +826,7 @@ namespace CoreModules
                             this.m_unitIdLookup2B[address] = this.m_unitInfo;
                         }
 
-                        AEO item = new AEO("Network", this.m_NetworkName,
+                        NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                            "UnitInformation", this.m_unitInfo);
 
                         Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
@@ -860,7 +860,7 @@ namespace CoreModules
                     this.m_unitIdLookup2B[address] = this.m_unitInfo;
                 }
 
-                AEO item = new AEO("Network", this.m_NetworkName,
+                NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                    "UnitInformation", this.m_unitInfo);
 
                 Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
@@ -904,7 +904,7 @@ namespace CoreModules
                     string fileName = string.Format("{0}.enc", m_ParameterFileNames.Lookup(pk.ProductTypeID(unitInfo.UnitType)));
                     if (File.Exists(fileName) == false)
                     {
-                        AEO aeo = new AEO("UnitID", unitInfo.UnitId,
+                        NamedEventArgs aeo = new NamedEventArgs("UnitID", unitInfo.UnitId,
                                           "Type", unitInfo.UnitType,
                                           "Destination", fileName);
 
@@ -921,7 +921,7 @@ namespace CoreModules
                         }
                     }
 
-                    AEO item = new AEO("UnitID", unitInfo.UnitId,
+                    NamedEventArgs item = new NamedEventArgs("UnitID", unitInfo.UnitId,
                                        "Type", unitInfo.UnitType,
                                        "Network", m_NetworkName,
                                        "ProductName", unitInfo.ProductName,
@@ -971,7 +971,7 @@ namespace CoreModules
                         this.m_unitIdLookup2B[address] = this.m_unitInfo;
                     }
 
-                    AEO item = new AEO("Network", this.m_NetworkName,
+                    NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                        "UnitInformation", this.m_unitInfo);
 
                     Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
@@ -1001,7 +1001,7 @@ namespace CoreModules
                     this.m_unitIdLookup2B[address] = this.m_unitInfo;
                 }
 
-                AEO item = new AEO("Network", this.m_NetworkName,
+                NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                    "UnitInformation", this.m_unitInfo);
 
                 Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
@@ -1139,7 +1139,7 @@ namespace CoreModules
                         if (!value.IsClosed)
                         {
                             value.IsClosed = true;
-                            var item = new AEO("UnitID", value.UnitId,
+                            var item = new NamedEventArgs("UnitID", value.UnitId,
                                                "Type", value.UnitType,
                                                "Network", this.m_NetworkName,
                                                "NodeAddress", address) ;
@@ -1199,7 +1199,7 @@ namespace CoreModules
                                     if (status == false)
                                     {
                                         this.m_unitIdLookup2B.Remove(address);
-                                        AEO aeo = new AEO("Network", this.m_NetworkName,
+                                        NamedEventArgs aeo = new NamedEventArgs("Network", this.m_NetworkName,
                                                           "NodeAddress", address);
                                         Event("Unit", "NetworkAnalyzer.Error.Delete").ItemSet(this, aeo);
                                     }
@@ -1232,7 +1232,7 @@ namespace CoreModules
                                     this.m_unitIdLookup2B[address] = this.m_unitInfo;
                                 }
 
-                                AEO item = new AEO("Network", this.m_NetworkName,
+                                NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                                    "UnitInformation", this.m_unitInfo,
                                                    "ModbusError", "true");
 
@@ -1315,7 +1315,7 @@ namespace CoreModules
             if (Event == "unit")
             {
                 this.Event("Error.unit", UnitId).ItemSet(this,
-                           new AEO("EventID", eventId,
+                           new NamedEventArgs("EventID", eventId,
                                    "UnitType", Type,
                                    "UnitID", UnitId,
                                    "Network", this.m_NetworkName));
@@ -1323,14 +1323,14 @@ namespace CoreModules
             else
             {
                 this.Event("Error", Event).ItemSet(this,
-                           new AEO("EventID", eventId,
+                           new NamedEventArgs("EventID", eventId,
                                    "UnitType", Type,
                                    "UnitID", UnitId,
                                    "Network", this.m_NetworkName));
             }
         }
 
-        private void OnRequestParameterValue(object sender, AEO baseValue)
+        private void OnRequestParameterValue(object sender, NamedEventArgs baseValue)
         {
             // "Address" is the register or file address inside the unit. The node address is
             // looked up from "UnitID".
@@ -1362,7 +1362,7 @@ namespace CoreModules
                         result = m_Protocol.ReadFile(deviceAddress, fileRefType, address, startRef, start);
                     }
 
-                    AEO aeo = new AEO("UnitID", unitId,
+                    NamedEventArgs aeo = new NamedEventArgs("UnitID", unitId,
                                        "Name", baseValue.Value("Name", ""),
                                        "Address", baseValue.Value("Address", 0),
                                        "Data", result,
@@ -1391,7 +1391,7 @@ namespace CoreModules
             }
         }
 
-        private void OnRequestParameterFile(object sender, AEO baseValue)
+        private void OnRequestParameterFile(object sender, NamedEventArgs baseValue)
         {
             string unitId = baseValue.Value("UnitID", "");
             string type = baseValue.Value("Type", "");
@@ -1467,7 +1467,7 @@ namespace CoreModules
                                 this.m_unitIdLookup2B[deviceAddress] = this.m_unitInfo;
                             }
 
-                            AEO item = new AEO("Network", this.m_NetworkName,
+                            NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                                "UnitInformation", this.m_unitInfo);
 
                             Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
@@ -1505,7 +1505,7 @@ namespace CoreModules
 
                                     System.IO.File.Copy(tempfile, dest, true);
 
-                                    AEO aeo = new AEO("Type", pk.ProductTypeID(networkIdInfo.UnitType),
+                                    NamedEventArgs aeo = new NamedEventArgs("Type", pk.ProductTypeID(networkIdInfo.UnitType),
                                                        "Parameter", param);
 
                                     Event("Parameter.Object", type).ItemSet(this, aeo);
@@ -1546,7 +1546,7 @@ namespace CoreModules
                                 this.m_unitIdLookup2B[deviceAddress] = this.m_unitInfo;
                             }
 
-                            AEO item = new AEO("Network", this.m_NetworkName,
+                            NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                                "UnitInformation", this.m_unitInfo);
 
                             Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
@@ -1566,7 +1566,7 @@ namespace CoreModules
                             this.m_unitIdLookup2B[deviceAddress] = this.m_unitInfo;
                         }
 
-                        AEO item = new AEO("Network", this.m_NetworkName,
+                        NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                            "UnitInformation", this.m_unitInfo);
 
                         Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
@@ -1591,7 +1591,7 @@ namespace CoreModules
                         this.m_unitIdLookup2B[deviceAddress] = this.m_unitInfo;
                     }
 
-                    AEO item = new AEO("Network", this.m_NetworkName,
+                    NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                        "UnitInformation", this.m_unitInfo);
 
                     Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
@@ -1614,7 +1614,7 @@ namespace CoreModules
                         this.m_unitIdLookup2B[deviceAddress] = this.m_unitInfo;
                     }
 
-                    AEO item = new AEO("Network", this.m_NetworkName,
+                    NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                        "UnitInformation", this.m_unitInfo);
 
                     Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
@@ -1636,7 +1636,7 @@ namespace CoreModules
                         this.m_unitIdLookup2B[deviceAddress] = this.m_unitInfo;
                     }
 
-                    AEO item = new AEO("Network", this.m_NetworkName,
+                    NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                        "UnitInformation", this.m_unitInfo);
 
                     Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
@@ -1661,7 +1661,7 @@ namespace CoreModules
                         this.m_unitIdLookup2B[deviceAddress] = this.m_unitInfo;
                     }
 
-                    AEO item = new AEO("Network", this.m_NetworkName,
+                    NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                        "UnitInformation", this.m_unitInfo);
 
                     Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
@@ -1675,7 +1675,7 @@ namespace CoreModules
             this.Event("Unit.Parameter.File.Upload.Error", type).ItemSet(this, baseValue);
         }
 
-        private void OnSetParameterValue(object sender, AEO baseValue)
+        private void OnSetParameterValue(object sender, NamedEventArgs baseValue)
         {
             int address = baseValue.Value("Address", 0);
             string unitId = baseValue.Value("UnitID", "");
@@ -1707,7 +1707,7 @@ namespace CoreModules
                                 m_Protocol.WriteFile(deviceAddress, fileRefType, address, startRef, data, data.Length);
                             }
 
-                            // Update AEO with new length, to be passed back into the T4C application.
+                            // Update NamedEventArgs with new length, to be passed back into the T4C application.
                             baseValue.Add("Len", data.Length);
 
                             // Write back the value set. If the unit refused to write this value, it may have changed the value written, so read back to update the value in the application.
@@ -1731,7 +1731,7 @@ namespace CoreModules
                             {
                                 Event("Unit.Parameter.InvalidValue", type).ItemSet(this, baseValue);
 
-                                // Update AEO with new length, to be passed back into the T4C application.
+                                // Update NamedEventArgs with new length, to be passed back into the T4C application.
                                 baseValue.Add("Len", data.Length);
 
                                 // Read back the value currently held by the unit
@@ -1766,7 +1766,7 @@ namespace CoreModules
             }
             else
             {
-                AEO aeo = new AEO("UnitID", baseValue.Value("UnitID", ""),
+                NamedEventArgs aeo = new NamedEventArgs("UnitID", baseValue.Value("UnitID", ""),
                                    "Name", baseValue.Value("Name", ""),
                                    "Address", baseValue.Value("Address", 0),
                                    "Error", "Parameter address expected");
@@ -1776,7 +1776,7 @@ namespace CoreModules
             }
         }
 
-        private void OnWriteParameterFile(object sender, AEO baseValue)
+        private void OnWriteParameterFile(object sender, NamedEventArgs baseValue)
         {
             string unitId = baseValue.Value("UnitID", "");
             string type = baseValue.Value("Type", "");
@@ -1842,14 +1842,14 @@ namespace CoreModules
         #endregion
 
         #region General Event handling
-        private void OnNetworkConfigurationSubscriber(object sender, AEO baseValue)
+        private void OnNetworkConfigurationSubscriber(object sender, NamedEventArgs baseValue)
         {
             // The handler is only called back, with the network and protocol names, when the item
             // has "Added" set to true.
             if (baseValue.Value("Added", false))
             {
                 object defaultValue = null;
-                AEO parameters = new AEO("Network", m_NetworkName,
+                NamedEventArgs parameters = new NamedEventArgs("Network", m_NetworkName,
                                          "Protocol", m_protocolName);
 
                 EventHandler handler = baseValue.Value("Handler", defaultValue) as EventHandler;
@@ -1860,7 +1860,7 @@ namespace CoreModules
             }
         }
 
-        private void OnTerminate(object sender, AEO baseValue)
+        private void OnTerminate(object sender, NamedEventArgs baseValue)
         {
             if (m_NetworkRefreshTimer != null)
             {
@@ -1882,11 +1882,11 @@ namespace CoreModules
             Stop();
         }
 
-        private void OnNetworkChange(object sender, AEO baseValue)
+        private void OnNetworkChange(object sender, NamedEventArgs baseValue)
         {
         }
 
-        private void OnRefresh(object sender, AEO baseValue)
+        private void OnRefresh(object sender, NamedEventArgs baseValue)
         {
             int deviceAddress;
             string unitId = baseValue.Value("UnitID", "");
@@ -1896,7 +1896,7 @@ namespace CoreModules
             }
         }
 
-        private void OnRefreshAddress(object sender, AEO baseValue)
+        private void OnRefreshAddress(object sender, NamedEventArgs baseValue)
         {
             int address = baseValue.Value("Address", 0);
             if (address != 0)
@@ -1905,14 +1905,14 @@ namespace CoreModules
             }
         }
 
-        private void OnRescan(object sender, AEO baseValue)
+        private void OnRescan(object sender, NamedEventArgs baseValue)
         {
             // Full rescans are also triggered by the product key list and parameter update events,
             // so units rejected earlier are tried again.
             OnNetworkRefreshHandler(null);
         }
 
-        private void OnDeleteUnit(object sender, AEO baseValue)
+        private void OnDeleteUnit(object sender, NamedEventArgs baseValue)
         {
             string unitId = baseValue.Value("UnitID", "");
             int deviceAddress;
@@ -1926,7 +1926,7 @@ namespace CoreModules
             }
         }
 
-        private void OnNewUnit(object sender, AEO baseValue)
+        private void OnNewUnit(object sender, NamedEventArgs baseValue)
         {
             string unitId = baseValue.Value("UnitID", "");
             int deviceAddress;
@@ -1936,7 +1936,7 @@ namespace CoreModules
             }
         }
 
-        void OnPowerModeChanged(object sender, AEO baseValue)
+        void OnPowerModeChanged(object sender, NamedEventArgs baseValue)
         {
             switch (baseValue.Value("Mode", ""))
             {

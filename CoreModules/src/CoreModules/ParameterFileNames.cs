@@ -52,7 +52,7 @@ namespace CoreModules
             }
             catch (Exception e)
             {
-                ALRATO.AEONum.Log("Error", m_ModuleName, "Could not read configuration.", e);
+                ALRATO.EventBus.Log("Error", m_ModuleName, "Could not read configuration.", e);
                 if (m_xmlFileName == null)
                     m_xmlFileName = Path.Combine(m_WorkingFolder, defaultxmlFileName);
             }

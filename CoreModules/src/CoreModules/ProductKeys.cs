@@ -146,7 +146,7 @@ namespace CoreModules
             }
             catch (Exception ex)
             {
-                ALRATO.AEONum.Log("Error", m_ModuleName, "Could not read configuration.", ex);
+                ALRATO.EventBus.Log("Error", m_ModuleName, "Could not read configuration.", ex);
                 // On failure the keys fall back to an empty in-memory document and defaults are
                 // not applied.
                 m_Document.LoadXml(XmlFileHeader);
@@ -297,7 +297,7 @@ namespace CoreModules
                     m_tempKeys[skey] = Key;
                 }
                 // Raised for both permanent and temporary keys, after the change is made.
-                ALRATO.AEONum.TestIntegrity("ProductKey").Event("List").ItemSet(this, null);
+                ALRATO.EventBus.TestIntegrity("ProductKey").Event("List").ItemSet(this, null);
             }
         }
 

@@ -127,7 +127,7 @@ namespace CoreModules
 			}
 			catch (Exception ex)
 			{
-				ALRATO.AEONum.Log("Info", "SerialPorts", "Reading registry failed.", ex);
+				ALRATO.EventBus.Log("Info", "SerialPorts", "Reading registry failed.", ex);
 				names = null;
 			}
 

@@ -85,7 +85,7 @@ namespace CoreModules
 			}
 			catch (Exception ex)
 			{
-				ALRATO.AEONum.Log("Info", "Configuration", "Loading of system configuration failed.", ex);
+				ALRATO.EventBus.Log("Info", "Configuration", "Loading of system configuration failed.", ex);
 				// Any load error starts over from an empty configuration; the file is not touched
 				// until Save.
 				m_Document.LoadXml(XmlFileHeader);
@@ -216,7 +216,7 @@ namespace CoreModules
             }
             catch(Exception e)
             {
-                ALRATO.AEONum.Log("Exception", "SystemConfiguration","saving  settings of: "+ sElement  +"to system configuration file", e);
+                ALRATO.EventBus.Log("Exception", "SystemConfiguration","saving  settings of: "+ sElement  +"to system configuration file", e);
             }
            
             lock (section)

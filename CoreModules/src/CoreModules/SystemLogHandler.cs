@@ -46,7 +46,7 @@ namespace CoreModules
 		{
 			// Runs on the worker thread. The GC timer is created disabled (-1) and is only enabled
 			// in Start.
-			Test("Log", "All", new Heb (this.OnLogHandler));
+			Test("Log", "All", new NamedEventHandler (this.OnLogHandler));
 			
 			// Through the wrapper, each tick is queued and the collection runs on the module
 			// thread.
@@ -60,7 +60,7 @@ namespace CoreModules
 		protected override void ExitInstance()
 		{
 			// Save logg to be sure we terminated.
-			OnLogHandler(this, new AEO("Type", "Info", "Error", "Module terminated.", "Module", m_ModuleName));
+			OnLogHandler(this, new NamedEventArgs("Type", "Info", "Error", "Module terminated.", "Module", m_ModuleName));
 			
 			// Written before this point, so the termination entry lands in the current file.
 			m_Document = null;
@@ -75,10 +75,10 @@ namespace CoreModules
 			// Start runs on the caller's thread and needs m_GcTimer from InitInstance, so wait on
 			// Ready before calling it. These entries are written before base.Start releases the
 			// loop.
-			OnLogHandler(this, new AEO("Type", "Info", "Error", "Module started.", "Module", m_ModuleName));
+			OnLogHandler(this, new NamedEventArgs("Type", "Info", "Error", "Module started.", "Module", m_ModuleName));
 			
 			try {
-				OnLogHandler(this, new AEO("Type", "Info", "Error", string.Format("User: {0} PC: {1} OS Version: {2}", Environment.UserName, Environment.MachineName, Environment.OSVersion), "Module", m_ModuleName));
+				OnLogHandler(this, new NamedEventArgs("Type", "Info", "Error", string.Format("User: {0} PC: {1} OS Version: {2}", Environment.UserName, Environment.MachineName, Environment.OSVersion), "Module", m_ModuleName));
 			} catch (Exception ex) {
 				Log("Exception", "Un-expected exception!", ex);
 			}
@@ -94,7 +94,7 @@ namespace CoreModules
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="baseValue"></param>
-		private void OnLogHandler(object sender, AEO baseValue)
+		private void OnLogHandler(object sender, NamedEventArgs baseValue)
 		{
 			object NothingT = null;
 			// A null document means a new file. The first entry after start, or after
@@ -198,7 +198,7 @@ namespace CoreModules
 			}
 		}
 
-		private void OnTerminate(object sender, AEO baseValue)
+		private void OnTerminate(object sender, NamedEventArgs baseValue)
 		{
 			Thread.Sleep(1000);
 			Stop();

@@ -57,7 +57,7 @@ namespace CoreModules
 						m_productId = productIdNodes[0].InnerText;
 					}
 				} catch (Exception ex) {
-					AEONum.Log("Exception", "TestAndConfiguration", "Unable to load configuration: " + file, ex);
+					EventBus.Log("Exception", "TestAndConfiguration", "Unable to load configuration: " + file, ex);
 					
 					// An unreadable file is replaced in memory by an empty document. Save then
 					// overwrites the file.

@@ -303,7 +303,7 @@ namespace CoreModules
             }
             // Tells the parameter service for this unit type to drop this unit's session values when
             // the handler shuts down.
-            AEO args = new AEO("Unit.Parameter.ClearSession", "", "UnitID", m_unitName);
+            NamedEventArgs args = new NamedEventArgs("Unit.Parameter.ClearSession", "", "UnitID", m_unitName);
             Event("Unit.Parameter.ClearSession", m_unitType).ItemSet(this, args);
 
             base.ExitInstance();
@@ -396,7 +396,7 @@ namespace CoreModules
             catch (ParameterMissingException ex)
             {
                 startTimeoutTimer();
-                AEO args = new AEO("Name", ex.Message, "UnitID", m_unitName, "AckHandler", m_uploadHandler);
+                NamedEventArgs args = new NamedEventArgs("Name", ex.Message, "UnitID", m_unitName, "AckHandler", m_uploadHandler);
                 Event("Unit.Parameter.Request", m_unitType).ItemSet(this, args);
             }
             catch (Exception ex)
@@ -453,13 +453,13 @@ namespace CoreModules
             // Line numbers keep increasing for the lifetime of the handler.
             m_lineNumber++;
             object data = new object[] { m_lineNumber, DateTime.Now, command, rname, min, value, max, ok, error };
-            AEO args = new AEO("UnitID", m_unitName, "Data", data);
+            NamedEventArgs args = new NamedEventArgs("UnitID", m_unitName, "Data", data);
             Event("Log", m_unitName + ".TestLog.Entry").ItemSet(this, args);
         }
 
         private void ErrorEvent(String eventId, Exception ex)
         {
-            AEO args = new AEO("EventID", eventId, "UnitType", m_unitType, "UnitID", m_unitName, "Network", m_unitNetwork, "Exception", ex);
+            NamedEventArgs args = new NamedEventArgs("EventID", eventId, "UnitType", m_unitType, "UnitID", m_unitName, "Network", m_unitNetwork, "Exception", ex);
             Event("Error.unit", m_unitName).ItemSet(this, args);
         }
 
@@ -487,7 +487,7 @@ namespace CoreModules
             bool testsuccess = m_testSuccess;
             bool autoparalog = m_AutoParalog;
 
-            AEO arg = new AEO("UnitID", m_unitName, "Network", m_unitNetwork, "Type", m_unitType, "Success", m_testSuccess, "AutoConfigure", m_AutoParalog);
+            NamedEventArgs arg = new NamedEventArgs("UnitID", m_unitName, "Network", m_unitNetwork, "Type", m_unitType, "Success", m_testSuccess, "AutoConfigure", m_AutoParalog);
             Event("TestLog.Stop", m_unitName).ItemSet(this, arg);
 
             // In automatic configuration, the per-unit TestLog.Result is suppressed. The
@@ -580,7 +580,7 @@ namespace CoreModules
                     }
 
                     double value = display.Double(XML_VALUE, m_parmInfo);
-                    AEO arg = new AEO(XML_ATTR_PARAMETER, name, XML_VALUE, value, "name", testname, "number", loopcount);
+                    NamedEventArgs arg = new NamedEventArgs(XML_ATTR_PARAMETER, name, XML_VALUE, value, "name", testname, "number", loopcount);
                     String dname = name;
                     IValue dnameattr = idx.Attributes.Attribute(XML_DISPLAY_NAME);
                     if (dnameattr != null)
@@ -759,7 +759,7 @@ namespace CoreModules
                 catch (ParameterMissingException ex)
                 {
                     startTimeoutTimer();
-                    AEO args = new AEO("Name", ex.Message, "UnitID", m_unitName, "AckHandler", m_uploadHandler);
+                    NamedEventArgs args = new NamedEventArgs("Name", ex.Message, "UnitID", m_unitName, "AckHandler", m_uploadHandler);
                     Event("Unit.Parameter.Request", m_unitType).ItemSet(this, args);
                     result = false;
                 }
@@ -786,7 +786,7 @@ namespace CoreModules
             return result;
         }
 
-        private void OnValueList(object sender, AEO baseValue)
+        private void OnValueList(object sender, NamedEventArgs baseValue)
         {
             Object tmp = null;
             Dictionary<String, ParameterDataItem> list = baseValue.Value("ValueList", tmp) as Dictionary<String, ParameterDataItem>;
@@ -797,12 +797,12 @@ namespace CoreModules
             }
         }
 
-        private void OnTerminate(object sender, AEO baseValue)
+        private void OnTerminate(object sender, NamedEventArgs baseValue)
         {
             Stop();
         }
 
-        private void OnParameterDefinition(object sender, AEO baseValue)
+        private void OnParameterDefinition(object sender, NamedEventArgs baseValue)
         {
             Object tmp = null;
             IParameter param = baseValue.Value("Parameter", tmp) as IParameter;
@@ -826,7 +826,7 @@ namespace CoreModules
         /// Ignored while a run is active. An empty configuration name only logs an error, and a
         /// missing configuration section fails the run only in automatic configuration mode.
         /// </summary>
-        private void OnConfigurationStart(object sender, AEO baseValue)
+        private void OnConfigurationStart(object sender, NamedEventArgs baseValue)
         {
             if (!m_running)
             {
@@ -942,7 +942,7 @@ namespace CoreModules
             LogEntryForAP("START", "", "", "", "", CurrUnit);
         }
 
-        private void OnConfigurationStop(object sender, AEO baseValue)
+        private void OnConfigurationStop(object sender, NamedEventArgs baseValue)
         {
             Log("Info", "TestLog stopped.");
             m_LoopQueue.Clear();
@@ -999,11 +999,11 @@ namespace CoreModules
                     {
                         m_lineNumber++;
                         object data1 = new object[] { m_lineNumber, DateTime.Now, "END", nameoffile, "", "", "", "", "" };
-                        AEO args1 = new AEO("UnitID", m_unitName, "Data", data1);
+                        NamedEventArgs args1 = new NamedEventArgs("UnitID", m_unitName, "Data", data1);
                         Event("Log", m_unitName + ".TestLog.Entry").ItemSet(this, args1);
                         m_lineNumber++;
                         object data = new object[] { m_lineNumber, DateTime.Now, "RESULT", "", "", "", "", "True", "" };
-                        AEO args = new AEO("UnitID", m_unitName, "Data", data);
+                        NamedEventArgs args = new NamedEventArgs("UnitID", m_unitName, "Data", data);
                         Event("Log", m_unitName + ".TestLog.Entry").ItemSet(this, args);
                     }
                 }
@@ -1037,7 +1037,7 @@ namespace CoreModules
         /// Ack callback for a SET request. It advances the script when the unit accepted the value;
         /// on rejection it either fails the run or, with onfail="CONTINUE", moves on.
         /// </summary>
-        private void OnSetParameter(object sender, AEO baseValue)
+        private void OnSetParameter(object sender, NamedEventArgs baseValue)
         {
             // The timer is stopped before the m_running check, so a late ack for a stopped run
             // still cancels its timeout.
@@ -1157,7 +1157,7 @@ namespace CoreModules
         /// Ack callback for GET. It is invoked directly by TestHandler and carries no SET-style
         /// onfail handling: any rejection ends the run.
         /// </summary>
-        private void OnGetParameter(object sender, AEO baseValue)
+        private void OnGetParameter(object sender, NamedEventArgs baseValue)
         {
             stopTimeoutTimer();
             bool ack = (bool)baseValue.Value("Ack", false);
@@ -1182,7 +1182,7 @@ namespace CoreModules
         /// Ack callback for a parameter request issued from TestHandler. On success the interrupted
         /// step is retried with the now cached value.
         /// </summary>
-        private void OnReqParameter(object sender, AEO baseValue)
+        private void OnReqParameter(object sender, NamedEventArgs baseValue)
         {
             stopTimeoutTimer();
             bool ack = (bool)baseValue.Value("Ack", false);
@@ -1211,7 +1211,7 @@ namespace CoreModules
         /// or timer callbacks; TEST and EVAL re-invoke the handler before advancing the frame, and
         /// a null element pops it.
         /// </summary>
-        private void TestHandler(object sender, AEO baseValue)
+        private void TestHandler(object sender, NamedEventArgs baseValue)
         {
             String name = String.Empty;
             Boolean FailandReslt = false;
@@ -1257,7 +1257,7 @@ namespace CoreModules
 
                             case XML_CNF_SET:
                                 {
-                                    AEO arg = null;
+                                    NamedEventArgs arg = null;
                                     String val = "";
                                     string paramName = "";
 
@@ -1294,7 +1294,7 @@ namespace CoreModules
                                             val = tos.Element.InnerText;
                                         }
 
-                                        arg = new AEO("Name", paramName, "Data", val, "UnitID", m_unitName);
+                                        arg = new NamedEventArgs("Name", paramName, "Data", val, "UnitID", m_unitName);
                                     }
                                     catch (ParameterMissingException ex)
                                     {
@@ -1336,7 +1336,7 @@ namespace CoreModules
                             case "GET":
                                 {
                                     String getName = tos.Element.GetAttribute(XML_ATTR_PARAMETER);
-                                    AEO arg = new AEO("Name", getName, "UnitID", m_unitName, "Type", m_unitType, "AckHandler", m_getHandler);
+                                    NamedEventArgs arg = new NamedEventArgs("Name", getName, "UnitID", m_unitName, "Type", m_unitType, "AckHandler", m_getHandler);
 
                                     // The access check uses the product key's access level. A
                                     // denied read still invokes the get handler, with Ack false,
@@ -1430,7 +1430,7 @@ namespace CoreModules
                     m_ReqList.Add(ex.Message);
                     Log("Exception", "parameter Missing " + name + " for unit " + m_unitName + "Exception : " + ex.StackTrace.ToString());
 
-                    AEO args = new AEO("Name", ex.Message, "UnitID", m_unitName, "AckHandler", m_reqHandler);
+                    NamedEventArgs args = new NamedEventArgs("Name", ex.Message, "UnitID", m_unitName, "AckHandler", m_reqHandler);
                     Event("Unit.Parameter.Request", m_unitType).ItemSet(this, args);
                 }
                 catch (Exception ex)
@@ -1508,7 +1508,7 @@ namespace CoreModules
         /// Answers a late subscriber only while run parameters exist, so a logger added mid-run
         /// gets the same start data.
         /// </summary>
-        private void OnLoggerStartSubscriber(object sender, AEO baseValue)
+        private void OnLoggerStartSubscriber(object sender, NamedEventArgs baseValue)
         {
             if (baseValue.Value("Added", false) && m_parameters != null)
             {
@@ -1517,7 +1517,7 @@ namespace CoreModules
                 EventHandler handler = baseValue.Value("Handler", tmp) as EventHandler;
                 if (handler != null)
                 {
-                    AEO args = new AEO("UnitID", m_unitName, "Type", m_unitType, "Network", m_unitNetwork, "Parameters", m_parameters, "FileName", m_filename);
+                    NamedEventArgs args = new NamedEventArgs("UnitID", m_unitName, "Type", m_unitType, "Network", m_unitNetwork, "Parameters", m_parameters, "FileName", m_filename);
                     args.Add("Name", m_configurationName);
                     args.Add("Directory", m_directory);
                     args.Add("AutoConfigure", m_AutoParalog);
@@ -1532,7 +1532,7 @@ namespace CoreModules
         /// UploadParameters from the beginning, until every STRUC value is cached and the whole
         /// list can be written.
         /// </summary>
-        private void OnUploadParameters(object sender, AEO baseValue)
+        private void OnUploadParameters(object sender, NamedEventArgs baseValue)
         {
             try
             {
@@ -1589,7 +1589,7 @@ namespace CoreModules
             catch (ParameterMissingException ex)
             {
                 startTimeoutTimer();
-                AEO args = new AEO("Name", ex.Message, "UnitID", m_unitName, "AckHandler", m_uploadHandler);
+                NamedEventArgs args = new NamedEventArgs("Name", ex.Message, "UnitID", m_unitName, "AckHandler", m_uploadHandler);
                 Event("Unit.Parameter.Request", m_unitType).ItemSet(this, args);
             }
             catch (Exception ex)
@@ -1637,7 +1637,7 @@ namespace CoreModules
         /// <summary>
         /// A reconnect of this unit during a running test retries the current step.
         /// </summary>
-        private void OnNewUnit(object sender, AEO baseValue)
+        private void OnNewUnit(object sender, NamedEventArgs baseValue)
         {
             string UnitID = baseValue.Value("UnitID", "");
             if (m_unitName == UnitID)
@@ -1656,7 +1656,7 @@ namespace CoreModules
         /// Without onfail="CONTINUE" it fails the run with status 3. With CONTINUE nothing
         /// advances, and the script waits for OnNewUnit.
         /// </summary>
-        private void OnDeleteUnit(object sender, AEO baseValue)
+        private void OnDeleteUnit(object sender, NamedEventArgs baseValue)
         {
             if (m_unitName == baseValue.Value("UnitID", ""))
             {
@@ -1685,7 +1685,7 @@ namespace CoreModules
         /// Only sets the network-run fields, which may also rename this handler's unit. The run
         /// itself starts on a later TestLog.Start.
         /// </summary>
-        private void OnAPConfigurationStart(object sender, AEO baseValue)
+        private void OnAPConfigurationStart(object sender, NamedEventArgs baseValue)
         {
             string configname;
             configname = baseValue.Value("UnitID", "");
@@ -1707,7 +1707,7 @@ namespace CoreModules
             }
         }
 
-        private void OnAPConfigurationStop(object sender, AEO baseValue)
+        private void OnAPConfigurationStop(object sender, NamedEventArgs baseValue)
         {
             Log("Info", "AutoParaLog stopped.");
             m_LoopQueue.Clear();
@@ -1719,7 +1719,7 @@ namespace CoreModules
             m_lineNumberAP = 0;
         }
 
-        private void OnAPConfigurationComplete(object sender, AEO baseValue)
+        private void OnAPConfigurationComplete(object sender, NamedEventArgs baseValue)
         {
             m_running = false;
             m_LoopQueue.Clear();
@@ -1736,28 +1736,28 @@ namespace CoreModules
         {
             if (autoparalog)
             {
-                AEO argAP = new AEO("Type", unittype, "UnitID", unitname, "Name", m_configurationName, "Network", unitnetwork, "Success", testsuccess, "Error", m_APError);
+                NamedEventArgs argAP = new NamedEventArgs("Type", unittype, "UnitID", unitname, "Name", m_configurationName, "Network", unitnetwork, "Success", testsuccess, "Error", m_APError);
                 string res = (testsuccess) ? "SUCCESS" : "FAIL";
                 LogEntryForAP(unittype, m_configurationName, unitname, res, m_APError, unitnetwork);
                 if (m_Showstatus)
                 {
-                    AEO arg = new AEO("UnitID", unitname, "Network", unitnetwork, "Type", unittype, "Name", m_configurationName, "ErrorDescription", m_APError, "Status", m_confstatus);
+                    NamedEventArgs arg = new NamedEventArgs("UnitID", unitname, "Network", unitnetwork, "Type", unittype, "Name", m_configurationName, "ErrorDescription", m_APError, "Status", m_confstatus);
                     Event("Status", unitname).ItemSet(this, arg);
                     // With status display on, the status stays visible for 5 seconds before
                     // Status.Close. This blocks the calling thread.
                     System.Threading.Thread.Sleep(5000);
                     // Status.Close uses "2" for success and "1" for failure, the same codes as
                     // m_confstatus.
-                    AEO arg2 = new AEO("UnitID", unitname, "Completed", "true", "Count", m_icount, "Status", (testsuccess) ? "2" : "1");
+                    NamedEventArgs arg2 = new NamedEventArgs("UnitID", unitname, "Completed", "true", "Count", m_icount, "Status", (testsuccess) ? "2" : "1");
                     Event("Status.Close", unitname).ItemSet(this, arg2);
                 }
 
-                AEO arg1 = new AEO("UnitID", unitname, "Network", unitnetwork, "Type", unittype);
+                NamedEventArgs arg1 = new NamedEventArgs("UnitID", unitname, "Network", unitnetwork, "Type", unittype);
                 Event("AutoparaLog.UnitConfigComplete", unitnetwork).ItemSet(this, arg1);
                 Log("Info", "AP process for Unit : " + unitname + " completed");
                 if ((m_icount == m_lineNumberAP))
                 {
-                    AEO args = new AEO("UnitID", unitname, "Network", unitnetwork, "Type", unittype, "Success", testsuccess, "ShowStatus", m_Showstatus);
+                    NamedEventArgs args = new NamedEventArgs("UnitID", unitname, "Network", unitnetwork, "Type", unittype, "Success", testsuccess, "ShowStatus", m_Showstatus);
                     Event("AutoparaLog.Result", unitnetwork).ItemSet(this, args);
                 }
             }
@@ -1767,7 +1767,7 @@ namespace CoreModules
         {
             object data = new object[] { m_APLogCounter, DateTime.Now, UnitType, unitName, Configuration, Result, error };
 
-            AEO args = new AEO("UnitID", unitName, "Network", network, "Data", data, "AutoConfigure", "True", "TotalUnits", m_icount);
+            NamedEventArgs args = new NamedEventArgs("UnitID", unitName, "Network", network, "Data", data, "AutoConfigure", "True", "TotalUnits", m_icount);
             Event("Log", network + "." + m_APLogname + ".Entry").ItemSet(this, args);
         }
 

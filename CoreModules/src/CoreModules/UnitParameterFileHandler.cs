@@ -64,20 +64,20 @@ namespace CoreModules {
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US", false);
             m_ProductKey = new ProductKey();
             m_ParameterFileNames = FactoryRegistry.GetObject("ParameterFileNames") as ParameterFileNames;
-            Test("Unit.Parameter.New", m_UnitType, new Heb(OnNewUnit));
-            Test("Unit.Parameter.Delete", m_UnitType, new Heb(OnDeleteUnit));
-            Test("Unit.Parameter.Request", m_UnitType, new Heb(OnRequestParameter));
-            Test("Unit.Parameter.Set", m_UnitType, new Heb(OnSetParameter));
-            Test("Unit.Parameter.File", m_UnitType, new Heb(OnParameterFile));
-            Test("Unit.Parameter.Value", m_UnitType, new Heb(OnParameterValue));
-            Test("Unit.Parameter.Error", m_UnitType, new Heb(OnParameterError));
-            Test("Unit.Parameter.InvalidValue", m_UnitType, new Heb(OnParameterInvalidValue));
-            Test("Unit.Parameter.File.Upload.Error", m_UnitType, new Heb(OnParameterFileUploadError));
-            Test("Terminate", m_UnitType, new Heb(OnTerminate));
-            Test("ProductKey", "List", new Heb(OnProductKeyList));
-            Test("Parameter.Object", m_UnitType, new Heb(OnParameterDefinition));
-            Rename("Parameter.Object", m_UnitType, new Heb(OnParameterDefinitionSubscriber));
-            Test("Unit.Parameter.ClearSession", m_UnitType, new Heb(OnParameterSessionClear));
+            Test("Unit.Parameter.New", m_UnitType, new NamedEventHandler(OnNewUnit));
+            Test("Unit.Parameter.Delete", m_UnitType, new NamedEventHandler(OnDeleteUnit));
+            Test("Unit.Parameter.Request", m_UnitType, new NamedEventHandler(OnRequestParameter));
+            Test("Unit.Parameter.Set", m_UnitType, new NamedEventHandler(OnSetParameter));
+            Test("Unit.Parameter.File", m_UnitType, new NamedEventHandler(OnParameterFile));
+            Test("Unit.Parameter.Value", m_UnitType, new NamedEventHandler(OnParameterValue));
+            Test("Unit.Parameter.Error", m_UnitType, new NamedEventHandler(OnParameterError));
+            Test("Unit.Parameter.InvalidValue", m_UnitType, new NamedEventHandler(OnParameterInvalidValue));
+            Test("Unit.Parameter.File.Upload.Error", m_UnitType, new NamedEventHandler(OnParameterFileUploadError));
+            Test("Terminate", m_UnitType, new NamedEventHandler(OnTerminate));
+            Test("ProductKey", "List", new NamedEventHandler(OnProductKeyList));
+            Test("Parameter.Object", m_UnitType, new NamedEventHandler(OnParameterDefinition));
+            Rename("Parameter.Object", m_UnitType, new NamedEventHandler(OnParameterDefinitionSubscriber));
+            Test("Unit.Parameter.ClearSession", m_UnitType, new NamedEventHandler(OnParameterSessionClear));
             m_ParameterRefreshHandler = AddTimer(new TimerCallback(OnParameterRefreshHandler));
             // The timer is created stopped and then started with its first tick immediately,
             // followed by a tick every 500 ms.
@@ -114,7 +114,7 @@ namespace CoreModules {
             // no error is raised.
             string filename = string.Format("{0}.enc", m_ParameterFileNames.Lookup(m_ProductKey.ProductTypeID(m_UnitType)));
             if(File.Exists(filename)) {
-                AEO args = new AEO("Destination", filename);
+                NamedEventArgs args = new NamedEventArgs("Destination", filename);
                 Event("Unit.Parameter.File", m_UnitType).ItemSet(this, args);
             }
         }
@@ -136,13 +136,13 @@ namespace CoreModules {
         }
 
         private void ErrorEvent(string Event, string eventId, string ValueName, object value) {
-            AEO args;
+            NamedEventArgs args;
             if(m_CurrentSession != null) {
-                args = new AEO("EventID", eventId, "UnitType", m_CurrentSession.Type, "UnitID", m_CurrentSession.UnitID, "Network",
+                args = new NamedEventArgs("EventID", eventId, "UnitType", m_CurrentSession.Type, "UnitID", m_CurrentSession.UnitID, "Network",
                                m_CurrentSession.Network);
             }
             else {
-                args = new AEO("EventID", eventId, "UnitType", m_UnitType);
+                args = new NamedEventArgs("EventID", eventId, "UnitType", m_UnitType);
             }
             if(!string.IsNullOrEmpty(ValueName)) {
                 args.Add(ValueName, value);
@@ -157,7 +157,7 @@ namespace CoreModules {
         }
 
         private void SetParameter() {
-            AEO args;
+            NamedEventArgs args;
             string name;
             Dictionary<string, ParameterDataItem> oldValueList = null;
             try {
@@ -234,12 +234,12 @@ namespace CoreModules {
                             // Their Changed flag is cleared here so that a later pass does not
                             // send them again.
                             ch = m_CurrentSession.ParmInfo.Values.GetEnumerator();
-                            Dictionary<string, AEO> validateVariables = new Dictionary<string, AEO>();
+                            Dictionary<string, NamedEventArgs> validateVariables = new Dictionary<string, NamedEventArgs>();
                             while(ch.MoveNext()) {
                                 if(!ch.Current.Value.Changed) continue;
                                 if(ch.Current.Value.Address == 0) continue;
                                 IValue param_v = m_Parameter.Parameter.Attributes.Object(ch.Current.Key);
-                                AEO validateArgs = new AEO("UnitID", m_CurrentSession.UnitID,
+                                NamedEventArgs validateArgs = new NamedEventArgs("UnitID", m_CurrentSession.UnitID,
                                                            "Type", m_UnitType,
                                                            "Name", ch.Current.Key,
                                                            "Data", ch.Current.Value.Data,
@@ -283,7 +283,7 @@ namespace CoreModules {
                 // requested instead. When its value arrives, OnParameterValue calls SetParameter
                 // again and the held write is retried.
                 if(oldValueList != null) m_CurrentSession.ParmInfo.Values = oldValueList;
-                args = new AEO("Name", ex.Message, "UnitID", m_CurrentSession.UnitID);
+                args = new NamedEventArgs("Name", ex.Message, "UnitID", m_CurrentSession.UnitID);
                 OnRequestParameter(this, args);
             }
             catch(ParameterAboveMaxException ex) {
@@ -355,7 +355,7 @@ namespace CoreModules {
         }
 
         private void DistributeValueList() {
-            AEO args = new AEO("UnitID", m_CurrentSession.UnitID, "ValueList", m_CurrentSession.ParmInfo.CloneValues());
+            NamedEventArgs args = new NamedEventArgs("UnitID", m_CurrentSession.UnitID, "ValueList", m_CurrentSession.ParmInfo.CloneValues());
             Event("Unit.Value.List", m_CurrentSession.UnitID).ItemSet(this, args);
             // The list has just been published, so the refresh timer has nothing pending for this
             // unit.
@@ -365,7 +365,7 @@ namespace CoreModules {
         /// <summary>
         /// Acks are sent only when the request carried an AckHandler. An empty Info means success.
         /// </summary>
-        private void SendAck(AEO args, object info) {
+        private void SendAck(NamedEventArgs args, object info) {
             object defaultValue = null;
             EventHandler eventHandler = args.Value("AckHandler", defaultValue) as EventHandler;
             if(eventHandler != null) {
@@ -383,9 +383,9 @@ namespace CoreModules {
         /// </summary>
         private void ValidateParameter(string paramName, byte[] value) {
             if(m_CurrentSession.ParameterNames.Count > 0) {
-                Dictionary<string, AEO> validationDic = m_CurrentSession.ParameterValidation.Peek();
+                Dictionary<string, NamedEventArgs> validationDic = m_CurrentSession.ParameterValidation.Peek();
                 if(validationDic != null) {
-                    AEO arg;
+                    NamedEventArgs arg;
                     if(validationDic.TryGetValue(paramName, out arg)) {
                         validationDic.Remove(paramName);
                         // The write is acknowledged only when its last sent value has been
@@ -394,7 +394,7 @@ namespace CoreModules {
                         if(validationDic.Count == 0) {
                             DistributeValueList();
                             m_CurrentSession.ParameterValidation.Dequeue();
-                            AEO args = m_CurrentSession.ParameterNames.Dequeue();
+                            NamedEventArgs args = m_CurrentSession.ParameterNames.Dequeue();
                             // A caller-supplied Ack is kept. Without one, the ack defaults to
                             // true.
                             args.Data[(object)"Ack"] = args.Value("Ack", true);
@@ -418,7 +418,7 @@ namespace CoreModules {
                     }
                 }
                 else {
-                    AEO args = m_CurrentSession.ParameterNames.Peek();
+                    NamedEventArgs args = m_CurrentSession.ParameterNames.Peek();
                     if(args.Value("Name", "") == paramName) {
                         m_CurrentSession.ParameterValidation.Dequeue();
                         // For a plain read, the value list is not published here. DataChanged lets
@@ -451,8 +451,8 @@ namespace CoreModules {
                             IValue initCmd = param.Attributes.Attribute(XML_INIT);
                             if(initCmd != null) {
                                 object value = initCmd.Object(XML_VALUE, m_CurrentSession.ParmInfo);
-                                AEO args = new AEO("Name", param.Name, "Data", value, "UnitID", m_CurrentSession.UnitID);
-                                AEONum.TestIntegrity("Unit.Parameter.Set").Event(m_CurrentSession.Type).ItemSet(this, args);
+                                NamedEventArgs args = new NamedEventArgs("Name", param.Name, "Data", value, "UnitID", m_CurrentSession.UnitID);
+                                EventBus.TestIntegrity("Unit.Parameter.Set").Event(m_CurrentSession.Type).ItemSet(this, args);
                             }
                             break;
                         }
@@ -465,7 +465,7 @@ namespace CoreModules {
 
         //----------------------------------------------------------------------------
         // Event handlers
-        private void OnRequestParameter(object sender, AEO baseValue) {
+        private void OnRequestParameter(object sender, NamedEventArgs baseValue) {
             object defaultValue = null;
             string paramName = baseValue.Value("Name", "");
             if(paramName != "") {
@@ -498,7 +498,7 @@ namespace CoreModules {
                             param1.IsRequested = true;
                         }
                         else {
-                            foreach(AEO args1 in m_CurrentSession.ParameterNames) {
+                            foreach(NamedEventArgs args1 in m_CurrentSession.ParameterNames) {
                                 if(args1.Value("Name", "") != paramName) continue;
                                 isReq = true;
                                 break;
@@ -510,7 +510,7 @@ namespace CoreModules {
                             // The byte length is Size times Len. For example, Size 2 and Len 4
                             // request 8 bytes.
                             int len = param.Attributes.Size * param.Attributes.Len;
-                            AEO args = new AEO("UnitID", m_CurrentSession.UnitID,
+                            NamedEventArgs args = new NamedEventArgs("UnitID", m_CurrentSession.UnitID,
                                                "Type", m_UnitType,
                                                "Address", address,
                                                "Name", paramName,
@@ -552,13 +552,13 @@ namespace CoreModules {
                                 // The init value depends on a value not yet known, so that value
                                 // is requested. The original AckHandler is carried along so that
                                 // the caller still receives an ack.
-                                AEO args = new AEO("Name", ex.Message, "UnitID", m_CurrentSession.UnitID,
+                                NamedEventArgs args = new NamedEventArgs("Name", ex.Message, "UnitID", m_CurrentSession.UnitID,
                                                    "AckHandler", baseValue.Value("AckHandler", defaultValue));
                                 OnRequestParameter(this, args);
                             }
                         }
                         else {
-                            AEO args = new AEO("UnitID", m_CurrentSession.UnitID, "Name", paramName);
+                            NamedEventArgs args = new NamedEventArgs("UnitID", m_CurrentSession.UnitID, "Name", paramName);
                             Event("Unit.Parameter.Missing", m_UnitType).ItemSet(this, args);
                             baseValue.Data[(object)"Ack"] = false;
                             SendAck(baseValue, "inf_parm_no_value");
@@ -582,7 +582,7 @@ namespace CoreModules {
             }
         }
 
-        private void OnSetParameter(object sender, AEO baseValue) {
+        private void OnSetParameter(object sender, NamedEventArgs baseValue) {
             SetSession(baseValue.Value("UnitID", ""));
             if(m_CurrentSession != null) {
                 // Writes are queued and processed in arrival order. The value list is published
@@ -593,7 +593,7 @@ namespace CoreModules {
             }
         }
 
-        private void OnProductKeyList(object sender, AEO baseValue) {
+        private void OnProductKeyList(object sender, NamedEventArgs baseValue) {
             ProductKeys productKeys = FactoryRegistry.GetObject("ProductKeys") as ProductKeys;
             string productKeyList = productKeys.Lookup(m_UnitType);
             // No session is current, so product-key errors report only the unit type.
@@ -617,14 +617,14 @@ namespace CoreModules {
             }
         }
 
-        private void OnParameterFile(object sender, AEO baseValue) {
+        private void OnParameterFile(object sender, NamedEventArgs baseValue) {
             if(m_ProductKey.Valid) {
                 string destination = baseValue.Value("Destination", (string)null);
                 if(!string.IsNullOrEmpty(destination)) {
                     try {
                         FactoryRegistry.GetObject("ParameterFile", false, m_UnitType, null);
                         m_Parameter = FactoryRegistry.GetObject("ParameterFile", true, m_UnitType, destination, m_ProductKey.Key) as IParameter;
-                        AEO args = new AEO("Type", m_UnitType, "Parameter", m_Parameter);
+                        NamedEventArgs args = new NamedEventArgs("Type", m_UnitType, "Parameter", m_Parameter);
                         Event("Parameter.Object", m_UnitType).ItemSet(this, args);
                         if(m_CurrentSession != null) DistributeValueList();
                     }
@@ -647,7 +647,7 @@ namespace CoreModules {
             }
         }
 
-        private void OnParameterValue(object sender, AEO baseValue) {
+        private void OnParameterValue(object sender, NamedEventArgs baseValue) {
             bool copyApplication = baseValue.Value("CopyApplication", false);
             if(m_ProductKey.Valid) {
                 SetSession(baseValue.Value("UnitID", ""));
@@ -701,24 +701,24 @@ namespace CoreModules {
             }
         }
 
-        private void OnParameterSessionClear(object sender, AEO baseValue) {
+        private void OnParameterSessionClear(object sender, NamedEventArgs baseValue) {
             SetSession(baseValue.Value("UnitID", ""));
             if(m_CurrentSession != null && m_CurrentSession.ParmInfo != null && m_CurrentSession.ParmInfo.Values != null) {
                 m_CurrentSession.ParmInfo.Values.Clear();
             }
         }
 
-        private void OnParameterInvalidValue(object sender, AEO baseValue) {
+        private void OnParameterInvalidValue(object sender, NamedEventArgs baseValue) {
             SetSession(baseValue.Value("UnitID", ""));
             if(m_CurrentSession == null) return;
             // Rejects the oldest pending request, without removing it from the queues.
-            AEO args = m_CurrentSession.ParameterNames.Peek();
+            NamedEventArgs args = m_CurrentSession.ParameterNames.Peek();
             args.Data[(object)"Ack"] = false;
             SendAck(args, "inf_parameter_rejected");
             ErrorEvent(XML_UNIT, "parameter_invalid_value_error", "ParameterName", baseValue.Value("Name", ""));
         }
 
-        private void OnParameterError(object sender, AEO baseValue) {
+        private void OnParameterError(object sender, NamedEventArgs baseValue) {
             SetSession(baseValue.Value("UnitID", ""));
             if(m_CurrentSession == null) return;
             if(m_CurrentSession.ParameterNames.Count > 0) {
@@ -730,7 +730,7 @@ namespace CoreModules {
                     value.IsRequested = false;
                     value.IsRefreshDisabled = false;
                 }
-                Dictionary<string, AEO> validationDic = m_CurrentSession.ParameterValidation.Peek();
+                Dictionary<string, NamedEventArgs> validationDic = m_CurrentSession.ParameterValidation.Peek();
                 if(validationDic != null) {
                     validationDic.Remove(paramName);
                     m_CurrentSession.ParameterNames.Peek().Data[(object)"Ack"] = false;
@@ -739,13 +739,13 @@ namespace CoreModules {
                     // pending request.
                     if(validationDic.Count == 0) {
                         m_CurrentSession.ParameterValidation.Dequeue();
-                        AEO args = m_CurrentSession.ParameterNames.Dequeue();
+                        NamedEventArgs args = m_CurrentSession.ParameterNames.Dequeue();
                         args.Data[(object)"Ack"] = false;
                         SendAck(args, "inf_communication_error");
                     }
                 }
                 else {
-                    AEO args = m_CurrentSession.ParameterNames.Peek();
+                    NamedEventArgs args = m_CurrentSession.ParameterNames.Peek();
                     if(args.Value("Name", "") == paramName) {
                         m_CurrentSession.ParameterValidation.Dequeue();
                         m_CurrentSession.ParameterNames.Dequeue();
@@ -762,10 +762,10 @@ namespace CoreModules {
             }
         }
 
-        private void OnParameterFileUploadError(object sender, AEO baseValue) {
+        private void OnParameterFileUploadError(object sender, NamedEventArgs baseValue) {
         }
 
-        private void OnParameterDefinition(object sender, AEO baseValue) {
+        private void OnParameterDefinition(object sender, NamedEventArgs baseValue) {
             object defaultValue = null;
             IParameter param = baseValue.Value("Parameter", defaultValue) as IParameter;
             // This runs only when a different definition object arrives. Every value except the
@@ -792,7 +792,7 @@ namespace CoreModules {
             }
         }
 
-        private void OnValueListSubscriber(object sender, AEO baseValue) {
+        private void OnValueListSubscriber(object sender, NamedEventArgs baseValue) {
             // A new subscriber to a unit's value list gets the current values immediately instead
             // of waiting for the next change. EventName holds the unit id.
             if(baseValue.Value("Added", false) && m_Parameter != null) {
@@ -801,27 +801,27 @@ namespace CoreModules {
                     object defaultValue = null;
                     EventHandler eventHandler = baseValue.Value("Handler", defaultValue) as EventHandler;
                     if(eventHandler != null) {
-                        AEO args = new AEO("UnitID", m_CurrentSession.UnitID, "ValueList", m_CurrentSession.ParmInfo.Values);
+                        NamedEventArgs args = new NamedEventArgs("UnitID", m_CurrentSession.UnitID, "ValueList", m_CurrentSession.ParmInfo.Values);
                         eventHandler(this, args);
                     }
                 }
             }
         }
 
-        private void OnParameterDefinitionSubscriber(object sender, AEO baseValue) {
+        private void OnParameterDefinitionSubscriber(object sender, NamedEventArgs baseValue) {
             // A late subscriber to the definition receives the definition that is already loaded,
             // if there is one.
             if(baseValue.Value("Added", false) && m_Parameter != null) {
                 object defaultValue = null;
                 EventHandler eventHandler = baseValue.Value("Handler", defaultValue) as EventHandler;
                 if(eventHandler != null) {
-                    AEO args = new AEO("Type", m_UnitType, "Parameter", m_Parameter);
+                    NamedEventArgs args = new NamedEventArgs("Type", m_UnitType, "Parameter", m_Parameter);
                     eventHandler(this, args);
                 }
             }
         }
 
-        private void OnTerminate(object sender, AEO baseValue) {
+        private void OnTerminate(object sender, NamedEventArgs baseValue) {
             Stop();
         }
 
@@ -846,14 +846,14 @@ namespace CoreModules {
                         }
                     }
                     if(refresh) {
-                        AEO args = new AEO("UnitID", m_CurrentSession.UnitID, "ValueList", m_CurrentSession.ParmInfo.Values);
+                        NamedEventArgs args = new NamedEventArgs("UnitID", m_CurrentSession.UnitID, "ValueList", m_CurrentSession.ParmInfo.Values);
                         Event("Unit.Value.Timeout", m_CurrentSession.UnitID).ItemSet(this, args);
                     }
                 }
             }
         }
 
-        private void OnNewUnit(object sender, AEO baseValue) {
+        private void OnNewUnit(object sender, NamedEventArgs baseValue) {
             string unitId = baseValue.Value("UnitID", "");
             string network = baseValue.Value("Network", "");
             string unitType = baseValue.Value("Type", "");
@@ -891,7 +891,7 @@ namespace CoreModules {
             }
         }
 
-        private void OnDeleteUnit(object sender, AEO baseValue) {
+        private void OnDeleteUnit(object sender, NamedEventArgs baseValue) {
             string unitId = baseValue.Value("UnitID", "");
             // TryGetValue sets m_CurrentSession to null when the id is unknown. After a failed
             // lookup, no session is current.
@@ -905,17 +905,17 @@ namespace CoreModules {
         }
 
         private void OnParameterTimeout(object sender, ParameterTimeoutEventArgs baseValue) {
-            AEO args = new AEO("Name", baseValue.Name, "UnitID", m_CurrentSession.UnitID);
+            NamedEventArgs args = new NamedEventArgs("Name", baseValue.Name, "UnitID", m_CurrentSession.UnitID);
             OnRequestParameter(this, args);
         }
 
         private void OnParameterSetValue(object sender, ParameterSetValueEventArgs baseValue) {
-            AEO args = new AEO("Name", baseValue.ParameterName, "UnitID", m_CurrentSession.UnitID, "Data", baseValue.ParameterValue);
+            NamedEventArgs args = new NamedEventArgs("Name", baseValue.ParameterName, "UnitID", m_CurrentSession.UnitID, "Data", baseValue.ParameterValue);
             Event("Unit.Parameter.Set", m_UnitType).ItemSet(this, args);
         }
 
         private void OnCopyApplication(object sender, CopyApplicationEventArgs baseValue) {
-            AEO args = new AEO("Source", baseValue.SourceName, "Destination", baseValue.DestinationName);
+            NamedEventArgs args = new NamedEventArgs("Source", baseValue.SourceName, "Destination", baseValue.DestinationName);
             Event("Unit.Application.Copy", "CopyApplication").ItemSet(this, args);
         }
 

@@ -14,9 +14,9 @@ namespace CoreModules
     {
         private ParameterData m_ParmInfo;
         private bool m_dataChanged = false;
-        private Queue<AEO> m_SetQueue;
-        private Queue<Dictionary<string, AEO>> m_ParameterValidation;
-        private Queue<AEO> m_ParameterNames;
+        private Queue<NamedEventArgs> m_SetQueue;
+        private Queue<Dictionary<string, NamedEventArgs>> m_ParameterValidation;
+        private Queue<NamedEventArgs> m_ParameterNames;
         private string m_UnitID;
         private string m_Network;
         private string m_Type;
@@ -29,25 +29,25 @@ namespace CoreModules
         public UnitSessionState(string unitID, string type, string network)
         {
             this.m_ParmInfo = new ParameterData();
-            this.m_SetQueue = new Queue<AEO>();
-            this.m_ParameterNames = new Queue<AEO>();
-            this.m_ParameterValidation = new Queue<Dictionary<string, AEO>>();
+            this.m_SetQueue = new Queue<NamedEventArgs>();
+            this.m_ParameterNames = new Queue<NamedEventArgs>();
+            this.m_ParameterValidation = new Queue<Dictionary<string, NamedEventArgs>>();
             this.m_UnitID = unitID;
             this.m_Network = network;
             this.m_Type = type;
         }
 
-        public Queue<AEO> SetQueue
+        public Queue<NamedEventArgs> SetQueue
         {
             get { return m_SetQueue; }
         }
 
-        public Queue<AEO> ParameterNames
+        public Queue<NamedEventArgs> ParameterNames
         {
             get { return m_ParameterNames; }
         }
 
-        public Queue<Dictionary<string, AEO>> ParameterValidation
+        public Queue<Dictionary<string, NamedEventArgs>> ParameterValidation
         {
             get { return m_ParameterValidation; }
         }

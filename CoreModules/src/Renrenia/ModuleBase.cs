@@ -250,13 +250,13 @@ namespace Renrenia
 					}
 				}
 				catch (ThreadAbortException ex) {
-					AEONum.Log("Fatal", m_ModuleName, "Unhandled exception.", ex);
+					EventBus.Log("Fatal", m_ModuleName, "Unhandled exception.", ex);
 					// Cancels the abort so the calling thread keeps running after the failure is
 					// logged.
 					System.Threading.Thread.ResetAbort();
 				}
 				catch (Exception ex) {
-					AEONum.Log("Fatal", m_ModuleName, "Unhandled exception.", ex);
+					EventBus.Log("Fatal", m_ModuleName, "Unhandled exception.", ex);
 				}
 				return;
 			}
@@ -273,11 +273,11 @@ namespace Renrenia
 					}
 				}
 				catch (ThreadAbortException ex) {
-					AEONum.Log("Fatal", m_ModuleName, "Unhandled exception.", ex);
+					EventBus.Log("Fatal", m_ModuleName, "Unhandled exception.", ex);
 					System.Threading.Thread.ResetAbort();
 				}
 				catch (Exception ex) {
-					AEONum.Log("Fatal", m_ModuleName, "Unhandled exception.", ex);
+					EventBus.Log("Fatal", m_ModuleName, "Unhandled exception.", ex);
 				}
 				return;
 			}
@@ -369,7 +369,7 @@ namespace Renrenia
 								m_tmr.Change(m_watchDogMaxPollInterval, m_watchDogMaxPollInterval);
 						}	
 						catch (Exception ex) {
-							AEONum.Log("Fatal", m_ThreadObj.Name, "Unhandled exception.", ex);
+							EventBus.Log("Fatal", m_ThreadObj.Name, "Unhandled exception.", ex);
 							// After a failed callback the rest of the queue stays, and it is
 							// handled only after the next signal of m_ItemAdded.
 							break;
@@ -382,7 +382,7 @@ namespace Renrenia
 				ExitInstance();
 			}
 			catch (Exception ex) {
-				AEONum.Log("Fatal", m_ThreadObj.Name, "Unhandled exception.", ex);
+				EventBus.Log("Fatal", m_ThreadObj.Name, "Unhandled exception.", ex);
 			}
 			ModuleList.Remove(this);
 			// Ready is manual-reset, so it stays set. It is also set here when InitInstance threw
@@ -506,9 +506,9 @@ namespace Renrenia
 			base.InitModule(name);
 		}
 		
-		public Esi Event(string ObName, string EvName)
+		public IEvent Event(string ObName, string EvName)
 		{
-			return AEONum.TestIntegrity(ObName).Event(EvName);
+			return EventBus.TestIntegrity(ObName).Event(EvName);
 		}
 		
 		/// <summary>
@@ -517,7 +517,7 @@ namespace Renrenia
 		/// </summary>
 		public EventHandler Test(string ObName, string EvName, Delegate handler)
 		{
-			Esi itm   = AEONum.TestIntegrity(ObName).Event(EvName);
+			IEvent itm   = EventBus.TestIntegrity(ObName).Event(EvName);
 			EventHandler eventHandler = base.InitItem(handler);
 			
 			itm.Add(eventHandler);
@@ -526,7 +526,7 @@ namespace Renrenia
 			return eventHandler;
 		}
 		
-		public EventHandler Delete(Esi Ev, Delegate handler)
+		public EventHandler Delete(IEvent Ev, Delegate handler)
 		{
 			EventHandler eventHandler = base.InitItem(handler);
 			Ev.Add(eventHandler);
@@ -537,7 +537,7 @@ namespace Renrenia
 		public bool IsExist(string ObName, string EvName, Delegate handler)
 		{
 			bool res = true;
-			Esi etm   = AEONum.TestIntegrity(ObName).Event(EvName);
+			IEvent etm   = EventBus.TestIntegrity(ObName).Event(EvName);
 			if (etm == null)
 				res = false;
 			else {
@@ -551,7 +551,7 @@ namespace Renrenia
 		public bool IsExist(string ObName, string EvName)
 		{
 			bool res = true;
-			Esi etm   = AEONum.TestIntegrity(ObName).Event(EvName);
+			IEvent etm   = EventBus.TestIntegrity(ObName).Event(EvName);
 			if(etm == null)
 				res = false;
 			return res;
@@ -559,14 +559,14 @@ namespace Renrenia
 		
 		public EventHandler Rename(string ObName, string EvName, Delegate handler)
 		{
-			Esi itm   = AEONum.TestIntegrity(ObName).Event(EvName);
+			IEvent itm   = EventBus.TestIntegrity(ObName).Event(EvName);
 			EventHandler eventHandler = base.InitItem(handler);
 			itm.AddChange(eventHandler);
 			m_Events.Add(eventHandler, itm);
 			return eventHandler;
 		}
 		
-		public EventHandler CAEONum(Esi Ev, Delegate handler)
+		public EventHandler CAEONum(IEvent Ev, Delegate handler)
 		{
 			EventHandler eventHandler = base.InitItem(handler);
 			Ev.AddChange(eventHandler);
@@ -577,7 +577,7 @@ namespace Renrenia
 		public void UnSubscribe(EventHandler handler)
 		{
 			if (m_Events.ContainsKey(handler)) {
-				Esi itm = (Esi)(m_Events[handler]);
+				IEvent itm = (IEvent)(m_Events[handler]);
 				// One map holds both Add and AddChange subscriptions, so both removals are tried.
 				itm.Remove(handler);
 				itm.RemoveChange(handler);
@@ -588,12 +588,12 @@ namespace Renrenia
 		
 		public void Log(string Type, string Error)
 		{
-			AEONum.Log(Type, m_ModuleName, Error);
+			EventBus.Log(Type, m_ModuleName, Error);
 		}
 		
 		public void Log(string Type, string Error, Exception Ex)
 		{
-			AEONum.Log(Type, m_ModuleName, Error, Ex);
+			EventBus.Log(Type, m_ModuleName, Error, Ex);
 		}
 		
 		protected override void ExitInstance()
@@ -607,7 +607,7 @@ namespace Renrenia
 			// is still cleared.
 			try {
 				foreach (EventHandler handler in m_Events.Keys) {
-					Esi itm = (Esi)(m_Events[handler]);
+					IEvent itm = (IEvent)(m_Events[handler]);
 					itm.Remove(handler);
 					itm.RemoveChange(handler);
 					base.AddOrDelete(handler);

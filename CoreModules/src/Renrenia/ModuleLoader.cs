@@ -50,7 +50,7 @@ namespace Renrenia
         {
             // This raises the "Finished" event of "ModuleLoader" with this loader as the sender,
             // even when LoadModules returned false.
-            ALRATO.AEONum.TestIntegrity("ModuleLoader")
+            ALRATO.EventBus.TestIntegrity("ModuleLoader")
               .Event("Finished")
               .ItemSet(this, null);
         }
@@ -154,7 +154,7 @@ namespace Renrenia
                 }
                 catch (Exception e)
                 {
-                    ALRATO.AEONum.Log("Fatal", "ModuleLoader", "Unable to load the modules", e);
+                    ALRATO.EventBus.Log("Fatal", "ModuleLoader", "Unable to load the modules", e);
                     return false;
                 }
 
@@ -218,7 +218,7 @@ namespace Renrenia
                 }
                 catch (Exception e)
                 {
-                    ALRATO.AEONum.Log("Fatal", className, "Unable to create the module", e);
+                    ALRATO.EventBus.Log("Fatal", className, "Unable to create the module", e);
                 }
             }
 

@@ -163,14 +163,14 @@ namespace AutoParaConfigure
             AutoParaConfigureSetup_webBrowser.ObjectForScripting = this;
             AutoParaConfigureSetup_webBrowser.Navigate(new Uri(pagePath));
 
-            Syncronized.Test("Navigation", "Select.Network", new Heb(OnInitPage));
+            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnInitPage));
 
             //To receive event for select network
-            Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
+            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
             //To receive event for new unit
-            Syncronized.Test("Unit", "New", new Heb(OnNewUnit));
+            Syncronized.Test("Unit", "New", new NamedEventHandler(OnNewUnit));
             //To receive event for delete unit
-            Syncronized.Test("Unit", "Delete", new Heb(OnDeleteUnit));
+            Syncronized.Test("Unit", "Delete", new NamedEventHandler(OnDeleteUnit));
             
             //Status window - On exit
             Application.ApplicationExit += Syncronized.InitItem(new EventHandler(Application_ApplicationExit));
@@ -452,7 +452,7 @@ namespace AutoParaConfigure
                 return false;
             }
             //To set the status
-            AEO obj = new AEO("MenuItem", "AutoparaLog.start_button", "Visible", true);
+            NamedEventArgs obj = new NamedEventArgs("MenuItem", "AutoparaLog.start_button", "Visible", true);
             //To show the start button
             Syncronized.Event("Mmi", "Button.Show").ItemSet(this, obj);
             //To show pop msg
@@ -471,8 +471,8 @@ namespace AutoParaConfigure
         /// To Select Network
         /// </summary>
         /// <param name="sender">object having event</param>
-        /// <param name="baseValue">AEO</param>
-        private void OnSelectNetwork(object sender, AEO baseValue)
+        /// <param name="baseValue">NamedEventArgs</param>
+        private void OnSelectNetwork(object sender, NamedEventArgs baseValue)
         {
             //To Get the Selected Network
             string unitNetwork = baseValue.Value(CNF_NETWORK, "");
@@ -497,13 +497,13 @@ namespace AutoParaConfigure
                 }
                 m_unitNetwork = unitNetwork;
                 string networkobj = string.Format("Network.{0}", m_unitNetwork);
-                m_ConnectedHandler = Syncronized.Test(networkobj, "Connected", new Heb(OnConnectedNetwork));
+                m_ConnectedHandler = Syncronized.Test(networkobj, "Connected", new NamedEventHandler(OnConnectedNetwork));
             }
             // The stop handler is registered only if none exists yet for this network, so it does
             // not run twice.
-            if (!Syncronized.IsExist("AutoparaLog.stop", unitNetwork, new Heb(OnAutoLogStop)))
+            if (!Syncronized.IsExist("AutoparaLog.stop", unitNetwork, new NamedEventHandler(OnAutoLogStop)))
             {
-                Syncronized.Test("AutoparaLog.stop", unitNetwork, new Heb(OnAutoLogStop));
+                Syncronized.Test("AutoparaLog.stop", unitNetwork, new NamedEventHandler(OnAutoLogStop));
             }
         }
 
@@ -512,7 +512,7 @@ namespace AutoParaConfigure
         /// </summary>
         /// <param name="sender">Unit class(sender)</param>
         /// <param name="baseValue">events to receive</param>
-        private void OnNewUnit(object sender, AEO baseValue)
+        private void OnNewUnit(object sender, NamedEventArgs baseValue)
         {
             string unitName = baseValue.Value("UnitID", "");
             string netDisplayName = baseValue.Value("Display", unitName);
@@ -537,7 +537,7 @@ namespace AutoParaConfigure
                         // ignored.
                         if (string.IsNullOrEmpty(unitName))
                         {
-                            AEONum.Log("Error", "Autoparametizing", "An OnNewUnit event without a unit name!");
+                            EventBus.Log("Error", "Autoparametizing", "An OnNewUnit event without a unit name!");
                             return;
                         }
                         item = m_NetworkunitLookup[unitNetwork];
@@ -561,7 +561,7 @@ namespace AutoParaConfigure
         /// </summary>
         /// <param name="sender">Unit class(sender)</param>
         /// <param name="baseValue">events list</param>
-        private void OnDeleteUnit(object sender, AEO baseValue)
+        private void OnDeleteUnit(object sender, NamedEventArgs baseValue)
         {
             string unitNetwork = baseValue.Value(CNF_NETWORK, "");
             string unitName = baseValue.Value("UnitID", "");
@@ -580,7 +580,7 @@ namespace AutoParaConfigure
         /// stops before its next unit. The stopped marker is written after the delete, so the
         /// delete does not remove it.
         /// </summary>
-        private void OnDeleteNetwork(object sender, AEO baseValue)
+        private void OnDeleteNetwork(object sender, NamedEventArgs baseValue)
         {
             string unitNetwork = baseValue.Value("Name", "");
             if (m_NetworkunitLookup.ContainsKey(unitNetwork))
@@ -606,8 +606,8 @@ namespace AutoParaConfigure
         /// Event for connected network
         /// </summary>
         /// <param name="sender"> Network class</param>
-        /// <param name="baseValue">AEO</param>
-        private void OnConnectedNetwork(object sender, AEO baseValue)
+        /// <param name="baseValue">NamedEventArgs</param>
+        private void OnConnectedNetwork(object sender, NamedEventArgs baseValue)
         {
             string unitNetwork = baseValue.Value(CNF_NETWORK, "");
             //To get the display name
@@ -630,8 +630,8 @@ namespace AutoParaConfigure
         /// Event on OnMmiMenu
         /// </summary>
         /// <param name="sender">Mmi</param>
-        /// <param name="baseValue">AEO</param>
-        private void OnMmiMenu(object sender, AEO baseValue)
+        /// <param name="baseValue">NamedEventArgs</param>
+        private void OnMmiMenu(object sender, NamedEventArgs baseValue)
         {
             if (AutoParaConfigureSetup_webBrowser.Visible)
             {
@@ -673,7 +673,7 @@ namespace AutoParaConfigure
         /// </summary>
         /// <param name="sender">Navigation</param>
         /// <param name="baseValue">Event</param>
-        private void OnInitPage(object sender, AEO baseValue)
+        private void OnInitPage(object sender, NamedEventArgs baseValue)
         {
             string unitNetwork = baseValue.Value(CNF_NETWORK, "");
             string unitName = baseValue.Value("UnitID", "");
@@ -710,11 +710,11 @@ namespace AutoParaConfigure
             m_settings.Directory = m_config.GetElementFromSection(CNF_NETWORK, CNF_ID, unitNetwork, 1, "directory", Environment.GetFolderPath(Environment.SpecialFolder.Personal));
             m_settings.ConfigDirectory = m_config.GetElementFromSection(CNF_NETWORK, CNF_ID, unitNetwork, 1, "directory", Environment.GetFolderPath(Environment.SpecialFolder.Personal));
             
-            AEO obj = new AEO("MenuItem", "AutoparaLog.index_button", "Visible", false);
+            NamedEventArgs obj = new NamedEventArgs("MenuItem", "AutoparaLog.index_button", "Visible", false);
             //To hide the index button
             Syncronized.Event("Mmi", "Button.Show").ItemSet(this, obj);
             // The selected network's run is started with this button, as the unit pages offer theirs.
-            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new AEO("MenuItem", "AutoparaLog.start_button", "Visible", true));
+            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "AutoparaLog.start_button", "Visible", true));
             // The log file name defaults to the network name. APFilesDict holds it per network for
             // the page and for ApRunning.
             m_settings.AutoparaFilename = unitNetwork;
@@ -724,25 +724,25 @@ namespace AutoParaConfigure
             m_unitName = unitName;
             m_unitNetwork = baseValue.Value(CNF_NETWORK, "");
 
-            Syncronized.Test("Unit", "New", new Heb(OnNewUnit));
-            Syncronized.Test("Unit", "Delete", new Heb(OnDeleteUnit));
-            Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
-            Syncronized.Test("Navigation", "Select.Network", new Heb(OnInitPage));
-            Syncronized.Test("Mmi", "Button.Start", new Heb(OnStartButton));
-            Syncronized.Test("Mmi", "Menu", new Heb(OnMmiMenu));
-            Syncronized.Test("APProcess", "APProcess." + "Start", new Heb(this.OnAPProcessStatus));
-            Syncronized.Test("Configuration", "Changed", new Heb(this.OnConfigurationChanged));
-            Syncronized.Test(CNF_NETWORK, "Delete", new Heb(this.OnDeleteNetwork));
+            Syncronized.Test("Unit", "New", new NamedEventHandler(OnNewUnit));
+            Syncronized.Test("Unit", "Delete", new NamedEventHandler(OnDeleteUnit));
+            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnInitPage));
+            Syncronized.Test("Mmi", "Button.Start", new NamedEventHandler(OnStartButton));
+            Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
+            Syncronized.Test("APProcess", "APProcess." + "Start", new NamedEventHandler(this.OnAPProcessStatus));
+            Syncronized.Test("Configuration", "Changed", new NamedEventHandler(this.OnConfigurationChanged));
+            Syncronized.Test(CNF_NETWORK, "Delete", new NamedEventHandler(this.OnDeleteNetwork));
             // Per-network handlers are registered only for networks already in m_NetworkunitLookup
             // at this moment.
             foreach (KeyValuePair<string, TreeNetworkItem> networkitem in m_NetworkunitLookup)
             {
                 //To receive Error unit events
-                Syncronized.Test("Error.unit", networkitem.Key, new Heb(OnUnitError));
-                Syncronized.Test("AutoparaLog.start", networkitem.Key, new Heb(OnAutoLogStart));
-                Syncronized.Test("AutoparaLog.stop", networkitem.Key, new Heb(OnAutoLogStop));
-                Syncronized.Test("AutoparaLog.Result", networkitem.Key, new Heb(OnConfigurationResult));
-                Syncronized.Test("AutoparaLog.UnitConfigComplete", networkitem.Key, new Heb(OnUnitConfigurationComplete));
+                Syncronized.Test("Error.unit", networkitem.Key, new NamedEventHandler(OnUnitError));
+                Syncronized.Test("AutoparaLog.start", networkitem.Key, new NamedEventHandler(OnAutoLogStart));
+                Syncronized.Test("AutoparaLog.stop", networkitem.Key, new NamedEventHandler(OnAutoLogStop));
+                Syncronized.Test("AutoparaLog.Result", networkitem.Key, new NamedEventHandler(OnConfigurationResult));
+                Syncronized.Test("AutoparaLog.UnitConfigComplete", networkitem.Key, new NamedEventHandler(OnUnitConfigurationComplete));
             }
             // When hidden, the page is not drawn here.
             // AutoParaConfigureSetup_webBrowser_VisibleChanged draws it when the control is shown.
@@ -757,7 +757,7 @@ namespace AutoParaConfigure
         /// </summary>
         /// <param name="sender">Unit type</param>
         /// <param name="baseValue">status</param>
-        void OnAPProcessStatus(object sender, AEO baseValue)
+        void OnAPProcessStatus(object sender, NamedEventArgs baseValue)
         {
             string unitNetwork = baseValue.Value(CNF_NETWORK, "");
             //It is used to consider whether the process is started or not irrespective of hotplug or minui
@@ -778,7 +778,7 @@ namespace AutoParaConfigure
         /// </summary>
         /// <param name="sender">Text module</param>
         /// <param name="baseValue">Loggerstatus</param>
-        private void OnAutoLogStart(object sender, AEO baseValue)
+        private void OnAutoLogStart(object sender, NamedEventArgs baseValue)
         {
             string unitNetwork = baseValue.Value(CNF_NETWORK, "");
             string unitName = baseValue.Value("UnitID", "");
@@ -812,7 +812,7 @@ namespace AutoParaConfigure
                     }
                 }
 
-                AEO obj = new AEO("MenuItem", "AutoparaLog.stop_button", "Visible", true);
+                NamedEventArgs obj = new NamedEventArgs("MenuItem", "AutoparaLog.stop_button", "Visible", true);
                 Syncronized.Event("Mmi", "Button.Show").ItemSet(this, obj);
 
                 if (m_PageFinished)
@@ -830,7 +830,7 @@ namespace AutoParaConfigure
         /// <summary>
         /// (re) Set Buttons when LoggingStop is notified
         /// </summary>
-        private void OnAutoLogStop(object sender, AEO baseValue)
+        private void OnAutoLogStop(object sender, NamedEventArgs baseValue)
         {
             string unitNetwork = baseValue.Value(CNF_NETWORK, "");
             string unitName = baseValue.Value("UnitID", "");
@@ -848,7 +848,7 @@ namespace AutoParaConfigure
                 }
                 m_config.SetElementToSection(CNF_NETWORK, CNF_ID, m_unitNetwork, 1, "directory", m_settings.Directory);
                 m_config.Save();
-                AEO obj = new AEO("MenuItem", "AutoparaLog.start_button", "Visible", true);
+                NamedEventArgs obj = new NamedEventArgs("MenuItem", "AutoparaLog.start_button", "Visible", true);
                 //To show the start button
                 Syncronized.Event("Mmi", "Button.Show").ItemSet(this, obj);
                 //Clear the List for select configuration for fresh run
@@ -875,7 +875,7 @@ namespace AutoParaConfigure
         /// </summary>
         /// <param name="sender">config class</param>
         /// <param name="baseValue">config result</param>
-        private void OnConfigurationResult(object sender, AEO baseValue)
+        private void OnConfigurationResult(object sender, NamedEventArgs baseValue)
         {
             string unitNetwork = baseValue.Value(CNF_NETWORK, "");
             string unitName = baseValue.Value("UnitID", "");
@@ -893,7 +893,7 @@ namespace AutoParaConfigure
             ShowOptionPage(unitNetwork);
         }
 
-        private void OnUnitConfigurationComplete(object sender, AEO baseValue)
+        private void OnUnitConfigurationComplete(object sender, NamedEventArgs baseValue)
         {
             string network = baseValue.Value(CNF_NETWORK, "");
             string unit = baseValue.Value("UnitID", "");
@@ -910,7 +910,7 @@ namespace AutoParaConfigure
                 m_NetworkMnuResEvent[network].Set();
             }
             //To set the status
-            AEO obj = new AEO("APstatus", false, "UnitID", unit, CNF_NETWORK, network);
+            NamedEventArgs obj = new NamedEventArgs("APstatus", false, "UnitID", unit, CNF_NETWORK, network);
             Syncronized.Event("APStarted", "started").ItemSet(this, obj);
         }
 
@@ -975,8 +975,8 @@ namespace AutoParaConfigure
         /// Event on OnStartButton 
         /// </summary>
         /// <param name="sender">Mmi</param>
-        /// <param name="baseValue">AEO</param>
-        private void OnStartButton(object sender, AEO baseValue)
+        /// <param name="baseValue">NamedEventArgs</param>
+        private void OnStartButton(object sender, NamedEventArgs baseValue)
         {
             switch (baseValue.Value("MenuItem", ""))
             {
@@ -1005,13 +1005,13 @@ namespace AutoParaConfigure
                         // time with the full list of unit IDs.
                         foreach (NetworkUnit unitInfo in m_NetworkunitLookup[m_unitNetwork].UnitLookup.Values)
                         {
-                            AEO obj1 = new AEO("UnitID", unitInfo.Id, CNF_NETWORK, m_unitNetwork, "Type", unitInfo.Type, "AutoConfigure", false);
+                            NamedEventArgs obj1 = new NamedEventArgs("UnitID", unitInfo.Id, CNF_NETWORK, m_unitNetwork, "Type", unitInfo.Type, "AutoConfigure", false);
                             Syncronized.Event("TestLog.Stop", unitInfo.Id).ItemSet(this, obj1);
-                            AEO obj = new AEO("UnitID", unitInfo.Id, CNF_NETWORK, m_unitNetwork, "Type", unitInfo.Type, "UnitList", m_NetworkunitLookup[m_unitNetwork].UnitLookup.Keys);
+                            NamedEventArgs obj = new NamedEventArgs("UnitID", unitInfo.Id, CNF_NETWORK, m_unitNetwork, "Type", unitInfo.Type, "UnitList", m_NetworkunitLookup[m_unitNetwork].UnitLookup.Keys);
                             Syncronized.Event("AutoparaLog.stop", m_unitNetwork).ItemSet(this, obj);
                         }
                         //To set the status
-                        AEO objStatus = new AEO("APstatus", false);
+                        NamedEventArgs objStatus = new NamedEventArgs("APstatus", false);
                         Syncronized.Event("APStarted", "started").ItemSet(this, objStatus);
                         if (!string.IsNullOrEmpty(m_unitNetwork))
                         {
@@ -1122,7 +1122,7 @@ namespace AutoParaConfigure
                             // before any unit of this run was logged.
                             if (!IsMenuItem || (IsMenuItem && m_NetworkunitLookup[networkName].LogCounter == 0))
                             {
-                                AEO obj_condition = new AEO(CNF_NETWORK, networkName);
+                                NamedEventArgs obj_condition = new NamedEventArgs(CNF_NETWORK, networkName);
                                 Syncronized.Event("AutoparaLog.started", networkName).ItemSet(this, obj_condition);
                             }
                             //LogFilename common for network
@@ -1161,7 +1161,7 @@ namespace AutoParaConfigure
                             if (!IsMenuItem || (IsMenuItem && m_NetworkunitLookup[networkName].LogCounter == 0))
                             {
                                 NameValueCollection aparameter = new NameValueCollection(m_settings.APParameterSettings);
-                                AEO obj = new AEO("UnitID", "", CNF_NETWORK, unitNetwork, "Type", "", "Directory", m_settings.Directory, "APFileName", APFilesDict[unitNetwork], "AutoParameters", aparameter, "APLogName", CNF_AUTOPARALOG, "AutoConfigure", "True");
+                                NamedEventArgs obj = new NamedEventArgs("UnitID", "", CNF_NETWORK, unitNetwork, "Type", "", "Directory", m_settings.Directory, "APFileName", APFilesDict[unitNetwork], "AutoParameters", aparameter, "APLogName", CNF_AUTOPARALOG, "AutoConfigure", "True");
                                 obj.Add("Name", m_settings.SelectedConfiguration);
                                 Syncronized.Event("APLog", "New").ItemSet(this, obj);
                             }
@@ -1287,7 +1287,7 @@ namespace AutoParaConfigure
             {
                 // Data holds the incremented log counter first and "Completed" in the fourth slot.
                 object Data = new object[] { ++m_NetworkunitLookup[unitNetwork].LogCounter, "", "", "Completed", "", "", "" };
-                AEO obj = new AEO("UnitID", "", CNF_NETWORK, unitNetwork, "Data", Data);
+                NamedEventArgs obj = new NamedEventArgs("UnitID", "", CNF_NETWORK, unitNetwork, "Data", Data);
                 Syncronized.Event("Log", unitNetwork + "." + logName + ".Entry").ItemSet(this, obj);
             }
         }
@@ -1298,7 +1298,7 @@ namespace AutoParaConfigure
             List<object> APstatusargs = (List<object>)APStatusargs;
             string networkName = Convert.ToString(APstatusargs[0]);
             bool status = Convert.ToBoolean(APstatusargs[1]);
-            AEO obj = new AEO(CNF_NETWORK, networkName, "ISAPRunning", status);
+            NamedEventArgs obj = new NamedEventArgs(CNF_NETWORK, networkName, "ISAPRunning", status);
             Syncronized.Event("APObject", "APStatus").ItemSet(this, obj);
         }
 
@@ -1332,7 +1332,7 @@ namespace AutoParaConfigure
                 m_LoggerSettings[unitType] = m_settings;
                 m_settings.Filename = unitName;
                 m_settings.SelectedConfiguration = selectedConfig;
-                AEO obj = new AEO("APstatus", true, "UnitID", m_unitName, CNF_NETWORK, networkName);
+                NamedEventArgs obj = new NamedEventArgs("APstatus", true, "UnitID", m_unitName, CNF_NETWORK, networkName);
                 Syncronized.Event("APStarted", "started").ItemSet(this, obj);
                 UnitConfigurationHandler unitConfigurationHandler = new UnitConfigurationHandler(unitType, unitName, networkName,unitno, logcounter);
                 unitConfigurationHandler.EndOpr("UnitTest " + m_unitName);
@@ -1347,14 +1347,14 @@ namespace AutoParaConfigure
                 // have changed it during the wait.
                 m_settings.SelectedConfiguration = selectedConfig;
                 //To call the event
-                AEO obj1 = new AEO("Name", selectedConfig, "Parameters", parameterSettings, "UnitID", unitName, CNF_NETWORK, networkName, "Type", unitType, "LogName", "TestLog");
+                NamedEventArgs obj1 = new NamedEventArgs("Name", selectedConfig, "Parameters", parameterSettings, "UnitID", unitName, CNF_NETWORK, networkName, "Type", unitType, "LogName", "TestLog");
                 obj1.Add("FileName", m_settings.Filename);
                 obj1.Add("Directory", m_settings.Directory);
                 obj1.Add("AutoConfigure", true);
                 obj1.Add("APLogName", CNF_AUTOPARALOG);
                 obj1.Add("ShowStatus", m_statusWindow);
                 Syncronized.Event("TestLog.Start", unitName).ItemSet(this, obj1);
-                AEO obj2 = new AEO("UnitID", unitName, CNF_NETWORK, networkName, "Type", unitType, "Directory", m_settings.Directory, "APFileName", APFilesDict[networkName], "AutoParameters", "", "APLogName", CNF_AUTOPARALOG, "AutoConfigure", "True");
+                NamedEventArgs obj2 = new NamedEventArgs("UnitID", unitName, CNF_NETWORK, networkName, "Type", unitType, "Directory", m_settings.Directory, "APFileName", APFilesDict[networkName], "AutoParameters", "", "APLogName", CNF_AUTOPARALOG, "AutoConfigure", "True");
                 obj2.Add("Name", selectedConfig);
                 unitConfigurationHandler.NetworkUnitcount = NetworkUnitcount;
                 obj2.Add("LastUnit", NetworkUnitcount);
@@ -1396,7 +1396,7 @@ namespace AutoParaConfigure
         /// </summary>
         /// <param name="sender">Event sender object</param>
         /// <param name="baseValue">Event Argument</param>
-        private void OnUnitError(object sender, AEO baseValue)
+        private void OnUnitError(object sender, NamedEventArgs baseValue)
         {
 
         }
@@ -1412,7 +1412,7 @@ namespace AutoParaConfigure
             {
                 if (!string.IsNullOrEmpty(m_unitNetwork))
                 {
-                    AEO obj = new AEO("MenuItem", "AutoparaLog.index_button", "Visible", false);
+                    NamedEventArgs obj = new NamedEventArgs("MenuItem", "AutoparaLog.index_button", "Visible", false);
                     Syncronized.Event("Mmi", "Button.Show").ItemSet(this, obj);
                     ShowOptionPage(m_unitNetwork);
                 }

@@ -24,7 +24,7 @@ namespace Configure
             InitializeComponent();
             // Only unit selection is listened to here. View messages are subscribed per unit in
             // OnInitPage.
-            Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
+            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             Application.ApplicationExit += ((Renrenia.ModuleBase)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
         }
 
@@ -78,9 +78,9 @@ namespace Configure
             ((Renrenia.ModuleBase)Syncronized).Test();
         }
 
-        private void OnView(object sender, AEO baseValue)
+        private void OnView(object sender, NamedEventArgs baseValue)
         {
-            AEO arg;
+            NamedEventArgs arg;
             var type = baseValue.Value("MenuItem", "");
 
             // Both branches keep the index button and the "visible" message in step with the
@@ -91,25 +91,25 @@ namespace Configure
                     {
                         TestLog.Visible = true;
                         SetupTest.Visible = false;
-                        arg = new AEO("MenuItem", "TestLog.index_button", "Visible", true);
+                        arg = new NamedEventArgs("MenuItem", "TestLog.index_button", "Visible", true);
                         Syncronized.Event("Mmi", "Button.Show").ItemSet(this, arg);
-                        Syncronized.Event("TestLog", "visible").ItemSet(this, new AEO("visible", true));
+                        Syncronized.Event("TestLog", "visible").ItemSet(this, new NamedEventArgs("visible", true));
                         break;
                     }
                 case "TestLog.configure":
                     {
                         TestLog.Visible = false;
                         SetupTest.Visible = true;
-                        arg = new AEO("MenuItem", "TestLog.index_button", "Visible", false);
+                        arg = new NamedEventArgs("MenuItem", "TestLog.index_button", "Visible", false);
                         Syncronized.Event("Mmi", "Button.Show").ItemSet(this, arg);
-                        Syncronized.Event("TestLog", "visible").ItemSet(this, new AEO("visible", false));
+                        Syncronized.Event("TestLog", "visible").ItemSet(this, new NamedEventArgs("visible", false));
                         break;
                     }
 
             }
         }
 
-        private void OnInitPage(object sender, AEO baseValue)
+        private void OnInitPage(object sender, NamedEventArgs baseValue)
         {
             m_unitName = baseValue.Value("UnitID", "");
 
@@ -120,7 +120,7 @@ namespace Configure
                 Syncronized.UnSubscribe(m_view);
             }
 
-            m_view = Syncronized.Test("Mmi.View", m_unitName, new Heb(OnView));
+            m_view = Syncronized.Test("Mmi.View", m_unitName, new NamedEventHandler(OnView));
         }
     }
 }

@@ -84,8 +84,8 @@ namespace Configure
             this.ConfigureSetup_webBrowser.Navigate(new Uri(myFilePath));
 
 
-            Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
-            Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
+            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
 
             Application.ApplicationExit += Syncronized.InitItem(new EventHandler(Application_ApplicationExit));
         }
@@ -531,7 +531,7 @@ namespace Configure
         #endregion
 
         #region MessageHandler
-        private void OnInitPage(object sender, AEO baseValue)
+        private void OnInitPage(object sender, NamedEventArgs baseValue)
         {
             string unitName = baseValue.Value("UnitID", "");
             string unitType = baseValue.Value("Type", "");
@@ -569,7 +569,7 @@ namespace Configure
                 this.m_settings.Directory = m_config.GetElement("TestLog", "Directory", Environment.GetFolderPath(Environment.SpecialFolder.Personal));
                 this.m_settings.ConfigDirectory = m_config.GetElement("SaveConfig", "Directory", Environment.GetFolderPath(Environment.SpecialFolder.Personal));
                 this.m_settings.ConfigFileName = m_config.GetElement("SaveConfig", "FileName", "MyConfiguration");
-                AEO eventValue = new AEO("MenuItem", "TestLog.start_button", "Visible", true);
+                NamedEventArgs eventValue = new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true);
                 Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventValue);
                 this.m_settings.Filename = unitName;
 
@@ -590,18 +590,18 @@ namespace Configure
                 this.m_unitName = unitName;
                 this.m_unitNetwork = baseValue.Value("Network", "");
 
-                Syncronized.Test("Error.unit", this.m_unitName, new Heb(OnUnitError));
-                Syncronized.Test("TestLog.Start", this.m_unitName, new Heb(OnLoggerStart));
-                Syncronized.Test("TestLog.Stop", this.m_unitName, new Heb(OnLoggerStop));
-                Syncronized.Test("TestLog.Result", this.m_unitName, new Heb(OnConfigurationResult));
+                Syncronized.Test("Error.unit", this.m_unitName, new NamedEventHandler(OnUnitError));
+                Syncronized.Test("TestLog.Start", this.m_unitName, new NamedEventHandler(OnLoggerStart));
+                Syncronized.Test("TestLog.Stop", this.m_unitName, new NamedEventHandler(OnLoggerStop));
+                Syncronized.Test("TestLog.Result", this.m_unitName, new NamedEventHandler(OnConfigurationResult));
 
-                Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
-                Syncronized.Test("Unit.Parameter.Delete", this.m_unitType, new Heb(OnDeleteUnit));
-                Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
+                Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+                Syncronized.Test("Unit.Parameter.Delete", this.m_unitType, new NamedEventHandler(OnDeleteUnit));
+                Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
 
-                Syncronized.Test("Mmi", "Button.Start", new Heb(OnStartButton));
-                Syncronized.Test("Mmi", "Menu", new Heb(OnMmiMenu));
-                Syncronized.Test("Configuration", "Changed", new Heb(OnConfigurationChanged));
+                Syncronized.Test("Mmi", "Button.Start", new NamedEventHandler(OnStartButton));
+                Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
+                Syncronized.Test("Configuration", "Changed", new NamedEventHandler(OnConfigurationChanged));
                 // A hidden page is drawn later by ConfigureSetupControl_VisibleChanged.
                 if (this.Visible)
                 {
@@ -610,12 +610,12 @@ namespace Configure
             }
         }
 
-        private void OnConfigurationResult(object sender, AEO baseValue)
+        private void OnConfigurationResult(object sender, NamedEventArgs baseValue)
         {
             messageForm.Close();
             messageForm.Hide();
 
-            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new AEO("MenuItem", "TestLog.start_button", "Visible", true));
+            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
             // A missing Success value reads as false, so the failure text is shown.
             string alertMessage = baseValue.Value("Success", false) ? MMIPlug_in.TL_TestSuccess : MMIPlug_in.TL_TestFailure;
             MessageBox.Show(this, string.Format(alertMessage, m_unitName), MMIPlug_in.TL_TestTerminatedHeader, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -640,7 +640,7 @@ namespace Configure
             return false;
         }
 
-        private void OnLoggerStart(object sender, AEO baseValue)
+        private void OnLoggerStart(object sender, NamedEventArgs baseValue)
         {
             object none = null;
             string network = baseValue.Value("Network", "");
@@ -666,7 +666,7 @@ namespace Configure
             bool autoConfigure = baseValue.Value("AutoConfigure", false);
             if (!autoConfigure)
             {
-                AEO eventValue = new AEO("MenuItem", "TestLog.stop_button", "Visible", true);
+                NamedEventArgs eventValue = new NamedEventArgs("MenuItem", "TestLog.stop_button", "Visible", true);
                 Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventValue);
             }
             if (this.m_PageFinished)
@@ -695,7 +695,7 @@ namespace Configure
 
         }
 
-        private void OnLoggerStop(object sender, AEO baseValue)
+        private void OnLoggerStop(object sender, NamedEventArgs baseValue)
         {
             string unitName = baseValue.Value("UnitID", "");
             string network = baseValue.Value("Network", "");
@@ -704,7 +704,7 @@ namespace Configure
             bool autoConfigure = baseValue.Value("AutoConfigure", false);
             if (!autoConfigure)
             {
-                AEO eventValue = new AEO("MenuItem", "TestLog.start_button", "Visible", true);
+                NamedEventArgs eventValue = new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true);
                 Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventValue);
             }
             ShowOptionPage();
@@ -714,24 +714,24 @@ namespace Configure
         /// Clearing m_unitName makes the next unit selection reinitialise the page even for the
         /// same unit, unless that unit's name is empty.
         /// </summary>
-        private void OnSelectNetwork(object sender, AEO baseValue)
+        private void OnSelectNetwork(object sender, NamedEventArgs baseValue)
         {
             this.m_unitName = "";
             Syncronized.Test();
-            Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
-            Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
+            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
         }
 
         /// <summary>
         /// Acts only when the deleted unit is the one shown. It hides the start button, empties the
         /// page and clears m_unitName so that reselecting reinitialises.
         /// </summary>
-        private void OnDeleteUnit(object sender, AEO baseValue)
+        private void OnDeleteUnit(object sender, NamedEventArgs baseValue)
         {
             string unitName = baseValue.Value("UnitID", "");
             if (m_unitName == unitName)
             {
-                AEO eventValue = new AEO("MenuItem", "TestLog.start_button", "Visible", false);
+                NamedEventArgs eventValue = new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", false);
                 Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventValue);
                 this.m_unitName = "";
                 HtmlElement e = this.ConfigureSetup_webBrowser.Document.GetElementById("header0");
@@ -740,7 +740,7 @@ namespace Configure
                     e.InnerHtml = "";
                 }
                 Syncronized.Test();
-                Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
+                Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
 
             }
         }
@@ -752,7 +752,7 @@ namespace Configure
         /// <summary>
         /// <param name="sender">This is the control that sends the message</param>
         /// <param name="baseValue">This is the value that was sent</param>
-        private void OnStartButton(object sender, AEO baseValue)
+        private void OnStartButton(object sender, NamedEventArgs baseValue)
         {
             switch (baseValue.Value("MenuItem", ""))
             {
@@ -770,7 +770,7 @@ namespace Configure
                         // onDeleteConfig leaves behind.
                         if (string.IsNullOrEmpty(this.m_settings.SelectedConfiguration))
                         {
-                            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new AEO("MenuItem", "TestLog.start_button", "Visible", true));
+                            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
                             MessageBox.Show("Please select a configuration in the menu!", "Download settings:",
                                 MessageBoxButtons.OK, MessageBoxIcon.Error);
                             break;
@@ -795,7 +795,7 @@ namespace Configure
                                  MMIPlug_in.LG_CreateNewConfig,
                                  MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-                                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new AEO("MenuItem", "TestLog.start_button", "Visible", true));
+                                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
 
                                 break;
                             }
@@ -813,7 +813,7 @@ namespace Configure
                                        MMIPlug_in.LG_CreateSectionError,
                                        MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-                                    Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new AEO("MenuItem", "TestLog.start_button", "Visible", true));
+                                    Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
                                     success = false;
 
                                 }
@@ -832,7 +832,7 @@ namespace Configure
                                       MMIPlug_in.LG_CreateSectionError,
                                       MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-                                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new AEO("MenuItem", "TestLog.start_button", "Visible", true));
+                                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
                                 break;
                             }
 
@@ -858,8 +858,8 @@ namespace Configure
 
                 // The stop request carries the unit, network and type of the unit currently shown.
                 case "TestLog.stop":
-                    AEO eventValue =
-                        new AEO("UnitID", m_unitName,
+                    NamedEventArgs eventValue =
+                        new NamedEventArgs("UnitID", m_unitName,
                         "Network", m_unitNetwork,
                             "Type", m_unitType);
                     Syncronized.Event("TestLog.Stop", m_unitName).ItemSet(this, eventValue);
@@ -924,8 +924,8 @@ namespace Configure
                 // The log file name is always reset to the unit name here, replacing any name set
                 // by OnLoggerStart.
                 m_settings.Filename = m_unitName;
-                AEO eventValue =
-                    new AEO(
+                NamedEventArgs eventValue =
+                    new NamedEventArgs(
                         "Name", m_settings.SelectedConfiguration,
                     "Parameters", parameterSettingsCopy,
                         "FileName", m_settings.Filename,
@@ -945,7 +945,7 @@ namespace Configure
             {
                 if (!onNewConfig() || string.IsNullOrEmpty(this.m_settings.SelectedConfiguration))
                 {
-                    Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new AEO("MenuItem", "TestLog.start_button", "Visible", true));
+                    Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
                     return;
                 }
 
@@ -959,8 +959,8 @@ namespace Configure
 
                 NameValueCollection parameterSettingsCopy = new NameValueCollection(m_settings.parameterSettings);
                 m_settings.Filename = m_unitName;
-                AEO eventValue =
-                    new AEO(
+                NamedEventArgs eventValue =
+                    new NamedEventArgs(
                          "Name", m_settings.SelectedConfiguration,
                     "Parameters", parameterSettingsCopy,
                         "Upload", true,
@@ -986,7 +986,7 @@ namespace Configure
             if (!onNewConfig() || string.IsNullOrEmpty(this.m_settings.SelectedConfiguration))
             {
                 messageForm.Close();
-                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new AEO("MenuItem", "TestLog.start_button", "Visible", true));
+                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
                 return;
             }
 
@@ -1000,8 +1000,8 @@ namespace Configure
 
             NameValueCollection parameterSettingsCopy = new NameValueCollection(m_settings.parameterSettings);
             m_settings.Filename = m_unitName;
-            AEO eventValue =
-                new AEO(
+            NamedEventArgs eventValue =
+                new NamedEventArgs(
                     "Name", m_settings.SelectedConfiguration,
                 "Parameters", parameterSettingsCopy,
                     "Upload", true,
@@ -1022,7 +1022,7 @@ namespace Configure
         /// Acts only while the browser is visible and the control sits on a form. The document
         /// title is set first, so printouts are headed with the unit name.
         /// </summary>
-        private void OnMmiMenu(object sender, AEO baseValue)
+        private void OnMmiMenu(object sender, NamedEventArgs baseValue)
         {
             if (this.ConfigureSetup_webBrowser.Visible && this.ParentForm != null)
             {
@@ -1049,7 +1049,7 @@ namespace Configure
         {
             if (this.Visible && !string.IsNullOrEmpty(m_unitName))
             {
-                AEO eventValue = new AEO("MenuItem", "TestLog.index_button", "Visible", false);
+                NamedEventArgs eventValue = new NamedEventArgs("MenuItem", "TestLog.index_button", "Visible", false);
                 Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventValue);
 
                 this.ShowOptionPage();
@@ -1061,7 +1061,7 @@ namespace Configure
             ShowOptionPage();
         }
 
-        private void OnUnitError(object sender, AEO baseValue)
+        private void OnUnitError(object sender, NamedEventArgs baseValue)
         {
             if (this.ConfigureSetup_webBrowser.Visible && this.ParentForm != null)
             {

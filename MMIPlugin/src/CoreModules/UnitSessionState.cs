@@ -14,9 +14,9 @@ namespace CoreModules
         /// Per-unit state; the constructor creates every queue, so the getters never return null.
         /// </summary>
         private ParameterData m_ParmInfo;
-        private Queue<ALRATO.AEO> m_SetQueue;
-        private Queue<Dictionary<string, ALRATO.AEO>> m_ParameterValidation;
-        private Queue<ALRATO.AEO> m_ParameterNames;
+        private Queue<ALRATO.NamedEventArgs> m_SetQueue;
+        private Queue<Dictionary<string, ALRATO.NamedEventArgs>> m_ParameterValidation;
+        private Queue<ALRATO.NamedEventArgs> m_ParameterNames;
         private string m_UnitID;
         private string m_Network;
         private string m_Type;
@@ -28,9 +28,9 @@ namespace CoreModules
         public UnitSessionState(string unitID, string type, string network)
         {
             m_ParmInfo = new ParameterData();
-            m_SetQueue = new Queue<ALRATO.AEO>();
-            m_ParameterNames = new Queue<ALRATO.AEO>();
-            m_ParameterValidation = new Queue<Dictionary<string, ALRATO.AEO>>();
+            m_SetQueue = new Queue<ALRATO.NamedEventArgs>();
+            m_ParameterNames = new Queue<ALRATO.NamedEventArgs>();
+            m_ParameterValidation = new Queue<Dictionary<string, ALRATO.NamedEventArgs>>();
             m_UnitID = unitID;
             m_Network = network;
             m_Type = type;
@@ -40,7 +40,7 @@ namespace CoreModules
         /// <summary>
         /// Queue of parameter/value pairs that should be set to Unit
         /// </summary>
-        public Queue<ALRATO.AEO> SetQueue
+        public Queue<ALRATO.NamedEventArgs> SetQueue
         {
             // Returns the live queue; callers enqueue and dequeue on it directly, so changes are
             // shared.
@@ -50,7 +50,7 @@ namespace CoreModules
         /// <summary>
         /// Queue of parameters to get.
         /// </summary>
-        public Queue<ALRATO.AEO> ParameterNames
+        public Queue<ALRATO.NamedEventArgs> ParameterNames
         {
             get { return m_ParameterNames; }
         }
@@ -58,7 +58,7 @@ namespace CoreModules
         /// <summary>
         /// Queue of parameters that should be validated.
         /// </summary>
-        public Queue<Dictionary<string, ALRATO.AEO>> ParameterValidation
+        public Queue<Dictionary<string, ALRATO.NamedEventArgs>> ParameterValidation
         {
             // Each item is a dictionary of values to validate together, dequeued as one unit.
             get { return m_ParameterValidation; }

@@ -43,7 +43,7 @@ namespace LogFile
             m_APNetworkLogs = new Dictionary<string, AutoConfigureNetworkLog>();
 
             // All new-log requests arrive through this subscription.
-            Test("APLog", "New", new ALRATO.Heb(OnAutoParaLogNew));
+            Test("APLog", "New", new ALRATO.NamedEventHandler(OnAutoParaLogNew));
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace LogFile
         /// </summary>
         private void ErrorEvent(AutoConfigureNetworkLog log, string eventId, Exception ex)
         {
-            ALRATO.AEO config = new ALRATO.AEO("EventID", eventId, "UnitType", log.UnitType, "UnitID", log.UnitID, CNF_NETWORK, log.UnitNetwork, "Exception", ex);
+            ALRATO.NamedEventArgs config = new ALRATO.NamedEventArgs("EventID", eventId, "UnitType", log.UnitType, "UnitID", log.UnitID, CNF_NETWORK, log.UnitNetwork, "Exception", ex);
             Event("Error.unit", log.UnitID).ItemSet(this, config);
         }                       
 
@@ -83,7 +83,7 @@ namespace LogFile
             {
                 // The wrapped handlers are what the log stores, and they are later released in
                 // ExitInstance.
-                log.Open(InitItem(new ALRATO.Heb(log.OnLogEntry)), InitItem(new ALRATO.Heb(log.OnLogData)));
+                log.Open(InitItem(new ALRATO.NamedEventHandler(log.OnLogEntry)), InitItem(new ALRATO.NamedEventHandler(log.OnLogData)));
                 Log("Info", log.LogName + " started.");
                 return true;
             }
@@ -102,7 +102,7 @@ namespace LogFile
         /// </summary>
         /// <param name="sender">Subscriber, not used.</param>
         /// <param name="baseValue">units, parameters, directory and filename, parameter can have a limit how often log entry are allowed (predefined in codes)..</param>
-        private void OnAutoParaLogNew(Object sender, ALRATO.AEO baseValue)
+        private void OnAutoParaLogNew(Object sender, ALRATO.NamedEventArgs baseValue)
 
         {
             AutoConfigureNetworkLog APLog;

@@ -34,7 +34,7 @@ namespace LogFile
         private EventHandler m_LogHandler;
         private EventHandler m_LogData;
 
-        private ALRATO.Osi m_LogInterface;
+        private ALRATO.IEventObject m_LogInterface;
         #endregion
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace LogFile
             }
 
             // The log interface must be fetched before the handlers below are attached to it.
-            m_LogInterface = ALRATO.AEONum.TestIntegrity("Log");
+            m_LogInterface = ALRATO.EventBus.TestIntegrity("Log");
 
             m_LogHandler = handler;
             if (m_LogHandler != null)
@@ -146,7 +146,7 @@ namespace LogFile
                 m_LogInterface.Event(NetworkLogName).AddChange(dataHandler);
             }
 
-            ALRATO.AEO config = new ALRATO.AEO("UnitID", m_unitName, "Type", m_unitType, "Network", m_unitNetwork
+            ALRATO.NamedEventArgs config = new ALRATO.NamedEventArgs("UnitID", m_unitName, "Type", m_unitType, "Network", m_unitNetwork
                                         , "Parameters", m_parameters, "Units", m_units, "FileName", m_fileName);
             config.Add("Directory", m_directory);
             // readLog reads to the end of the shared stream. This leaves the position at the end,
@@ -269,7 +269,7 @@ namespace LogFile
         /// </summary>
         /// <param name="sender">Logger object that has added a log entry</param>
         /// <param name="baseValue">Information about parameters and values, and which Unit.</param>
-        public void OnLogEntry(Object sender, ALRATO.AEO baseValue)
+        public void OnLogEntry(Object sender, ALRATO.NamedEventArgs baseValue)
         {
             object data = null;
 
@@ -284,8 +284,8 @@ namespace LogFile
                 try
                 {
                     string logEntry = WriteLogEntry(log);
-                    ALRATO.AEONum.Log("Info", "AutoparaLogs : Log entry @@@@@ " + logEntry + " @@@@@ is written to file name : " + m_fileName, unitId);
-                    ALRATO.AEO entry = new ALRATO.AEO("UnitID", unitId
+                    ALRATO.EventBus.Log("Info", "AutoparaLogs : Log entry @@@@@ " + logEntry + " @@@@@ is written to file name : " + m_fileName, unitId);
+                    ALRATO.NamedEventArgs entry = new ALRATO.NamedEventArgs("UnitID", unitId
                                                , "Type", m_unitType
                                                , "Network", group
                                                , "Data", logEntry
@@ -293,13 +293,13 @@ namespace LogFile
 
                     // The written line is republished on "<LogName>.Entry" under the sender's
                     // network.
-                    ALRATO.AEONum.TestIntegrity(string.Format("{0}.Entry", m_logName))
+                    ALRATO.EventBus.TestIntegrity(string.Format("{0}.Entry", m_logName))
                                  .Event(group).ItemSet(this, entry);
                 }
                 catch (Exception e)
                 {
                     // The failure is logged and not rethrown, so later entries are still handled.
-                    ALRATO.AEONum.Log("Exception", "UnitLogs: " + m_logName, "Log entry could not be written to: "
+                    ALRATO.EventBus.Log("Exception", "UnitLogs: " + m_logName, "Log entry could not be written to: "
                                        + m_fileName, e);
                 }
             }
@@ -339,7 +339,7 @@ namespace LogFile
             }
             catch (Exception e)
             {
-                ALRATO.AEONum.Log("Exception", "UnitLogs: " + m_logName, "Log could not be read: " + m_fileName, e);
+                ALRATO.EventBus.Log("Exception", "UnitLogs: " + m_logName, "Log could not be read: " + m_fileName, e);
                 // On a read failure this returns an empty array, never null.
                 return new string[0];
             }            
@@ -356,7 +356,7 @@ namespace LogFile
         /// </summary>
         /// <param name="sender">Main AutoParaLog Object.</param>
         /// <param name="baseValue">Information about parameters, values and added changes.</param>
-        public void OnLogData(Object sender, ALRATO.AEO baseValue)
+        public void OnLogData(Object sender, ALRATO.NamedEventArgs baseValue)
         {
             // Only acts on "Added" notifications, and only when parameters are set.
             if (baseValue.Value("Added", false)
@@ -367,7 +367,7 @@ namespace LogFile
                 EventHandler handler = baseValue.Value("Handler", data) as EventHandler;
                 if (handler != null)
                 {
-                    ALRATO.AEO log = new ALRATO.AEO("UnitID", m_unitName, "Type", m_unitType, "Network", m_unitNetwork,
+                    ALRATO.NamedEventArgs log = new ALRATO.NamedEventArgs("UnitID", m_unitName, "Type", m_unitType, "Network", m_unitNetwork,
                                             "AutoParameters", m_parameters, "Units", m_units, "FileName", m_fileName);
                     log.Add("Directory", m_directory);
                     log.Add("Data", readLog());

@@ -28,7 +28,7 @@ namespace LogFile {
     protected override void InitInstance() {
       m_unitLogs = new Dictionary<string, UnitLog>();
 
-      Test("Log", "New", new Heb(OnLogNew));
+      Test("Log", "New", new NamedEventHandler(OnLogNew));
     }
 
     /// <summary>
@@ -57,7 +57,7 @@ namespace LogFile {
     /// <param name="eventId">Identifier of the error event.</param>
     /// <param name="ex">Caused exception or null.</param>
     void ErrorEvent(UnitLog log, string eventId, Exception ex) {
-      var value = new AEO(
+      var value = new NamedEventArgs(
           // Event
             "EventID", eventId
           , "UnitType", log.UnitType
@@ -75,8 +75,8 @@ namespace LogFile {
     /// <returns>true if successful</returns>
     bool OpenLog(UnitLog log) {
       try {
-        log.Open(InitItem(new Heb(log.OnLogEntry))
-          , InitItem(new Heb(log.OnLogData))
+        log.Open(InitItem(new NamedEventHandler(log.OnLogEntry))
+          , InitItem(new NamedEventHandler(log.OnLogData))
           );
 
         Log("Info", log.LogName + " started.");
@@ -98,7 +98,7 @@ namespace LogFile {
     /// Callback to receive log file items.
     /// </summary>
     /// <param name="baseValue">
-    /// An AEO with these Key Value pairs where the log unit id and type are
+    /// An NamedEventArgs with these Key Value pairs where the log unit id and type are
     /// required.
     /// <code>
     ///   LogName - the log name
@@ -113,7 +113,7 @@ namespace LogFile {
     ///     ParameterName UnitName
     /// </code>
     /// </param>
-    void OnLogNew(object sender, AEO baseValue) {
+    void OnLogNew(object sender, NamedEventArgs baseValue) {
       object obj = null;
       string unitId = baseValue.Value("UnitID", "");
       string unitType = baseValue.Value("Type", "");

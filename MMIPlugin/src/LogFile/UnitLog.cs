@@ -30,7 +30,7 @@ namespace LogFile
 
         private EventHandler m_LogHandler;
         private EventHandler m_LogData;
-        private ALRATO.Osi m_LogInterface;
+        private ALRATO.IEventObject m_LogInterface;
 
         /// <summary>
         /// Constructor with instance parameters
@@ -133,7 +133,7 @@ namespace LogFile
                 WriteLogHeader();
             }
 
-            m_LogInterface = ALRATO.AEONum.TestIntegrity("Log");
+            m_LogInterface = ALRATO.EventBus.TestIntegrity("Log");
             m_LogHandler = handler;
             if (m_LogHandler != null)
             {
@@ -145,7 +145,7 @@ namespace LogFile
                 m_LogInterface.Event(UnitLogName).AddChange(dataHandler);
             }
 
-            ALRATO.AEO value = new ALRATO.AEO("UnitID", m_unitName, "Type", m_unitType, "Network", m_unitNetwork,
+            ALRATO.NamedEventArgs value = new ALRATO.NamedEventArgs("UnitID", m_unitName, "Type", m_unitType, "Network", m_unitNetwork,
                 "Parameters", m_parameters, "Units", m_units,
                 "FileName", m_fileName);
             value.Add("Directory", m_directory);
@@ -238,7 +238,7 @@ namespace LogFile
             }
         }
 
-        public void OnLogEntry(object sender, ALRATO.AEO baseValue)
+        public void OnLogEntry(object sender, ALRATO.NamedEventArgs baseValue)
         {
             object n = null;
             // Nothing is written unless "Data" holds an object array.
@@ -250,16 +250,16 @@ namespace LogFile
                     
                     String entry = WriteLogEntry(values);
 
-                    ALRATO.AEO value = new ALRATO.AEO("UnitID", this.m_unitName, "Type", this.m_unitType, "Network", this.m_unitNetwork,
+                    ALRATO.NamedEventArgs value = new ALRATO.NamedEventArgs("UnitID", this.m_unitName, "Type", this.m_unitType, "Network", this.m_unitNetwork,
                         "Data", entry);
                     // The entry is published under the unit name on the "<log>.Entry" interface.
                     // Any failure is logged rather than rethrown.
-                    ALRATO.AEONum.TestIntegrity(String.Format("{0}.Entry", m_logName)).Event(this.m_unitName).ItemSet(this, value);
+                    ALRATO.EventBus.TestIntegrity(String.Format("{0}.Entry", m_logName)).Event(this.m_unitName).ItemSet(this, value);
                 }
                 catch (Exception x)
                 {
                     // Log event here!
-                    ALRATO.AEONum.Log("Exception", String.Format("UnitLogs: {0}", m_logName), "Log entry could not be written to: " + this.m_fileName, x);
+                    ALRATO.EventBus.Log("Exception", String.Format("UnitLogs: {0}", m_logName), "Log entry could not be written to: " + this.m_fileName, x);
                 }
             }
         }
@@ -288,7 +288,7 @@ namespace LogFile
             catch (Exception x)
             {
                 // Log event here!
-                ALRATO.AEONum.Log("Exception", String.Format("UnitLogs: {0}", m_logName), "Log could not be read: " + this.m_fileName, x);
+                ALRATO.EventBus.Log("Exception", String.Format("UnitLogs: {0}", m_logName), "Log could not be read: " + this.m_fileName, x);
                 // On a read failure an empty array is returned, so callers still publish their
                 // data with no lines.
                 return new String[0];
@@ -298,7 +298,7 @@ namespace LogFile
             return results;
         }
 
-        public void OnLogData(object sender, ALRATO.AEO baseValue)
+        public void OnLogData(object sender, ALRATO.NamedEventArgs baseValue)
         {
             // This responds only when a handler is being added. It sends that handler the full
             // current snapshot directly.
@@ -308,7 +308,7 @@ namespace LogFile
                 EventHandler h = baseValue.Value("Handler", n) as EventHandler;
                 if (h != null)
                 {
-                    ALRATO.AEO value = new ALRATO.AEO("UnitID", this.m_unitName, "Type", this.m_unitType, "Network", this.m_unitNetwork,
+                    ALRATO.NamedEventArgs value = new ALRATO.NamedEventArgs("UnitID", this.m_unitName, "Type", this.m_unitType, "Network", this.m_unitNetwork,
                         "Parameters", m_parameters, "Units", m_units,
                         "FileName", this.m_fileName);
                     value.Add("Directory", m_directory);

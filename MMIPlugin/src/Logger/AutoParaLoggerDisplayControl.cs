@@ -147,7 +147,7 @@ namespace Logger
             this.AutoParaLogger_webBrowser.Url = new Uri(startupPath, UriKind.Absolute);
 
             // Subscribe to navigation events
-            Syncronized.Test("Navigation", "Select.Network", new ALRATO.Heb(OnInitPage));
+            Syncronized.Test("Navigation", "Select.Network", new ALRATO.NamedEventHandler(OnInitPage));
         }
 
         void Application_ApplicationExit(object sender, EventArgs e)
@@ -174,8 +174,8 @@ namespace Logger
                 {
                     // Handles returned by Syncronized.Test are kept, so hiding can pass them to
                     // UnSubscribe.
-                    m_DataHandler = Syncronized.Test("Log", string.Format("{0}.{1}", m_unitNetwork, this.Name), new ALRATO.Heb(OnLoggerDataStart));
-                    m_LogHandler = Syncronized.Test(this.Name + ".Entry", m_unitNetwork, new ALRATO.Heb(OnLogEntry));
+                    m_DataHandler = Syncronized.Test("Log", string.Format("{0}.{1}", m_unitNetwork, this.Name), new ALRATO.NamedEventHandler(OnLoggerDataStart));
+                    m_LogHandler = Syncronized.Test(this.Name + ".Entry", m_unitNetwork, new ALRATO.NamedEventHandler(OnLogEntry));
                     m_subscribeForData = false;
                 }
             }
@@ -235,7 +235,7 @@ namespace Logger
             }
             catch (Exception e)
             {
-                ALRATO.AEONum.Log("Exception", "Log could not be read: " + filename, e.ToString());
+                ALRATO.EventBus.Log("Exception", "Log could not be read: " + filename, e.ToString());
                 // Any read failure is logged and gives an empty result instead of throwing.
                 return new string[0];
             }
@@ -315,7 +315,7 @@ namespace Logger
                 linespage *= m_maxLines;
             }
 
-            ALRATO.AEO data = new ALRATO.AEO("MenuItem", this.Name + ".index_button", "Visible", log_line-first_line >= m_maxLines);
+            ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("MenuItem", this.Name + ".index_button", "Visible", log_line-first_line >= m_maxLines);
             Syncronized.Event("Mmi", "Button.Show").ItemSet(this, data);
 
             if (m_logData.Count > 0)
@@ -703,7 +703,7 @@ namespace Logger
             sw.Write("</tbody></table>");
         }
         
-        private void OnInitPage(object sender, ALRATO.AEO baseValue)
+        private void OnInitPage(object sender, ALRATO.NamedEventArgs baseValue)
         {
             string selectedUnit = baseValue.Value("UnitID", "");
             string selectedNetwork = baseValue.Value("Network", "");
@@ -711,7 +711,7 @@ namespace Logger
             // Only a change of network resets the view; reselecting the same network does nothing.
             if (selectedNetwork != m_unitNetwork)
             {
-                ALRATO.AEO enable = new ALRATO.AEO("MenuItem", this.Name + ".index_button", "Visible",false);
+                ALRATO.NamedEventArgs enable = new ALRATO.NamedEventArgs("MenuItem", this.Name + ".index_button", "Visible",false);
                 Syncronized.Event("Mmi", "Button.Show").ItemSet(this, enable);             
                 m_unitName = selectedUnit;
                 m_subscribeForData = true;
@@ -724,19 +724,19 @@ namespace Logger
                 // m_unitNetwork must be set before the calls below, which use it as their key.
                 this.m_unitNetwork = baseValue.Value("Network", "");
                 this.AutoParaLogger_webBrowser.Document.Title = String.Format(MMIPlugin.Resources.MMIPlug_in.LG_PrintHeader, selectedUnit);
-                Syncronized.Test("Navigation", "Select.Network", new ALRATO.Heb(OnInitPage));
+                Syncronized.Test("Navigation", "Select.Network", new ALRATO.NamedEventHandler(OnInitPage));
                 // The IsExist check keeps the start handler from being passed twice for the same
                 // network.
-                if (!this.Syncronized.IsExist(this.Name + ".start", this.m_unitNetwork, new ALRATO.Heb(OnLoggerDataStart)))
-                    this.Syncronized.Test(this.Name + ".start", this.m_unitNetwork, new ALRATO.Heb(OnLoggerDataStart));
-                Syncronized.Test(this.Name + ".started", m_unitNetwork, new ALRATO.Heb(OnAPProcessStarted));
+                if (!this.Syncronized.IsExist(this.Name + ".start", this.m_unitNetwork, new ALRATO.NamedEventHandler(OnLoggerDataStart)))
+                    this.Syncronized.Test(this.Name + ".start", this.m_unitNetwork, new ALRATO.NamedEventHandler(OnLoggerDataStart));
+                Syncronized.Test(this.Name + ".started", m_unitNetwork, new ALRATO.NamedEventHandler(OnAPProcessStarted));
 
                 // When hidden, the data handles are left for VisibleChanged, which takes them
                 // because m_subscribeForData is true.
                 if (this.Visible == true)
                 {
-                    m_DataHandler = Syncronized.Test("Log", string.Format("{0}.{1}", m_unitNetwork, this.Name), new ALRATO.Heb(OnLoggerDataStart));
-                    m_LogHandler = Syncronized.Test(this.Name + ".Entry", m_unitNetwork, new ALRATO.Heb(OnLogEntry));
+                    m_DataHandler = Syncronized.Test("Log", string.Format("{0}.{1}", m_unitNetwork, this.Name), new ALRATO.NamedEventHandler(OnLoggerDataStart));
+                    m_LogHandler = Syncronized.Test(this.Name + ".Entry", m_unitNetwork, new ALRATO.NamedEventHandler(OnLogEntry));
                     m_subscribeForData = false;
                 }
                 else
@@ -744,18 +744,18 @@ namespace Logger
                     m_DataHandler = null;
                     m_LogHandler = null;
                 }
-                Syncronized.Test("Unit.Parameter.Delete", m_unitType, new ALRATO.Heb(OnDeleteUnit));
-                Syncronized.Test("Navigation", "Select.Network", new ALRATO.Heb(OnSelectNetwork));
-                Syncronized.Test("Mmi", this.Name + ".index", new ALRATO.Heb(OnIndexButton));
-                Syncronized.Test("Error.unit", m_unitName, new ALRATO.Heb(OnUnitError));
-                Syncronized.Test("Parameter.Object", m_unitType, new ALRATO.Heb(OnParameterList));
-                Syncronized.Test("Mmi", "Menu", new ALRATO.Heb(OnMmiMenu));
+                Syncronized.Test("Unit.Parameter.Delete", m_unitType, new ALRATO.NamedEventHandler(OnDeleteUnit));
+                Syncronized.Test("Navigation", "Select.Network", new ALRATO.NamedEventHandler(OnSelectNetwork));
+                Syncronized.Test("Mmi", this.Name + ".index", new ALRATO.NamedEventHandler(OnIndexButton));
+                Syncronized.Test("Error.unit", m_unitName, new ALRATO.NamedEventHandler(OnUnitError));
+                Syncronized.Test("Parameter.Object", m_unitType, new ALRATO.NamedEventHandler(OnParameterList));
+                Syncronized.Test("Mmi", "Menu", new ALRATO.NamedEventHandler(OnMmiMenu));
             }
         }
 
-        private void OnSelectNetwork(object sender, ALRATO.AEO baseValue)
+        private void OnSelectNetwork(object sender, ALRATO.NamedEventArgs baseValue)
         {
-            Syncronized.Test("Navigation", "Select.Unit", new ALRATO.Heb(OnInitPage));
+            Syncronized.Test("Navigation", "Select.Unit", new ALRATO.NamedEventHandler(OnInitPage));
             string selectedNetwork = baseValue.Value("Network", "");
             if (this.m_unitNetwork != selectedNetwork)
             {
@@ -774,17 +774,17 @@ namespace Logger
             }
         }
 
-        private void OnSelectUnit(object sender, ALRATO.AEO baseValue)
+        private void OnSelectUnit(object sender, ALRATO.NamedEventArgs baseValue)
         {
             Syncronized.Test();
             m_DataHandler = null;
             m_LogHandler = null;
             m_subscribeForData = false;
-            Syncronized.Test("Navigation", "Select.Network", new ALRATO.Heb(OnSelectNetwork));
+            Syncronized.Test("Navigation", "Select.Network", new ALRATO.NamedEventHandler(OnSelectNetwork));
            
         }
 
-        private void OnParameterList(object sender, ALRATO.AEO baseValue)
+        private void OnParameterList(object sender, ALRATO.NamedEventArgs baseValue)
         {
             object IsParameter = null;
             // A message without a parameter description keeps the previous one.
@@ -798,9 +798,9 @@ namespace Logger
         /// Write one entry in the log
         /// </summary>
         /// <param name="sender"></param>
-        /// <param name="AEO"></param>
+        /// <param name="NamedEventArgs"></param>
 
-        public void OnLogEntry(object sender, ALRATO.AEO baseValue)
+        public void OnLogEntry(object sender, ALRATO.NamedEventArgs baseValue)
         {
             string unitId = baseValue.Value("UnitID", "");
             string network = baseValue.Value("Network", "");
@@ -990,7 +990,7 @@ namespace Logger
                         }
 
                         tableElement.AppendChild(tableRow);
-                        ALRATO.AEONum.Log("Info", "AutoparaLogs : Log entry for ------ " + network + " --------- is displayed to displaycontrol for unit: ", unitId);
+                        ALRATO.EventBus.Log("Info", "AutoparaLogs : Log entry for ------ " + network + " --------- is displayed to displaycontrol for unit: ", unitId);
 
                         // Page script in the loaded document must define setTableSize; it receives
                         // m_maxLines.
@@ -1011,7 +1011,7 @@ namespace Logger
             }
         }
 
-        public void OnLoggerDataStart(object sender, ALRATO.AEO baseValue)
+        public void OnLoggerDataStart(object sender, ALRATO.NamedEventArgs baseValue)
         {
             object IsEmpty = null;
             // Without AutoParameters the message is ignored apart from resetting m_parameters, and
@@ -1067,7 +1067,7 @@ namespace Logger
             }
         }
 
-        private void OnMmiMenu(object sender, ALRATO.AEO baseValue)
+        private void OnMmiMenu(object sender, ALRATO.NamedEventArgs baseValue)
         {
             // check if this is the active tab
             if (AutoParaLogger_webBrowser.Visible == true && ParentForm != null)
@@ -1097,8 +1097,8 @@ namespace Logger
         /// log index button handler
         /// </summary>
         /// <param name="sender"></param>
-        /// <param name="AEO"></param>
-        private void OnIndexButton(object sender, ALRATO.AEO baseValue)
+        /// <param name="NamedEventArgs"></param>
+        private void OnIndexButton(object sender, ALRATO.NamedEventArgs baseValue)
         {
             try
             {               
@@ -1117,7 +1117,7 @@ namespace Logger
             }
         }
 
-        private void OnDeleteUnit(object sender, ALRATO.AEO baseValue)
+        private void OnDeleteUnit(object sender, ALRATO.NamedEventArgs baseValue)
         {
             string unitId = baseValue.Value("UnitID", "");
             // Only the deletion of the shown unit clears the view.
@@ -1126,12 +1126,12 @@ namespace Logger
                 m_unitName = "";
                 AutoParaLogger_webBrowser.Document.Body.InnerHtml = string.Empty;
                 this.Syncronized.Test();
-                this.Syncronized.Test("Navigation", "Select.Unit", new ALRATO.Heb(OnInitPage));
+                this.Syncronized.Test("Navigation", "Select.Unit", new ALRATO.NamedEventHandler(OnInitPage));
                 m_subscribeForData = false;
             }
         }
 
-        private void OnUnitError(object sender, ALRATO.AEO baseValue)
+        private void OnUnitError(object sender, ALRATO.NamedEventArgs baseValue)
         {
             if (AutoParaLogger_webBrowser.Visible == true && ParentForm != null)
             {
@@ -1146,7 +1146,7 @@ namespace Logger
                 }
             }
         }
-        private void OnAPProcessStarted(object sender, ALRATO.AEO baseValue)
+        private void OnAPProcessStarted(object sender, ALRATO.NamedEventArgs baseValue)
         {
             string currentnetwork = baseValue.Value("Network", "");
             AutoParaLogger_webBrowser.Document.Body.InnerHtml = string.Empty;
@@ -1161,7 +1161,7 @@ namespace Logger
             // This passes the Log handler again only while the index is shown and visible.
             if (this.Visible == true && m_showIndex == true)
             {
-                m_DataHandler = Syncronized.Test("Log", string.Format("{0}.{1}", m_unitNetwork, this.Name), new ALRATO.Heb(OnLoggerDataStart));
+                m_DataHandler = Syncronized.Test("Log", string.Format("{0}.{1}", m_unitNetwork, this.Name), new ALRATO.NamedEventHandler(OnLoggerDataStart));
             }
         }
     }

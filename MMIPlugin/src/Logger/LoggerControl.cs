@@ -15,7 +15,7 @@ namespace Logger
         public LoggerControl()
         {
             InitializeComponent();
-            Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
+            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             Application.ApplicationExit += Syncronized.InitItem(new EventHandler(Application_ApplicationExit));
         }
 
@@ -30,7 +30,7 @@ namespace Logger
         /// The log is made visible before "visible" true is announced, and "visible" false is
         /// announced before the log is hidden.
         /// </summary>
-        private void OnView(object sender, AEO baseValue)
+        private void OnView(object sender, NamedEventArgs baseValue)
         {
             string val = baseValue.Value("MenuItem", "");
             switch (val)
@@ -39,17 +39,17 @@ namespace Logger
                     {
                         UnitLog.Visible = true;
                         loggerSetupPage.Visible = false;
-                        AEO aeo = new AEO("MenuItem", "UnitLog.index_button", "Visible", true);
+                        NamedEventArgs aeo = new NamedEventArgs("MenuItem", "UnitLog.index_button", "Visible", true);
                         Syncronized.Event("Mmi", "Button.Show").ItemSet(this, aeo);
-                        Syncronized.Event("UnitLog", "visible").ItemSet(this, new AEO("visible", true));
+                        Syncronized.Event("UnitLog", "visible").ItemSet(this, new NamedEventArgs("visible", true));
                     }
                     break;
 
                 case "UnitLog.configure":
                     {
-                        AEO aeo = new AEO("MenuItem", "UnitLog.index_button", "Visible", false);
+                        NamedEventArgs aeo = new NamedEventArgs("MenuItem", "UnitLog.index_button", "Visible", false);
                         Syncronized.Event("Mmi", "Button.Show").ItemSet(this, aeo);
-                        Syncronized.Event("UnitLog", "visible").ItemSet(this, new AEO("visible", false));
+                        Syncronized.Event("UnitLog", "visible").ItemSet(this, new NamedEventArgs("visible", false));
                         UnitLog.Visible = false;
                         loggerSetupPage.Visible = true;
                     }
@@ -61,14 +61,14 @@ namespace Logger
         /// Drops the previous unit's view subscription, so only the selected unit's view commands
         /// reach OnView.
         /// </summary>
-        private void OnInitPage(object sender, AEO baseValue)
+        private void OnInitPage(object sender, NamedEventArgs baseValue)
         {
             m_unitName = baseValue.Value("UnitID", "");
             if (m_view != null)
             {
                 Syncronized.UnSubscribe(m_view);
             }
-            m_view = Syncronized.Test("Mmi.View", m_unitName, new Heb(OnView));
+            m_view = Syncronized.Test("Mmi.View", m_unitName, new NamedEventHandler(OnView));
         }
         #endregion
     }

@@ -99,8 +99,8 @@ namespace Logger
             string file_name = Path.Combine(Application.StartupPath, DOCUMENT_NAME);
             logger_webBrowser.Url = new Uri(file_name);
 
-            Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
-            Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
+            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
 
             Application.ApplicationExit += Syncronized.InitItem(new EventHandler(Application_ApplicationExit));
         }
@@ -167,7 +167,7 @@ namespace Logger
                 maxLines *= m_maxLines;
             }
             // Index button visibility follows whether the range spans at least m_maxLines records.
-            AEO a = new AEO("MenuItem", Name + ".index_button", "Visible", lastline - line >= m_maxLines);
+            NamedEventArgs a = new NamedEventArgs("MenuItem", Name + ".index_button", "Visible", lastline - line >= m_maxLines);
             Syncronized.Event("Mmi","Button.Show").ItemSet(this, a);
             
             if (m_logData.Count > 0)
@@ -255,7 +255,7 @@ namespace Logger
         /// </summary>
         private void BuildLogPage()
         {
-            AEO a = new AEO("MenuItem", Name + ".index_button", "Visible", true);
+            NamedEventArgs a = new NamedEventArgs("MenuItem", Name + ".index_button", "Visible", true);
             Syncronized.Event("Mmi", "Button.Show").ItemSet(this, a);
 
             m_showIndex = false;
@@ -471,12 +471,12 @@ namespace Logger
         /// Acts only when a different unit is selected. Reselecting the same unit keeps the current
         /// log.
         /// </summary>
-        private void OnInitPage(object sender, AEO baseValue)
+        private void OnInitPage(object sender, NamedEventArgs baseValue)
         {
             string unit_name = baseValue.Value("UnitID", "");
             if (unit_name != m_unitName)
             {
-                AEO a = new AEO("MenuItem", Name + ".index_button", "Visible", false);
+                NamedEventArgs a = new NamedEventArgs("MenuItem", Name + ".index_button", "Visible", false);
                 Syncronized.Event("Mmi", "Button.Show").ItemSet(this, a);
 
                 m_unitName = unit_name;
@@ -492,15 +492,15 @@ namespace Logger
 
                 logger_webBrowser.Document.Title = string.Format(MMIPlugin.Resources.MMIPlug_in.LG_PrintHeader, unit_name);
 
-                Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
-                Syncronized.Test(Name + ".Start", m_unitName, new Heb(OnLoggerDataStart));
+                Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+                Syncronized.Test(Name + ".Start", m_unitName, new NamedEventHandler(OnLoggerDataStart));
                 // Data subscriptions are made only while visible. Otherwise m_subscribeForData
                 // stays set and VisibleChanged makes them later. The returned handlers are kept
                 // for UnSubscribe.
                 if (this.Visible)
                 {
-                    m_DataHandler = Syncronized.Test("Log", m_unitName + "." + Name, new Heb(OnLoggerDataStart));
-                    m_LogHandler = Syncronized.Test(Name + ".Entry", m_unitName, new Heb(OnLogEntry));
+                    m_DataHandler = Syncronized.Test("Log", m_unitName + "." + Name, new NamedEventHandler(OnLoggerDataStart));
+                    m_LogHandler = Syncronized.Test(Name + ".Entry", m_unitName, new NamedEventHandler(OnLogEntry));
                     m_subscribeForData = false;
                 }
                 else
@@ -508,16 +508,16 @@ namespace Logger
                     m_DataHandler = null;
                     m_LogHandler = null;
                 }
-                Syncronized.Test("Unit.Parameter.Delete", m_unitType, new Heb(OnDeleteUnit));
-                Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
-                Syncronized.Test("Mmi", Name + ".index", new Heb(OnIndexButton));
-                Syncronized.Test("Error.unit", m_unitName, new Heb(OnUnitError));
-                Syncronized.Test("Parameter.Object", m_unitType, new Heb(OnParameterList));
-                Syncronized.Test("Mmi", "Menu", new Heb(OnMmiMenu));
+                Syncronized.Test("Unit.Parameter.Delete", m_unitType, new NamedEventHandler(OnDeleteUnit));
+                Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+                Syncronized.Test("Mmi", Name + ".index", new NamedEventHandler(OnIndexButton));
+                Syncronized.Test("Error.unit", m_unitName, new NamedEventHandler(OnUnitError));
+                Syncronized.Test("Parameter.Object", m_unitType, new NamedEventHandler(OnParameterList));
+                Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
             }
         }
 
-        private void OnParameterList(object sender, AEO baseValue)
+        private void OnParameterList(object sender, NamedEventArgs baseValue)
         {
             IParameter obj = baseValue.Value("Parameter", (object)null) as IParameter;
             if (obj != null)
@@ -530,14 +530,14 @@ namespace Logger
         /// Clears the page and forgets the unit, so selecting any named unit afterwards counts as a
         /// change in OnInitPage.
         /// </summary>
-        private void OnSelectNetwork(object sender, AEO baseValue)
+        private void OnSelectNetwork(object sender, NamedEventArgs baseValue)
         {
             m_unitName = "";
             logger_webBrowser.Document.Body.InnerHtml = "";
             Syncronized.Test();
             m_DataHandler = null;
             m_LogHandler = null;
-            Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
+            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             // Cleared so showing the control does not subscribe for a unit that is no longer
             // selected.
             m_subscribeForData = false;
@@ -547,7 +547,7 @@ namespace Logger
         /// Replaces the whole log with the snapshot in the event. Without a parameter list, the
         /// column set is emptied and the log data is left untouched.
         /// </summary>
-        private void OnLoggerDataStart(object sender, AEO baseValue)
+        private void OnLoggerDataStart(object sender, NamedEventArgs baseValue)
         {
             object tmp_obj = null;
             m_parameters = baseValue.Value("Parameters", tmp_obj) as NameValueCollection;
@@ -593,7 +593,7 @@ namespace Logger
         /// <summary>
         /// Same reset as a network change, but only when the deleted unit is the one shown.
         /// </summary>
-        private void OnDeleteUnit(object sender, AEO baseValue)
+        private void OnDeleteUnit(object sender, NamedEventArgs baseValue)
         {
             string unit_name = baseValue.Value("UnitID", "");
             if (m_unitName == unit_name)
@@ -603,12 +603,12 @@ namespace Logger
                 Syncronized.Test();
                 m_DataHandler = null;
                 m_LogHandler = null;
-                Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
+                Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
                 m_subscribeForData = false;
             }
         }
 
-        private void OnLogEntry(object sender, AEO baseValue)
+        private void OnLogEntry(object sender, NamedEventArgs baseValue)
         {
             string unit_name = baseValue.Value("UnitID", "");
             DateTime dt;
@@ -767,8 +767,8 @@ namespace Logger
             {
                 if (m_subscribeForData)
                 {
-                    m_DataHandler = Syncronized.Test("Log", m_unitName + "." + Name, new Heb(OnLoggerDataStart));
-                    m_LogHandler = Syncronized.Test(Name + ".Entry", m_unitName, new Heb(OnLogEntry));
+                    m_DataHandler = Syncronized.Test("Log", m_unitName + "." + Name, new NamedEventHandler(OnLoggerDataStart));
+                    m_LogHandler = Syncronized.Test(Name + ".Entry", m_unitName, new NamedEventHandler(OnLogEntry));
                     m_subscribeForData = false;
                 }
             }
@@ -802,7 +802,7 @@ namespace Logger
         /// <summary>
         /// Ignored unless the browser is visible and the control sits in a form.
         /// </summary>
-        void OnMmiMenu(object sender, AEO baseValue)
+        void OnMmiMenu(object sender, NamedEventArgs baseValue)
         {
             if (logger_webBrowser.Visible && ParentForm != null)
             {
@@ -836,7 +836,7 @@ namespace Logger
         /// <summary>
         /// Needs loaded log data. Resets to the full range and shows the top-level index.
         /// </summary>
-        private void OnIndexButton(object sender, AEO baseValue)
+        private void OnIndexButton(object sender, NamedEventArgs baseValue)
         {
             if (m_logData.Count > 0)
             {
@@ -849,7 +849,7 @@ namespace Logger
         /// <summary>
         /// Ignored unless the browser is visible and the control sits in a form.
         /// </summary>
-        private void OnUnitError(object sender, AEO baseValue)
+        private void OnUnitError(object sender, NamedEventArgs baseValue)
         {
             if (logger_webBrowser.Visible && ParentForm != null)
             {

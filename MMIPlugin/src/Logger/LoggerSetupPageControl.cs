@@ -157,9 +157,9 @@ namespace Logger
             m_ParmInfo.Access = 0;
 
             this.Syncronized.Test("Navigation", "Select.Network",
-                       new ALRATO.Heb(OnSelectNetwork));
+                       new ALRATO.NamedEventHandler(OnSelectNetwork));
             this.Syncronized.Test("Navigation", "Select.Unit",
-                       new ALRATO.Heb(OnInitPage));
+                       new ALRATO.NamedEventHandler(OnInitPage));
 
             this.Disposed += new EventHandler(LoggerSetupPage_Disposed);
             // Exit function
@@ -356,7 +356,7 @@ namespace Logger
 
                 // A missing parameter definition is requested again for this unit's product type
                 // instead of being reported to the user.
-                ALRATO.AEO v = new ALRATO.AEO("Name", e.Message,
+                ALRATO.NamedEventArgs v = new ALRATO.NamedEventArgs("Name", e.Message,
                                       "UnitID", this.m_unitName);
                 this.Syncronized.Event("Unit.Parameter.Request",
                                        this.m_ProductKey.ProductTypeID(this.m_unitType)).
@@ -423,7 +423,7 @@ namespace Logger
             catch (ParameterMissingException e)
             {
 
-                ALRATO.AEO v = new ALRATO.AEO("Name", e.Message,
+                ALRATO.NamedEventArgs v = new ALRATO.NamedEventArgs("Name", e.Message,
                                       "UnitID", this.m_unitName);
                 this.Syncronized.Event("Unit.Parameter.Request",
                                        this.m_ProductKey.ProductTypeID(this.m_unitType)).
@@ -435,7 +435,7 @@ namespace Logger
             }
         } // ShowOptionPage
 
-        private void OnInitPage(Object sender, ALRATO.AEO baseValue)
+        private void OnInitPage(Object sender, ALRATO.NamedEventArgs baseValue)
         {
             string s = baseValue.Value("UnitID", "");
             // Runs only when a different unit is selected; selecting the same unit again keeps the
@@ -457,7 +457,7 @@ namespace Logger
                                                            "Directory",
                                                            Environment.GetFolderPath(Environment.SpecialFolder.Personal));
                 // show start button
-                ALRATO.AEO menu = new ALRATO.AEO("MenuItem", "UnitLog.start_button", "Visible", true);
+                ALRATO.NamedEventArgs menu = new ALRATO.NamedEventArgs("MenuItem", "UnitLog.start_button", "Visible", true);
                 Syncronized.Event("Mmi", "Button.Show").ItemSet(this, menu);
                 // save file name
                 m_settings.Filename = s;
@@ -471,32 +471,32 @@ namespace Logger
                 // Handlers keyed by the new unit's name and type are registered here, and
                 // Select.Unit and Select.Network are registered again along with them.
                 Syncronized.Test("ProductKey", "List",
-                                   new ALRATO.Heb(OnProductKeyList));
+                                   new ALRATO.NamedEventHandler(OnProductKeyList));
                 InitProductKey();
                 this.Syncronized.Test("UnitLog.Start", m_unitName,
-                                    new ALRATO.Heb(OnLoggerStart));
+                                    new ALRATO.NamedEventHandler(OnLoggerStart));
                 this.Syncronized.Test("Parameter.Object",
                                this.m_ProductKey.ProductTypeID(m_unitType),
-                               new ALRATO.Heb(OnParameterList));
+                               new ALRATO.NamedEventHandler(OnParameterList));
                 this.Syncronized.Test("Unit.Value.List", m_unitName,
-                               new ALRATO.Heb(OnValueList));
+                               new ALRATO.NamedEventHandler(OnValueList));
                 this.Syncronized.Test("Navigation", "Select.Unit",
-                               new ALRATO.Heb(OnInitPage));
+                               new ALRATO.NamedEventHandler(OnInitPage));
                 this.Syncronized.Test("Unit.Parameter.Delete", m_unitType,
-                               new ALRATO.Heb(OnDeleteUnit));
+                               new ALRATO.NamedEventHandler(OnDeleteUnit));
                 this.Syncronized.Test("Navigation", "Select.Network",
-                               new ALRATO.Heb(OnSelectNetwork));
+                               new ALRATO.NamedEventHandler(OnSelectNetwork));
                 this.Syncronized.Test("Mmi", "Button.Start",
-                               new ALRATO.Heb(OnStartButton));
-                this.Syncronized.Test("Mmi", "Menu", new ALRATO.Heb(OnMmiMenu));
+                               new ALRATO.NamedEventHandler(OnStartButton));
+                this.Syncronized.Test("Mmi", "Menu", new ALRATO.NamedEventHandler(OnMmiMenu));
                 this.Syncronized.Test("Error.unit", m_unitName,
-                                     new ALRATO.Heb(OnUnitError));
+                                     new ALRATO.NamedEventHandler(OnUnitError));
                 this.Syncronized.Test("UnitLog.Stop", m_unitName,
-                                           new ALRATO.Heb(OnLoggerStop));
+                                           new ALRATO.NamedEventHandler(OnLoggerStop));
             }
         }
 
-        private void OnLoggerStart(Object sender, ALRATO.AEO baseValue)
+        private void OnLoggerStart(Object sender, ALRATO.NamedEventArgs baseValue)
         {
             object errType = null;
             NameValueCollection parameters =
@@ -522,7 +522,7 @@ namespace Logger
  
             m_settings.IsRunning = true;
             //UnitLog.stop_button
-            ALRATO.AEO m = new ALRATO.AEO("MenuItem",
+            ALRATO.NamedEventArgs m = new ALRATO.NamedEventArgs("MenuItem",
                                   "UnitLog.stop_button", "Visible", true);
             Syncronized.Event("Mmi", "Button.Show").ItemSet(this, m);
          
@@ -536,7 +536,7 @@ namespace Logger
             }
         }
 
-        private void OnValueList(Object sender, ALRATO.AEO baseValue)
+        private void OnValueList(Object sender, ALRATO.NamedEventArgs baseValue)
         {
             object errType = null;
             Dictionary<string, Tools.ParameterDataItem> m_List =
@@ -551,7 +551,7 @@ namespace Logger
             }
         } // OnValueList
 
-        private void OnProductKeyList(Object sender, ALRATO.AEO baseValue)
+        private void OnProductKeyList(Object sender, ALRATO.NamedEventArgs baseValue)
         {
             if (InitProductKey())
             {
@@ -564,7 +564,7 @@ namespace Logger
             }
         } // OnProductKeyList
 
-        private void OnParameterList(Object sender, ALRATO.AEO baseValue)
+        private void OnParameterList(Object sender, ALRATO.NamedEventArgs baseValue)
         {
             object errType = null;
             Tools.IParameter m_List =
@@ -599,13 +599,13 @@ namespace Logger
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="baseValue"></param>
-        private void OnDeleteUnit(Object sender, ALRATO.AEO baseValue)
+        private void OnDeleteUnit(Object sender, ALRATO.NamedEventArgs baseValue)
         {
             string unitName = baseValue.Value("UnitID", "");
             if (m_unitName == unitName)
             {
                 //UnitLog.start_button
-                ALRATO.AEO m = new ALRATO.AEO("MenuItem",
+                ALRATO.NamedEventArgs m = new ALRATO.NamedEventArgs("MenuItem",
                                       "UnitLog.start_button", "Visible", false);
                 this.Syncronized.Event("Mmi", "Button.Show").ItemSet(this, m);
 
@@ -616,7 +616,7 @@ namespace Logger
                 Logger_webBrowser.Document.Body.InnerHtml = ""; 
                 Syncronized.Test();
                 Syncronized.Test("Navigation", "Select.Unit",
-                                 new ALRATO.Heb(OnInitPage));
+                                 new ALRATO.NamedEventHandler(OnInitPage));
             }
         } // OnDeleteUnit
 
@@ -625,19 +625,19 @@ namespace Logger
         /// </summary>
         /// <param name="sender">sender</param>
         /// <param name="baseValue">network property list</param>
-        private void OnSelectNetwork(Object sender, ALRATO.AEO baseValue)
+        private void OnSelectNetwork(Object sender, ALRATO.NamedEventArgs baseValue)
         {
             // Clearing the name makes the next unit selection run the full setup in OnInitPage,
             // even for the same unit.
             m_unitName = "";
             this.Syncronized.Test();
             this.Syncronized.Test("Navigation", "Select.Network",
-                                  new ALRATO.Heb(OnSelectNetwork));
+                                  new ALRATO.NamedEventHandler(OnSelectNetwork));
             this.Syncronized.Test("Navigation", "Select.Unit",
-                                         new ALRATO.Heb(OnInitPage));
+                                         new ALRATO.NamedEventHandler(OnInitPage));
         } // OnSelectNetwork()
 
-        private void OnStartButton(Object sender, ALRATO.AEO baseValue)
+        private void OnStartButton(Object sender, ALRATO.NamedEventArgs baseValue)
         {
             string menu;
 
@@ -705,7 +705,7 @@ namespace Logger
                         // Every start uses the unit ID as the file name again.
                         m_settings.Filename = m_unitName;
 
-                        ALRATO.AEO v = new ALRATO.AEO("Parameters", parameters,
+                        ALRATO.NamedEventArgs v = new ALRATO.NamedEventArgs("Parameters", parameters,
                                               "Units", units,
                                               "FileName", m_settings.Filename,
                                               "Directory", m_settings.Directory,
@@ -723,7 +723,7 @@ namespace Logger
                     else
                     {
                         //UnitLog.start_button
-                        ALRATO.AEO m = new ALRATO.AEO("MenuItem",
+                        ALRATO.NamedEventArgs m = new ALRATO.NamedEventArgs("MenuItem",
                                               "UnitLog.start_button", "Visible", true);
                         this.Syncronized.Event("Mmi", "Button.Show").ItemSet(this, m);
                         
@@ -737,7 +737,7 @@ namespace Logger
 
                 case "UnitLog.stop":
                     m_settings.IsRunning = false;
-                    ALRATO.AEO v1 = new ALRATO.AEO("UnitID", m_unitName,
+                    ALRATO.NamedEventArgs v1 = new ALRATO.NamedEventArgs("UnitID", m_unitName,
                                           "Network", m_unitNetwork,
                                           "Type", m_unitType);
                     this.Syncronized.Event("UnitLog.Stop", m_unitName).ItemSet(this, v1);
@@ -757,7 +757,7 @@ namespace Logger
             }
         }
 
-        private void OnMmiMenu(Object sender, ALRATO.AEO baseValue)
+        private void OnMmiMenu(Object sender, ALRATO.NamedEventArgs baseValue)
         {
             // Menu events arrive for all pages; only a visible page placed on a form reacts.
             if (Logger_webBrowser.Visible && (this.ParentForm != null))
@@ -792,7 +792,7 @@ namespace Logger
         /// </summary>
         /// <param name="sender">sender</param>
         /// <param name="baseValue">error event properties</param>
-        private void OnUnitError(Object sender, ALRATO.AEO baseValue)
+        private void OnUnitError(Object sender, ALRATO.NamedEventArgs baseValue)
         {
             // Errors are shown only while this page is visible on a form; otherwise they are
             // dropped.
@@ -817,7 +817,7 @@ namespace Logger
             } // parameter page shown
         }
 
-        private void OnLoggerStop(Object sender, ALRATO.AEO baseValue)
+        private void OnLoggerStop(Object sender, ALRATO.NamedEventArgs baseValue)
         {
             // show setup 
             m_PageFinished = false;
@@ -826,7 +826,7 @@ namespace Logger
             Logger_webBrowser.Refresh();
 
             //UnitLog.start_button
-            ALRATO.AEO m = new ALRATO.AEO("MenuItem",
+            ALRATO.NamedEventArgs m = new ALRATO.NamedEventArgs("MenuItem",
                                   "UnitLog.start_button", "Visible", true);
             Syncronized.Event("Mmi", "Button.Show").ItemSet(this, m);
         }

@@ -46,8 +46,8 @@ namespace MMIPlugin
 
         private void ok_Click(object sender, EventArgs e)
         {
-            AEO args = new AEO("Address", (int)m_address.Value);
-            AEONum.TestIntegrity(string.Format("Network.{0}", m_network)).Event("RefreshAddress").ItemSet(this, args);
+            NamedEventArgs args = new NamedEventArgs("Address", (int)m_address.Value);
+            EventBus.TestIntegrity(string.Format("Network.{0}", m_network)).Event("RefreshAddress").ItemSet(this, args);
         }
     }
 }

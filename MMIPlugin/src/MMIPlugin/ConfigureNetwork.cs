@@ -361,11 +361,11 @@ namespace MMIPlugin
                     // An empty name falls back to host, port and suffix, e.g. "plc1:502-3" for
                     // network "plc1 502 3".
                     string Name = string.IsNullOrEmpty(Name_TextBox.Text.Trim()) ? string.Format("{0}:{1}-{2}", newItem, Port_numericUpDown1.Value.ToString(), count) : Name_TextBox.Text;
-                    AEO aeo = new AEO("Name", network, "Display", Name);
+                    NamedEventArgs aeo = new NamedEventArgs("Name", network, "Display", Name);
 
                     // Announced only after every check has passed and the settings were written;
                     // the configuration is saved afterwards.
-                    AEONum.TestIntegrity("Network").Event("New").ItemSet(this, aeo);
+                    EventBus.TestIntegrity("Network").Event("New").ItemSet(this, aeo);
 
                     sysConfig.Save();
                 }
@@ -396,9 +396,9 @@ namespace MMIPlugin
                         string Name = string.IsNullOrEmpty(Name_TextBox.Text.Trim()) ? ConectUsing_comboBox.Text : Name_TextBox.Text;
                         // The network is announced under its device path, e.g. "\\.\COM3" for
                         // COM3.
-                        AEO aeo = new AEO("Display", Name, "Name", @"\\.\" + ConectUsing_comboBox.Text);
+                        NamedEventArgs aeo = new NamedEventArgs("Display", Name, "Name", @"\\.\" + ConectUsing_comboBox.Text);
 
-                        AEONum.TestIntegrity("Network").Event("New").ItemSet(this, aeo);
+                        EventBus.TestIntegrity("Network").Event("New").ItemSet(this, aeo);
                     }
                 }
 

@@ -95,12 +95,12 @@ namespace MMIPlugin
             
             // With a non-zero initial status, the dialog closes during Load after the delay.
             GetStatusColor(m_Result);
-            Syncronized.Test("CopyApplication", "Status.Show", new ALRATO.Heb(OnShowStatus));
+            Syncronized.Test("CopyApplication", "Status.Show", new ALRATO.NamedEventHandler(OnShowStatus));
             //wait for dialog box to disappear and self destruct
-            Syncronized.Test("CopyApplication", "Status.Close", new ALRATO.Heb(OnCloseStatus)); 
+            Syncronized.Test("CopyApplication", "Status.Close", new ALRATO.NamedEventHandler(OnCloseStatus)); 
         }
 
-        private void OnShowStatus(object sender, ALRATO.AEO baseValue)
+        private void OnShowStatus(object sender, ALRATO.NamedEventArgs baseValue)
         {
             try
             {
@@ -113,7 +113,7 @@ namespace MMIPlugin
                 Syncronized.Log("Exception", "Showing status of Copy Application failed", er);
             }
         }
-        private void OnCloseStatus(object sender, ALRATO.AEO baseValue)
+        private void OnCloseStatus(object sender, ALRATO.NamedEventArgs baseValue)
         {
             Close();
             Syncronized.Test();

@@ -72,8 +72,8 @@ namespace MMIPlugin
 		string m_SelectedUnitMenu;
 		bool m_networksLoaded = false;
 
-		ALRATO.Heb m_startLoggerHandler;
-		ALRATO.Heb m_stopLoggerHandler;
+		ALRATO.NamedEventHandler m_startLoggerHandler;
+		ALRATO.NamedEventHandler m_stopLoggerHandler;
 
 		EventHandler m_getHandler;
 		TimerCallback m_FocusHandler;
@@ -132,25 +132,25 @@ namespace MMIPlugin
 			DorreviaTree_webBrowser.ObjectForScripting = this;
             string htmlFilePath = Path.Combine(Application.StartupPath, @"Documents\DorreviaTree.html");
             DorreviaTree_webBrowser.Url = new Uri(htmlFilePath, UriKind.Absolute);
-			m_startLoggerHandler = new ALRATO.Heb(OnStartLogger);
-			m_stopLoggerHandler = new ALRATO.Heb(OnStopLogger);
+			m_startLoggerHandler = new ALRATO.NamedEventHandler(OnStartLogger);
+			m_stopLoggerHandler = new ALRATO.NamedEventHandler(OnStopLogger);
 
-			m_getHandler = Syncronized.InitItem(new ALRATO.Heb(OnGetParameter));
-			Syncronized.Test("Network", "New", new ALRATO.Heb(OnNewNetwork));
-			Syncronized.Test("Network", "Delete", new ALRATO.Heb(OnDeleteNetwork));
-			Syncronized.Test("Network", "Connected", new ALRATO.Heb(OnConnectedNetwork));
+			m_getHandler = Syncronized.InitItem(new ALRATO.NamedEventHandler(OnGetParameter));
+			Syncronized.Test("Network", "New", new ALRATO.NamedEventHandler(OnNewNetwork));
+			Syncronized.Test("Network", "Delete", new ALRATO.NamedEventHandler(OnDeleteNetwork));
+			Syncronized.Test("Network", "Connected", new ALRATO.NamedEventHandler(OnConnectedNetwork));
 
-			Syncronized.Test("Unit", "New", new ALRATO.Heb(OnNewUnit));
-			Syncronized.Test("Unit", "Delete", new ALRATO.Heb(OnDeleteUnit));
+			Syncronized.Test("Unit", "New", new ALRATO.NamedEventHandler(OnNewUnit));
+			Syncronized.Test("Unit", "Delete", new ALRATO.NamedEventHandler(OnDeleteUnit));
 
-			Syncronized.Test("UnitPage", "Current", new ALRATO.Heb(OnSelectUnitPage));
+			Syncronized.Test("UnitPage", "Current", new ALRATO.NamedEventHandler(OnSelectUnitPage));
 
-			Syncronized.Test("ProductKey", "List", new ALRATO.Heb(OnProductKeyList));
+			Syncronized.Test("ProductKey", "List", new ALRATO.NamedEventHandler(OnProductKeyList));
 
-			Syncronized.Rename("Navigation", "Select.Network.Init", new ALRATO.Heb(OnSubscribeSelectNetwork));
-			Syncronized.Rename("Navigation", "Select.Unit.Init", new ALRATO.Heb(OnSubscribeSelectUnit));
+			Syncronized.Rename("Navigation", "Select.Network.Init", new ALRATO.NamedEventHandler(OnSubscribeSelectNetwork));
+			Syncronized.Rename("Navigation", "Select.Unit.Init", new ALRATO.NamedEventHandler(OnSubscribeSelectUnit));
 
-			Syncronized.Test("Error", "product.type", new ALRATO.Heb(OnErrorProductType));
+			Syncronized.Test("Error", "product.type", new ALRATO.NamedEventHandler(OnErrorProductType));
 
 			Enter += new EventHandler(DorreviaTreeControl_Enter);
 			Leave += new EventHandler(DorreviaTreeControl_Leave);
@@ -226,7 +226,7 @@ namespace MMIPlugin
 			}
 			catch (KeyNotFoundException ex)
 			{
-				AEONum.Log("Exception", "DorreviaTreeControl", "Tree Id of network not found.", ex);
+				EventBus.Log("Exception", "DorreviaTreeControl", "Tree Id of network not found.", ex);
 			}
 			return treeId;
 		}
@@ -242,7 +242,7 @@ namespace MMIPlugin
             }
             catch (KeyNotFoundException ex)
             {
-                AEONum.Log("Exception", "DorreviaTreeControl", "Tree Id of network not found.", ex);
+                EventBus.Log("Exception", "DorreviaTreeControl", "Tree Id of network not found.", ex);
             }
             return treeId;
         }
@@ -312,10 +312,10 @@ namespace MMIPlugin
 				{
 					if (networks[index] != "")
 					{
-						ALRATO.AEO data = new ALRATO.AEO(
+						ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs(
 							"Name", networks[index],
 							"Display", displays[index]);
-						AEONum.TestIntegrity("Network").Event("New").ItemSet(this, data);
+						EventBus.TestIntegrity("Network").Event("New").ItemSet(this, data);
 					}
 				}
 			}
@@ -360,7 +360,7 @@ namespace MMIPlugin
 			m_SelectedNetwork = network;
 			m_SelectedUnit = "";
 			m_SelectedUnitMenu = null;
-			ALRATO.AEO data = new ALRATO.AEO("Network", network);
+			ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("Network", network);
 			Syncronized.Event("Navigation", "Select.Network").ItemSet(this, data);
 			DorreviaTree_webBrowser.Focus();
 		}
@@ -380,7 +380,7 @@ namespace MMIPlugin
 			NetworkUnit unit = m_networkLookup[network].UnitLookup[unitID];
 			string type = unit.Type;
 			pType = type;
-            ALRATO.AEO data = new ALRATO.AEO("Network", network,
+            ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("Network", network,
 									 "Type", type,
 									 "ProductName", unit.ProductName,
 									 "UnitID", unitID);
@@ -427,7 +427,7 @@ namespace MMIPlugin
                     m_SelectedUnit = unitID;
                     m_SelectedNetwork = network;
                     m_SelectedUnitMenu = unitMenu;
-                    ALRATO.AEO data = new ALRATO.AEO("Network", network,
+                    ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("Network", network,
                                              "Type", type,
                                              "ProductName", unit.ProductName,
                                              "UnitID", unitID,
@@ -460,7 +460,7 @@ namespace MMIPlugin
 		/// </summary>
 		/// <param name="sender">fake</param>
 		/// <param name="baseValue">Event data</param>
-		public void OnSelectUnitPage(object sender, ALRATO.AEO baseValue)
+		public void OnSelectUnitPage(object sender, ALRATO.NamedEventArgs baseValue)
 		{
 			string unitMenu = baseValue.Value("UnitPage", "");
 			string network = baseValue.Value("Network", "");
@@ -508,7 +508,7 @@ namespace MMIPlugin
 				{
 					// Clear nodes
 					DorreviaTree_webBrowser.Document.InvokeScript("clrMenuSubItems", new string[] { parentId });
-					ALRATO.AEO data = new ALRATO.AEO("Name", pmex.Message,
+					ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("Name", pmex.Message,
 											 "UnitID", unitID,
                                              "Network", network,
                                              "AckHandler", m_getHandler);
@@ -670,7 +670,7 @@ namespace MMIPlugin
         }
 		#region Networks
 
-		private void OnNewNetwork(object sender, ALRATO.AEO baseValue)
+		private void OnNewNetwork(object sender, ALRATO.NamedEventArgs baseValue)
 		{
             // Handlers return early once the browser is disposed, because InvokeScript on it would
             // fail.
@@ -695,7 +695,7 @@ namespace MMIPlugin
 				}
 				else
 				{
-					ALRATO.AEO data = new ALRATO.AEO("EventID", "network_already_open",
+					ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("EventID", "network_already_open",
 													"Network", display);
 					Syncronized.Event("Error", "Network").ItemSet(this, data);
 
@@ -705,7 +705,7 @@ namespace MMIPlugin
             
 		}
 
-		public void OnDeleteNetwork(object sender, ALRATO.AEO baseValue)
+		public void OnDeleteNetwork(object sender, ALRATO.NamedEventArgs baseValue)
 		{
             isMenuAdded = false;
 			if (DorreviaTree_webBrowser.IsDisposed) return;
@@ -743,7 +743,7 @@ namespace MMIPlugin
 					TreeNetworkItem networkItem = m_networkLookup[name];
 					foreach (KeyValuePair<string, NetworkUnit> unit in networkItem.UnitLookup)
 					{
-						ALRATO.AEO unitData = new ALRATO.AEO("UnitID", unit.Key,
+						ALRATO.NamedEventArgs unitData = new ALRATO.NamedEventArgs("UnitID", unit.Key,
 													"Network", name,
 													"Type", unit.Value.Type);
 						Syncronized.Event("Unit.Parameter.Delete", unit.Value.Type).ItemSet(this, unitData);
@@ -753,7 +753,7 @@ namespace MMIPlugin
 				}
 				catch (KeyNotFoundException ex)
 				{
-					AEONum.Log("Exception", "DorreviaTreeControl", string.Format("Network not found {0}.", name), ex);
+					EventBus.Log("Exception", "DorreviaTreeControl", string.Format("Network not found {0}.", name), ex);
 				}
 			}
 		}
@@ -827,7 +827,7 @@ namespace MMIPlugin
 		/// </summary>
 		/// <param name="sender">Unused.</param>
 		/// <param name="baseValue">Log data.</param>
-		private void OnStartLogger(object sender, ALRATO.AEO baseValue)
+		private void OnStartLogger(object sender, ALRATO.NamedEventArgs baseValue)
 		{
 			// Appends the logger marker to the unit's name. Unknown networks or units are ignored.
 			if (DorreviaTree_webBrowser.IsDisposed) return;
@@ -848,7 +848,7 @@ namespace MMIPlugin
 		/// </summary>
 		/// <param name="sender">Unused.</param>
 		/// <param name="baseValue">Log data.</param>
-		private void OnStopLogger(object sender, ALRATO.AEO baseValue)
+		private void OnStopLogger(object sender, ALRATO.NamedEventArgs baseValue)
 		{
             // Restores the plain unit name.
             if (DorreviaTree_webBrowser.IsDisposed) return;
@@ -879,7 +879,7 @@ namespace MMIPlugin
 		/// { "Type", strings[0] },
 		/// { "Display", display }.
 		/// </remarks>
-		private void OnNewUnit(object sender, ALRATO.AEO baseValue)
+		private void OnNewUnit(object sender, ALRATO.NamedEventArgs baseValue)
 		{
             if (DorreviaTree_webBrowser.IsDisposed) return;
 
@@ -895,7 +895,7 @@ namespace MMIPlugin
 
             if (string.IsNullOrEmpty(network))
 			{
-				AEONum.Log("Error", "DorreviaTreeControl", "An OnNewUnit event without a network name!");
+				EventBus.Log("Error", "DorreviaTreeControl", "An OnNewUnit event without a network name!");
 				return;
 			}
 
@@ -903,7 +903,7 @@ namespace MMIPlugin
 			string type = baseValue.Value("Type", "");
 			if (string.IsNullOrEmpty(type))
 			{
-				AEONum.Log("Error", "DorreviaTreeControl", "An OnNewUnit event without a type name!");
+				EventBus.Log("Error", "DorreviaTreeControl", "An OnNewUnit event without a type name!");
 				return;
 			}
 
@@ -921,7 +921,7 @@ namespace MMIPlugin
 					if (unitTypeInfo.IsOk && !m_ParameterInfo.ContainsKey(unitTypeInfo.ProductKey.ProductTypeID(type)))
 					{
 						m_ParameterInfo[unitTypeInfo.ProductKey.ProductTypeID(type)] = unitTypeInfo;
-                        unitTypeInfo.Handler = Syncronized.Test("Parameter.Object", unitTypeInfo.ProductKey.ProductTypeID(type), new ALRATO.Heb(OnParameterDefinition));
+                        unitTypeInfo.Handler = Syncronized.Test("Parameter.Object", unitTypeInfo.ProductKey.ProductTypeID(type), new ALRATO.NamedEventHandler(OnParameterDefinition));
 					}
 				}
 
@@ -939,7 +939,7 @@ namespace MMIPlugin
 							string display = baseValue.Value("Display", unitID);
 							if (string.IsNullOrEmpty(unitID))
 							{
-								AEONum.Log("Error", "DorreviaTreeControl", "An OnNewUnit event without a unit name!");
+								EventBus.Log("Error", "DorreviaTreeControl", "An OnNewUnit event without a unit name!");
 								return;
 							}
 
@@ -1005,7 +1005,7 @@ namespace MMIPlugin
 			}
 			catch (KeyNotFoundException ex)
 			{
-				AEONum.Log("Exception", "DorreviaTreeControl", string.Format("Network not found {0}.", network), ex);
+				EventBus.Log("Exception", "DorreviaTreeControl", string.Format("Network not found {0}.", network), ex);
 			}
 		}
         
@@ -1101,7 +1101,7 @@ namespace MMIPlugin
             return isChecked;
         }
 
-		private void OnDeleteUnit(object sender, ALRATO.AEO baseValue)
+		private void OnDeleteUnit(object sender, ALRATO.NamedEventArgs baseValue)
 		{
             isMenuAdded = false;
 			if (DorreviaTree_webBrowser.IsDisposed) return;
@@ -1110,7 +1110,7 @@ namespace MMIPlugin
 			string network = baseValue.Value("Network", "");
 			if (string.IsNullOrEmpty(network))
 			{
-				AEONum.Log("Error", "DorreviaTreeControl", "An OnDeleteUnit event without a network name!");
+				EventBus.Log("Error", "DorreviaTreeControl", "An OnDeleteUnit event without a network name!");
 				return;
 			}
 
@@ -1118,7 +1118,7 @@ namespace MMIPlugin
 			string unitID = baseValue.Value("UnitID", "");
 			if (string.IsNullOrEmpty(unitID))
 			{
-				AEONum.Log("Error", "DorreviaTreeControl", "An OnDeleteUnit event without a unit name!");
+				EventBus.Log("Error", "DorreviaTreeControl", "An OnDeleteUnit event without a unit name!");
 				return;
 			}
 
@@ -1126,7 +1126,7 @@ namespace MMIPlugin
 			string type = baseValue.Value("Type", "");
 			if (string.IsNullOrEmpty(type))
 			{
-				AEONum.Log("Error", "DorreviaTreeControl", "An OnDeleteUnit event without a type name!");
+				EventBus.Log("Error", "DorreviaTreeControl", "An OnDeleteUnit event without a type name!");
 				return;
 			}
 
@@ -1161,7 +1161,7 @@ namespace MMIPlugin
 			}
 			catch (KeyNotFoundException ex)
 			{
-				AEONum.Log("Exception", "DorreviaTreeControl", string.Format("Network/unit not found {0}/{1}.", network, unitID), ex);
+				EventBus.Log("Exception", "DorreviaTreeControl", string.Format("Network/unit not found {0}/{1}.", network, unitID), ex);
 			}
 		}
 
@@ -1170,7 +1170,7 @@ namespace MMIPlugin
 		/// </summary>
 		/// <param name="sender">Unused.</param>
 		/// <param name="baseValue">Parameter information.</param>
-		private void OnParameterDefinition(object sender, ALRATO.AEO baseValue)
+		private void OnParameterDefinition(object sender, ALRATO.NamedEventArgs baseValue)
 		{
 			if (DorreviaTree_webBrowser.IsDisposed) return;
 
@@ -1208,7 +1208,7 @@ namespace MMIPlugin
 		/// </summary>
 		/// <param name="sender">Sender.</param>
 		/// <param name="baseValue">Product key list.</param>
-		private void OnProductKeyList(object sender, ALRATO.AEO baseValue)
+		private void OnProductKeyList(object sender, ALRATO.NamedEventArgs baseValue)
 		{
 			// Every unit is asked to refresh under the new keys. Then all cached type info is
 			// dropped and unsubscribed, so the next OnNewUnit for a type builds it again.
@@ -1219,7 +1219,7 @@ namespace MMIPlugin
 			{
 				foreach (string unit in item.Value.UnitLookup.Keys)
 				{
-					ALRATO.AEO data = new ALRATO.AEO("UnitID", unit,
+					ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("UnitID", unit,
 											"Network", item.Key);
 					string terminateID = string.Format("Network.{0}", item.Key);
 					Syncronized.Event(terminateID, "RefreshNode").ItemSet(this, data);
@@ -1240,7 +1240,7 @@ namespace MMIPlugin
 
 		#region Common
 
-		private void OnConnectedNetwork(object sender, ALRATO.AEO baseValue)
+		private void OnConnectedNetwork(object sender, ALRATO.NamedEventArgs baseValue)
 		{
             if (DorreviaTree_webBrowser.IsDisposed) return;
 
@@ -1362,7 +1362,7 @@ namespace MMIPlugin
 		{
 			if (m_SelectedNetwork != null)
 			{
-				ALRATO.AEO data = new ALRATO.AEO("Name", m_SelectedNetwork);
+				ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("Name", m_SelectedNetwork);
 				Syncronized.Event("Network", "Delete").ItemSet(this, data);
 			}
 		}
@@ -1371,7 +1371,7 @@ namespace MMIPlugin
 		{
 			if (m_SelectedNetwork != null)
 			{
-				ALRATO.AEO data = new ALRATO.AEO("Name", m_SelectedNetwork);
+				ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("Name", m_SelectedNetwork);
 				Syncronized.Event("Network", "Delete").ItemSet(this, data);
 			}
 		}
@@ -1387,7 +1387,7 @@ namespace MMIPlugin
 			// Needs a selected unit; a selected network alone is not enough.
 			if (m_SelectedNetwork != null && m_SelectedUnit != "")
 			{
-				ALRATO.AEO data = new ALRATO.AEO("UnitID", m_SelectedUnit,
+				ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("UnitID", m_SelectedUnit,
 										"Network", m_SelectedNetwork);
 				string id = string.Format("Network.{0}", m_SelectedNetwork);
 				Syncronized.Event(id, "RefreshNode").ItemSet(this, data);
@@ -1428,12 +1428,12 @@ namespace MMIPlugin
 				&& networkItem.UnitLookup.TryGetValue(m_SelectedUnit, out currentUnit))
 			{ 
 				string type = m_networkLookup[m_SelectedNetwork].UnitLookup[m_SelectedUnit].Type;
-				ALRATO.AEO data = new ALRATO.AEO("UnitID", m_SelectedUnit,
+				ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("UnitID", m_SelectedUnit,
 										"Network", m_SelectedNetwork,
 										"Type", type);
 
 				// Click on source, to avoid new click's on product key handler ?!
-				currentUnit.ErrorHandler = Syncronized.Test("Error.unit", m_SelectedUnit, new ALRATO.Heb(OnUnitError));
+				currentUnit.ErrorHandler = Syncronized.Test("Error.unit", m_SelectedUnit, new ALRATO.NamedEventHandler(OnUnitError));
 				string id = string.Format("Network.{0}", m_SelectedNetwork);
 				Syncronized.Event(id, "Download.Parameter.File").ItemSet(this, data);
 
@@ -1449,7 +1449,7 @@ namespace MMIPlugin
 		/// <summary>
 		/// A new subscriber to OnSelectNetwork.
 		/// </summary>
-		public void OnSubscribeSelectNetwork(object sender, ALRATO.AEO baseValue)
+		public void OnSubscribeSelectNetwork(object sender, ALRATO.NamedEventArgs baseValue)
 		{
 			// Any currtent network set more ?
 			if (baseValue.Value("Added", false)
@@ -1461,7 +1461,7 @@ namespace MMIPlugin
 				if (handler != null)
 				{
 					// Simulate event
-					ALRATO.AEO data = new ALRATO.AEO("Network", m_SelectedNetwork);
+					ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("Network", m_SelectedNetwork);
 					handler(this, data);
 				}
 			}
@@ -1470,7 +1470,7 @@ namespace MMIPlugin
 		/// <summary>
 		/// A new subscriber to OnSelectUnit.
 		/// </summary>
-		public void OnSubscribeSelectUnit(object sender, ALRATO.AEO baseValue)
+		public void OnSubscribeSelectUnit(object sender, ALRATO.NamedEventArgs baseValue)
 		{
 			// Any currtent unit set more ?
 			if (baseValue.Value("Added", false)
@@ -1483,7 +1483,7 @@ namespace MMIPlugin
 				{
 					// Simulate event
 					string type = m_networkLookup[m_SelectedNetwork].UnitLookup[m_SelectedUnit].Type;
-					ALRATO.AEO data = new ALRATO.AEO("Network", m_SelectedNetwork,
+					ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("Network", m_SelectedNetwork,
 											"Type", type,
 											"UnitID", m_SelectedUnit);
 					handler(this, data);
@@ -1495,7 +1495,7 @@ namespace MMIPlugin
 
 		#region Unit error
 
-		private void OnUnitError(object sender, ALRATO.AEO baseValue)
+		private void OnUnitError(object sender, ALRATO.NamedEventArgs baseValue)
 		{
             if (DorreviaTree_webBrowser.IsDisposed) return;
 
@@ -1618,7 +1618,7 @@ namespace MMIPlugin
 		/// </summary>
 		/// <param name="sender">Unused.</param>
 		/// <param name="baseValue">Network, Unit and parameter value collection.</param>
-		private void OnGetParameter(object sender, ALRATO.AEO baseValue)
+		private void OnGetParameter(object sender, ALRATO.NamedEventArgs baseValue)
 		{
             if (DorreviaTree_webBrowser.IsDisposed) return;
 
@@ -1650,7 +1650,7 @@ namespace MMIPlugin
 		/// </summary>
 		/// <param name="sender">Unused.</param>
 		/// <param name="baseValue">Error data.</param>
-		private void OnErrorProductType(object sender, ALRATO.AEO baseValue)
+		private void OnErrorProductType(object sender, ALRATO.NamedEventArgs baseValue)
 		{
 			string eventID = baseValue.Value("EventID", "");
 

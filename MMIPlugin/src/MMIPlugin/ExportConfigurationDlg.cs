@@ -262,7 +262,7 @@ namespace MMIPlugin
             catch (Exception ex)
             {
                 MessageBox.Show(this, String.Format(Resources.MMIPlug_in.EC_Fail, ex.Message), Resources.MMIPlug_in.EC_Header, MessageBoxButtons.OK, MessageBoxIcon.Error );
-                ALRATO.AEONum.Log("Error", "ExportConfigurationDlg", "Save Configuration failed!", ex);
+                ALRATO.EventBus.Log("Error", "ExportConfigurationDlg", "Save Configuration failed!", ex);
             }
 
             exportDlg.Dispose();

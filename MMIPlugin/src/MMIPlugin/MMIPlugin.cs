@@ -302,9 +302,9 @@ namespace MMIPlugin
             Navigation_webBrowser.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(Navigation_webBrowser_DocumentCompleted);
             string ss = System.Windows.Forms.Application.StartupPath + "\\Navigation.htm";
             Navigation_webBrowser.Url = new Uri(ss, UriKind.Absolute);
-            Syncronized.Test("UnitPage", "Current", new ALRATO.Heb(OnCurrentPage));
+            Syncronized.Test("UnitPage", "Current", new ALRATO.NamedEventHandler(OnCurrentPage));
 
-            Syncronized.Test("Navigation", "Select.Unit", new ALRATO.Heb(OnInitPage));
+            Syncronized.Test("Navigation", "Select.Unit", new ALRATO.NamedEventHandler(OnInitPage));
 
         }
 
@@ -317,7 +317,7 @@ namespace MMIPlugin
          m_documentCompleted = true;
             if (m_Parameter != null)
             {
-                OnCurrentPage(this, new ALRATO.AEO("UnitPage", m_parameterDir));
+                OnCurrentPage(this, new ALRATO.NamedEventArgs("UnitPage", m_parameterDir));
             }
         }
 
@@ -326,9 +326,9 @@ namespace MMIPlugin
         /// </summary>
         public  void SetDirectory(String dir)
         {
-            ALRATO.AEO x = new ALRATO.AEO("UnitPage",dir, "UnitID", m_unitName, "Network", m_network);
-             ALRATO.AEONum.TestIntegrity("UnitPage").Event("Current").ItemSet(this, x);
-            OnCurrentPage(this, new ALRATO.AEO("UnitPage", dir));
+            ALRATO.NamedEventArgs x = new ALRATO.NamedEventArgs("UnitPage",dir, "UnitID", m_unitName, "Network", m_network);
+             ALRATO.EventBus.TestIntegrity("UnitPage").Event("Current").ItemSet(this, x);
+            OnCurrentPage(this, new ALRATO.NamedEventArgs("UnitPage", dir));
         }
 
 
@@ -336,7 +336,7 @@ namespace MMIPlugin
         /// Reads the unit's path, type, ID and network first. The parameter subscription is made
         /// only when the unit type has a valid product key.
         /// </summary>
-        private void OnInitPage(object sender, ALRATO.AEO baseValue)
+        private void OnInitPage(object sender, ALRATO.NamedEventArgs baseValue)
         {
             Syncronized.Test();
             m_parameterDir = baseValue.Value("UnitPage","");
@@ -350,22 +350,22 @@ namespace MMIPlugin
                 ProductKey productKey = new ProductKey(productKeyText);
                 if (productKey.Valid)
                 {
-                    Syncronized.Test("Parameter.Object", productKey.ProductTypeID(m_unitType), new ALRATO.Heb(OnParameterList));
-                    Syncronized.Test("UnitPage", "Current", new ALRATO.Heb(OnCurrentPage));
+                    Syncronized.Test("Parameter.Object", productKey.ProductTypeID(m_unitType), new ALRATO.NamedEventHandler(OnParameterList));
+                    Syncronized.Test("UnitPage", "Current", new ALRATO.NamedEventHandler(OnCurrentPage));
                 }
             }
                 // Always re-registered, whether or not the key was valid, so the next unit
                 // selection is still received.
-                Syncronized.Test("Navigation", "Select.Unit", new ALRATO.Heb(OnInitPage));
+                Syncronized.Test("Navigation", "Select.Unit", new ALRATO.NamedEventHandler(OnInitPage));
         }
-        private void OnParameterList(object sender, ALRATO.AEO baseValue)
+        private void OnParameterList(object sender, ALRATO.NamedEventArgs baseValue)
         {
             // Null when the event carries no "Parameter" or it is not an IParameter.
             IParameter parameters = baseValue.Value("Parameter", (Object)null) as IParameter;
             m_Parameter = parameters;
             if (m_documentCompleted)
             {
-                OnCurrentPage(this, new ALRATO.AEO("UnitPage", m_parameterDir));
+                OnCurrentPage(this, new ALRATO.NamedEventArgs("UnitPage", m_parameterDir));
             }
 
         }
@@ -376,7 +376,7 @@ namespace MMIPlugin
         /// "", "Drive", "Drive.Motor" and "Drive.Motor.Speed". An empty path gives only the ""
         /// link.
         /// </summary>
-        private void OnCurrentPage(object sender, ALRATO.AEO baseValue)
+        private void OnCurrentPage(object sender, ALRATO.NamedEventArgs baseValue)
         {
             StringBuilder r = new StringBuilder();
             try

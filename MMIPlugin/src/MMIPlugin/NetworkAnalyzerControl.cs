@@ -117,14 +117,14 @@ namespace MMIPlugin
             
 
             //Subscribe this class with events
-            Syncronized.Test("Navigation", "Select.Network", new ALRATO.Heb(OnSelectNetwork));
-            Syncronized.Test("Network", "Delete", new ALRATO.Heb(OnDeleteNetwork));
-            Syncronized.Test("Unit", "New", new ALRATO.Heb(OnNewUnit));
-            Syncronized.Test("Unit", "Delete", new ALRATO.Heb(OnDeleteUnit));
-            Syncronized.Test("Unit", "NetworkAnalyzer.Error.New", new ALRATO.Heb(OnNewError));
-            Syncronized.Test("Unit", "NetworkAnalyzer.Error.Delete", new ALRATO.Heb(OnDeleteError));
-            Syncronized.Test("Unit", "NetworkAnalyzer.DevRespTime", new ALRATO.Heb(OnDeviceResponseTime));
-            Syncronized.Test("Network", "Error.Counter", new ALRATO.Heb(OnError));
+            Syncronized.Test("Navigation", "Select.Network", new ALRATO.NamedEventHandler(OnSelectNetwork));
+            Syncronized.Test("Network", "Delete", new ALRATO.NamedEventHandler(OnDeleteNetwork));
+            Syncronized.Test("Unit", "New", new ALRATO.NamedEventHandler(OnNewUnit));
+            Syncronized.Test("Unit", "Delete", new ALRATO.NamedEventHandler(OnDeleteUnit));
+            Syncronized.Test("Unit", "NetworkAnalyzer.Error.New", new ALRATO.NamedEventHandler(OnNewError));
+            Syncronized.Test("Unit", "NetworkAnalyzer.Error.Delete", new ALRATO.NamedEventHandler(OnDeleteError));
+            Syncronized.Test("Unit", "NetworkAnalyzer.DevRespTime", new ALRATO.NamedEventHandler(OnDeviceResponseTime));
+            Syncronized.Test("Network", "Error.Counter", new ALRATO.NamedEventHandler(OnError));
 
             Application.ApplicationExit += ((Renrenia.ModuleBase)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
         }
@@ -148,7 +148,7 @@ namespace MMIPlugin
             ((Renrenia.ModuleBase)Syncronized).Test();
         }
 
-        private void OnSelectNetwork(object sender, ALRATO.AEO baseValue)
+        private void OnSelectNetwork(object sender, ALRATO.NamedEventArgs baseValue)
         {
             // First response-time refresh comes 3 s after selection, then every 5 s. This runs on
             // every selection, so selecting again restarts the 3 s wait.
@@ -171,7 +171,7 @@ namespace MMIPlugin
                 m_unitNetwork = unit;
                 // For a network named "X" the event source is "Network.X".
                 string unitEvent = string.Format("Network.{0}", m_unitNetwork);
-                m_ConnectedHandler = Syncronized.Test(unitEvent, "Connected", new ALRATO.Heb(OnConnectedNetwork));
+                m_ConnectedHandler = Syncronized.Test(unitEvent, "Connected", new ALRATO.NamedEventHandler(OnConnectedNetwork));
 
                 //Need to check if page is already loaded
                 //When popup windows is called first time, browser has not been fully initialized
@@ -188,7 +188,7 @@ namespace MMIPlugin
             }
         }
 
-        private void OnDeleteNetwork(object sender, ALRATO.AEO baseValue)
+        private void OnDeleteNetwork(object sender, ALRATO.NamedEventArgs baseValue)
         {
             string network = baseValue.Value("Name", "");
             RemoveErrorInfo(network);
@@ -290,7 +290,7 @@ namespace MMIPlugin
             }
         }
 
-        private void OnDeviceResponseTime(object sender, ALRATO.AEO baseValue)
+        private void OnDeviceResponseTime(object sender, ALRATO.NamedEventArgs baseValue)
         {
             string network = baseValue.Value("Network", "");
             int address = baseValue.Value("NodeAddress", 0);
@@ -306,7 +306,7 @@ namespace MMIPlugin
             }
         }
 
-        private void OnNewUnit(object sender, ALRATO.AEO baseValue)
+        private void OnNewUnit(object sender, ALRATO.NamedEventArgs baseValue)
         {
             string network = baseValue.Value("Network", "");
             object defaultValue = null;
@@ -405,7 +405,7 @@ namespace MMIPlugin
             }
         }
 
-        private void OnDeleteUnit(object sender, ALRATO.AEO baseValue)
+        private void OnDeleteUnit(object sender, ALRATO.NamedEventArgs baseValue)
         {
             int address = baseValue.Value("NodeAddress", 0);
             string network = baseValue.Value("Network", "");
@@ -423,7 +423,7 @@ namespace MMIPlugin
             }
         }
 
-        private void OnNewError(object sender, ALRATO.AEO baseValue)
+        private void OnNewError(object sender, ALRATO.NamedEventArgs baseValue)
         {
             string network = baseValue.Value("Network", "");
             string modbusError = baseValue.Value("ModbusError","");
@@ -451,7 +451,7 @@ namespace MMIPlugin
             // 0. Non-numeric text throws FormatException.
             int address = Convert.ToInt32(unitInfo["address"]);
 
-            ALRATO.AEO valueSet1 = new ALRATO.AEO("Network", network, "NodeAddress", address);
+            ALRATO.NamedEventArgs valueSet1 = new ALRATO.NamedEventArgs("Network", network, "NodeAddress", address);
             // A timer for this unit is created stopped (-1, -1). Its state carries the Network and
             // NodeAddress that OnDeleteTimer raises.
             m_deleteUnitTimer = new System.Threading.Timer(m_deleteUnit, valueSet1, -1, -1);
@@ -570,11 +570,11 @@ namespace MMIPlugin
 
         private void OnDeleteTimer(object args)
         {
-            ALRATO.AEO valueSet = (ALRATO.AEO)args;
+            ALRATO.NamedEventArgs valueSet = (ALRATO.NamedEventArgs)args;
             Syncronized.Event("Unit", "NetworkAnalyzer.Error.Delete").ItemSet(this, valueSet);
         }
 
-        private void OnDeleteError(object sender, ALRATO.AEO baseValue)
+        private void OnDeleteError(object sender, ALRATO.NamedEventArgs baseValue)
         {
             int address = baseValue.Value("NodeAddress", 0);
             string network = baseValue.Value("Network", "");
@@ -589,7 +589,7 @@ namespace MMIPlugin
             }
         }
 
-        private void OnError(object sender, ALRATO.AEO baseValue)
+        private void OnError(object sender, ALRATO.NamedEventArgs baseValue)
         {
             string network = baseValue.Value("Network", "");
             object defaultValue = null;
@@ -614,7 +614,7 @@ namespace MMIPlugin
             }
         }
 
-        private void OnConnectedNetwork(object sender, ALRATO.AEO baseValue)
+        private void OnConnectedNetwork(object sender, ALRATO.NamedEventArgs baseValue)
         {
             if (!string.IsNullOrEmpty(m_SelectedNetwork))
             {

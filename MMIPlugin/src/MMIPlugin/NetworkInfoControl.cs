@@ -85,9 +85,9 @@ namespace MMIPlugin
             // runs.
             NetworkInfo_webBrowser.Url = new Uri(currentPath, UriKind.Absolute);
 
-            Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
-            Syncronized.Test("Network", "Delete", new Heb(OnDeleteNetwork));
-            Syncronized.Test("Mmi", "Menu", new Heb(OnMmiMenu));
+            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Test("Network", "Delete", new NamedEventHandler(OnDeleteNetwork));
+            Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
             Application.ApplicationExit += Syncronized.InitItem(new EventHandler(delegate(object sender, EventArgs e)
             {
                 Syncronized.EndLoop = true;
@@ -527,13 +527,13 @@ namespace MMIPlugin
             }
             catch (Exception e)
             {
-                AEONum.Log("Info", "Configuration", "Loading of system configuration failed.", e);
+                EventBus.Log("Info", "Configuration", "Loading of system configuration failed.", e);
                 systemDoc.LoadXml(XmlFileHeader);
             }
             return systemDoc;
         }
 
-        void OnSelectNetwork(object sender, AEO baseValue)
+        void OnSelectNetwork(object sender, NamedEventArgs baseValue)
         {
             try
             {
@@ -552,7 +552,7 @@ namespace MMIPlugin
 
                     m_unitNetwork = newUnitNetwork;
                     string connectedPath = string.Format("Network.{0}", m_unitNetwork);
-                    m_ConnectedHandler = Syncronized.Test(connectedPath, "Connected", new Heb(OnConnectedNetwork));
+                    m_ConnectedHandler = Syncronized.Test(connectedPath, "Connected", new NamedEventHandler(OnConnectedNetwork));
                     if (m_PageFinished)
                         this.BuildPage();
                 }
@@ -615,7 +615,7 @@ namespace MMIPlugin
             }
         }
 
-        void OnDeleteNetwork(object sender, AEO baseValue)
+        void OnDeleteNetwork(object sender, NamedEventArgs baseValue)
         {
             string netName;
 
@@ -656,12 +656,12 @@ namespace MMIPlugin
             }
         }
 
-        void OnConnectedNetwork(object sender, AEO baseValue)
+        void OnConnectedNetwork(object sender, NamedEventArgs baseValue)
         {
             this.BuildPage();
         }
 
-        void OnMmiMenu(object sender, AEO baseValue)
+        void OnMmiMenu(object sender, NamedEventArgs baseValue)
         {
             if (this.NetworkInfo_webBrowser.Visible && this.ParentForm != null)
             {

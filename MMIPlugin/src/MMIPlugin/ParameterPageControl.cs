@@ -228,8 +228,8 @@ namespace MMIPlugin
 			m_ParmInfo.Access = ParameterData.UserAccessLevel.None;
 			m_ParmInfo.AddParameterTimeoutHandler(OnParameterTimeout);
 			m_ParmInfo.AddAccessHandler(OnHasAccess);
-			Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
-			Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
+			Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+			Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
 
 			m_FocusHandler = ((ModuleBase)Syncronized).AddTimer(OnFocusHandler);
 			m_Timer = new System.Threading.Timer(m_FocusHandler, null, -1, -1);
@@ -252,7 +252,7 @@ namespace MMIPlugin
 			{
 				if (m_refreshUnitName == null)
 				{
-					AEO args = new AEO(
+					NamedEventArgs args = new NamedEventArgs(
 						"UnitID", m_unitName,
 						"Network", m_unitNetwork);
 					string refresh = string.Format("Network.{0}", m_unitNetwork);
@@ -308,12 +308,12 @@ namespace MMIPlugin
 		{
 			m_parameterDir = dir;
 			m_RefreshPage = true;
-			AEO args = new AEO(
+			NamedEventArgs args = new NamedEventArgs(
 				"UnitPage", dir,
 				"UnitID", m_unitName,
 				"Network", m_unitNetwork,
 				"ProductName", m_productName);
-			AEONum.TestIntegrity("UnitPage").Event("Current").ItemSet(this, args);
+			EventBus.TestIntegrity("UnitPage").Event("Current").ItemSet(this, args);
 			m_Timer.Change(500, -1);
 		}
         public void Debug(string text)
@@ -331,12 +331,12 @@ namespace MMIPlugin
 			{
 				m_parameterDir = parentDir;
 				m_RefreshPage = true;
-				AEO args = new AEO(
+				NamedEventArgs args = new NamedEventArgs(
 					"UnitPage", parentDir,
 					"UnitID", m_unitName,
 					"Network", m_unitNetwork,
 					"ProductName", m_productName);
-				AEONum.TestIntegrity("UnitPage").Event("Current").ItemSet(this, args);
+				EventBus.TestIntegrity("UnitPage").Event("Current").ItemSet(this, args);
 			}
 		}
 
@@ -398,29 +398,29 @@ namespace MMIPlugin
 				if (item.Attributes.DataType == DataType.STRING ||
 					item.Attributes.DataType == DataType.ANSISTRING)
 				{
-					AEO args = new AEO(
+					NamedEventArgs args = new NamedEventArgs(
 						"Name", objectname,
 						"Data", Value,
 						"UnitID", m_unitName);
-					AEONum.TestIntegrity("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
+					EventBus.TestIntegrity("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
 				}
 				else
 				{
 					try
 					{
-						AEO args = new AEO(
+						NamedEventArgs args = new NamedEventArgs(
 							"Name", objectname,
 							"Data", Convert.ToDouble(Value),
 							"UnitID", m_unitName);
-						AEONum.TestIntegrity("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
+						EventBus.TestIntegrity("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
 					}
 					catch
 					{
-						AEO args = new AEO(
+						NamedEventArgs args = new NamedEventArgs(
 							"Name", objectname,
 							"Data", Value,
 							"UnitID", m_unitName);
-						AEONum.TestIntegrity("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
+						EventBus.TestIntegrity("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
 					}
 				}
 			}
@@ -1129,19 +1129,19 @@ namespace MMIPlugin
 		    else
             {
                 m_TLPRetry = false;
-                AEO args1 = new AEO(
+                NamedEventArgs args1 = new NamedEventArgs(
                                 "UnitID", m_unitName,
                                 "Type", m_unitType,
                                 "Network", m_unitNetwork);
                 Syncronized.Event("Navigation", "Select.Unit").ItemSet(this, args1);
 
-                AEO args2 = new AEO(
+                NamedEventArgs args2 = new NamedEventArgs(
                     "MenuItem", "ParameterPage",
                     "Visible", true,
                     "Network", m_unitNetwork);
                 Syncronized.Event("Mmi", "Page").ItemSet(this, args2);
 
-                AEO args3 = new AEO(
+                NamedEventArgs args3 = new NamedEventArgs(
                     "MenuItem", "parameterpage.close_button",
                     "Visible", true);
                 Syncronized.Event("Mmi", "Button.Show").ItemSet(this, args3);
@@ -1170,7 +1170,7 @@ namespace MMIPlugin
                 m_PlotterSetting = m_PlotterSettings[m_unitName] = Plotstate;
                 Thread.Sleep(500);
 
-                AEO args = new AEO(
+                NamedEventArgs args = new NamedEventArgs(
                 "UnitID", m_unitName,
                 "Type", m_unitType,
                 "Network", m_unitNetwork,
@@ -1210,7 +1210,7 @@ namespace MMIPlugin
             catch (Exception exp)
             {
                 string exceptionMessage = exp.Message;
-                AEO argument = new AEO(
+                NamedEventArgs argument = new NamedEventArgs(
                 "Name", exceptionMessage,
                 "UnitID", m_unitName);
                 Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, argument);
@@ -1234,7 +1234,7 @@ namespace MMIPlugin
             catch (Exception exp)
             {
                 string exceptionMessage = exp.Message;
-                AEO argument = new AEO(
+                NamedEventArgs argument = new NamedEventArgs(
                 "Name", exceptionMessage,
                 "UnitID", m_unitName);
                 Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, argument);
@@ -1321,7 +1321,7 @@ namespace MMIPlugin
                         {
                             string exceptionMessage = exp.Message;
                             IsTLP = true;
-                            AEO argument = new AEO(
+                            NamedEventArgs argument = new NamedEventArgs(
                                 "Name", exceptionMessage,
                                 "UnitID", m_unitName);
                             Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, argument);
@@ -1518,7 +1518,7 @@ namespace MMIPlugin
                         {
                             string inputData = m_DataToDraw[i] as string;
                             
-                            AEO args = new AEO(
+                            NamedEventArgs args = new NamedEventArgs(
                                 "UnitID", m_unitName,
                                 "Data", inputData,
                                 "Plot_Type", XML_PLOTTYPE,
@@ -1531,7 +1531,7 @@ namespace MMIPlugin
                     {
                         string[] lineArr = m_TemplogData.ToArray(typeof(string)) as string[];
 
-                        AEO args = new AEO(
+                        NamedEventArgs args = new NamedEventArgs(
                                 "UnitID", m_unitName,
                                 "Data", lineArr,
                                 "Plot_Type", XML_PLOTTYPE,
@@ -2015,7 +2015,7 @@ namespace MMIPlugin
 				catch (ParameterMissingException pme)
 				{
 					ok = false;
-					AEO args = new AEO(
+					NamedEventArgs args = new NamedEventArgs(
 						"Name", pme.Message,
 						"UnitID", m_unitName);
 					Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
@@ -2055,7 +2055,7 @@ namespace MMIPlugin
 				catch (ParameterMissingException pme)
 				{
 					ok = false;
-					AEO args = new AEO(
+					NamedEventArgs args = new NamedEventArgs(
 						"Name", pme.Message,
 						"UnitID", m_unitName);
 					Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
@@ -2200,7 +2200,7 @@ namespace MMIPlugin
 				}
 				catch (ParameterMissingException pme)
 				{
-					AEO args = new AEO(
+					NamedEventArgs args = new NamedEventArgs(
 						"Name", pme.Message,
 						"UnitID", m_unitName);
 					Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
@@ -2287,7 +2287,7 @@ namespace MMIPlugin
 			{
 				if (m_CopyAppHandler == null)
 				{
-					m_CopyAppHandler = Syncronized.Test("Unit.Parameter.Value", m_unitType, new Heb(OnReadParameterValue));
+					m_CopyAppHandler = Syncronized.Test("Unit.Parameter.Value", m_unitType, new NamedEventHandler(OnReadParameterValue));
 				}
 
 				int startRef = 1;
@@ -2306,7 +2306,7 @@ namespace MMIPlugin
 					}
 				}
 
-				ALRATO.AEO request = new ALRATO.AEO(
+				ALRATO.NamedEventArgs request = new ALRATO.NamedEventArgs(
 					"Address", m_SourceApp.Attributes.Address,
 					"UnitID", m_unitName,
 					"Type", m_unitType,
@@ -2322,7 +2322,7 @@ namespace MMIPlugin
 			}
 		}
 
-		private void OnCopyApplication(object sender, AEO baseValue)
+		private void OnCopyApplication(object sender, NamedEventArgs baseValue)
 		{
 			try
 			{
@@ -2345,7 +2345,7 @@ namespace MMIPlugin
 					else
 					{
 						m_IsCopyAppRunning = true;
-						AEONum.Log("Info", "Copy Application", "Copy Application started for unit " + m_unitType + " connected to network " + m_unitNetwork);
+						EventBus.Log("Info", "Copy Application", "Copy Application started for unit " + m_unitType + " connected to network " + m_unitNetwork);
 						Thread thread = new Thread(CopyApplication);
 						thread.Start();
 						ShowCopyStatusDialog();
@@ -2358,7 +2358,7 @@ namespace MMIPlugin
 			}
 		}
 
-		private void OnReadParameterValue(object sender, AEO baseValue)
+		private void OnReadParameterValue(object sender, NamedEventArgs baseValue)
 		{
 			try
 			{
@@ -2367,7 +2367,7 @@ namespace MMIPlugin
 				if (!isWriteFile)
 				{
 					m_ReadData = baseValue.Value("Data", dummy) as byte[];
-					AEONum.Log("Info", "Copy Application", "Data read from source application: " + m_SourceApp.Name);
+					EventBus.Log("Info", "Copy Application", "Data read from source application: " + m_SourceApp.Name);
 					int startRef = 1;
 					int fileRefType = m_DestinationApp.Attributes.FileRef; ;
 					int size = m_DestinationApp.Attributes.Size;
@@ -2384,7 +2384,7 @@ namespace MMIPlugin
 						}
 					}
 
-					ALRATO.AEO request = new ALRATO.AEO(
+					ALRATO.NamedEventArgs request = new ALRATO.NamedEventArgs(
 						"Address", m_DestinationApp.Attributes.Address,
 						"UnitID", m_unitName,
 						"Type", m_unitType,
@@ -2398,20 +2398,20 @@ namespace MMIPlugin
 				else
 				{
 					m_WrittenData = baseValue.Value("Data", dummy) as byte[];
-					AEONum.Log("Info", "Copy Application", "Data written to destination application: " + m_DestinationApp.Name);
+					EventBus.Log("Info", "Copy Application", "Data written to destination application: " + m_DestinationApp.Name);
 					if (m_ReadData != null && m_WrittenData != null)
 					{
 						bool isEqual = m_ReadData.SequenceEqual(m_WrittenData);
 						Thread.Sleep(100);
-						ALRATO.AEO status = new ALRATO.AEO("Status", isEqual ? CopyAppStats.SUCCESS : CopyAppStats.FAILED);
+						ALRATO.NamedEventArgs status = new ALRATO.NamedEventArgs("Status", isEqual ? CopyAppStats.SUCCESS : CopyAppStats.FAILED);
 						Syncronized.Event("CopyApplication", "Status.Show").ItemSet(this, status);
 						if (isEqual)
 						{
-							AEONum.Log("Info", "Copy Application", "Copy application succeeded for unit " + m_unitType + " connected to network " + m_unitNetwork);
+							EventBus.Log("Info", "Copy Application", "Copy application succeeded for unit " + m_unitType + " connected to network " + m_unitNetwork);
 						}
 						else
 						{
-							AEONum.Log("Info", "Copy Application", "Copy application failed for unit " + m_unitType + " connected to network " + m_unitNetwork + " as data read from source application and data written to destination application does not match.");
+							EventBus.Log("Info", "Copy Application", "Copy application failed for unit " + m_unitType + " connected to network " + m_unitNetwork + " as data read from source application and data written to destination application does not match.");
 						}
 					}
 					m_ReadData = null;
@@ -2428,12 +2428,12 @@ namespace MMIPlugin
 			catch (Exception exception)
 			{
 				Syncronized.Log("Exception", "Copy Application", exception);
-				ALRATO.AEO status = new ALRATO.AEO("Status", CopyAppStats.FAILED);
+				ALRATO.NamedEventArgs status = new ALRATO.NamedEventArgs("Status", CopyAppStats.FAILED);
 				Syncronized.Event("CopyApplication", "Status.Show").ItemSet(this, status);
 			}
 		}
 
-		private void OnValueList(object sender, AEO baseValue)
+		private void OnValueList(object sender, NamedEventArgs baseValue)
 		{
 			object dummy = null;
 			string unit = baseValue.Value("UnitID", "");
@@ -2461,7 +2461,7 @@ namespace MMIPlugin
 
 		}
 
-		private void OnValueTimeout(object sender, AEO baseValue)
+		private void OnValueTimeout(object sender, NamedEventArgs baseValue)
 		{
 			if (!Visible || m_Parameter == null)
 			{
@@ -2505,7 +2505,7 @@ namespace MMIPlugin
 				}
 				catch (ParameterMissingException pme)
 				{
-						AEO args = new AEO(
+						NamedEventArgs args = new NamedEventArgs(
 						"Name", pme.Message,
 						"UnitID", m_unitName);
 					Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
@@ -2525,7 +2525,7 @@ namespace MMIPlugin
 			}
 		}
 
-		private void OnParameterList(object sender, AEO baseValue)
+		private void OnParameterList(object sender, NamedEventArgs baseValue)
 		{
 			object dummy = null;
 
@@ -2542,16 +2542,16 @@ namespace MMIPlugin
 				}
 				if (m_PageFinished)
 				{
-					AEO args = new AEO(
+					NamedEventArgs args = new NamedEventArgs(
 						"UnitPage", m_parameterDir,
 						"UnitID", m_unitName,
 						"Network", m_unitNetwork);
-					AEONum.TestIntegrity("UnitPage").Event("Current").ItemSet(this, args);
+					EventBus.TestIntegrity("UnitPage").Event("Current").ItemSet(this, args);
 				}
 			}
 		}
 
-		private void OnPageSet(object sender, AEO baseValue)
+		private void OnPageSet(object sender, NamedEventArgs baseValue)
 		{
 			if (Parameter_WebBrowser.Document.ActiveElement != null)
 			{
@@ -2580,7 +2580,7 @@ namespace MMIPlugin
 			if (plot.IsActiveTempLogger)
 			{
 				plot.IsActiveTempLogger = false;
-				AEO args = new AEO(
+				NamedEventArgs args = new NamedEventArgs(
 					"MenuItem", "parameterpage.close_button",
 					"SelectedParmeterGroup", m_parameterDir);
 				Syncronized.Event("Mmi", "Button.Close").ItemSet(this, args);
@@ -2588,7 +2588,7 @@ namespace MMIPlugin
 			}
 		}
 
-		private void OnPageSelect(object sender, AEO baseValue)
+		private void OnPageSelect(object sender, NamedEventArgs baseValue)
 		{
 			if (Parameter_WebBrowser.Document.ActiveElement != null)
 			{
@@ -2606,7 +2606,7 @@ namespace MMIPlugin
 			}
 		}
 
-		private void OnInitPage(object sender, AEO baseValue)
+		private void OnInitPage(object sender, NamedEventArgs baseValue)
 		{
 			string page = baseValue.Value("UnitPage", "");
 			string unit = baseValue.Value("UnitID", "");
@@ -2637,23 +2637,23 @@ namespace MMIPlugin
 				m_unitNetwork = network;
 				m_parameterDir = page;
 				Parameter_WebBrowser.Document.Title = string.Format(MMIPlug_in.LG_PrintHeader, m_unitName);
-				Syncronized.Test("ProductKey", "List", new Heb(OnProductKeyList));
+				Syncronized.Test("ProductKey", "List", new NamedEventHandler(OnProductKeyList));
 				InitProductKey();
 				if (m_ProductKey != null)
-					Syncronized.Test("Parameter.Object", m_ProductKey.ProductTypeID(m_unitType), new Heb(OnParameterList));
-				Syncronized.Test("Unit.Value.List", m_unitName, new Heb(OnValueList));
-				Syncronized.Test("Unit.Value.Timeout", m_unitName, new Heb(OnValueTimeout));
-				Syncronized.Test("UnitPage", "Current", new Heb(OnPageSet));
-				Syncronized.Test("Mmi", "Page", new Heb(OnPageSelect));
-				Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
-				Syncronized.Test("Unit.Parameter.Delete", m_unitType, new Heb(OnDeleteUnit));
-				Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
-				Syncronized.Test("Error.unit", m_unitName, new Heb(OnUnitError));
+					Syncronized.Test("Parameter.Object", m_ProductKey.ProductTypeID(m_unitType), new NamedEventHandler(OnParameterList));
+				Syncronized.Test("Unit.Value.List", m_unitName, new NamedEventHandler(OnValueList));
+				Syncronized.Test("Unit.Value.Timeout", m_unitName, new NamedEventHandler(OnValueTimeout));
+				Syncronized.Test("UnitPage", "Current", new NamedEventHandler(OnPageSet));
+				Syncronized.Test("Mmi", "Page", new NamedEventHandler(OnPageSelect));
+				Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+				Syncronized.Test("Unit.Parameter.Delete", m_unitType, new NamedEventHandler(OnDeleteUnit));
+				Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+				Syncronized.Test("Error.unit", m_unitName, new NamedEventHandler(OnUnitError));
                 // Registering inside InitPage to avoid cloning of menu items.
-				Syncronized.Test("Mmi", "Menu", new Heb(OnMmiMenu));
+				Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
 
                 // Register for copy application menu item
-				Syncronized.Test("Unit.Application.Copy", "CopyApplication", new Heb(OnCopyApplication));
+				Syncronized.Test("Unit.Application.Copy", "CopyApplication", new NamedEventHandler(OnCopyApplication));
 			}
 			else if (m_parameterDir != page)
 			{
@@ -2662,7 +2662,7 @@ namespace MMIPlugin
 			}
 		}
 
-		private void OnProductKeyList(object sender, AEO baseValue)
+		private void OnProductKeyList(object sender, NamedEventArgs baseValue)
 		{
 			if (InitProductKey())
 			{
@@ -2675,7 +2675,7 @@ namespace MMIPlugin
 			}
 		}
 
-		private void OnDeleteUnit(object sender, AEO baseValue)
+		private void OnDeleteUnit(object sender, NamedEventArgs baseValue)
 		{
 			string unit = baseValue.Value("UnitID", "");
 			if (m_unitName == unit)
@@ -2683,14 +2683,14 @@ namespace MMIPlugin
 				m_unitName = null;
 				Parameter_WebBrowser.Refresh();
 				((ModuleBase)Syncronized).Test();
-				Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
+				Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
 				if (m_refreshUnitName != null)
 				{
-					Syncronized.Test("Unit", "New", new Heb(OnNewUnit));
+					Syncronized.Test("Unit", "New", new NamedEventHandler(OnNewUnit));
 				}
 
 				// close the applictaion dialog box in case it is opened during application delete
-				ALRATO.AEO closestatus = new ALRATO.AEO("Status", CopyAppStats.UNIT_DELETED);
+				ALRATO.NamedEventArgs closestatus = new ALRATO.NamedEventArgs("Status", CopyAppStats.UNIT_DELETED);
 				Syncronized.Event("CopyApplication", "Status.Show").ItemSet(this, closestatus);
 				m_ReadData = null;
 				m_WrittenData = null;
@@ -2704,7 +2704,7 @@ namespace MMIPlugin
 			}
 		}
 
-		private void OnSelectNetwork(object sender, AEO baseValue)
+		private void OnSelectNetwork(object sender, NamedEventArgs baseValue)
 		{
 			if (Parameter_WebBrowser.Document.ActiveElement != null)
 			{
@@ -2717,9 +2717,9 @@ namespace MMIPlugin
 			Parameter_WebBrowser.Document.Body.InnerHtml = MMIPlug_in.PL_Working;
 			m_reloadPage = false;
 			((ModuleBase)Syncronized).Test();
-			Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
-			Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
-			Syncronized.Test("Network", "Delete", new Heb(OnDeleteNetwork));
+			Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+			Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+			Syncronized.Test("Network", "Delete", new NamedEventHandler(OnDeleteNetwork));
 		}
 
 		private void Parameter_WebBrowser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
@@ -2763,7 +2763,7 @@ namespace MMIPlugin
 				{
 					return;
 				}
-				AEO args = new AEO(
+				NamedEventArgs args = new NamedEventArgs(
 					"Name", baseValue.Name,
 					"UnitID", m_unitName);
 				Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
@@ -2789,7 +2789,7 @@ namespace MMIPlugin
 			throw new AccessDeniedException(baseValue.ParameterName);
 		}
 
-		private void OnDeleteNetwork(object sender, AEO baseValue)
+		private void OnDeleteNetwork(object sender, NamedEventArgs baseValue)
 		{
 			string network = baseValue.Value("Name", "");
 			if (m_unitNetwork == network)
@@ -2799,7 +2799,7 @@ namespace MMIPlugin
 			}
 		}
 
-		private void OnMmiMenu(object sender, AEO baseValue)
+		private void OnMmiMenu(object sender, NamedEventArgs baseValue)
 		{
 			if (Parameter_WebBrowser.Visible && this.ParentForm != null)
 			{
@@ -2832,7 +2832,7 @@ namespace MMIPlugin
 			}
 		}
 
-		private void OnUnitError(object sender, AEO baseValue)
+		private void OnUnitError(object sender, NamedEventArgs baseValue)
 		{
 			string error = baseValue.Value("EventID", "");
 			object dummy = null;
@@ -2986,7 +2986,7 @@ namespace MMIPlugin
 				{
 					timer.Dispose();
 				}
-				AEO args = new AEO(
+				NamedEventArgs args = new NamedEventArgs(
 					"Name", objectname,
 					"Data", value + stepValue,
 					"UnitID", m_unitName);
@@ -3016,9 +3016,9 @@ namespace MMIPlugin
 
 		private void OnStepHandler(object state)
 		{
-			AEO args = state as AEO;
+			NamedEventArgs args = state as NamedEventArgs;
 			string objectname = args.Value("Name", "");
-			AEONum.TestIntegrity("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
+			EventBus.TestIntegrity("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
 			m_StepTimers.Remove(objectname);
 			Parameter_WebBrowser.Document.InvokeScript("Release", new string[] { objectname } );
 		}
@@ -3041,7 +3041,7 @@ namespace MMIPlugin
 				{
 					timer.Dispose();
 				}
-				AEO args = new AEO(
+				NamedEventArgs args = new NamedEventArgs(
 					"Name", objectname,
 					"Data", value - stepValue,
 					"UnitID", m_unitName);
@@ -3069,7 +3069,7 @@ namespace MMIPlugin
 			}
 		}
 
-		private void OnNewUnit(object sender, AEO baseValue)
+		private void OnNewUnit(object sender, NamedEventArgs baseValue)
 		{
 			string unit = baseValue.Value("UnitID", "");
 			string network = baseValue.Value("Network", "");
@@ -3077,17 +3077,17 @@ namespace MMIPlugin
 			{
 				if (string.IsNullOrEmpty(network))
 				{
-					AEONum.Log("Error", "DorreviaTreeControl", "An OnNewUnit event without a network name!");
+					EventBus.Log("Error", "DorreviaTreeControl", "An OnNewUnit event without a network name!");
 					return;
 				}
 				string type = baseValue.Value("Type", "");
 				string prt = baseValue.Value("ProductName", "");
 				if (string.IsNullOrEmpty(type))
 				{
-					AEONum.Log("Error", "DorreviaTreeControl", "An OnNewUnit event without a type name!");
+					EventBus.Log("Error", "DorreviaTreeControl", "An OnNewUnit event without a type name!");
 					return;
 				}
-				AEO args = new AEO(
+				NamedEventArgs args = new NamedEventArgs(
 					"UnitID", unit,
 					"Network", network,
 					"Type", type,

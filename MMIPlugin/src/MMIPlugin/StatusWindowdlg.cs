@@ -240,9 +240,9 @@ namespace MMIPlugin
             FormattControls();
             // The unit name and network must already be set, since they are passed here with the
             // handlers.
-            Syncronized.Test("Status", m_unitName, new ALRATO.Heb(OnShowstatus));
-            Syncronized.Test("Status.Close", m_unitName, new ALRATO.Heb(OnClose));
-            Syncronized.Test("AutoparaLog.stop", m_unitNetwork, new ALRATO.Heb(OnClose));
+            Syncronized.Test("Status", m_unitName, new ALRATO.NamedEventHandler(OnShowstatus));
+            Syncronized.Test("Status.Close", m_unitName, new ALRATO.NamedEventHandler(OnClose));
+            Syncronized.Test("AutoparaLog.stop", m_unitNetwork, new ALRATO.NamedEventHandler(OnClose));
 
 		
 
@@ -276,7 +276,7 @@ namespace MMIPlugin
         /// Missing values become empty, or 0 for the status. A failure is logged and may leave the
         /// fields partly updated.
         /// </summary>
-        public void OnShowstatus(object sender, ALRATO.AEO baseValue)
+        public void OnShowstatus(object sender, ALRATO.NamedEventArgs baseValue)
         {       
             String unit = baseValue.Value("UnitID", "");
 			try {    
@@ -299,7 +299,7 @@ namespace MMIPlugin
         /// <summary>
         /// The form has no control box, so button1 is the way to close it, and this enables it.
         /// </summary>
-        public void OnClose(object sender, ALRATO.AEO baseValue)
+        public void OnClose(object sender, ALRATO.NamedEventArgs baseValue)
         {
             button1.Enabled = true;
         }

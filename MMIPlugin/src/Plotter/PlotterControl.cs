@@ -34,8 +34,8 @@ namespace Plotter
         public PlotterControl()
         {
             this.InitializeComponent();
-            Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
-            Syncronized.Test("Mmi", "Menu", new Heb(OnMmiMenu));
+            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+            Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
             Application.ApplicationExit += Syncronized.InitItem(new EventHandler(delegate(object sender, EventArgs e) 
             {
                 Syncronized.EndLoop = true;
@@ -96,7 +96,7 @@ namespace Plotter
         /// Only the two unit plot items switch views; other items are ignored. The published
         /// visible flag is true only while the display, not the setup, is shown.
         /// </summary>
-        void OnView(object sender, AEO baseValue)
+        void OnView(object sender, NamedEventArgs baseValue)
         {
             string menuItem;
             menuItem = baseValue.Value("MenuItem", "");
@@ -105,17 +105,17 @@ namespace Plotter
                 case "UnitPlot.view":
                     this.Plotter.Visible = true;
                     this.PlotterSetup.Visible = false;
-                    Syncronized.Event("UnitPlot", "visible").ItemSet(this, new AEO("visible", true));
+                    Syncronized.Event("UnitPlot", "visible").ItemSet(this, new NamedEventArgs("visible", true));
                     break;
                 case "UnitPlot.configure":
                     this.Plotter.Visible = false;
                     this.PlotterSetup.Visible = true;
-                    Syncronized.Event("UnitPlot", "visible").ItemSet(this, new AEO("visible", false));
+                    Syncronized.Event("UnitPlot", "visible").ItemSet(this, new NamedEventArgs("visible", false));
                     break;
             }
         }
 
-        void OnMmiMenu(object sender, AEO baseValue)
+        void OnMmiMenu(object sender, NamedEventArgs baseValue)
         {
             // Only a visible page on a form reacts, so a hidden instance never opens a save dialog
             // for the shared menu command.
@@ -136,7 +136,7 @@ namespace Plotter
         /// Drops the handler bound to the previous unit before subscribing for the new one, so only
         /// the current unit's view events reach this page. A missing UnitID gives an empty name.
         /// </summary>
-        void OnInitPage(object sender, AEO baseValue)
+        void OnInitPage(object sender, NamedEventArgs baseValue)
         {
             m_unitName = baseValue.Value("UnitID", "");
             m_unitType = baseValue.Value("Type", "");
@@ -144,7 +144,7 @@ namespace Plotter
             {
                 Syncronized.UnSubscribe(m_view);
             }
-            m_view = Syncronized.Test("Mmi.View", m_unitName, new Heb(OnView));
+            m_view = Syncronized.Test("Mmi.View", m_unitName, new NamedEventHandler(OnView));
         }
 
         protected override void Dispose(bool disposing)

@@ -131,8 +131,8 @@ namespace Plotter
             m_logData = new StringCollection();
             
             // we need to specify which event channels we want to subscribe to.
-            Syncronized.Test( "Navigation", "Select.Unit", new Heb( OnInitPage ) );
-            Syncronized.Test( "Navigation", "Select.Network", new Heb( OnSelectNetwork ) );
+            Syncronized.Test( "Navigation", "Select.Unit", new NamedEventHandler( OnInitPage ) );
+            Syncronized.Test( "Navigation", "Select.Network", new NamedEventHandler( OnSelectNetwork ) );
             
             this.chartControl1.MouseClick += new System.Windows.Forms.MouseEventHandler(this.OnMouseDown);
             this.m_DataZoomTool.BeginDrag += new EventHandler(m_DataZoomTool_BeginDrag);
@@ -179,19 +179,19 @@ namespace Plotter
             }
         }
 
-        void OnClose(object sender, AEO baseValue)
+        void OnClose(object sender, NamedEventArgs baseValue)
         {
             IsActiveTempLogger = false;
             m_selectedParametergroup = baseValue.Value("SelectedParmeterGroup", "");
-            AEO e = new AEO("MenuItem", "PlotPage", "Visible", false, "Network", m_unitNetwork, "UnitID", m_unitName);
+            NamedEventArgs e = new NamedEventArgs("MenuItem", "PlotPage", "Visible", false, "Network", m_unitNetwork, "UnitID", m_unitName);
             Syncronized.Event("Mmi", "Page").ItemSet(this, e);
            
-            AEO n = new AEO("MenuItem", "parameterpage.close_button", "Visible", false);
+            NamedEventArgs n = new NamedEventArgs("MenuItem", "parameterpage.close_button", "Visible", false);
             Syncronized.Event("Mmi", "Button.Show").ItemSet(this, n);
 
             if (!String.IsNullOrEmpty(m_selectedParametergroup.Trim()))
             {
-                AEO aeo = new AEO("UnitPage", this.m_selectedParametergroup, "Network", m_unitNetwork, "UnitID", m_unitName);
+                NamedEventArgs aeo = new NamedEventArgs("UnitPage", this.m_selectedParametergroup, "Network", m_unitNetwork, "UnitID", m_unitName);
                 Syncronized.Event("UnitPage", "Current").ItemSet(this, aeo);
             }
             SendToBack();
@@ -1124,8 +1124,8 @@ namespace Plotter
             Syncronized.Test();
 			
             InitProductKey();
-            Syncronized.Test("Parameter.Object", m_ProductKey.ProductTypeID(m_unitType), new Heb(OnParameterList));
-            Syncronized.Test("UnitPlot.Start", m_unitName, new Heb(OnUnitPlotViewStart));
+            Syncronized.Test("Parameter.Object", m_ProductKey.ProductTypeID(m_unitType), new NamedEventHandler(OnParameterList));
+            Syncronized.Test("UnitPlot.Start", m_unitName, new NamedEventHandler(OnUnitPlotViewStart));
 
 
             SetupPlot(isTimePlot);
@@ -1136,7 +1136,7 @@ namespace Plotter
         }
 
 
-        void OnPlotterSetup(object sender, AEO baseValue)
+        void OnPlotterSetup(object sender, NamedEventArgs baseValue)
         {
             if (!IsActiveTempLogger)
             {
@@ -1163,7 +1163,7 @@ namespace Plotter
             }
         }
 
-        void OnInitPage(object sender, AEO baseValue)
+        void OnInitPage(object sender, NamedEventArgs baseValue)
         {
             string nm = baseValue.Value("UnitID", "");
             string net = baseValue.Value("Network", "");
@@ -1184,7 +1184,7 @@ namespace Plotter
                 m_subscribeForData = true;
 
                 // re-subscribe to navigation select view events so we receive new view selections.
-                Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
+                Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
 
                 m_ParmInfo.Values = new Dictionary<string, ParameterDataItem>();
                 m_ParmInfo.Index.Clear();
@@ -1200,33 +1200,33 @@ namespace Plotter
 
                 if (this.Name.ToUpper() == "PLOT")
                 {
-                    Syncronized.Test("Temperature", "Plot", new Heb(OnLoggerDataStart));
-                    Syncronized.Test("TemperaturePlot.Entry", m_unitName, new Heb(OnLogEntry));
-                    Syncronized.Test("TemperaturePlot.Refresh", m_unitName, new Heb(OnRefreshNumericPlot));
+                    Syncronized.Test("Temperature", "Plot", new NamedEventHandler(OnLoggerDataStart));
+                    Syncronized.Test("TemperaturePlot.Entry", m_unitName, new NamedEventHandler(OnLogEntry));
+                    Syncronized.Test("TemperaturePlot.Refresh", m_unitName, new NamedEventHandler(OnRefreshNumericPlot));
                 }
 
-                Syncronized.Test("UnitLog.Start", m_unitName, new Heb(OnUnitLogStart));
+                Syncronized.Test("UnitLog.Start", m_unitName, new NamedEventHandler(OnUnitLogStart));
 
                 // We will be informed if the curent select unit is deleted.
-                Syncronized.Test("Unit.Parameter.Delete", m_unitType, new Heb(OnDeleteUnit));
-                Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
-                Syncronized.Test("ProductKey", "List", new Heb(OnProductKeyList));
+                Syncronized.Test("Unit.Parameter.Delete", m_unitType, new NamedEventHandler(OnDeleteUnit));
+                Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+                Syncronized.Test("ProductKey", "List", new NamedEventHandler(OnProductKeyList));
 
 
                 // Request all informations about unit
                 InitProductKey();
-                Syncronized.Test("Parameter.Object", m_ProductKey.ProductTypeID(m_unitType), new Heb(OnParameterList));
-                Syncronized.Test("Unit.Value.List", m_unitName, new Heb(OnValueList));
-                Syncronized.Test("UnitPlot.Start", m_unitName, new Heb(OnUnitPlotStart));
-                Syncronized.Test("Mmi", "Menu", new Heb(OnMmiMenu));
-                Syncronized.Test("Plotter", "Setup", new Heb(OnPlotterSetup));
-                Syncronized.Test("Mmi", "Button.Close", new Heb(OnClose));
+                Syncronized.Test("Parameter.Object", m_ProductKey.ProductTypeID(m_unitType), new NamedEventHandler(OnParameterList));
+                Syncronized.Test("Unit.Value.List", m_unitName, new NamedEventHandler(OnValueList));
+                Syncronized.Test("UnitPlot.Start", m_unitName, new NamedEventHandler(OnUnitPlotStart));
+                Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
+                Syncronized.Test("Plotter", "Setup", new NamedEventHandler(OnPlotterSetup));
+                Syncronized.Test("Mmi", "Button.Close", new NamedEventHandler(OnClose));
             }
         }
 
 
 
-        void OnSelectNetwork(object sender, AEO baseValue)
+        void OnSelectNetwork(object sender, NamedEventArgs baseValue)
         {
             ClearControl();
 
@@ -1236,11 +1236,11 @@ namespace Plotter
             Syncronized.Test();
             m_DataHandler = null;
             m_LogHandler = null;
-            Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
+            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             m_subscribeForData = true;
         }
 
-        void OnUnitLogStart(object sender, AEO baseValue)
+        void OnUnitLogStart(object sender, NamedEventArgs baseValue)
         {
             if (!IsActiveTempLogger)
             {
@@ -1378,7 +1378,7 @@ namespace Plotter
 		}
 
 
-        void OnUnitPlotViewStart(object sender, AEO baseValue)
+        void OnUnitPlotViewStart(object sender, NamedEventArgs baseValue)
         {
             lock (this)
             {
@@ -1395,7 +1395,7 @@ namespace Plotter
             }
         }
         
-        void OnUnitPlotStart(object sender, AEO baseValue)
+        void OnUnitPlotStart(object sender, NamedEventArgs baseValue)
         {
             lock (this)
             {
@@ -1419,14 +1419,14 @@ namespace Plotter
                 m_subscribeForData = false;
 
                 // subscribe to new data
-                m_DataHandler = Syncronized.Test("Log", String.Format("{0}.{1}", m_unitName, LOGGER_NAME), new Heb(OnLoggerDataStart));
+                m_DataHandler = Syncronized.Test("Log", String.Format("{0}.{1}", m_unitName, LOGGER_NAME), new NamedEventHandler(OnLoggerDataStart));
 
                 // Hack: We need to listen for this message to receive latest log interval (set in setup)
-                m_LogHandler = Syncronized.Test("UnitLog.Entry", m_unitName, new Heb(OnLogEntry));
+                m_LogHandler = Syncronized.Test("UnitLog.Entry", m_unitName, new NamedEventHandler(OnLogEntry));
             }
         }
 
-        void OnLoggerDataStart(object sender, AEO baseValue)
+        void OnLoggerDataStart(object sender, NamedEventArgs baseValue)
         {
             object tmp = null;
             string[] l;
@@ -1487,7 +1487,7 @@ namespace Plotter
 				
         }
 
-        void OnParameterList(object sender, AEO baseValue)
+        void OnParameterList(object sender, NamedEventArgs baseValue)
         {
             object tmp = null;
             IParameter p = baseValue.Value("Parameter", tmp) as IParameter;
@@ -1501,7 +1501,7 @@ namespace Plotter
             }
         }
 
-        void OnValueList(object sender, AEO baseValue)
+        void OnValueList(object sender, NamedEventArgs baseValue)
         {
             object tmp = null;
             string unit = baseValue.Value("UnitID", "");
@@ -1520,12 +1520,12 @@ namespace Plotter
             }
         }
 
-        void OnProductKeyList(object sender, AEO baseValue)
+        void OnProductKeyList(object sender, NamedEventArgs baseValue)
         {
             InitProductKey();
         }
 
-        void OnRefreshNumericPlot(object sender, AEO baseValue)
+        void OnRefreshNumericPlot(object sender, NamedEventArgs baseValue)
         {
             if (this.Name != baseValue.Value("Plot_Type", "Plotter"))
             {
@@ -1638,7 +1638,7 @@ namespace Plotter
         }
 
 
-        void OnLogEntry(object sender, AEO baseValue)
+        void OnLogEntry(object sender, NamedEventArgs baseValue)
         {
             if (this.Name != baseValue.Value("Plot_Type", "Plotter"))
             {
@@ -1936,7 +1936,7 @@ namespace Plotter
             }
         }
 
-        void OnDeleteUnit(object sender, AEO baseValue)
+        void OnDeleteUnit(object sender, NamedEventArgs baseValue)
         {
             string unitid = baseValue.Value("UnitID", "");
 
@@ -1947,7 +1947,7 @@ namespace Plotter
                 Syncronized.Test();
                 m_DataHandler = null;
                 m_LogHandler = null;
-                Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
+                Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
                 m_subscribeForData = false;
                 ClearControl();
             }
@@ -2096,17 +2096,17 @@ namespace Plotter
             {
                 if (Name.ToUpper() == "PLOT")
                 {
-                    if (!Syncronized.IsExist("Temperature", "Plot", new Heb(OnLoggerDataStart)))
+                    if (!Syncronized.IsExist("Temperature", "Plot", new NamedEventHandler(OnLoggerDataStart)))
                     {
-                        Syncronized.Test("Temperature", "Plot", new Heb(OnLoggerDataStart));
+                        Syncronized.Test("Temperature", "Plot", new NamedEventHandler(OnLoggerDataStart));
                     }
-                    if (!Syncronized.IsExist("TemperaturePlot.Entry", m_unitName, new Heb(OnLogEntry)))
+                    if (!Syncronized.IsExist("TemperaturePlot.Entry", m_unitName, new NamedEventHandler(OnLogEntry)))
                     {
-                        Syncronized.Test("TemperaturePlot.Entry", m_unitName, new Heb(OnLogEntry));
+                        Syncronized.Test("TemperaturePlot.Entry", m_unitName, new NamedEventHandler(OnLogEntry));
                     }
-                    if (!Syncronized.IsExist("TemperaturePlot.Refresh", m_unitName, new Heb(OnRefreshNumericPlot)))
+                    if (!Syncronized.IsExist("TemperaturePlot.Refresh", m_unitName, new NamedEventHandler(OnRefreshNumericPlot)))
                     {
-                        Syncronized.Test("TemperaturePlot.Refresh", m_unitName, new Heb(OnRefreshNumericPlot));
+                        Syncronized.Test("TemperaturePlot.Refresh", m_unitName, new NamedEventHandler(OnRefreshNumericPlot));
                     }
                 }
                 if (m_subscribeForData)
@@ -2118,13 +2118,13 @@ namespace Plotter
                     }
                     m_subscribeForData = false;
                     // subscribe to new data
-                    m_DataHandler = Syncronized.Test("Log", String.Format("{0}.{1}", m_unitName, LOGGER_NAME), new Heb(OnLoggerDataStart));
+                    m_DataHandler = Syncronized.Test("Log", String.Format("{0}.{1}", m_unitName, LOGGER_NAME), new NamedEventHandler(OnLoggerDataStart));
 
                     // Hack: We need to listen for this message to receive latest log interval (set in setup)
-                    m_LogHandler = Syncronized.Test("UnitLog.Entry", m_unitName, new Heb(OnLogEntry));
+                    m_LogHandler = Syncronized.Test("UnitLog.Entry", m_unitName, new NamedEventHandler(OnLogEntry));
                     if (this.Name.ToUpper() != "PLOT")
                     {
-                        AEO ss = new AEO("MenuItem", "UnitPlot.configure_button", "Visible", true);
+                        NamedEventArgs ss = new NamedEventArgs("MenuItem", "UnitPlot.configure_button", "Visible", true);
                         Syncronized.Event("Mmi", "Button.Show").ItemSet(this, ss);
                     }
                 }
@@ -2147,7 +2147,7 @@ namespace Plotter
             }
         }
 
-        void OnMmiMenu(object sender, AEO baseValue)
+        void OnMmiMenu(object sender, NamedEventArgs baseValue)
         {
             if (this.Visible && this.ParentForm != null)
             {

@@ -122,8 +122,8 @@ namespace Plotter
             m_ParmInfo = new ParameterData();
             m_ParmInfo.Access = 0;
 
-            Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
-            Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
+            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             this.Disposed += new EventHandler(PlotterSetupPage_Disposed);
             Application.ApplicationExit += ((ModuleBase)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
         }
@@ -188,10 +188,10 @@ namespace Plotter
                 Syncronized.Test(
                     "Parameter.Object",
                     m_ProductKey.ProductTypeID(m_unitType),
-                    new Heb(OnParameterList));
+                    new NamedEventHandler(OnParameterList));
                 
                 Syncronized.Test("Mmi.View",
-                        this.m_unitName, new Heb(OnStartButton));
+                        this.m_unitName, new NamedEventHandler(OnStartButton));
                 this.m_unitLoggerStarted = true;
             }
             else
@@ -284,7 +284,7 @@ namespace Plotter
             {
                 if (this.m_configChanged || m_loadControlState )
                 {
-                    AEO eventArgs = new AEO(
+                    NamedEventArgs eventArgs = new NamedEventArgs(
                         "Parameters", (object)m_settings.parameterSettings,
                         "UnitID", (object)m_unitName,
                         "Network", (object)m_unitNetwork,
@@ -610,7 +610,7 @@ namespace Plotter
             catch (ParameterMissingException ex)
             {
                 // point at the missing parameter.
-                AEO eventArgs = new AEO("Name", ex.Message, "UnitID", m_unitName);
+                NamedEventArgs eventArgs = new NamedEventArgs("Name", ex.Message, "UnitID", m_unitName);
                 Syncronized.Event("Unit.Parameter.Request",
                         m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, eventArgs);
             }
@@ -786,7 +786,7 @@ namespace Plotter
                     }
                     // Activate plotting for this parameter.
                     lineEntry[SELECTED] = "true";
-                    AEO eventArgs = new AEO("MenuItem", "UnitPlot.view_button", "Visible", true);
+                    NamedEventArgs eventArgs = new NamedEventArgs("MenuItem", "UnitPlot.view_button", "Visible", true);
                     Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventArgs);
                     break;
 
@@ -808,7 +808,7 @@ namespace Plotter
                     }
                     if (!shouldShowButton)
                     {
-                        eventArgs = new AEO("MenuItem", "UnitPlot.view_button", "Visible", false);
+                        eventArgs = new NamedEventArgs("MenuItem", "UnitPlot.view_button", "Visible", false);
                         Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventArgs);
                     }
                     break;
@@ -866,7 +866,7 @@ namespace Plotter
             }
         }
 
-        private void OnInitPage(object sender, AEO baseValue)
+        private void OnInitPage(object sender, NamedEventArgs baseValue)
         {
             string unitName = baseValue.Value("UnitID", "");
             string unitType = baseValue.Value("Type", "");
@@ -922,58 +922,58 @@ namespace Plotter
                 Syncronized.Test(
                     "ProductKey", 
                     "List", 
-                    new Heb(OnProductKeyList));
+                    new NamedEventHandler(OnProductKeyList));
 
                 InitProductKey();
 
                 Syncronized.Test(
                     "UnitLog.Start",
                     m_unitName,
-                    new Heb(OnUnitLogStart));
+                    new NamedEventHandler(OnUnitLogStart));
 
                 Syncronized.Test(
                     "Parameter.Object",
                     m_ProductKey.ProductTypeID(m_unitType), 
-                    new Heb(OnParameterList));
+                    new NamedEventHandler(OnParameterList));
 
                 Syncronized.Test(
                     "Unit.Value.List", 
                     m_unitName, 
-                    new Heb(OnValueList));
+                    new NamedEventHandler(OnValueList));
 
                 Syncronized.Test(
                     "Navigation", 
                     "Select.Unit",
-                    new Heb(OnInitPage));
+                    new NamedEventHandler(OnInitPage));
 
                 Syncronized.Test(
                     "Unit.Parameter.Delete", 
                     m_unitType,
-                    new Heb(OnDeleteUnit));
+                    new NamedEventHandler(OnDeleteUnit));
 
                 Syncronized.Test(
                     "Navigation", 
                     "Select.Network", 
-                    new Heb(OnSelectNetwork));
+                    new NamedEventHandler(OnSelectNetwork));
 
                 Syncronized.Test("Mmi.View",
-                        m_unitName, new Heb(OnStartButton));
+                        m_unitName, new NamedEventHandler(OnStartButton));
 
-                Syncronized.Test("Mmi", "Menu", new Heb(OnMmiMenu));
+                Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
 
                 Syncronized.Test(
                     "Error.unit",
                     this.m_unitName, 
-                    new Heb(OnUnitError));
+                    new NamedEventHandler(OnUnitError));
 
                 Syncronized.Test(
                     "UnitLog.Stop",
                     this.m_unitName, 
-                    new Heb(OnPlotterStop));
+                    new NamedEventHandler(OnPlotterStop));
             }
         }
 
-        private void OnUnitLogStart(object sender, AEO baseValue)
+        private void OnUnitLogStart(object sender, NamedEventArgs baseValue)
         {
             object defaultObject = null;
             int logInterval = baseValue.Value("LogInterval", 0);
@@ -1026,12 +1026,12 @@ namespace Plotter
             {
                 // notify config change.
                 m_configChanged = true;
-                AEO button = new AEO("MenuItem", "UnitPlot.view_button", "Visible", shouldShowButton);
+                NamedEventArgs button = new NamedEventArgs("MenuItem", "UnitPlot.view_button", "Visible", shouldShowButton);
                 Syncronized.Event("Mmi", "Button.Show").ItemSet(this, button);
             }
         }
 
-        private void OnValueList(object sender, AEO baseValue)
+        private void OnValueList(object sender, NamedEventArgs baseValue)
         {
             object defaultObject = null;
             Dictionary<string, ParameterDataItem> dictionary =
@@ -1044,7 +1044,7 @@ namespace Plotter
             }
         }
 
-        private void OnProductKeyList(object sender, AEO baseValue)
+        private void OnProductKeyList(object sender, NamedEventArgs baseValue)
         {
             // Get product key from profile, use it                          
             if (InitProductKey() && m_ShowOptions)
@@ -1055,7 +1055,7 @@ namespace Plotter
             }
         }
 
-        private void OnParameterList(object sender, AEO baseValue)
+        private void OnParameterList(object sender, NamedEventArgs baseValue)
         {
             object defaultObject = null;
             // we need to do this to keep the parameter up to date.
@@ -1072,33 +1072,33 @@ namespace Plotter
             }
         }
 
-        private void OnDeleteUnit(object sender, AEO baseValue)
+        private void OnDeleteUnit(object sender, NamedEventArgs baseValue)
         {
             string unitName = baseValue.Value("UnitID", "");
 
             if (this.m_unitName == unitName)
             {
-                AEO eventArgs = new AEO("MenuItem", "UnitPlot.start_button", "Visible", false);
+                NamedEventArgs eventArgs = new NamedEventArgs("MenuItem", "UnitPlot.start_button", "Visible", false);
                 Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventArgs);
 
                 m_unitName = "";
                 setup_webBrowser.Document.Body.InnerHtml = "";
                 ((ModuleBase)Syncronized).Test();
-                Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
+                Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             }
         }
 
-        private void OnSelectNetwork(object sender, AEO baseValue)
+        private void OnSelectNetwork(object sender, NamedEventArgs baseValue)
         {
             m_unitName = "";
             ((ModuleBase)Syncronized).Test();
-            Syncronized.Test("Navigation", "Select.Network", new Heb(OnSelectNetwork));
-            Syncronized.Test("Navigation", "Select.Unit", new Heb(OnInitPage));
+            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
         }
 
-        private void OnStartButton(object sender, AEO baseValue)
+        private void OnStartButton(object sender, NamedEventArgs baseValue)
         {
-            AEO eventArgs;
+            NamedEventArgs eventArgs;
 
             switch (baseValue.Value("MenuItem", ""))
             {
@@ -1108,7 +1108,7 @@ namespace Plotter
 
                 case "UnitPlot.stop":
                     m_settings.IsRunning = false;
-                    eventArgs = new AEO(
+                    eventArgs = new NamedEventArgs(
                         "UnitID", m_unitName,
                         "Network", m_unitNetwork,
                         "Type", m_unitType);
@@ -1119,7 +1119,7 @@ namespace Plotter
 
         }
 
-        private void OnMmiMenu(object sender, AEO baseValue)
+        private void OnMmiMenu(object sender, NamedEventArgs baseValue)
         {
             if (setup_webBrowser.Visible && this.ParentForm != null)
             {
@@ -1146,7 +1146,7 @@ namespace Plotter
             }
         }
 
-        private void OnUnitError(object sender, AEO baseValue)
+        private void OnUnitError(object sender, NamedEventArgs baseValue)
         {
             if (setup_webBrowser.Visible && this.ParentForm != null)
             {
@@ -1165,7 +1165,7 @@ namespace Plotter
             }
         }
 
-        private void OnPlotterStop(object sender, AEO baseValue)
+        private void OnPlotterStop(object sender, NamedEventArgs baseValue)
         {
         }
 

@@ -5,12 +5,12 @@ namespace ALRATO
     /// </summary>
     /// <param name="sender">Module that is calling the event.</param>
     /// <param name="baseValue">Object containing the event arguments.</param>
-    public delegate void Heb(object sender, AEO baseValue);
+    public delegate void NamedEventHandler(object sender, NamedEventArgs baseValue);
 
     /// <summary>
     /// Event Interface.
     /// </summary>
-    public interface Esi
+    public interface IEvent
     {
         void Add(System.EventHandler EvHandler);
         void Remove(System.EventHandler EvHandler);
@@ -27,15 +27,15 @@ namespace ALRATO
     /// <summary>
     /// Object interface.
     /// </summary>
-    public interface Osi
+    public interface IEventObject
     {
         /// <summary>
         /// Child objects are keyed by name, as Object and RemoveObject use.
         /// </summary>
-        System.Collections.Generic.Dictionary<string, Osi> ObjectDictionary { get; }
-        System.Collections.Generic.Dictionary<string, Esi> EventDictionary { get; }
-        Esi Event(string name);
-        Osi Object(string name);
+        System.Collections.Generic.Dictionary<string, IEventObject> ObjectDictionary { get; }
+        System.Collections.Generic.Dictionary<string, IEvent> EventDictionary { get; }
+        IEvent Event(string name);
+        IEventObject Object(string name);
         void RemoveObject(string name);
         void RemoveEvent(string name);
         string ObjectName { get; }

@@ -2,19 +2,19 @@ using System;
 using System.Collections.Generic;
 
 namespace ALRATO {
-    public class AEONum {
-        public class OSEnum : Osi {
-            public OSEnum(string name) {
+    public class EventBus {
+        public class EventObject : IEventObject {
+            public EventObject(string name) {
                 m_ObjectName = name;
             }
-            private Dictionary<string, Osi> m_Objects;
-            public Dictionary<string, Osi> ObjectDictionary {
+            private Dictionary<string, IEventObject> m_Objects;
+            public Dictionary<string, IEventObject> ObjectDictionary {
                 get {
                     return m_Objects;
                 }
             }
-            private Dictionary<string, Esi> m_Events;
-            public Dictionary<string, Esi> EventDictionary {
+            private Dictionary<string, IEvent> m_Events;
+            public Dictionary<string, IEvent> EventDictionary {
                 get {
                     return m_Events;
                 }
@@ -24,14 +24,14 @@ namespace ALRATO {
             /// with one name yield the same instance. The dictionary is created lazily and stays
             /// null until the first call.
             /// </summary>
-            public Osi Object(string name) {
-                Osi outObj;
+            public IEventObject Object(string name) {
+                IEventObject outObj;
                 lock (this) {
                     if (m_Objects == null) {
-                        m_Objects = new Dictionary<string, Osi>();
+                        m_Objects = new Dictionary<string, IEventObject>();
                     }
                     if (!m_Objects.TryGetValue(name, out outObj)) {
-                        outObj = new OSEnum(name);
+                        outObj = new EventObject(name);
                         m_Objects.Add(name, outObj);
                     }
                 }
@@ -41,14 +41,14 @@ namespace ALRATO {
             /// <summary>
             /// Events created here carry this node's name as their ObjectName.
             /// </summary>
-            public Esi Event(string name) {
-                Esi outEvent;
+            public IEvent Event(string name) {
+                IEvent outEvent;
                 lock (this) {
                     if (m_Events == null) {
-                        m_Events = new Dictionary<string, Esi>();
+                        m_Events = new Dictionary<string, IEvent>();
                     }
                     if (!m_Events.TryGetValue(name, out outEvent)) {
-                        outEvent = new FSEnum(m_ObjectName, name);
+                        outEvent = new NamedEvent(m_ObjectName, name);
                         m_Events.Add(name, outEvent);
                     }
                 }
@@ -77,8 +77,8 @@ namespace ALRATO {
             private string m_ObjectName;
         }
 
-        public class FSEnum : Esi {
-            public FSEnum(string ObjectName, string name) {
+        public class NamedEvent : IEvent {
+            public NamedEvent(string ObjectName, string name) {
                 m_EventName = name;
                 m_ObjectName = ObjectName;
             }
@@ -118,7 +118,7 @@ namespace ALRATO {
             private void SetNone(bool Added, EventHandler EvHandler) {
                 lock (thisLock) {
                     if (m_HandlerChange != null) {
-                        AEO args = new AEO(
+                        NamedEventArgs args = new NamedEventArgs(
                             "Added", Added,
                             "Handler", EvHandler,
                             "EventName", m_EventName,
@@ -160,12 +160,12 @@ namespace ALRATO {
 
         }
 
-        public static Osi Global {
+        public static IEventObject Global {
             get {
                 return m_Global;
             }
         }
-        public static Osi LogObj {
+        public static IEventObject LogObj {
             get {
                 return m_Log;
             }
@@ -177,7 +177,7 @@ namespace ALRATO {
         /// </summary>
         public static void Log(string Type, string Module, string Error, Exception Ex) {
 
-            AEO aeo = new AEO(
+            NamedEventArgs aeo = new NamedEventArgs(
                 "Type", Type,
                 "Error", Error,
                 "Module", Module,
@@ -189,7 +189,7 @@ namespace ALRATO {
             m_Log.Event("All").ItemSet(m_Log, aeo);
         }
         public static void Log(string Type, string Module, string Error) {
-            AEO aeo = new AEO(
+            NamedEventArgs aeo = new NamedEventArgs(
                 "Type", Type,
                 "Error", Error,
                 "Module", Module);
@@ -202,15 +202,15 @@ namespace ALRATO {
         /// "Log:Net:Tcp" the top-level "Log" is found or added, then "Net" and "Tcp" beneath it. An
         /// empty segment, as in "A::B", becomes a node named "".
         /// </summary>
-        public static Osi TestIntegrity(string name) {
-            Osi outObj;
+        public static IEventObject TestIntegrity(string name) {
+            IEventObject outObj;
             string[] names = name.Split(':');
 
             // Only the top-level lookup holds the static lock; deeper levels rely on each node
             // locking itself in Object.
             lock (m_Objects) {
                 if (!m_Objects.TryGetValue(names[0], out outObj)) {
-                    outObj = new OSEnum(names[0]);
+                    outObj = new EventObject(names[0]);
                     m_Objects.Add(names[0], outObj);
                 }
             }
@@ -222,11 +222,11 @@ namespace ALRATO {
         /// <summary>
         /// Top-level events belong to no node, so their ObjectName is the empty string.
         /// </summary>
-        public static Esi Init(string name) {
-            Esi outEsi;
+        public static IEvent Init(string name) {
+            IEvent outEsi;
             lock (m_Events) {
                 if (!m_Events.TryGetValue(name, out outEsi)) {
-                    outEsi = new FSEnum("", name);
+                    outEsi = new NamedEvent("", name);
                     m_Events.Add(name, outEsi);
 
                 }
@@ -241,7 +241,7 @@ namespace ALRATO {
         public static void RemoveObject(string name) {
             int i = name.LastIndexOf(':');
             if (i > 0) {
-                Osi objPls = TestIntegrity(name.Remove(i));
+                IEventObject objPls = TestIntegrity(name.Remove(i));
                 objPls.RemoveObject(name.Substring(i + 1));
             } else {
                 lock (m_Objects) {
@@ -258,18 +258,18 @@ namespace ALRATO {
                 }
             }
         }
-        static Dictionary<string, Osi> m_Objects = new Dictionary<string, Osi>();
+        static Dictionary<string, IEventObject> m_Objects = new Dictionary<string, IEventObject>();
         /// <summary>
         /// The doubled assignment stores the same new dictionary twice, so the field ends up
         /// holding one instance.
         /// </summary>
-        static Dictionary<string, Esi> m_Events = m_Events = new Dictionary<string, Esi>();
+        static Dictionary<string, IEvent> m_Events = m_Events = new Dictionary<string, IEvent>();
         /// <summary>
         /// Static initializers run in text order, so m_Objects must be declared above these lines;
         /// TestIntegrity locks and reads it and would fail on null if it came later.
         /// </summary>
-        static Osi m_Global = TestIntegrity("Public");
-        static Osi m_Log = TestIntegrity("Log");
+        static IEventObject m_Global = TestIntegrity("Public");
+        static IEventObject m_Log = TestIntegrity("Log");
 
     }
 }

@@ -10,7 +10,7 @@ namespace ALRATO
     /// the named values are held in a single class.
     /// </summary>
     [Serializable]
-    public class AEO : EventArgs
+    public class NamedEventArgs : EventArgs
     {
         #region "Variables (non-static)"
 
@@ -25,7 +25,7 @@ namespace ALRATO
         /// </summary>
         /// <param name="ArgName1">Parameter Name</param>
         /// <param name="Data1">Parameter Value</param>
-        public AEO(string ArgName1, object Data1)
+        public NamedEventArgs(string ArgName1, object Data1)
         {
             m_Data = new Hashtable();
             // Hashtable.Add throws on a null name or a duplicate name, so every name in a
@@ -36,7 +36,7 @@ namespace ALRATO
         /// <summary>
         /// When no parameter is to be passed in the EventArgs
         /// </summary>
-        public AEO()
+        public NamedEventArgs()
         {
             m_Data = new Hashtable();
         }
@@ -44,7 +44,7 @@ namespace ALRATO
         /// <summary>
         /// When a Hashtable is passed in, and no further parameter need to be added.
         /// </summary>
-        public AEO(Hashtable Data)
+        public NamedEventArgs(Hashtable Data)
         {
             // The given Hashtable is kept rather than copied, so later changes by the caller show
             // through here, and a null argument makes Add and the lookups throw.
@@ -58,7 +58,7 @@ namespace ALRATO
         /// <param name="Data1">First Parameter Value</param>
         /// <param name="ArgName2">Second Parameter Name</param>
         /// <param name="Data2">Second Parameter Value</param>
-        public AEO(string ArgName1, object Data1, string ArgName2, object Data2)
+        public NamedEventArgs(string ArgName1, object Data1, string ArgName2, object Data2)
         {
             m_Data = new Hashtable();
             m_Data.Add(ArgName1, Data1);
@@ -74,7 +74,7 @@ namespace ALRATO
         /// <param name="Data2">Second Parameter Value</param>
         /// <param name="ArgName3">Third Parameter Name</param>
         /// <param name="Data3">Third Parameter Value</param>
-        public AEO(string ArgName1, object Data1,
+        public NamedEventArgs(string ArgName1, object Data1,
                     string ArgName2, object Data2,
                     string ArgName3, object Data3)
         {
@@ -95,7 +95,7 @@ namespace ALRATO
         /// <param name="Data3">Third Parameter Value</param>
         /// <param name="ArgName4">Fourth Parameter Name</param>
         /// <param name="Data4">Fourth Parameter Value</param>
-        public AEO( string ArgName1, object Data1, 
+        public NamedEventArgs( string ArgName1, object Data1, 
                     string ArgName2, object Data2, 
                     string ArgName3, object Data3,
                     string ArgName4, object Data4)
@@ -120,7 +120,7 @@ namespace ALRATO
         /// <param name="Data4">Fourth Parameter Value</param>
         /// <param name="ArgName5">Fifth Parameter Name</param>
         /// <param name="Data5">Fifth Parameter Value</param>
-        public AEO(string ArgName1, object Data1,
+        public NamedEventArgs(string ArgName1, object Data1,
                     string ArgName2, object Data2,
                     string ArgName3, object Data3,
                     string ArgName4, object Data4,
@@ -149,7 +149,7 @@ namespace ALRATO
         /// <param name="Data5">Fifth Parameter Value</param>
         /// <param name="ArgName6">Sixth Parameter Name</param>
         /// <param name="Data6">Sixth Parameter Value</param>
-        public AEO(string ArgName1, object Data1,
+        public NamedEventArgs(string ArgName1, object Data1,
                     string ArgName2, object Data2,
                     string ArgName3, object Data3,
                     string ArgName4, object Data4,
@@ -183,7 +183,7 @@ namespace ALRATO
         /// <param name="Data6">Sixth Parameter Value</param>
         /// <param name="ArgName7">Seventh Parameter Name</param>
         /// <param name="Data7">Seventh Parameter Value</param>
-        public AEO(string ArgName1, object Data1,
+        public NamedEventArgs(string ArgName1, object Data1,
                     string ArgName2, object Data2,
                     string ArgName3, object Data3,
                     string ArgName4, object Data4,
@@ -221,7 +221,7 @@ namespace ALRATO
         /// <param name="Data7">Seventh Parameter Value</param>
         /// <param name="ArgName8">Eighth Parameter Name</param>
         /// <param name="Data8">Eighth Parameter Value</param>
-        public AEO(string ArgName1, object Data1,
+        public NamedEventArgs(string ArgName1, object Data1,
                     string ArgName2, object Data2,
                     string ArgName3, object Data3,
                     string ArgName4, object Data4,
