@@ -51,10 +51,10 @@ namespace Shell
 
             // Subscribed before the pages exist, so a button a page asks for while it is created
             // is not missed.
-            Syncronized.Test("Mmi", "Page", new NamedEventHandler(OnPage));
-            Syncronized.Test("Mmi", "Button.Show", new NamedEventHandler(OnButtonShow));
-            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
-            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnSelectUnit));
+            Syncronized.Subscribe("Mmi", "Page", new NamedEventHandler(OnPage));
+            Syncronized.Subscribe("Mmi", "Button.Show", new NamedEventHandler(OnButtonShow));
+            Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnSelectUnit));
 
             AddPage("NetworkInfo", ResourceText("NI_Title"), false, new NetworkInfoControl());
             AddPage("NetworkAnalyzer", "Network analyzer", false, new NetworkAnalyzerControl());
@@ -124,7 +124,7 @@ namespace Shell
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
             Syncronized.EndLoop = true;
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
             base.OnFormClosed(e);
         }
 
@@ -228,23 +228,23 @@ namespace Shell
             {
                 case "view":
                 case "configure":
-                    Syncronized.Event("Mmi.View", m_unitName).ItemSet(this, new NamedEventArgs("MenuItem", command));
+                    Syncronized.Event("Mmi.View", m_unitName).Raise(this, new NamedEventArgs("MenuItem", command));
                     break;
                 case "index":
-                    Syncronized.Event("Mmi", command).ItemSet(this, new NamedEventArgs("MenuItem", command));
+                    Syncronized.Event("Mmi", command).Raise(this, new NamedEventArgs("MenuItem", command));
                     break;
                 case "close":
-                    Syncronized.Event("Mmi", "Button.Close").ItemSet(this, new NamedEventArgs("MenuItem", menuItem));
+                    Syncronized.Event("Mmi", "Button.Close").Raise(this, new NamedEventArgs("MenuItem", menuItem));
                     break;
                 default:
-                    Syncronized.Event("Mmi", "Button.Start").ItemSet(this, new NamedEventArgs("MenuItem", command));
+                    Syncronized.Event("Mmi", "Button.Start").Raise(this, new NamedEventArgs("MenuItem", command));
                     break;
             }
         }
 
         void OnMmiMenu(object sender, EventArgs e)
         {
-            Syncronized.Event("Mmi", "Menu").ItemSet(this, new NamedEventArgs("MenuItem", ((ToolStripItem)sender).Name));
+            Syncronized.Event("Mmi", "Menu").Raise(this, new NamedEventArgs("MenuItem", ((ToolStripItem)sender).Name));
         }
 
         /// <summary>
@@ -254,7 +254,7 @@ namespace Shell
         {
             string menuItem = ((ToolStripItem)sender).Name;
             m_pages.SelectedTab = m_pageLookup[menuItem.Substring(0, menuItem.IndexOf('.'))];
-            Syncronized.Event("Mmi.View", m_unitName).ItemSet(this, new NamedEventArgs("MenuItem", menuItem));
+            Syncronized.Event("Mmi.View", m_unitName).Raise(this, new NamedEventArgs("MenuItem", menuItem));
         }
 
         void OnConnectNetwork(object sender, EventArgs e)

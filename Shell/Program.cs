@@ -30,7 +30,7 @@ namespace Shell
         {
             ManualResetEvent finished = new ManualResetEvent(false);
             EventHandler done = delegate(object sender, EventArgs e) { if (sender == loader) finished.Set(); };
-            IEvent loaded = EventBus.TestIntegrity("ModuleLoader").Event("Finished");
+            IEvent loaded = EventBus.GetObject("ModuleLoader").Event("Finished");
             loaded.Add(done);
             loader.Start();
             finished.WaitOne();

@@ -98,7 +98,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
 
         public Rows(string obj, string name)
         {
-            ev = EventBus.TestIntegrity(obj).Event(name);
+            ev = EventBus.GetObject(obj).Event(name);
             handler = (s, e) => { lock (rows) rows.Add((object[])((NamedEventArgs)e).Value("Data", (object)null)); };
             ev.Add(handler);
         }
@@ -110,7 +110,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
 
     static T Start<T>(T module, string name) where T : ModuleBase
     {
-        module.EndOpr(name);
+        module.Init(name);
         module.Ready.WaitOne();
         module.Reset();
         return module;
@@ -162,10 +162,10 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
         using (Seen fatal = new Seen("Log", "Fatal"))
         {
             UnitConfigurationHandler handler = new UnitConfigurationHandler("DU200V1.04M200A31", "DU200-0001", "127.0.0.1 502");
-            handler.EndOpr("UnitTest DU200-0001");
+            handler.Init("UnitTest DU200-0001");
             fatal.WaitFor(a => a.Value("Exception", (object)null) is ProductKeyMissingException);
             Assert.True(SpinWait.SpinUntil(() => !handler.Thread.IsAlive, 5000));
-            handler.Test();
+            handler.UnSubscribe();
         }
     }
 
@@ -254,7 +254,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
             Assert.True(result.WaitFor(a => a.Value("UnitID", "") == Unit2).Value("Success", false));
             written.WaitFor(a => a.Value("UnitID", "") == Unit2);
         }
-        files.Start(5000);
+        files.Terminate(5000);
         string[] lines = File.ReadAllLines(Path.Combine(dir, "network.csv"));
         Assert.Equal("line.number;pc.time;UnitType;UnitID;Configuration;Result;error.text", lines[0]);
         Assert.Matches("^1;.*;" + Type + ";" + Unit1 + ";Auto;SUCCESS;-$", lines[1]);
@@ -282,7 +282,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
                 Assert.True(SpinWait.SpinUntil(() => !logger.Thread.IsAlive, 5000));
             }
         }
-        files.Start(5000);
+        files.Terminate(5000);
         string[] lines = File.ReadAllLines(Path.Combine(dir, Unit2));
         Assert.Equal("Line;Time;Speed", lines[0]);
         Assert.StartsWith("1;", lines[1]);
@@ -319,8 +319,8 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
             written.WaitFor(a => true);
             networkWritten.WaitFor(a => true);
         }
-        files.Start(5000);
-        networkFiles.Start(5000);
+        files.Terminate(5000);
+        networkFiles.Terminate(5000);
         Assert.Equal(new[] { "Line;Time;Speed", "1;earlier;100", "2;now;200" }, File.ReadAllLines(Path.Combine(dir, Unit2)));
         Assert.Equal(new[] { "Line;Result", "1;SUCCESS", "2;SUCCESS" }, File.ReadAllLines(Path.Combine(dir, "network.csv")));
         Directory.Delete(dir, true);

@@ -219,7 +219,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
 
         public Rows(string name)
         {
-            ev = EventBus.TestIntegrity("Log").Event(name);
+            ev = EventBus.GetObject("Log").Event(name);
             add = (s, e) => { lock (items) items.Add(string.Join(";", ((object[])((NamedEventArgs)e).Value("Data", (object)null)).Skip(2))); };
             ev.Add(add);
         }
@@ -352,7 +352,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         Directory.CreateDirectory(dir);
         ((SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration")).SetElementToSection("Network", "id", Net, 1, "directory", dir);
         AutoConfigureLogFileHandler files = new AutoConfigureLogFileHandler();
-        files.EndOpr("AutoConfigureLogFileHandler");
+        files.Init("AutoConfigureLogFileHandler");
         files.Ready.WaitOne();
         files.Reset();
         List<string> shown = new List<string>();
@@ -388,7 +388,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
             result.WaitFor(a => a.Value("Success", false));
             Assert.True(SpinWait.SpinUntil(() => written.Count == 2, 5000));
         }
-        files.Start(5000);
+        files.Terminate(5000);
         Terminate(network);
 
         // Each window shows its unit in progress until the result comes; only the last one waits
@@ -458,7 +458,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         NameValueCollection columns = new NameValueCollection(Field<Logger.UnitLoggerSetupState>(page, "m_settings").APParameterSettings);
         string file = Field<StringDictionary>(page, "APFilesDict")[OtherNet];
         AutoConfigureLogFileHandler files = new AutoConfigureLogFileHandler();
-        files.EndOpr("AutoConfigureLogFileHandler");
+        files.Init("AutoConfigureLogFileHandler");
         files.Ready.WaitOne();
         files.Reset();
         NamedEventArgs data = null;
@@ -475,13 +475,13 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
             Assert.True(SpinWait.SpinUntil(() => written.Count == 401, 15000));
 
             // The display takes the log as its page subscribes it.
-            EventBus.TestIntegrity("Log").Event(OtherNet + ".AutoparaLog").Add(take);
+            EventBus.GetObject("Log").Event(OtherNet + ".AutoparaLog").Add(take);
             Assert.True(SpinWait.SpinUntil(() => data != null, 5000));
-            EventBus.TestIntegrity("Log").Event(OtherNet + ".AutoparaLog").Remove(take);
+            EventBus.GetObject("Log").Event(OtherNet + ".AutoparaLog").Remove(take);
             Logger.AutoParaLoggerDisplayControl display = (Logger.AutoParaLoggerDisplayControl)Page("AutoparaLog");
             Ui(() => { try { display.OnLoggerDataStart(null, data); } catch (NullReferenceException) { } });
             shown.WaitFor(a => a.Value("MenuItem", "") == "AutoparaLog.index_button" && a.Value("Visible", false));
-            files.Start(5000);
+            files.Terminate(5000);
 
             string[] csv = File.ReadAllLines(Path.Combine(dir, file));
             Assert.Equal(string.Join(";", columns.AllKeys.Select(k => columns[k])), csv[0]);

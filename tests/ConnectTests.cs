@@ -145,7 +145,7 @@ public class ConnectTests : IClassFixture<UnitStandIn>
             var info = unit.Value("UnitInformation", (object)null) as System.Collections.Specialized.StringDictionary;
             refused[unit.Value("Network", "") + "|" + info["UnitID"]] = info["Error"];
         };
-        EventBus.TestIntegrity("Unit").Event("NetworkAnalyzer.Error.New").Add(onUnit);
+        EventBus.GetObject("Unit").Event("NetworkAnalyzer.Error.New").Add(onUnit);
         try
         {
             OnUi(() =>
@@ -196,9 +196,9 @@ public class ConnectTests : IClassFixture<UnitStandIn>
         }
         finally
         {
-            EventBus.TestIntegrity("Unit").Event("NetworkAnalyzer.Error.New").Remove(onUnit);
-            EventBus.TestIntegrity("Network." + serial).Event("Terminate").ItemSet(this, null);
-            EventBus.TestIntegrity("Network." + tcp).Event("Terminate").ItemSet(this, null);
+            EventBus.GetObject("Unit").Event("NetworkAnalyzer.Error.New").Remove(onUnit);
+            EventBus.GetObject("Network." + serial).Event("Terminate").Raise(this, null);
+            EventBus.GetObject("Network." + tcp).Event("Terminate").Raise(this, null);
             // The handlers drop their drivers as they end.
             Assert.True(SpinWait.SpinUntil(() => Driver(serial) == null && Driver(tcp) == null, 15000));
         }
@@ -213,7 +213,7 @@ public class ConnectTests : IClassFixture<UnitStandIn>
         EventHandler onNew = (s, e) => published.Add(((NamedEventArgs)e).Value("Name", ""));
         // The link already open, with the default node range 1 to 2.
         FactoryRegistry.GetObject("NetworkDriver", first, "Modbus/TCP");
-        EventBus.TestIntegrity("Network").Event("New").Add(onNew);
+        EventBus.GetObject("Network").Event("New").Add(onNew);
         try
         {
             OnUi(() =>
@@ -255,7 +255,7 @@ public class ConnectTests : IClassFixture<UnitStandIn>
         }
         finally
         {
-            EventBus.TestIntegrity("Network").Event("New").Remove(onNew);
+            EventBus.GetObject("Network").Event("New").Remove(onNew);
             FactoryRegistry.GetObject("NetworkDriver", first, "");
             FactoryRegistry.GetObject("NetworkDriver", second, "");
         }

@@ -30,7 +30,7 @@ public class CoreTests
     {
         ManualResetEvent finished = new ManualResetEvent(false);
         EventHandler done = (s, e) => { if (s == loader) finished.Set(); };
-        IEvent ev = EventBus.TestIntegrity("ModuleLoader").Event("Finished");
+        IEvent ev = EventBus.GetObject("ModuleLoader").Event("Finished");
         ev.Add(done);
         loader.Start();
         Assert.True(finished.WaitOne(10000));
@@ -49,9 +49,9 @@ public class CoreTests
     {
         SystemLogHandler started = null;
         EventHandler updated = (s, e) => started = s as SystemLogHandler;
-        EventBus.TestIntegrity("log").Event("updated").Add(updated);
+        EventBus.GetObject("log").Event("updated").Add(updated);
         ModuleLoader loader = Load(new ModuleLoader());
-        EventBus.TestIntegrity("log").Event("updated").Remove(updated);
+        EventBus.GetObject("log").Event("updated").Remove(updated);
 
         Assert.IsType<ProductKeys>(FactoryRegistry.GetObject("ProductKeys"));
         Assert.True(started.Thread.IsAlive);
@@ -91,7 +91,7 @@ public class CoreTests
         const string type = "999X0001V01.00";
         int listed = 0;
         EventHandler onList = (s, e) => listed++;
-        EventBus.TestIntegrity("ProductKey").Event("List").Add(onList);
+        EventBus.GetObject("ProductKey").Event("List").Add(onList);
 
         keys.Add("999X000?V01.??", "not a key");
         Assert.Equal(1, listed);
@@ -102,7 +102,7 @@ public class CoreTests
         keys.Delete("999X000?V01.??");
         Assert.Null(keys.Lookup(type));
         Assert.Throws<ProductKeyMissingException>(() => FactoryRegistry.GetObject("TestAndConfiguration", type));
-        EventBus.TestIntegrity("ProductKey").Event("List").Remove(onList);
+        EventBus.GetObject("ProductKey").Event("List").Remove(onList);
         loader.Terminate();
     }
 
@@ -124,11 +124,11 @@ public class CoreTests
         {
             ManualResetEvent opened = new ManualResetEvent(false);
             EventHandler onOpen = (s, e) => opened.Set();
-            EventBus.TestIntegrity("Log").Event("J13.Open").Add(onOpen);
+            EventBus.GetObject("Log").Event("J13.Open").Add(onOpen);
             setup.Add("Directory", Root);
-            EventBus.TestIntegrity(ev).Event("New").ItemSet(this, setup);
+            EventBus.GetObject(ev).Event("New").Raise(this, setup);
             Assert.True(opened.WaitOne(5000));
-            EventBus.TestIntegrity("Log").Event(entry).ItemSet(this, new NamedEventArgs("Data", new object[] { 1500, 25 }));
+            EventBus.GetObject("Log").Event(entry).Raise(this, new NamedEventArgs("Data", new object[] { 1500, 25 }));
             Assert.True(SpinWait.SpinUntil(() => { try { return File.ReadAllText(Path.Combine(Root, file)).Contains("1500;25"); } catch (IOException) { return false; } }, 5000));
             Assert.StartsWith("Speed;Torque", File.ReadAllText(Path.Combine(Root, file)));
         };
@@ -141,20 +141,20 @@ public class CoreTests
     public void ModuleSubscriptionRunsOnTheModuleThreadUntilUnsubscribed()
     {
         EventModule module = new EventModule(1000, 1000, true);
-        module.EndOpr("CoreTests");
+        module.Init("CoreTests");
         module.Ready.WaitOne();
         module.Reset();
         Thread ran = null;
         ManualResetEvent got = new ManualResetEvent(false);
-        EventHandler wrapper = module.Test("CoreTests", "Ping", new NamedEventHandler((s, e) => { ran = Thread.CurrentThread; got.Set(); }));
-        IEvent ping = EventBus.TestIntegrity("CoreTests").Event("Ping");
+        EventHandler wrapper = module.Subscribe("CoreTests", "Ping", new NamedEventHandler((s, e) => { ran = Thread.CurrentThread; got.Set(); }));
+        IEvent ping = EventBus.GetObject("CoreTests").Event("Ping");
 
-        Assert.True(ping.ItemSet(this, new NamedEventArgs()));
+        Assert.True(ping.Raise(this, new NamedEventArgs()));
         Assert.True(got.WaitOne(5000));
         Assert.Same(module.Thread, ran);
         module.UnSubscribe(wrapper);
-        Assert.False(ping.ItemSet(this, new NamedEventArgs()));
-        module.Start(3000);
+        Assert.False(ping.Raise(this, new NamedEventArgs()));
+        module.Terminate(3000);
     }
 
     [Fact]
@@ -167,9 +167,9 @@ public class CoreTests
             "</moduleloader>");
         bool logged = false;
         EventHandler updated = (s, e) => logged = true;
-        EventBus.TestIntegrity("log").Event("updated").Add(updated);
+        EventBus.GetObject("log").Event("updated").Add(updated);
         Load(new ModuleLoader(new ModuleLoaderConfiguration(doc.DocumentElement)));
-        EventBus.TestIntegrity("log").Event("updated").Remove(updated);
+        EventBus.GetObject("log").Event("updated").Remove(updated);
 
         Assert.False(logged);
         Assert.IsType<AutoConfigurations>(FactoryRegistry.GetObject("AutoConfigurations"));

@@ -98,7 +98,7 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
     static LogFileHandler StartFiles()
     {
         LogFileHandler files = new LogFileHandler();
-        files.EndOpr("LogFileHandler");
+        files.Init("LogFileHandler");
         files.Ready.WaitOne();
         files.Reset();
         return files;
@@ -179,7 +179,7 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
                 Assert.Contains("<nobr>4020&nbsp;", table[402]);
             }
         });
-        files.Start(5000);
+        files.Terminate(5000);
         Directory.Delete(dir, true);
     }
 
@@ -253,7 +253,7 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
             }
             Terminate(network, net);
         });
-        files.Start(5000);
+        files.Terminate(5000);
         Directory.Delete(dir, true);
     }
 
@@ -318,7 +318,7 @@ public class LoggerPlotterTests : IClassFixture<LicensedStandIn>
             }
             Terminate(network, net);
         });
-        files.Start(5000);
+        files.Terminate(5000);
         Directory.Delete(dir, true);
     }
 

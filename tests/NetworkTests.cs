@@ -49,7 +49,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
 
         public Seen(string obj, string name)
         {
-            ev = EventBus.TestIntegrity(obj).Event(name);
+            ev = EventBus.GetObject(obj).Event(name);
             handler = (s, e) => { if (e is NamedEventArgs) lock (items) items.Add((NamedEventArgs)e); };
             ev.Add(handler);
         }
@@ -73,7 +73,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
 
     internal static void Publish(string obj, string name, NamedEventArgs args)
     {
-        EventBus.TestIntegrity(obj).Event(name).ItemSet(null, args);
+        EventBus.GetObject(obj).Event(name).Raise(null, args);
     }
 
     static NetworkHandler Connect(string net, string protocol)
@@ -183,7 +183,7 @@ public class NetworkTests : IClassFixture<UnitStandIn>, IClassFixture<LicensedSt
 
             NamedEventArgs configuration = null;
             EventHandler subscriber = (s, e) => configuration = (NamedEventArgs)e;
-            IEvent ev = EventBus.TestIntegrity("Network." + net).Event("Configuration");
+            IEvent ev = EventBus.GetObject("Network." + net).Event("Configuration");
             ev.Add(subscriber);
             ev.Remove(subscriber);
             Assert.True(SpinWait.SpinUntil(() => configuration != null, 5000));

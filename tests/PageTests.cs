@@ -143,7 +143,7 @@ public class PageTests : IClassFixture<UnitStandIn>
 
     static void Terminate(NetworkHandler handler, string net)
     {
-        EventBus.TestIntegrity("Network." + net).Event("Terminate").ItemSet(null, new NamedEventArgs());
+        EventBus.GetObject("Network." + net).Event("Terminate").Raise(null, new NamedEventArgs());
         Assert.True(SpinWait.SpinUntil(() => !handler.Thread.IsAlive, 10000));
     }
 
@@ -205,7 +205,7 @@ public class PageTests : IClassFixture<UnitStandIn>
                 Assert.Equal("Automated unit configuration requires valid product key.", rows[unit][9]);
             }
 
-            EventBus.TestIntegrity("Network").Event("Error.Counter").ItemSet(null, new NamedEventArgs("Network", net, "ErrorCounter",
+            EventBus.GetObject("Network").Event("Error.Counter").Raise(null, new NamedEventArgs("Network", net, "ErrorCounter",
                 new Dictionary<int, Dictionary<string, int>> { { 1, new Dictionary<string, int> { { "protocol_reply_timeout_error", 3 }, { "protocol_packet_checksum_error", 1 } } } }));
             Assert.Equal("3", Rows(page["body"])[1][replyTimeouts]);
             Assert.Equal("1", Rows(page["body"])[1][telegramErrors]);

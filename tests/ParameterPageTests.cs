@@ -247,8 +247,8 @@ public class ParameterPageTests : IClassFixture<LicensedStandIn>
                     dialog.Shown += (s, e) =>
                     {
                         progress = status.Text;
-                        ThreadPool.QueueUserWorkItem(_ => EventBus.TestIntegrity("CopyApplication").Event("Status.Show")
-                            .ItemSet(null, new NamedEventArgs("Status", CopyAppStats.SUCCESS)));
+                        ThreadPool.QueueUserWorkItem(_ => EventBus.GetObject("CopyApplication").Event("Status.Show")
+                            .Raise(null, new NamedEventArgs("Status", CopyAppStats.SUCCESS)));
                     };
                     dialog.ShowDialog();
                     result = status.Text;

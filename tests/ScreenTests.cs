@@ -39,10 +39,10 @@ public class ScreenTests
             ModuleLoader loader = new ModuleLoader(new ModuleLoaderConfiguration(doc.DocumentElement));
             ManualResetEvent finished = new ManualResetEvent(false);
             EventHandler done = (s, e) => { if (s == loader) finished.Set(); };
-            EventBus.TestIntegrity("ModuleLoader").Event("Finished").Add(done);
+            EventBus.GetObject("ModuleLoader").Event("Finished").Add(done);
             loader.Start();
             finished.WaitOne(10000);
-            EventBus.TestIntegrity("ModuleLoader").Event("Finished").Remove(done);
+            EventBus.GetObject("ModuleLoader").Event("Finished").Remove(done);
             try { body(); } catch (Exception ex) { error = ex; }
             loader.Terminate();
         });

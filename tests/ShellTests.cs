@@ -26,9 +26,9 @@ public class ShellTests
         config.SetElement("Networks", "Display", "J14 line");
         NamedEventArgs restored = null, started = null, menu = null;
         EventHandler onNew = (s, e) => restored = (NamedEventArgs)e, onStart = (s, e) => started = (NamedEventArgs)e, onMenu = (s, e) => menu = (NamedEventArgs)e;
-        EventBus.TestIntegrity("Network").Event("New").Add(onNew);
-        EventBus.TestIntegrity("Mmi").Event("Button.Start").Add(onStart);
-        EventBus.TestIntegrity("Mmi").Event("Menu").Add(onMenu);
+        EventBus.GetObject("Network").Event("New").Add(onNew);
+        EventBus.GetObject("Mmi").Event("Button.Start").Add(onStart);
+        EventBus.GetObject("Mmi").Event("Menu").Add(onMenu);
 
         using (MainForm form = new MainForm())
         {
@@ -37,25 +37,25 @@ public class ShellTests
 
             TabPage page = (TabPage)form.Controls.Find("ParameterPage", true)[0];
             Assert.NotSame(page, ((TabControl)page.Parent).SelectedTab);
-            EventBus.TestIntegrity("Mmi").Event("Page").ItemSet(this, new NamedEventArgs("MenuItem", "ParameterPage", "Visible", true));
+            EventBus.GetObject("Mmi").Event("Page").Raise(this, new NamedEventArgs("MenuItem", "ParameterPage", "Visible", true));
             Assert.Same(page, ((TabControl)page.Parent).SelectedTab);
 
             ToolStrip buttons = (ToolStrip)form.Controls.Find("Buttons", true)[0];
-            EventBus.TestIntegrity("Mmi").Event("Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "UnitLog.start_button", "Visible", true));
+            EventBus.GetObject("Mmi").Event("Button.Show").Raise(this, new NamedEventArgs("MenuItem", "UnitLog.start_button", "Visible", true));
             ToolStripItem button = buttons.Items["UnitLog.start_button"];
             Assert.True(button.Visible);
             button.PerformClick();
             Assert.Equal("UnitLog.start", started.Value("MenuItem", ""));
-            EventBus.TestIntegrity("Mmi").Event("Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "UnitLog.start_button", "Visible", false));
+            EventBus.GetObject("Mmi").Event("Button.Show").Raise(this, new NamedEventArgs("MenuItem", "UnitLog.start_button", "Visible", false));
             Assert.False(button.Visible);
 
             ((ToolStripMenuItem)form.MainMenuStrip.Items["Page"]).DropDownItems["show_plot_export_dialog"].PerformClick();
             Assert.Equal("show_plot_export_dialog", menu.Value("MenuItem", ""));
             form.Close();
         }
-        EventBus.TestIntegrity("Network").Event("New").Remove(onNew);
-        EventBus.TestIntegrity("Mmi").Event("Button.Start").Remove(onStart);
-        EventBus.TestIntegrity("Mmi").Event("Menu").Remove(onMenu);
+        EventBus.GetObject("Network").Event("New").Remove(onNew);
+        EventBus.GetObject("Mmi").Event("Button.Start").Remove(onStart);
+        EventBus.GetObject("Mmi").Event("Menu").Remove(onMenu);
         config.SetElement("Networks", "Names", "");
     }
 }

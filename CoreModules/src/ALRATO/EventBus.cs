@@ -91,7 +91,7 @@ namespace ALRATO {
             /// </summary>
             public void Add(EventHandler EvHandler) {
                 m_Handler += EvHandler;
-                SetNone(true, EvHandler);
+                NotifyChange(true, EvHandler);
             }
             public void AddChange(EventHandler EvHandler) {
                 m_HandlerChange += EvHandler;
@@ -115,7 +115,7 @@ namespace ALRATO {
             }
             private event EventHandler m_HandlerChange;
 
-            private void SetNone(bool Added, EventHandler EvHandler) {
+            private void NotifyChange(bool Added, EventHandler EvHandler) {
                 lock (thisLock) {
                     if (m_HandlerChange != null) {
                         NamedEventArgs args = new NamedEventArgs(
@@ -135,7 +135,7 @@ namespace ALRATO {
             /// false means nobody received the call. A handler that throws passes the exception to
             /// the caller.
             /// </summary>
-            public bool ItemSet(object sender, EventArgs e) {
+            public bool Raise(object sender, EventArgs e) {
                 bool output = false;
                 if (m_Handler != null) {
                     m_Handler(sender, e);
@@ -185,8 +185,8 @@ namespace ALRATO {
 
             // Event creates the named event on first use, so logging an unseen type leaves an
             // empty event registered.
-            m_Log.Event(Type).ItemSet(m_Log, aeo);
-            m_Log.Event("All").ItemSet(m_Log, aeo);
+            m_Log.Event(Type).Raise(m_Log, aeo);
+            m_Log.Event("All").Raise(m_Log, aeo);
         }
         public static void Log(string Type, string Module, string Error) {
             NamedEventArgs aeo = new NamedEventArgs(
@@ -194,15 +194,15 @@ namespace ALRATO {
                 "Error", Error,
                 "Module", Module);
 
-            m_Log.Event(Type).ItemSet(m_Log, aeo);
-            m_Log.Event("All").ItemSet(m_Log, aeo);
+            m_Log.Event(Type).Raise(m_Log, aeo);
+            m_Log.Event("All").Raise(m_Log, aeo);
         }
         /// <summary>
         /// Splits the path on ':' and returns the node at its end, creating any missing level. For
         /// "Log:Net:Tcp" the top-level "Log" is found or added, then "Net" and "Tcp" beneath it. An
         /// empty segment, as in "A::B", becomes a node named "".
         /// </summary>
-        public static IEventObject TestIntegrity(string name) {
+        public static IEventObject GetObject(string name) {
             IEventObject outObj;
             string[] names = name.Split(':');
 
@@ -241,7 +241,7 @@ namespace ALRATO {
         public static void RemoveObject(string name) {
             int i = name.LastIndexOf(':');
             if (i > 0) {
-                IEventObject objPls = TestIntegrity(name.Remove(i));
+                IEventObject objPls = GetObject(name.Remove(i));
                 objPls.RemoveObject(name.Substring(i + 1));
             } else {
                 lock (m_Objects) {
@@ -266,10 +266,10 @@ namespace ALRATO {
         static Dictionary<string, IEvent> m_Events = m_Events = new Dictionary<string, IEvent>();
         /// <summary>
         /// Static initializers run in text order, so m_Objects must be declared above these lines;
-        /// TestIntegrity locks and reads it and would fail on null if it came later.
+        /// GetObject locks and reads it and would fail on null if it came later.
         /// </summary>
-        static IEventObject m_Global = TestIntegrity("Public");
-        static IEventObject m_Log = TestIntegrity("Log");
+        static IEventObject m_Global = GetObject("Public");
+        static IEventObject m_Log = GetObject("Log");
 
     }
 }

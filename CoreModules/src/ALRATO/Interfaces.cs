@@ -19,7 +19,7 @@ namespace ALRATO
         /// <summary>
         /// Raises the event with the given sender and arguments.
         /// </summary>
-        bool ItemSet(object sender, System.EventArgs e);
+        bool Raise(object sender, System.EventArgs e);
         string EventName { get; }
         string ObjectName { get; }
     }

@@ -67,15 +67,15 @@ namespace CoreModules
         {
             OnProductKeyList(this, null);
  			m_ParmInfo.AddParameterTimeoutHandler(new ParameterTimeoutHandler(OnParameterTimeout));
-			Test("ProductKey", "List", new NamedEventHandler(OnProductKeyList));
-			Test("Parameter.Object", m_unitType, new NamedEventHandler(OnParameterList));
-			Test("UnitLog.Stop", m_unitName, new NamedEventHandler(OnLoggerStop));
-			Test("Unit.Value.List", m_unitName, new NamedEventHandler(OnValueList));
-			Test("UnitLog.Start", m_unitName, new NamedEventHandler(OnLoggerStart));
+			Subscribe("ProductKey", "List", new NamedEventHandler(OnProductKeyList));
+			Subscribe("Parameter.Object", m_unitType, new NamedEventHandler(OnParameterList));
+			Subscribe("UnitLog.Stop", m_unitName, new NamedEventHandler(OnLoggerStop));
+			Subscribe("Unit.Value.List", m_unitName, new NamedEventHandler(OnValueList));
+			Subscribe("UnitLog.Start", m_unitName, new NamedEventHandler(OnLoggerStart));
 			Rename("UnitLog.Start", m_unitName, new NamedEventHandler(OnLoggerStartSubscriber));
-			Test("Unit", "New", new NamedEventHandler(OnNewUnit));
-			Test("Unit", "Delete", new NamedEventHandler(OnDeleteUnit));
-			Test("Network", "Delete", new NamedEventHandler(OnDeleteNetwork));
+			Subscribe("Unit", "New", new NamedEventHandler(OnNewUnit));
+			Subscribe("Unit", "Delete", new NamedEventHandler(OnDeleteUnit));
+			Subscribe("Network", "Delete", new NamedEventHandler(OnDeleteNetwork));
 
 			m_UpdateParameterLogHandler = AddTimer(new TimerCallback(OnUpdateParameterLogHandler));
 			m_LogTimer = new Timer(m_UpdateParameterLogHandler,null,Timeout.Infinite,Timeout.Infinite);
@@ -138,7 +138,7 @@ namespace CoreModules
                     "Exception", ex
                     );
 
-            Event("Error.unit", m_unitName).ItemSet(this, evtInfo);
+            Event("Error.unit", m_unitName).Raise(this, evtInfo);
         }
 
 		/// <summary>
@@ -215,7 +215,7 @@ namespace CoreModules
 					"Network", m_unitNetwork,
 					"Data", data
 					);
-				Event("Log", m_unitName + ".UnitLog.Entry").ItemSet(this, logEntry);
+				Event("Log", m_unitName + ".UnitLog.Entry").Raise(this, logEntry);
 				// Marks that a line has been written; from then on value lists no longer force an
 				// extra line.
 				m_pageFinished = true;
@@ -229,7 +229,7 @@ namespace CoreModules
 						"UnitID", m_unitName
 						);
 
-				Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, reqInfo);
+				Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).Raise(this, reqInfo);
 			}
 			catch (Exception innerEx)
 			{
@@ -246,7 +246,7 @@ namespace CoreModules
 							"Network", m_unitNetwork,
 							"Type", m_unitType
 							);
-					Event("UnitLog.Stop", m_unitName).ItemSet(this, errorInfo);
+					Event("UnitLog.Stop", m_unitName).Raise(this, errorInfo);
 				}
 			}
 		}
@@ -339,7 +339,7 @@ namespace CoreModules
 								"UnitID", m_unitName
 								);
 
-						Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, evtInfo);
+						Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).Raise(this, evtInfo);
 					}
 				}
 			}

@@ -193,24 +193,24 @@ namespace CoreModules
             // This sets the culture only for the thread that runs InitInstance.
             Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US", false);
 
-            Test(m_UnitNetworkPath, "Request.Parameter.Value", new NamedEventHandler(OnRequestParameterValue));
-            Test(m_UnitNetworkPath, "Request.Parameter.File", new NamedEventHandler(OnRequestParameterFile));
-            Test(m_UnitNetworkPath, "Download.Parameter.File", new NamedEventHandler(OnWriteParameterFile));
-            Test(m_UnitNetworkPath, "SetValue", new NamedEventHandler(OnSetParameterValue));
-            Test(m_UnitNetworkPath, "Terminate", new NamedEventHandler(OnTerminate));
-            Test(m_UnitNetworkPath, "RefreshNode", new NamedEventHandler(OnRefresh));
-            Test(m_UnitNetworkPath, "RefreshAddress", new NamedEventHandler(OnRefreshAddress));
-            Test(m_UnitNetworkPath, "Rescan", new NamedEventHandler(OnRescan));
+            Subscribe(m_UnitNetworkPath, "Request.Parameter.Value", new NamedEventHandler(OnRequestParameterValue));
+            Subscribe(m_UnitNetworkPath, "Request.Parameter.File", new NamedEventHandler(OnRequestParameterFile));
+            Subscribe(m_UnitNetworkPath, "Download.Parameter.File", new NamedEventHandler(OnWriteParameterFile));
+            Subscribe(m_UnitNetworkPath, "SetValue", new NamedEventHandler(OnSetParameterValue));
+            Subscribe(m_UnitNetworkPath, "Terminate", new NamedEventHandler(OnTerminate));
+            Subscribe(m_UnitNetworkPath, "RefreshNode", new NamedEventHandler(OnRefresh));
+            Subscribe(m_UnitNetworkPath, "RefreshAddress", new NamedEventHandler(OnRefreshAddress));
+            Subscribe(m_UnitNetworkPath, "Rescan", new NamedEventHandler(OnRescan));
 
-            Test("ProductKey", "List", new NamedEventHandler(OnRescan));
-            Test("Parameter", "Update", new NamedEventHandler(OnRescan));
+            Subscribe("ProductKey", "List", new NamedEventHandler(OnRescan));
+            Subscribe("Parameter", "Update", new NamedEventHandler(OnRescan));
 
             Rename(m_UnitNetworkPath, "Configuration", new NamedEventHandler(OnNetworkConfigurationSubscriber));
-            Test(m_UnitNetworkPath, "Configuration.Change", new NamedEventHandler(OnNetworkChange));
-            Test("Unit", "Delete", new NamedEventHandler(OnDeleteUnit));
-            Test("Unit", "New", new NamedEventHandler(OnNewUnit));
+            Subscribe(m_UnitNetworkPath, "Configuration.Change", new NamedEventHandler(OnNetworkChange));
+            Subscribe("Unit", "Delete", new NamedEventHandler(OnDeleteUnit));
+            Subscribe("Unit", "New", new NamedEventHandler(OnNewUnit));
 
-            Test("SystemEvent", "PowerModeChanged", new NamedEventHandler(OnPowerModeChanged));
+            Subscribe("SystemEvent", "PowerModeChanged", new NamedEventHandler(OnPowerModeChanged));
 
             m_ParameterFileNames = FactoryRegistry.GetObject("ParameterFileNames") as ParameterFileNames;
             m_productKeys = FactoryRegistry.GetObject("ProductKeys") as ProductKeys;
@@ -488,9 +488,9 @@ namespace CoreModules
                                    "Network", m_NetworkName,
                                    "NodeAddress", unitAddress);
 
-                Event("Unit", "Delete").ItemSet(this, item);
+                Event("Unit", "Delete").Raise(this, item);
                 // Trigger refresh of unit info for the current device.
-                Event(m_UnitNetworkPath, "RefreshAddress").ItemSet(this, new NamedEventArgs("Address", unitAddress));
+                Event(m_UnitNetworkPath, "RefreshAddress").Raise(this, new NamedEventArgs("Address", unitAddress));
             }
         }
 
@@ -562,7 +562,7 @@ namespace CoreModules
                                        "Network", m_NetworkName,
                                        "NodeAddress", nodeString);
 
-                    Event("Unit", "Delete").ItemSet(this, item);
+                    Event("Unit", "Delete").Raise(this, item);
                     networkIdInfo.IsClosed = true;
                 }
             }
@@ -591,8 +591,8 @@ namespace CoreModules
             NamedEventArgs item = new NamedEventArgs("Network", m_NetworkName,
                                "Status", status);
 
-            Event("Network", "Connected").ItemSet(this, item);
-            Event(m_UnitNetworkPath, "Connected").ItemSet(this, item);
+            Event("Network", "Connected").Raise(this, item);
+            Event(m_UnitNetworkPath, "Connected").Raise(this, item);
 
         }
 
@@ -608,7 +608,7 @@ namespace CoreModules
             UpdateErrorCounters(unitAddress, ex);
             NamedEventArgs item = new NamedEventArgs("Network", m_NetworkName,
                                "ErrorCounter", m_errorCounter);
-            Event("Network", "Error.Counter").ItemSet(this, item);
+            Event("Network", "Error.Counter").Raise(this, item);
 
             // If the errorlog is off, (as it will be if another process has already discovered that the opening of the 
             // network didnt succeed)  then log the message with errorText being set in the modul raising exception.
@@ -708,7 +708,7 @@ namespace CoreModules
                                     "NodeAddress", address,
                                     "DevRespTime", unitInfo["DeviceResponseTime"]);
 
-                Event("Unit", "NetworkAnalyzer.DevRespTime").ItemSet(this, item);
+                Event("Unit", "NetworkAnalyzer.DevRespTime").Raise(this, item);
                 // A successful identification turns communication error logging back on after
                 // CloseNetwork turned it off.
                 m_errorLogOff = false;
@@ -829,7 +829,7 @@ namespace CoreModules
                         NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                            "UnitInformation", this.m_unitInfo);
 
-                        Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
+                        Event("Unit", "NetworkAnalyzer.Error.New").Raise(this, item);
 
                         throw new Exception(errortext);
                     }
@@ -863,7 +863,7 @@ namespace CoreModules
                 NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                    "UnitInformation", this.m_unitInfo);
 
-                Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
+                Event("Unit", "NetworkAnalyzer.Error.New").Raise(this, item);
 
                 // A plain Exception is thrown here, not a ProtocolException, after the analyzer
                 // has been told. The ProtocolException handlers in Refresh do not catch it.
@@ -947,7 +947,7 @@ namespace CoreModules
                     }
 
                     addedNtwrkAuto.Add(m_NetworkName + "_" + unitInfo.UnitId);
-                    Event("Unit", "New").ItemSet(this, item);
+                    Event("Unit", "New").Raise(this, item);
                 }
                 else
                 {
@@ -974,7 +974,7 @@ namespace CoreModules
                     NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                        "UnitInformation", this.m_unitInfo);
 
-                    Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
+                    Event("Unit", "NetworkAnalyzer.Error.New").Raise(this, item);
 
                     Log("Error", string.Format("Product Key for type {0} is invalid.", unitInfo.UnitType));
                 }
@@ -1004,7 +1004,7 @@ namespace CoreModules
                 NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                    "UnitInformation", this.m_unitInfo);
 
-                Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
+                Event("Unit", "NetworkAnalyzer.Error.New").Raise(this, item);
 
                 Log("Error", string.Format("Product Key for type {0} not found.", unitInfo.UnitType));
 
@@ -1143,7 +1143,7 @@ namespace CoreModules
                                                "Type", value.UnitType,
                                                "Network", this.m_NetworkName,
                                                "NodeAddress", address) ;
-                            Event("Unit", "Delete").ItemSet(this, item);
+                            Event("Unit", "Delete").Raise(this, item);
                         }
 
                         this.NewUnit(address, unit);
@@ -1201,7 +1201,7 @@ namespace CoreModules
                                         this.m_unitIdLookup2B.Remove(address);
                                         NamedEventArgs aeo = new NamedEventArgs("Network", this.m_NetworkName,
                                                           "NodeAddress", address);
-                                        Event("Unit", "NetworkAnalyzer.Error.Delete").ItemSet(this, aeo);
+                                        Event("Unit", "NetworkAnalyzer.Error.Delete").Raise(this, aeo);
                                     }
                                 }
 
@@ -1236,7 +1236,7 @@ namespace CoreModules
                                                    "UnitInformation", this.m_unitInfo,
                                                    "ModbusError", "true");
 
-                                Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
+                                Event("Unit", "NetworkAnalyzer.Error.New").Raise(this, item);
                                 break;
                         }
                         if (m_Protocol.IsOpen() == false)
@@ -1314,7 +1314,7 @@ namespace CoreModules
             // raised under "Error" with the category name.
             if (Event == "unit")
             {
-                this.Event("Error.unit", UnitId).ItemSet(this,
+                this.Event("Error.unit", UnitId).Raise(this,
                            new NamedEventArgs("EventID", eventId,
                                    "UnitType", Type,
                                    "UnitID", UnitId,
@@ -1322,7 +1322,7 @@ namespace CoreModules
             }
             else
             {
-                this.Event("Error", Event).ItemSet(this,
+                this.Event("Error", Event).Raise(this,
                            new NamedEventArgs("EventID", eventId,
                                    "UnitType", Type,
                                    "UnitID", UnitId,
@@ -1369,7 +1369,7 @@ namespace CoreModules
                                        "IsWriteFile", baseValue.Value("IsWriteFile",false),
                                        "CopyApplication", baseValue.Value("CopyApplication",false ));
 
-                    Event("Unit.Parameter.Value", type).ItemSet(this, aeo);
+                    Event("Unit.Parameter.Value", type).Raise(this, aeo);
 
                     // Reset clock in network info
                     NetworkInfo networkIdInfo;
@@ -1380,14 +1380,14 @@ namespace CoreModules
                 }
                 catch (ProtocolException ex)
                 {
-                    Event("Unit.Parameter.Error", type).ItemSet(this, baseValue);
+                    Event("Unit.Parameter.Error", type).Raise(this, baseValue);
                     // Requesting parameters from device might trigger canceling operation, e.g. shutting down the ComPort due to a Modbus error.
                     HandleModbusErrors(deviceAddress, unitId, type, ex, "Requesting parameter (" + baseValue.Value("Name", "") + ") from unit {0} did result in an error: {1}");
                 }
             }
             else
             {
-                Event("Unit.Parameter.Error", type).ItemSet(this, baseValue);
+                Event("Unit.Parameter.Error", type).Raise(this, baseValue);
             }
         }
 
@@ -1422,7 +1422,7 @@ namespace CoreModules
                         if (pk.Valid == false)
                         {
                             Log("CommunicationError", String.Format("An attempt to upload a parameter definition file from unit {0} did fail, because no valid Product Key was found for type {1}.", unitId, type));
-                            this.Event("Unit.Parameter.File.Upload.Error", type).ItemSet(this, baseValue);
+                            this.Event("Unit.Parameter.File.Upload.Error", type).Raise(this, baseValue);
                             return;
                         }
 
@@ -1470,7 +1470,7 @@ namespace CoreModules
                             NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                                "UnitInformation", this.m_unitInfo);
 
-                            Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
+                            Event("Unit", "NetworkAnalyzer.Error.New").Raise(this, item);
                             // Stop EVENT
 
                             byte[] compFileRes = m_Protocol.ReadFile(deviceAddress, 6, fileAddress, start, lenOfUncompFile);
@@ -1508,7 +1508,7 @@ namespace CoreModules
                                     NamedEventArgs aeo = new NamedEventArgs("Type", pk.ProductTypeID(networkIdInfo.UnitType),
                                                        "Parameter", param);
 
-                                    Event("Parameter.Object", type).ItemSet(this, aeo);
+                                    Event("Parameter.Object", type).Raise(this, aeo);
 
                                     System.IO.File.Delete(tempfile);
 
@@ -1549,7 +1549,7 @@ namespace CoreModules
                             NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                                "UnitInformation", this.m_unitInfo);
 
-                            Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
+                            Event("Unit", "NetworkAnalyzer.Error.New").Raise(this, item);
                             // Stop EVENT
                         }
                     }
@@ -1569,7 +1569,7 @@ namespace CoreModules
                         NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                            "UnitInformation", this.m_unitInfo);
 
-                        Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
+                        Event("Unit", "NetworkAnalyzer.Error.New").Raise(this, item);
                         // Stop EVENT
 
                         Log("CommunicationError", String.Format("An attempt to upload a parameter definition file from unit {0} did fail, because no file address was found for type {1}.", unitId, type));
@@ -1594,7 +1594,7 @@ namespace CoreModules
                     NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                        "UnitInformation", this.m_unitInfo);
 
-                    Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
+                    Event("Unit", "NetworkAnalyzer.Error.New").Raise(this, item);
                     // Stop EVENT
 
                     Log("CommunicationError", String.Format("An attempt to upload a parameter definition file for type {2} from unit {0} did result in an error: {1}", unitId, ex.ErrorID, type));
@@ -1617,7 +1617,7 @@ namespace CoreModules
                     NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                        "UnitInformation", this.m_unitInfo);
 
-                    Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
+                    Event("Unit", "NetworkAnalyzer.Error.New").Raise(this, item);
                     // Stop EVENT
 
                     ErrorEvent("unit", "parameter_file_load_failed", unitId, type);
@@ -1639,7 +1639,7 @@ namespace CoreModules
                     NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                        "UnitInformation", this.m_unitInfo);
 
-                    Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
+                    Event("Unit", "NetworkAnalyzer.Error.New").Raise(this, item);
                     // Stop EVENT
 
                     Log("Error", string.Format("Unable to store Parameter Definition file {0}.", dest), ex);
@@ -1664,7 +1664,7 @@ namespace CoreModules
                     NamedEventArgs item = new NamedEventArgs("Network", this.m_NetworkName,
                                        "UnitInformation", this.m_unitInfo);
 
-                    Event("Unit", "NetworkAnalyzer.Error.New").ItemSet(this, item);
+                    Event("Unit", "NetworkAnalyzer.Error.New").Raise(this, item);
                     // Stop EVENT
 
                     Log("Error", string.Format("Unable to store Parameter Definition file {0}.", dest), ex);
@@ -1672,7 +1672,7 @@ namespace CoreModules
             }
             // This is reached on every path except a successful save and the invalid product key
             // return, which raises the same event itself.
-            this.Event("Unit.Parameter.File.Upload.Error", type).ItemSet(this, baseValue);
+            this.Event("Unit.Parameter.File.Upload.Error", type).Raise(this, baseValue);
         }
 
         private void OnSetParameterValue(object sender, NamedEventArgs baseValue)
@@ -1729,7 +1729,7 @@ namespace CoreModules
                             // back so the application drops the rejected one.
                             if (ex.ErrorID == "protocol_illegal_value_response")
                             {
-                                Event("Unit.Parameter.InvalidValue", type).ItemSet(this, baseValue);
+                                Event("Unit.Parameter.InvalidValue", type).Raise(this, baseValue);
 
                                 // Update NamedEventArgs with new length, to be passed back into the T4C application.
                                 baseValue.Add("Len", data.Length);
@@ -1739,12 +1739,12 @@ namespace CoreModules
                             }
                             else
                             {
-                                Event("Unit.Parameter.Error", type).ItemSet(this, baseValue);
+                                Event("Unit.Parameter.Error", type).Raise(this, baseValue);
                             }
                         }
                         catch (Exception ex)
                         {
-                            Event("Unit.Parameter.Error", type).ItemSet(this, baseValue);
+                            Event("Unit.Parameter.Error", type).Raise(this, baseValue);
 
                             this.Log("Exception", "Set data failed", ex);
                             this.Log("Exception", "Set data failed " + ex.StackTrace.ToString());
@@ -1753,14 +1753,14 @@ namespace CoreModules
                     else
                     {
                         this.Log("Error", "No data");
-                        Event("Unit.Parameter.Error", type).ItemSet(this, baseValue);
+                        Event("Unit.Parameter.Error", type).Raise(this, baseValue);
                         return;
                     }
                 }
                 else
                 {
                     this.Log("Error", "Unit not found");
-                    Event("Unit.Parameter.Error", type).ItemSet(this, baseValue);
+                    Event("Unit.Parameter.Error", type).Raise(this, baseValue);
                     return;
                 }
             }
@@ -1771,7 +1771,7 @@ namespace CoreModules
                                    "Address", baseValue.Value("Address", 0),
                                    "Error", "Parameter address expected");
 
-                Event("Unit.Parameter.Error", type).ItemSet(this, aeo);
+                Event("Unit.Parameter.Error", type).Raise(this, aeo);
                 Log("Error", "Parameter address expected");
             }
         }
@@ -1837,7 +1837,7 @@ namespace CoreModules
                 }
             }
             // This event is raised on every path, including after a successful download.
-            this.Event("Unit.Parameter.File.Download.Error", type).ItemSet(this, baseValue);
+            this.Event("Unit.Parameter.File.Download.Error", type).Raise(this, baseValue);
         }
         #endregion
 

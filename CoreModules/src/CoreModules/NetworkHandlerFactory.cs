@@ -11,7 +11,7 @@ namespace CoreModules
         {
             string network = args[0] as string;
             IModule ifoo = new NetworkHandler(network);
-            ifoo.EndOpr(network);
+            ifoo.Init(network);
             ifoo.Ready.WaitOne();
             ifoo.Reset();
             return ifoo;

@@ -28,7 +28,7 @@ namespace CoreModules
                 if ( !Handlers.TryGetValue( configFilePath, out retVal ) )
                 {
                     retVal = new UnitParameterFileHandler( configFilePath );
-                    retVal.EndOpr( configFilePath );
+                    retVal.Init( configFilePath );
                     // The handler is only cached after it has signalled Ready and been reset.
                     retVal.Ready.WaitOne();
                     retVal.Reset();

@@ -297,7 +297,7 @@ namespace CoreModules
                     m_tempKeys[skey] = Key;
                 }
                 // Raised for both permanent and temporary keys, after the change is made.
-                ALRATO.EventBus.TestIntegrity("ProductKey").Event("List").ItemSet(this, null);
+                ALRATO.EventBus.GetObject("ProductKey").Event("List").Raise(this, null);
             }
         }
 

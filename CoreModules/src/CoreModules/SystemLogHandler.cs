@@ -46,7 +46,7 @@ namespace CoreModules
 		{
 			// Runs on the worker thread. The GC timer is created disabled (-1) and is only enabled
 			// in Start.
-			Test("Log", "All", new NamedEventHandler (this.OnLogHandler));
+			Subscribe("Log", "All", new NamedEventHandler (this.OnLogHandler));
 			
 			// Through the wrapper, each tick is queued and the collection runs on the module
 			// thread.
@@ -193,7 +193,7 @@ namespace CoreModules
 					m_Document.Save(m_xmlFileName);
 					
 					// Any failure while writing is swallowed, and that entry is lost.
-					Event("log", "updated").ItemSet(this, null);
+					Event("log", "updated").Raise(this, null);
 				} catch {}
 			}
 		}

@@ -232,21 +232,21 @@ namespace CoreModules
             m_uploadHandler = InitItem(OnUploadParameters);
             m_ReqList = new StringCollection();
 
-            Test("Unit.Value.List", m_unitName, OnValueList);				// When a value is updated from a unit
-            Test("TestLog.Start", m_unitName, OnConfigurationStart);	// Configuration start event
-            Test("TestLog.Stop", m_unitName, OnConfigurationStop);		// Configuration stop event
-            Test("Terminate", m_unitName, OnTerminate);						// Kill process
+            Subscribe("Unit.Value.List", m_unitName, OnValueList);				// When a value is updated from a unit
+            Subscribe("TestLog.Start", m_unitName, OnConfigurationStart);	// Configuration start event
+            Subscribe("TestLog.Stop", m_unitName, OnConfigurationStop);		// Configuration stop event
+            Subscribe("Terminate", m_unitName, OnTerminate);						// Kill process
 
-            Test("Parameter.Object", m_unitType, OnParameterDefinition);	// When unit is connected or a parameter definition is updated
+            Subscribe("Parameter.Object", m_unitType, OnParameterDefinition);	// When unit is connected or a parameter definition is updated
             // Sends the current run's parameters to a logger that subscribes after TestLog.Start
             // was raised.
             Rename("TestLog.Start", m_unitName, OnLoggerStartSubscriber);// When unit is connected or a parameter definition is updated
 
-            Test("AutoparaLog.start", m_unitNetwork, OnAPConfigurationStart);
-            Test("AutoparaLog.stop", m_unitNetwork, OnAPConfigurationStop);
-            Test("AutoparaLog.UnitConfigComplete", m_unitNetwork, OnAPConfigurationComplete);
-            Test("Unit", "New", OnNewUnit);
-            Test("Unit", "Delete", OnDeleteUnit);
+            Subscribe("AutoparaLog.start", m_unitNetwork, OnAPConfigurationStart);
+            Subscribe("AutoparaLog.stop", m_unitNetwork, OnAPConfigurationStop);
+            Subscribe("AutoparaLog.UnitConfigComplete", m_unitNetwork, OnAPConfigurationComplete);
+            Subscribe("Unit", "New", OnNewUnit);
+            Subscribe("Unit", "Delete", OnDeleteUnit);
 
             InitProductKey();
 
@@ -304,7 +304,7 @@ namespace CoreModules
             // Tells the parameter service for this unit type to drop this unit's session values when
             // the handler shuts down.
             NamedEventArgs args = new NamedEventArgs("Unit.Parameter.ClearSession", "", "UnitID", m_unitName);
-            Event("Unit.Parameter.ClearSession", m_unitType).ItemSet(this, args);
+            Event("Unit.Parameter.ClearSession", m_unitType).Raise(this, args);
 
             base.ExitInstance();
         }
@@ -397,7 +397,7 @@ namespace CoreModules
             {
                 startTimeoutTimer();
                 NamedEventArgs args = new NamedEventArgs("Name", ex.Message, "UnitID", m_unitName, "AckHandler", m_uploadHandler);
-                Event("Unit.Parameter.Request", m_unitType).ItemSet(this, args);
+                Event("Unit.Parameter.Request", m_unitType).Raise(this, args);
             }
             catch (Exception ex)
             {
@@ -454,13 +454,13 @@ namespace CoreModules
             m_lineNumber++;
             object data = new object[] { m_lineNumber, DateTime.Now, command, rname, min, value, max, ok, error };
             NamedEventArgs args = new NamedEventArgs("UnitID", m_unitName, "Data", data);
-            Event("Log", m_unitName + ".TestLog.Entry").ItemSet(this, args);
+            Event("Log", m_unitName + ".TestLog.Entry").Raise(this, args);
         }
 
         private void ErrorEvent(String eventId, Exception ex)
         {
             NamedEventArgs args = new NamedEventArgs("EventID", eventId, "UnitType", m_unitType, "UnitID", m_unitName, "Network", m_unitNetwork, "Exception", ex);
-            Event("Error.unit", m_unitName).ItemSet(this, args);
+            Event("Error.unit", m_unitName).Raise(this, args);
         }
 
         private void startTimeoutTimer()
@@ -488,13 +488,13 @@ namespace CoreModules
             bool autoparalog = m_AutoParalog;
 
             NamedEventArgs arg = new NamedEventArgs("UnitID", m_unitName, "Network", m_unitNetwork, "Type", m_unitType, "Success", m_testSuccess, "AutoConfigure", m_AutoParalog);
-            Event("TestLog.Stop", m_unitName).ItemSet(this, arg);
+            Event("TestLog.Stop", m_unitName).Raise(this, arg);
 
             // In automatic configuration, the per-unit TestLog.Result is suppressed. The
             // network-level result is reported through SendResultForAP.
             if (!autoparalog)
             {
-                Event("TestLog.Result", unitname).ItemSet(this, arg);
+                Event("TestLog.Result", unitname).Raise(this, arg);
             }
 
             LogEntry("RESULT", null, "", (bool)testsuccess, "");
@@ -609,7 +609,7 @@ namespace CoreModules
                     }
 
                     arg.Add("result", result);
-                    Event("Unit.Configuration.TestEntry", m_unitName).ItemSet(this, arg);
+                    Event("Unit.Configuration.TestEntry", m_unitName).Raise(this, arg);
 
                     if (!result)
                     {
@@ -760,7 +760,7 @@ namespace CoreModules
                 {
                     startTimeoutTimer();
                     NamedEventArgs args = new NamedEventArgs("Name", ex.Message, "UnitID", m_unitName, "AckHandler", m_uploadHandler);
-                    Event("Unit.Parameter.Request", m_unitType).ItemSet(this, args);
+                    Event("Unit.Parameter.Request", m_unitType).Raise(this, args);
                     result = false;
                 }
                 catch (Exception ex)
@@ -1000,11 +1000,11 @@ namespace CoreModules
                         m_lineNumber++;
                         object data1 = new object[] { m_lineNumber, DateTime.Now, "END", nameoffile, "", "", "", "", "" };
                         NamedEventArgs args1 = new NamedEventArgs("UnitID", m_unitName, "Data", data1);
-                        Event("Log", m_unitName + ".TestLog.Entry").ItemSet(this, args1);
+                        Event("Log", m_unitName + ".TestLog.Entry").Raise(this, args1);
                         m_lineNumber++;
                         object data = new object[] { m_lineNumber, DateTime.Now, "RESULT", "", "", "", "", "True", "" };
                         NamedEventArgs args = new NamedEventArgs("UnitID", m_unitName, "Data", data);
-                        Event("Log", m_unitName + ".TestLog.Entry").ItemSet(this, args);
+                        Event("Log", m_unitName + ".TestLog.Entry").Raise(this, args);
                     }
                 }
             }
@@ -1324,7 +1324,7 @@ namespace CoreModules
                                     }
 
                                     arg.Add("AckHandler", m_setHandler);
-                                    Event("Unit.Parameter.Set", m_unitType).ItemSet(this, arg);
+                                    Event("Unit.Parameter.Set", m_unitType).Raise(this, arg);
 
                                     // The timer is armed after the request is sent. OnSetParameter
                                     // stops it when the ack arrives; otherwise OnTimeOutHandler
@@ -1431,7 +1431,7 @@ namespace CoreModules
                     Log("Exception", "parameter Missing " + name + " for unit " + m_unitName + "Exception : " + ex.StackTrace.ToString());
 
                     NamedEventArgs args = new NamedEventArgs("Name", ex.Message, "UnitID", m_unitName, "AckHandler", m_reqHandler);
-                    Event("Unit.Parameter.Request", m_unitType).ItemSet(this, args);
+                    Event("Unit.Parameter.Request", m_unitType).Raise(this, args);
                 }
                 catch (Exception ex)
                 {
@@ -1590,7 +1590,7 @@ namespace CoreModules
             {
                 startTimeoutTimer();
                 NamedEventArgs args = new NamedEventArgs("Name", ex.Message, "UnitID", m_unitName, "AckHandler", m_uploadHandler);
-                Event("Unit.Parameter.Request", m_unitType).ItemSet(this, args);
+                Event("Unit.Parameter.Request", m_unitType).Raise(this, args);
             }
             catch (Exception ex)
             {
@@ -1742,23 +1742,23 @@ namespace CoreModules
                 if (m_Showstatus)
                 {
                     NamedEventArgs arg = new NamedEventArgs("UnitID", unitname, "Network", unitnetwork, "Type", unittype, "Name", m_configurationName, "ErrorDescription", m_APError, "Status", m_confstatus);
-                    Event("Status", unitname).ItemSet(this, arg);
+                    Event("Status", unitname).Raise(this, arg);
                     // With status display on, the status stays visible for 5 seconds before
                     // Status.Close. This blocks the calling thread.
                     System.Threading.Thread.Sleep(5000);
                     // Status.Close uses "2" for success and "1" for failure, the same codes as
                     // m_confstatus.
                     NamedEventArgs arg2 = new NamedEventArgs("UnitID", unitname, "Completed", "true", "Count", m_icount, "Status", (testsuccess) ? "2" : "1");
-                    Event("Status.Close", unitname).ItemSet(this, arg2);
+                    Event("Status.Close", unitname).Raise(this, arg2);
                 }
 
                 NamedEventArgs arg1 = new NamedEventArgs("UnitID", unitname, "Network", unitnetwork, "Type", unittype);
-                Event("AutoparaLog.UnitConfigComplete", unitnetwork).ItemSet(this, arg1);
+                Event("AutoparaLog.UnitConfigComplete", unitnetwork).Raise(this, arg1);
                 Log("Info", "AP process for Unit : " + unitname + " completed");
                 if ((m_icount == m_lineNumberAP))
                 {
                     NamedEventArgs args = new NamedEventArgs("UnitID", unitname, "Network", unitnetwork, "Type", unittype, "Success", testsuccess, "ShowStatus", m_Showstatus);
-                    Event("AutoparaLog.Result", unitnetwork).ItemSet(this, args);
+                    Event("AutoparaLog.Result", unitnetwork).Raise(this, args);
                 }
             }
         }
@@ -1768,7 +1768,7 @@ namespace CoreModules
             object data = new object[] { m_APLogCounter, DateTime.Now, UnitType, unitName, Configuration, Result, error };
 
             NamedEventArgs args = new NamedEventArgs("UnitID", unitName, "Network", network, "Data", data, "AutoConfigure", "True", "TotalUnits", m_icount);
-            Event("Log", network + "." + m_APLogname + ".Entry").ItemSet(this, args);
+            Event("Log", network + "." + m_APLogname + ".Entry").Raise(this, args);
         }
 
         /// <summary>

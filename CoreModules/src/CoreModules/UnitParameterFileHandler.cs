@@ -64,20 +64,20 @@ namespace CoreModules {
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US", false);
             m_ProductKey = new ProductKey();
             m_ParameterFileNames = FactoryRegistry.GetObject("ParameterFileNames") as ParameterFileNames;
-            Test("Unit.Parameter.New", m_UnitType, new NamedEventHandler(OnNewUnit));
-            Test("Unit.Parameter.Delete", m_UnitType, new NamedEventHandler(OnDeleteUnit));
-            Test("Unit.Parameter.Request", m_UnitType, new NamedEventHandler(OnRequestParameter));
-            Test("Unit.Parameter.Set", m_UnitType, new NamedEventHandler(OnSetParameter));
-            Test("Unit.Parameter.File", m_UnitType, new NamedEventHandler(OnParameterFile));
-            Test("Unit.Parameter.Value", m_UnitType, new NamedEventHandler(OnParameterValue));
-            Test("Unit.Parameter.Error", m_UnitType, new NamedEventHandler(OnParameterError));
-            Test("Unit.Parameter.InvalidValue", m_UnitType, new NamedEventHandler(OnParameterInvalidValue));
-            Test("Unit.Parameter.File.Upload.Error", m_UnitType, new NamedEventHandler(OnParameterFileUploadError));
-            Test("Terminate", m_UnitType, new NamedEventHandler(OnTerminate));
-            Test("ProductKey", "List", new NamedEventHandler(OnProductKeyList));
-            Test("Parameter.Object", m_UnitType, new NamedEventHandler(OnParameterDefinition));
+            Subscribe("Unit.Parameter.New", m_UnitType, new NamedEventHandler(OnNewUnit));
+            Subscribe("Unit.Parameter.Delete", m_UnitType, new NamedEventHandler(OnDeleteUnit));
+            Subscribe("Unit.Parameter.Request", m_UnitType, new NamedEventHandler(OnRequestParameter));
+            Subscribe("Unit.Parameter.Set", m_UnitType, new NamedEventHandler(OnSetParameter));
+            Subscribe("Unit.Parameter.File", m_UnitType, new NamedEventHandler(OnParameterFile));
+            Subscribe("Unit.Parameter.Value", m_UnitType, new NamedEventHandler(OnParameterValue));
+            Subscribe("Unit.Parameter.Error", m_UnitType, new NamedEventHandler(OnParameterError));
+            Subscribe("Unit.Parameter.InvalidValue", m_UnitType, new NamedEventHandler(OnParameterInvalidValue));
+            Subscribe("Unit.Parameter.File.Upload.Error", m_UnitType, new NamedEventHandler(OnParameterFileUploadError));
+            Subscribe("Terminate", m_UnitType, new NamedEventHandler(OnTerminate));
+            Subscribe("ProductKey", "List", new NamedEventHandler(OnProductKeyList));
+            Subscribe("Parameter.Object", m_UnitType, new NamedEventHandler(OnParameterDefinition));
             Rename("Parameter.Object", m_UnitType, new NamedEventHandler(OnParameterDefinitionSubscriber));
-            Test("Unit.Parameter.ClearSession", m_UnitType, new NamedEventHandler(OnParameterSessionClear));
+            Subscribe("Unit.Parameter.ClearSession", m_UnitType, new NamedEventHandler(OnParameterSessionClear));
             m_ParameterRefreshHandler = AddTimer(new TimerCallback(OnParameterRefreshHandler));
             // The timer is created stopped and then started with its first tick immediately,
             // followed by a tick every 500 ms.
@@ -115,7 +115,7 @@ namespace CoreModules {
             string filename = string.Format("{0}.enc", m_ParameterFileNames.Lookup(m_ProductKey.ProductTypeID(m_UnitType)));
             if(File.Exists(filename)) {
                 NamedEventArgs args = new NamedEventArgs("Destination", filename);
-                Event("Unit.Parameter.File", m_UnitType).ItemSet(this, args);
+                Event("Unit.Parameter.File", m_UnitType).Raise(this, args);
             }
         }
 
@@ -150,10 +150,10 @@ namespace CoreModules {
             // XML_UNIT errors are routed by unit id and read m_CurrentSession.UnitID. Use them
             // only while a session is current.
             if(Event == XML_UNIT) {
-                this.Event("Error.unit", m_CurrentSession.UnitID).ItemSet(this, args);
+                this.Event("Error.unit", m_CurrentSession.UnitID).Raise(this, args);
                 return;
             }
-            this.Event("Error", Event).ItemSet(this, args);
+            this.Event("Error", Event).Raise(this, args);
         }
 
         private void SetParameter() {
@@ -257,7 +257,7 @@ namespace CoreModules {
                                     catch {
                                     }
                                 }
-                                Event(string.Format("Network.{0}", m_CurrentSession.Network), "SetValue").ItemSet(this, validateArgs);
+                                Event(string.Format("Network.{0}", m_CurrentSession.Network), "SetValue").Raise(this, validateArgs);
                                 validateVariables[ch.Current.Key] = validateArgs;
                                 ch.Current.Value.Changed = false;
                             }
@@ -356,7 +356,7 @@ namespace CoreModules {
 
         private void DistributeValueList() {
             NamedEventArgs args = new NamedEventArgs("UnitID", m_CurrentSession.UnitID, "ValueList", m_CurrentSession.ParmInfo.CloneValues());
-            Event("Unit.Value.List", m_CurrentSession.UnitID).ItemSet(this, args);
+            Event("Unit.Value.List", m_CurrentSession.UnitID).Raise(this, args);
             // The list has just been published, so the refresh timer has nothing pending for this
             // unit.
             m_CurrentSession.DataChanged = false;
@@ -452,7 +452,7 @@ namespace CoreModules {
                             if(initCmd != null) {
                                 object value = initCmd.Object(XML_VALUE, m_CurrentSession.ParmInfo);
                                 NamedEventArgs args = new NamedEventArgs("Name", param.Name, "Data", value, "UnitID", m_CurrentSession.UnitID);
-                                EventBus.TestIntegrity("Unit.Parameter.Set").Event(m_CurrentSession.Type).ItemSet(this, args);
+                                EventBus.GetObject("Unit.Parameter.Set").Event(m_CurrentSession.Type).Raise(this, args);
                             }
                             break;
                         }
@@ -519,7 +519,7 @@ namespace CoreModules {
                                 args.Add("FileRefType", fileRef);
                                 args.Add("StartRef", startRef);
                             }
-                            Event(string.Format("Network.{0}", m_CurrentSession.Network), "Request.Parameter.Value").ItemSet(this, args);
+                            Event(string.Format("Network.{0}", m_CurrentSession.Network), "Request.Parameter.Value").Raise(this, args);
                             // A null entry marks this as a read in the validation queue. It keeps
                             // both queues the same length.
                             m_CurrentSession.ParameterValidation.Enqueue(null);
@@ -559,7 +559,7 @@ namespace CoreModules {
                         }
                         else {
                             NamedEventArgs args = new NamedEventArgs("UnitID", m_CurrentSession.UnitID, "Name", paramName);
-                            Event("Unit.Parameter.Missing", m_UnitType).ItemSet(this, args);
+                            Event("Unit.Parameter.Missing", m_UnitType).Raise(this, args);
                             baseValue.Data[(object)"Ack"] = false;
                             SendAck(baseValue, "inf_parm_no_value");
                             Log("parameter", string.Format("Parameter has no value: {0}", paramName));
@@ -625,7 +625,7 @@ namespace CoreModules {
                         FactoryRegistry.GetObject("ParameterFile", false, m_UnitType, null);
                         m_Parameter = FactoryRegistry.GetObject("ParameterFile", true, m_UnitType, destination, m_ProductKey.Key) as IParameter;
                         NamedEventArgs args = new NamedEventArgs("Type", m_UnitType, "Parameter", m_Parameter);
-                        Event("Parameter.Object", m_UnitType).ItemSet(this, args);
+                        Event("Parameter.Object", m_UnitType).Raise(this, args);
                         if(m_CurrentSession != null) DistributeValueList();
                     }
                     catch(Exception ex) {
@@ -788,7 +788,7 @@ namespace CoreModules {
                     InitUnit(m_Parameter.GetInitSection());
                     DistributeValueList();
                 }
-                Event("Unit.Parameter.Object", m_UnitType).ItemSet(this, baseValue);
+                Event("Unit.Parameter.Object", m_UnitType).Raise(this, baseValue);
             }
         }
 
@@ -847,7 +847,7 @@ namespace CoreModules {
                     }
                     if(refresh) {
                         NamedEventArgs args = new NamedEventArgs("UnitID", m_CurrentSession.UnitID, "ValueList", m_CurrentSession.ParmInfo.Values);
-                        Event("Unit.Value.Timeout", m_CurrentSession.UnitID).ItemSet(this, args);
+                        Event("Unit.Value.Timeout", m_CurrentSession.UnitID).Raise(this, args);
                     }
                 }
             }
@@ -911,12 +911,12 @@ namespace CoreModules {
 
         private void OnParameterSetValue(object sender, ParameterSetValueEventArgs baseValue) {
             NamedEventArgs args = new NamedEventArgs("Name", baseValue.ParameterName, "UnitID", m_CurrentSession.UnitID, "Data", baseValue.ParameterValue);
-            Event("Unit.Parameter.Set", m_UnitType).ItemSet(this, args);
+            Event("Unit.Parameter.Set", m_UnitType).Raise(this, args);
         }
 
         private void OnCopyApplication(object sender, CopyApplicationEventArgs baseValue) {
             NamedEventArgs args = new NamedEventArgs("Source", baseValue.SourceName, "Destination", baseValue.DestinationName);
-            Event("Unit.Application.Copy", "CopyApplication").ItemSet(this, args);
+            Event("Unit.Application.Copy", "CopyApplication").Raise(this, args);
         }
 
         private void OnHasAccess(object sender, ParameterAccessEventArgs baseValue) {

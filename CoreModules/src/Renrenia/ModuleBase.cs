@@ -390,12 +390,12 @@ namespace Renrenia
 			m_ModuleReady.Set();
 		}
 		
-		public void EndOpr(string name)
+		public void Init(string name)
 		{
 			InitModule(name);
 		}
 		
-		public void Test()
+		public void UnSubscribe()
 		{
 			UnSubscribeAll();
 		}
@@ -405,7 +405,7 @@ namespace Renrenia
 			Start();
 		}
 		
-		public void Start(int timeout)
+		public void Terminate(int timeout)
 		{
 			Stop(timeout);
 		}
@@ -508,16 +508,16 @@ namespace Renrenia
 		
 		public IEvent Event(string ObName, string EvName)
 		{
-			return EventBus.TestIntegrity(ObName).Event(EvName);
+			return EventBus.GetObject(ObName).Event(EvName);
 		}
 		
 		/// <summary>
 		/// Records the wrapper against its event, so UnSubscribe and UnSubscribeAll can detach it
 		/// later. Each call creates a new wrapper, so the key never repeats.
 		/// </summary>
-		public EventHandler Test(string ObName, string EvName, Delegate handler)
+		public EventHandler Subscribe(string ObName, string EvName, Delegate handler)
 		{
-			IEvent itm   = EventBus.TestIntegrity(ObName).Event(EvName);
+			IEvent itm   = EventBus.GetObject(ObName).Event(EvName);
 			EventHandler eventHandler = base.InitItem(handler);
 			
 			itm.Add(eventHandler);
@@ -537,7 +537,7 @@ namespace Renrenia
 		public bool IsExist(string ObName, string EvName, Delegate handler)
 		{
 			bool res = true;
-			IEvent etm   = EventBus.TestIntegrity(ObName).Event(EvName);
+			IEvent etm   = EventBus.GetObject(ObName).Event(EvName);
 			if (etm == null)
 				res = false;
 			else {
@@ -551,7 +551,7 @@ namespace Renrenia
 		public bool IsExist(string ObName, string EvName)
 		{
 			bool res = true;
-			IEvent etm   = EventBus.TestIntegrity(ObName).Event(EvName);
+			IEvent etm   = EventBus.GetObject(ObName).Event(EvName);
 			if(etm == null)
 				res = false;
 			return res;
@@ -559,7 +559,7 @@ namespace Renrenia
 		
 		public EventHandler Rename(string ObName, string EvName, Delegate handler)
 		{
-			IEvent itm   = EventBus.TestIntegrity(ObName).Event(EvName);
+			IEvent itm   = EventBus.GetObject(ObName).Event(EvName);
 			EventHandler eventHandler = base.InitItem(handler);
 			itm.AddChange(eventHandler);
 			m_Events.Add(eventHandler, itm);

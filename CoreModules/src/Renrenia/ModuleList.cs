@@ -35,7 +35,7 @@ namespace Renrenia
             {
                 // Any exception while stopping is swallowed so that the module is still removed
                 // from the list.
-                obj.Start(10000);
+                obj.Terminate(10000);
             }
             catch
             {

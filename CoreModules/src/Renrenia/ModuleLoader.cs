@@ -50,9 +50,9 @@ namespace Renrenia
         {
             // This raises the "Finished" event of "ModuleLoader" with this loader as the sender,
             // even when LoadModules returned false.
-            ALRATO.EventBus.TestIntegrity("ModuleLoader")
+            ALRATO.EventBus.GetObject("ModuleLoader")
               .Event("Finished")
-              .ItemSet(this, null);
+              .Raise(this, null);
         }
 
         public void Stop()
@@ -76,7 +76,7 @@ namespace Renrenia
             if ((tempVar is IModule) && ModuleName != null)
             {
                 retVal = tempVar as IModule;
-                retVal.EndOpr(ModuleName);
+                retVal.Init(ModuleName);
                 // This blocks until the module signals Ready, because Reset must not run before
                 // the module has started up.
                 retVal.Ready.WaitOne();
@@ -94,14 +94,14 @@ namespace Renrenia
         {
             foreach (IModule Module in m_modules)
             {
-                (Module).Start(3000);
+                (Module).Terminate(3000);
             }
         }
         public void UnSubscribe()
         {
             foreach (IModule Module in m_modules)
             {
-                (Module).Test();
+                (Module).UnSubscribe();
             }
         }
 
@@ -144,7 +144,7 @@ namespace Renrenia
                                     if (name != null)
                                     {
                                         module = dmod as IModule;
-                                        module.EndOpr(name);
+                                        module.Init(name);
                                         // Add it to the list.
                                         m_modules.Add(dmod);
                                     }

@@ -12,11 +12,11 @@ namespace Renrenia
         /// <summary>
         /// Called before waiting on Ready, as NetworkHandlerFactory does.
         /// </summary>
-        void EndOpr(string name);
+        void Init(string name);
         void Reset();
         ManualResetEvent Ready { get; }
-        void Test();
-        void Start(int timeout);
+        void UnSubscribe();
+        void Terminate(int timeout);
     }
 
     /// <summary>

@@ -163,14 +163,14 @@ namespace AutoParaConfigure
             AutoParaConfigureSetup_webBrowser.ObjectForScripting = this;
             AutoParaConfigureSetup_webBrowser.Navigate(new Uri(pagePath));
 
-            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnInitPage));
+            Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnInitPage));
 
             //To receive event for select network
-            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
             //To receive event for new unit
-            Syncronized.Test("Unit", "New", new NamedEventHandler(OnNewUnit));
+            Syncronized.Subscribe("Unit", "New", new NamedEventHandler(OnNewUnit));
             //To receive event for delete unit
-            Syncronized.Test("Unit", "Delete", new NamedEventHandler(OnDeleteUnit));
+            Syncronized.Subscribe("Unit", "Delete", new NamedEventHandler(OnDeleteUnit));
             
             //Status window - On exit
             Application.ApplicationExit += Syncronized.InitItem(new EventHandler(Application_ApplicationExit));
@@ -454,7 +454,7 @@ namespace AutoParaConfigure
             //To set the status
             NamedEventArgs obj = new NamedEventArgs("MenuItem", "AutoparaLog.start_button", "Visible", true);
             //To show the start button
-            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, obj);
+            Syncronized.Event("Mmi", "Button.Show").Raise(this, obj);
             //To show pop msg
             if (!blnConfigNameSelected)
             {
@@ -497,13 +497,13 @@ namespace AutoParaConfigure
                 }
                 m_unitNetwork = unitNetwork;
                 string networkobj = string.Format("Network.{0}", m_unitNetwork);
-                m_ConnectedHandler = Syncronized.Test(networkobj, "Connected", new NamedEventHandler(OnConnectedNetwork));
+                m_ConnectedHandler = Syncronized.Subscribe(networkobj, "Connected", new NamedEventHandler(OnConnectedNetwork));
             }
             // The stop handler is registered only if none exists yet for this network, so it does
             // not run twice.
             if (!Syncronized.IsExist("AutoparaLog.stop", unitNetwork, new NamedEventHandler(OnAutoLogStop)))
             {
-                Syncronized.Test("AutoparaLog.stop", unitNetwork, new NamedEventHandler(OnAutoLogStop));
+                Syncronized.Subscribe("AutoparaLog.stop", unitNetwork, new NamedEventHandler(OnAutoLogStop));
             }
         }
 
@@ -712,37 +712,37 @@ namespace AutoParaConfigure
             
             NamedEventArgs obj = new NamedEventArgs("MenuItem", "AutoparaLog.index_button", "Visible", false);
             //To hide the index button
-            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, obj);
+            Syncronized.Event("Mmi", "Button.Show").Raise(this, obj);
             // The selected network's run is started with this button, as the unit pages offer theirs.
-            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "AutoparaLog.start_button", "Visible", true));
+            Syncronized.Event("Mmi", "Button.Show").Raise(this, new NamedEventArgs("MenuItem", "AutoparaLog.start_button", "Visible", true));
             // The log file name defaults to the network name. APFilesDict holds it per network for
             // the page and for ApRunning.
             m_settings.AutoparaFilename = unitNetwork;
             APFilesDict[unitNetwork] = m_settings.AutoparaFilename;
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
             m_PageFinished = false;
             m_unitName = unitName;
             m_unitNetwork = baseValue.Value(CNF_NETWORK, "");
 
-            Syncronized.Test("Unit", "New", new NamedEventHandler(OnNewUnit));
-            Syncronized.Test("Unit", "Delete", new NamedEventHandler(OnDeleteUnit));
-            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
-            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnInitPage));
-            Syncronized.Test("Mmi", "Button.Start", new NamedEventHandler(OnStartButton));
-            Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
-            Syncronized.Test("APProcess", "APProcess." + "Start", new NamedEventHandler(this.OnAPProcessStatus));
-            Syncronized.Test("Configuration", "Changed", new NamedEventHandler(this.OnConfigurationChanged));
-            Syncronized.Test(CNF_NETWORK, "Delete", new NamedEventHandler(this.OnDeleteNetwork));
+            Syncronized.Subscribe("Unit", "New", new NamedEventHandler(OnNewUnit));
+            Syncronized.Subscribe("Unit", "Delete", new NamedEventHandler(OnDeleteUnit));
+            Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnInitPage));
+            Syncronized.Subscribe("Mmi", "Button.Start", new NamedEventHandler(OnStartButton));
+            Syncronized.Subscribe("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
+            Syncronized.Subscribe("APProcess", "APProcess." + "Start", new NamedEventHandler(this.OnAPProcessStatus));
+            Syncronized.Subscribe("Configuration", "Changed", new NamedEventHandler(this.OnConfigurationChanged));
+            Syncronized.Subscribe(CNF_NETWORK, "Delete", new NamedEventHandler(this.OnDeleteNetwork));
             // Per-network handlers are registered only for networks already in m_NetworkunitLookup
             // at this moment.
             foreach (KeyValuePair<string, TreeNetworkItem> networkitem in m_NetworkunitLookup)
             {
                 //To receive Error unit events
-                Syncronized.Test("Error.unit", networkitem.Key, new NamedEventHandler(OnUnitError));
-                Syncronized.Test("AutoparaLog.start", networkitem.Key, new NamedEventHandler(OnAutoLogStart));
-                Syncronized.Test("AutoparaLog.stop", networkitem.Key, new NamedEventHandler(OnAutoLogStop));
-                Syncronized.Test("AutoparaLog.Result", networkitem.Key, new NamedEventHandler(OnConfigurationResult));
-                Syncronized.Test("AutoparaLog.UnitConfigComplete", networkitem.Key, new NamedEventHandler(OnUnitConfigurationComplete));
+                Syncronized.Subscribe("Error.unit", networkitem.Key, new NamedEventHandler(OnUnitError));
+                Syncronized.Subscribe("AutoparaLog.start", networkitem.Key, new NamedEventHandler(OnAutoLogStart));
+                Syncronized.Subscribe("AutoparaLog.stop", networkitem.Key, new NamedEventHandler(OnAutoLogStop));
+                Syncronized.Subscribe("AutoparaLog.Result", networkitem.Key, new NamedEventHandler(OnConfigurationResult));
+                Syncronized.Subscribe("AutoparaLog.UnitConfigComplete", networkitem.Key, new NamedEventHandler(OnUnitConfigurationComplete));
             }
             // When hidden, the page is not drawn here.
             // AutoParaConfigureSetup_webBrowser_VisibleChanged draws it when the control is shown.
@@ -813,7 +813,7 @@ namespace AutoParaConfigure
                 }
 
                 NamedEventArgs obj = new NamedEventArgs("MenuItem", "AutoparaLog.stop_button", "Visible", true);
-                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, obj);
+                Syncronized.Event("Mmi", "Button.Show").Raise(this, obj);
 
                 if (m_PageFinished)
                 {
@@ -850,7 +850,7 @@ namespace AutoParaConfigure
                 m_config.Save();
                 NamedEventArgs obj = new NamedEventArgs("MenuItem", "AutoparaLog.start_button", "Visible", true);
                 //To show the start button
-                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, obj);
+                Syncronized.Event("Mmi", "Button.Show").Raise(this, obj);
                 //Clear the List for select configuration for fresh run
                 m_UnitConfigInfo.Clear();
                 ShowOptionPage(unitNetwork);
@@ -911,7 +911,7 @@ namespace AutoParaConfigure
             }
             //To set the status
             NamedEventArgs obj = new NamedEventArgs("APstatus", false, "UnitID", unit, CNF_NETWORK, network);
-            Syncronized.Event("APStarted", "started").ItemSet(this, obj);
+            Syncronized.Event("APStarted", "started").Raise(this, obj);
         }
 
         /// <summary>
@@ -1006,13 +1006,13 @@ namespace AutoParaConfigure
                         foreach (NetworkUnit unitInfo in m_NetworkunitLookup[m_unitNetwork].UnitLookup.Values)
                         {
                             NamedEventArgs obj1 = new NamedEventArgs("UnitID", unitInfo.Id, CNF_NETWORK, m_unitNetwork, "Type", unitInfo.Type, "AutoConfigure", false);
-                            Syncronized.Event("TestLog.Stop", unitInfo.Id).ItemSet(this, obj1);
+                            Syncronized.Event("TestLog.Stop", unitInfo.Id).Raise(this, obj1);
                             NamedEventArgs obj = new NamedEventArgs("UnitID", unitInfo.Id, CNF_NETWORK, m_unitNetwork, "Type", unitInfo.Type, "UnitList", m_NetworkunitLookup[m_unitNetwork].UnitLookup.Keys);
-                            Syncronized.Event("AutoparaLog.stop", m_unitNetwork).ItemSet(this, obj);
+                            Syncronized.Event("AutoparaLog.stop", m_unitNetwork).Raise(this, obj);
                         }
                         //To set the status
                         NamedEventArgs objStatus = new NamedEventArgs("APstatus", false);
-                        Syncronized.Event("APStarted", "started").ItemSet(this, objStatus);
+                        Syncronized.Event("APStarted", "started").Raise(this, objStatus);
                         if (!string.IsNullOrEmpty(m_unitNetwork))
                         {
                             m_config.SetElementToSection(CNF_NETWORK, CNF_ID, m_unitNetwork, 1, "showstatus", Convert.ToString(m_statusWindow));
@@ -1123,7 +1123,7 @@ namespace AutoParaConfigure
                             if (!IsMenuItem || (IsMenuItem && m_NetworkunitLookup[networkName].LogCounter == 0))
                             {
                                 NamedEventArgs obj_condition = new NamedEventArgs(CNF_NETWORK, networkName);
-                                Syncronized.Event("AutoparaLog.started", networkName).ItemSet(this, obj_condition);
+                                Syncronized.Event("AutoparaLog.started", networkName).Raise(this, obj_condition);
                             }
                             //LogFilename common for network
                             m_settings.AutoparaFilename = string.Empty;
@@ -1163,7 +1163,7 @@ namespace AutoParaConfigure
                                 NameValueCollection aparameter = new NameValueCollection(m_settings.APParameterSettings);
                                 NamedEventArgs obj = new NamedEventArgs("UnitID", "", CNF_NETWORK, unitNetwork, "Type", "", "Directory", m_settings.Directory, "APFileName", APFilesDict[unitNetwork], "AutoParameters", aparameter, "APLogName", CNF_AUTOPARALOG, "AutoConfigure", "True");
                                 obj.Add("Name", m_settings.SelectedConfiguration);
-                                Syncronized.Event("APLog", "New").ItemSet(this, obj);
+                                Syncronized.Event("APLog", "New").Raise(this, obj);
                             }
 
                             // If no unit of the network had a configuration, there is no entry
@@ -1288,7 +1288,7 @@ namespace AutoParaConfigure
                 // Data holds the incremented log counter first and "Completed" in the fourth slot.
                 object Data = new object[] { ++m_NetworkunitLookup[unitNetwork].LogCounter, "", "", "Completed", "", "", "" };
                 NamedEventArgs obj = new NamedEventArgs("UnitID", "", CNF_NETWORK, unitNetwork, "Data", Data);
-                Syncronized.Event("Log", unitNetwork + "." + logName + ".Entry").ItemSet(this, obj);
+                Syncronized.Event("Log", unitNetwork + "." + logName + ".Entry").Raise(this, obj);
             }
         }
         //To send the AP status of the network
@@ -1299,7 +1299,7 @@ namespace AutoParaConfigure
             string networkName = Convert.ToString(APstatusargs[0]);
             bool status = Convert.ToBoolean(APstatusargs[1]);
             NamedEventArgs obj = new NamedEventArgs(CNF_NETWORK, networkName, "ISAPRunning", status);
-            Syncronized.Event("APObject", "APStatus").ItemSet(this, obj);
+            Syncronized.Event("APObject", "APStatus").Raise(this, obj);
         }
 
 
@@ -1333,9 +1333,9 @@ namespace AutoParaConfigure
                 m_settings.Filename = unitName;
                 m_settings.SelectedConfiguration = selectedConfig;
                 NamedEventArgs obj = new NamedEventArgs("APstatus", true, "UnitID", m_unitName, CNF_NETWORK, networkName);
-                Syncronized.Event("APStarted", "started").ItemSet(this, obj);
+                Syncronized.Event("APStarted", "started").Raise(this, obj);
                 UnitConfigurationHandler unitConfigurationHandler = new UnitConfigurationHandler(unitType, unitName, networkName,unitno, logcounter);
-                unitConfigurationHandler.EndOpr("UnitTest " + m_unitName);
+                unitConfigurationHandler.Init("UnitTest " + m_unitName);
                 // Blocks until the handler signals Ready. The download events below are raised
                 // only after that.
                 unitConfigurationHandler.Ready.WaitOne();
@@ -1353,14 +1353,14 @@ namespace AutoParaConfigure
                 obj1.Add("AutoConfigure", true);
                 obj1.Add("APLogName", CNF_AUTOPARALOG);
                 obj1.Add("ShowStatus", m_statusWindow);
-                Syncronized.Event("TestLog.Start", unitName).ItemSet(this, obj1);
+                Syncronized.Event("TestLog.Start", unitName).Raise(this, obj1);
                 NamedEventArgs obj2 = new NamedEventArgs("UnitID", unitName, CNF_NETWORK, networkName, "Type", unitType, "Directory", m_settings.Directory, "APFileName", APFilesDict[networkName], "AutoParameters", "", "APLogName", CNF_AUTOPARALOG, "AutoConfigure", "True");
                 obj2.Add("Name", selectedConfig);
                 unitConfigurationHandler.NetworkUnitcount = NetworkUnitcount;
                 obj2.Add("LastUnit", NetworkUnitcount);
                 obj2.Add("ShowStatus", m_statusWindow);
                 obj2.Add("UNo", logcounter);
-                Syncronized.Event("AutoparaLog.start", networkName).ItemSet(this, obj2);
+                Syncronized.Event("AutoparaLog.start", networkName).Raise(this, obj2);
                 // Invoke is synchronous, so this thread waits while the modal status dialog is
                 // open. Any earlier dialog is closed first; the call that showed it disposes it.
                 if (m_statusWindow)
@@ -1413,7 +1413,7 @@ namespace AutoParaConfigure
                 if (!string.IsNullOrEmpty(m_unitNetwork))
                 {
                     NamedEventArgs obj = new NamedEventArgs("MenuItem", "AutoparaLog.index_button", "Visible", false);
-                    Syncronized.Event("Mmi", "Button.Show").ItemSet(this, obj);
+                    Syncronized.Event("Mmi", "Button.Show").Raise(this, obj);
                     ShowOptionPage(m_unitNetwork);
                 }
             }
@@ -1427,7 +1427,7 @@ namespace AutoParaConfigure
         {
             //Exit
             Syncronized.EndLoop = true;
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
             // The directory is saved on exit only when both the network and the directory are set.
             if (!string.IsNullOrEmpty(m_unitNetwork) && !string.IsNullOrEmpty(m_settings.Directory))
             {

@@ -24,7 +24,7 @@ namespace Configure
             InitializeComponent();
             // Only unit selection is listened to here. View messages are subscribed per unit in
             // OnInitPage.
-            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+            Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             Application.ApplicationExit += ((Renrenia.ModuleBase)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
         }
 
@@ -75,7 +75,7 @@ namespace Configure
 
         private void Application_ApplicationExit(object sender, EventArgs e)
         {
-            ((Renrenia.ModuleBase)Syncronized).Test();
+            ((Renrenia.ModuleBase)Syncronized).UnSubscribe();
         }
 
         private void OnView(object sender, NamedEventArgs baseValue)
@@ -92,8 +92,8 @@ namespace Configure
                         TestLog.Visible = true;
                         SetupTest.Visible = false;
                         arg = new NamedEventArgs("MenuItem", "TestLog.index_button", "Visible", true);
-                        Syncronized.Event("Mmi", "Button.Show").ItemSet(this, arg);
-                        Syncronized.Event("TestLog", "visible").ItemSet(this, new NamedEventArgs("visible", true));
+                        Syncronized.Event("Mmi", "Button.Show").Raise(this, arg);
+                        Syncronized.Event("TestLog", "visible").Raise(this, new NamedEventArgs("visible", true));
                         break;
                     }
                 case "TestLog.configure":
@@ -101,8 +101,8 @@ namespace Configure
                         TestLog.Visible = false;
                         SetupTest.Visible = true;
                         arg = new NamedEventArgs("MenuItem", "TestLog.index_button", "Visible", false);
-                        Syncronized.Event("Mmi", "Button.Show").ItemSet(this, arg);
-                        Syncronized.Event("TestLog", "visible").ItemSet(this, new NamedEventArgs("visible", false));
+                        Syncronized.Event("Mmi", "Button.Show").Raise(this, arg);
+                        Syncronized.Event("TestLog", "visible").Raise(this, new NamedEventArgs("visible", false));
                         break;
                     }
 
@@ -120,7 +120,7 @@ namespace Configure
                 Syncronized.UnSubscribe(m_view);
             }
 
-            m_view = Syncronized.Test("Mmi.View", m_unitName, new NamedEventHandler(OnView));
+            m_view = Syncronized.Subscribe("Mmi.View", m_unitName, new NamedEventHandler(OnView));
         }
     }
 }

@@ -84,8 +84,8 @@ namespace Configure
             this.ConfigureSetup_webBrowser.Navigate(new Uri(myFilePath));
 
 
-            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
-            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+            Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
 
             Application.ApplicationExit += Syncronized.InitItem(new EventHandler(Application_ApplicationExit));
         }
@@ -93,7 +93,7 @@ namespace Configure
         private void Application_ApplicationExit(object sender, EventArgs e)
         {
             Syncronized.EndLoop = true;
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
         }
 
         #endregion
@@ -368,7 +368,7 @@ namespace Configure
                 // subscribes OnConfigurationChanged to this event, and that handler redraws the
                 // menu.
                 m_settings.SelectedConfiguration = null;
-                Syncronized.Event("Configuration", "Changed").ItemSet(this, null);
+                Syncronized.Event("Configuration", "Changed").Raise(this, null);
             }
             catch (Exception e)
             {
@@ -570,7 +570,7 @@ namespace Configure
                 this.m_settings.ConfigDirectory = m_config.GetElement("SaveConfig", "Directory", Environment.GetFolderPath(Environment.SpecialFolder.Personal));
                 this.m_settings.ConfigFileName = m_config.GetElement("SaveConfig", "FileName", "MyConfiguration");
                 NamedEventArgs eventValue = new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true);
-                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventValue);
+                Syncronized.Event("Mmi", "Button.Show").Raise(this, eventValue);
                 this.m_settings.Filename = unitName;
 
 
@@ -578,10 +578,10 @@ namespace Configure
 
 
                 // OnSelectNetwork and OnDeleteUnit use the same pattern as this block: first the
-                // parameterless Test() call, then the subscriptions this page relies on are listed
+                // parameterless UnSubscribe() call, then the subscriptions this page relies on are listed
                 // again. Any handler the page needs for the new unit belongs in the list below,
                 // including the two navigation ones also made in the constructor.
-                Syncronized.Test();
+                Syncronized.UnSubscribe();
 
                 this.m_PageFinished = false;
                 // m_unitName must hold the new unit before the per-unit subscriptions below,
@@ -590,18 +590,18 @@ namespace Configure
                 this.m_unitName = unitName;
                 this.m_unitNetwork = baseValue.Value("Network", "");
 
-                Syncronized.Test("Error.unit", this.m_unitName, new NamedEventHandler(OnUnitError));
-                Syncronized.Test("TestLog.Start", this.m_unitName, new NamedEventHandler(OnLoggerStart));
-                Syncronized.Test("TestLog.Stop", this.m_unitName, new NamedEventHandler(OnLoggerStop));
-                Syncronized.Test("TestLog.Result", this.m_unitName, new NamedEventHandler(OnConfigurationResult));
+                Syncronized.Subscribe("Error.unit", this.m_unitName, new NamedEventHandler(OnUnitError));
+                Syncronized.Subscribe("TestLog.Start", this.m_unitName, new NamedEventHandler(OnLoggerStart));
+                Syncronized.Subscribe("TestLog.Stop", this.m_unitName, new NamedEventHandler(OnLoggerStop));
+                Syncronized.Subscribe("TestLog.Result", this.m_unitName, new NamedEventHandler(OnConfigurationResult));
 
-                Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
-                Syncronized.Test("Unit.Parameter.Delete", this.m_unitType, new NamedEventHandler(OnDeleteUnit));
-                Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+                Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+                Syncronized.Subscribe("Unit.Parameter.Delete", this.m_unitType, new NamedEventHandler(OnDeleteUnit));
+                Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
 
-                Syncronized.Test("Mmi", "Button.Start", new NamedEventHandler(OnStartButton));
-                Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
-                Syncronized.Test("Configuration", "Changed", new NamedEventHandler(OnConfigurationChanged));
+                Syncronized.Subscribe("Mmi", "Button.Start", new NamedEventHandler(OnStartButton));
+                Syncronized.Subscribe("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
+                Syncronized.Subscribe("Configuration", "Changed", new NamedEventHandler(OnConfigurationChanged));
                 // A hidden page is drawn later by ConfigureSetupControl_VisibleChanged.
                 if (this.Visible)
                 {
@@ -615,7 +615,7 @@ namespace Configure
             messageForm.Close();
             messageForm.Hide();
 
-            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
+            Syncronized.Event("Mmi", "Button.Show").Raise(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
             // A missing Success value reads as false, so the failure text is shown.
             string alertMessage = baseValue.Value("Success", false) ? MMIPlug_in.TL_TestSuccess : MMIPlug_in.TL_TestFailure;
             MessageBox.Show(this, string.Format(alertMessage, m_unitName), MMIPlug_in.TL_TestTerminatedHeader, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -667,7 +667,7 @@ namespace Configure
             if (!autoConfigure)
             {
                 NamedEventArgs eventValue = new NamedEventArgs("MenuItem", "TestLog.stop_button", "Visible", true);
-                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventValue);
+                Syncronized.Event("Mmi", "Button.Show").Raise(this, eventValue);
             }
             if (this.m_PageFinished)
             {
@@ -705,7 +705,7 @@ namespace Configure
             if (!autoConfigure)
             {
                 NamedEventArgs eventValue = new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true);
-                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventValue);
+                Syncronized.Event("Mmi", "Button.Show").Raise(this, eventValue);
             }
             ShowOptionPage();
         }
@@ -717,9 +717,9 @@ namespace Configure
         private void OnSelectNetwork(object sender, NamedEventArgs baseValue)
         {
             this.m_unitName = "";
-            Syncronized.Test();
-            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
-            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+            Syncronized.UnSubscribe();
+            Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
         }
 
         /// <summary>
@@ -732,15 +732,15 @@ namespace Configure
             if (m_unitName == unitName)
             {
                 NamedEventArgs eventValue = new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", false);
-                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventValue);
+                Syncronized.Event("Mmi", "Button.Show").Raise(this, eventValue);
                 this.m_unitName = "";
                 HtmlElement e = this.ConfigureSetup_webBrowser.Document.GetElementById("header0");
                 if (e != null)
                 {
                     e.InnerHtml = "";
                 }
-                Syncronized.Test();
-                Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+                Syncronized.UnSubscribe();
+                Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
 
             }
         }
@@ -770,7 +770,7 @@ namespace Configure
                         // onDeleteConfig leaves behind.
                         if (string.IsNullOrEmpty(this.m_settings.SelectedConfiguration))
                         {
-                            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
+                            Syncronized.Event("Mmi", "Button.Show").Raise(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
                             MessageBox.Show("Please select a configuration in the menu!", "Download settings:",
                                 MessageBoxButtons.OK, MessageBoxIcon.Error);
                             break;
@@ -795,7 +795,7 @@ namespace Configure
                                  MMIPlug_in.LG_CreateNewConfig,
                                  MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-                                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
+                                Syncronized.Event("Mmi", "Button.Show").Raise(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
 
                                 break;
                             }
@@ -813,7 +813,7 @@ namespace Configure
                                        MMIPlug_in.LG_CreateSectionError,
                                        MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-                                    Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
+                                    Syncronized.Event("Mmi", "Button.Show").Raise(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
                                     success = false;
 
                                 }
@@ -832,7 +832,7 @@ namespace Configure
                                       MMIPlug_in.LG_CreateSectionError,
                                       MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-                                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
+                                Syncronized.Event("Mmi", "Button.Show").Raise(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
                                 break;
                             }
 
@@ -862,7 +862,7 @@ namespace Configure
                         new NamedEventArgs("UnitID", m_unitName,
                         "Network", m_unitNetwork,
                             "Type", m_unitType);
-                    Syncronized.Event("TestLog.Stop", m_unitName).ItemSet(this, eventValue);
+                    Syncronized.Event("TestLog.Stop", m_unitName).Raise(this, eventValue);
                     break;
                 // Starts a new entry with the log file name reset to the unit name.
                 case "TestLog.new":
@@ -895,9 +895,9 @@ namespace Configure
 
                 UnitConfigurationHandler test = new UnitConfigurationHandler(m_unitType, m_unitName, m_unitNetwork);
 
-                // The handler's Ready signal is awaited between EndOpr and Reset, so Reset never
+                // The handler's Ready signal is awaited between Init and Reset, so Reset never
                 // runs before the ending operation has signalled.
-                test.EndOpr("UnitTest" + m_unitName);
+                test.Init("UnitTest" + m_unitName);
                 test.Ready.WaitOne();
                 test.Reset();
 
@@ -936,8 +936,8 @@ namespace Configure
                         "LogName", "TestLog");
                 // Log/New is raised before TestLog.Start, and both events carry the same value
                 // object.
-                Syncronized.Event("Log", "New").ItemSet(this, eventValue);
-                Syncronized.Event("TestLog.Start", m_unitName).ItemSet(this, eventValue);
+                Syncronized.Event("Log", "New").Raise(this, eventValue);
+                Syncronized.Event("TestLog.Start", m_unitName).Raise(this, eventValue);
 
             }
 
@@ -945,7 +945,7 @@ namespace Configure
             {
                 if (!onNewConfig() || string.IsNullOrEmpty(this.m_settings.SelectedConfiguration))
                 {
-                    Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
+                    Syncronized.Event("Mmi", "Button.Show").Raise(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
                     return;
                 }
 
@@ -953,7 +953,7 @@ namespace Configure
 
                 UnitConfigurationHandler test = new UnitConfigurationHandler(m_unitType, m_unitName, m_unitNetwork);
 
-                test.EndOpr("UnitTest" + m_unitName);
+                test.Init("UnitTest" + m_unitName);
                 test.Ready.WaitOne();
                 test.Reset();
 
@@ -971,8 +971,8 @@ namespace Configure
                         );
                 eventValue.Add("FileName", m_settings.Filename);
                 eventValue.Add("Directory", m_settings.Directory);
-                Syncronized.Event("Log", "New").ItemSet(this, eventValue);
-                Syncronized.Event("TestLog.Start", m_unitName).ItemSet(this, eventValue);
+                Syncronized.Event("Log", "New").Raise(this, eventValue);
+                Syncronized.Event("TestLog.Start", m_unitName).Raise(this, eventValue);
             }
         }
 
@@ -986,7 +986,7 @@ namespace Configure
             if (!onNewConfig() || string.IsNullOrEmpty(this.m_settings.SelectedConfiguration))
             {
                 messageForm.Close();
-                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
+                Syncronized.Event("Mmi", "Button.Show").Raise(this, new NamedEventArgs("MenuItem", "TestLog.start_button", "Visible", true));
                 return;
             }
 
@@ -994,7 +994,7 @@ namespace Configure
 
             UnitConfigurationHandler test = new UnitConfigurationHandler(m_unitType, m_unitName, m_unitNetwork);
 
-            test.EndOpr("UnitTest" + m_unitName);
+            test.Init("UnitTest" + m_unitName);
             test.Ready.WaitOne();
             test.Reset();
 
@@ -1012,8 +1012,8 @@ namespace Configure
                     );
             eventValue.Add("FileName", m_settings.Filename);
             eventValue.Add("Directory", m_settings.Directory);
-            Syncronized.Event("Log", "New").ItemSet(this, eventValue);
-            Syncronized.Event("TestLog.Start", m_unitName).ItemSet(this, eventValue);
+            Syncronized.Event("Log", "New").Raise(this, eventValue);
+            Syncronized.Event("TestLog.Start", m_unitName).Raise(this, eventValue);
         }
         #endregion
 
@@ -1050,7 +1050,7 @@ namespace Configure
             if (this.Visible && !string.IsNullOrEmpty(m_unitName))
             {
                 NamedEventArgs eventValue = new NamedEventArgs("MenuItem", "TestLog.index_button", "Visible", false);
-                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventValue);
+                Syncronized.Event("Mmi", "Button.Show").Raise(this, eventValue);
 
                 this.ShowOptionPage();
             }

@@ -43,7 +43,7 @@ namespace LogFile
             m_APNetworkLogs = new Dictionary<string, AutoConfigureNetworkLog>();
 
             // All new-log requests arrive through this subscription.
-            Test("APLog", "New", new ALRATO.NamedEventHandler(OnAutoParaLogNew));
+            Subscribe("APLog", "New", new ALRATO.NamedEventHandler(OnAutoParaLogNew));
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace LogFile
         private void ErrorEvent(AutoConfigureNetworkLog log, string eventId, Exception ex)
         {
             ALRATO.NamedEventArgs config = new ALRATO.NamedEventArgs("EventID", eventId, "UnitType", log.UnitType, "UnitID", log.UnitID, CNF_NETWORK, log.UnitNetwork, "Exception", ex);
-            Event("Error.unit", log.UnitID).ItemSet(this, config);
+            Event("Error.unit", log.UnitID).Raise(this, config);
         }                       
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace LogFile
 
             string key = APNetworkLog.NetworkLogName;
             // Forwarded before any file work, so it is raised even when opening fails.
-            Event("Log", key).ItemSet(this, baseValue);
+            Event("Log", key).Raise(this, baseValue);
 
             // Same key and same file path: the new object is dropped and the existing log keeps
             // running.

@@ -130,7 +130,7 @@ namespace LogFile
             }
 
             // The log interface must be fetched before the handlers below are attached to it.
-            m_LogInterface = ALRATO.EventBus.TestIntegrity("Log");
+            m_LogInterface = ALRATO.EventBus.GetObject("Log");
 
             m_LogHandler = handler;
             if (m_LogHandler != null)
@@ -155,7 +155,7 @@ namespace LogFile
 
             // Raised last, once the file and subscriptions are ready. It carries the setup and the
             // existing entries without the header.
-            m_LogInterface.Event(LogName + ".Open").ItemSet(this,config);
+            m_LogInterface.Event(LogName + ".Open").Raise(this,config);
         }
 
         /// <summary>
@@ -293,8 +293,8 @@ namespace LogFile
 
                     // The written line is republished on "<LogName>.Entry" under the sender's
                     // network.
-                    ALRATO.EventBus.TestIntegrity(string.Format("{0}.Entry", m_logName))
-                                 .Event(group).ItemSet(this, entry);
+                    ALRATO.EventBus.GetObject(string.Format("{0}.Entry", m_logName))
+                                 .Event(group).Raise(this, entry);
                 }
                 catch (Exception e)
                 {

@@ -28,7 +28,7 @@ namespace LogFile {
     protected override void InitInstance() {
       m_unitLogs = new Dictionary<string, UnitLog>();
 
-      Test("Log", "New", new NamedEventHandler(OnLogNew));
+      Subscribe("Log", "New", new NamedEventHandler(OnLogNew));
     }
 
     /// <summary>
@@ -65,7 +65,7 @@ namespace LogFile {
           , "Network", log.UnitNetwork
           , "Exception", ex
         );
-      Event("Error.unit", log.UnitID).ItemSet(this, value);
+      Event("Error.unit", log.UnitID).Raise(this, value);
     }
 
     /// <summary>
@@ -136,7 +136,7 @@ namespace LogFile {
       string unitLogName = unitLog.UnitLogName;
 
       // The request is announced for every call, even when no file is opened or opening fails.
-      Event("Log", unitLogName).ItemSet(this, baseValue);
+      Event("Log", unitLogName).Raise(this, baseValue);
 
       UnitLog oldUnitLog;
       // A null entry, left by a failed re-open, counts as absent, so the request tries to open the

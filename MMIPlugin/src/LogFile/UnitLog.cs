@@ -133,7 +133,7 @@ namespace LogFile
                 WriteLogHeader();
             }
 
-            m_LogInterface = ALRATO.EventBus.TestIntegrity("Log");
+            m_LogInterface = ALRATO.EventBus.GetObject("Log");
             m_LogHandler = handler;
             if (m_LogHandler != null)
             {
@@ -154,7 +154,7 @@ namespace LogFile
             // entries are not overwritten. It must run before any entry is written.
             value.Add("Data", readLog());
             // This is raised on the log name alone, not on the unit-qualified name.
-            m_LogInterface.Event(LogName + ".Open").ItemSet(this, value);
+            m_LogInterface.Event(LogName + ".Open").Raise(this, value);
         }
 
         public void Close()
@@ -254,7 +254,7 @@ namespace LogFile
                         "Data", entry);
                     // The entry is published under the unit name on the "<log>.Entry" interface.
                     // Any failure is logged rather than rethrown.
-                    ALRATO.EventBus.TestIntegrity(String.Format("{0}.Entry", m_logName)).Event(this.m_unitName).ItemSet(this, value);
+                    ALRATO.EventBus.GetObject(String.Format("{0}.Entry", m_logName)).Event(this.m_unitName).Raise(this, value);
                 }
                 catch (Exception x)
                 {

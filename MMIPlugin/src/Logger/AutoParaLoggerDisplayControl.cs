@@ -147,14 +147,14 @@ namespace Logger
             this.AutoParaLogger_webBrowser.Url = new Uri(startupPath, UriKind.Absolute);
 
             // Subscribe to navigation events
-            Syncronized.Test("Navigation", "Select.Network", new ALRATO.NamedEventHandler(OnInitPage));
+            Syncronized.Subscribe("Navigation", "Select.Network", new ALRATO.NamedEventHandler(OnInitPage));
         }
 
         void Application_ApplicationExit(object sender, EventArgs e)
         {
             Syncronized.EndLoop = true;
 
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
         }
 
         private void AutoParaLogger_webBrowser_GotFocus(object sender, EventArgs e)
@@ -174,8 +174,8 @@ namespace Logger
                 {
                     // Handles returned by Syncronized.Test are kept, so hiding can pass them to
                     // UnSubscribe.
-                    m_DataHandler = Syncronized.Test("Log", string.Format("{0}.{1}", m_unitNetwork, this.Name), new ALRATO.NamedEventHandler(OnLoggerDataStart));
-                    m_LogHandler = Syncronized.Test(this.Name + ".Entry", m_unitNetwork, new ALRATO.NamedEventHandler(OnLogEntry));
+                    m_DataHandler = Syncronized.Subscribe("Log", string.Format("{0}.{1}", m_unitNetwork, this.Name), new ALRATO.NamedEventHandler(OnLoggerDataStart));
+                    m_LogHandler = Syncronized.Subscribe(this.Name + ".Entry", m_unitNetwork, new ALRATO.NamedEventHandler(OnLogEntry));
                     m_subscribeForData = false;
                 }
             }
@@ -316,7 +316,7 @@ namespace Logger
             }
 
             ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("MenuItem", this.Name + ".index_button", "Visible", log_line-first_line >= m_maxLines);
-            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, data);
+            Syncronized.Event("Mmi", "Button.Show").Raise(this, data);
 
             if (m_logData.Count > 0)
             {
@@ -712,31 +712,31 @@ namespace Logger
             if (selectedNetwork != m_unitNetwork)
             {
                 ALRATO.NamedEventArgs enable = new ALRATO.NamedEventArgs("MenuItem", this.Name + ".index_button", "Visible",false);
-                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, enable);             
+                Syncronized.Event("Mmi", "Button.Show").Raise(this, enable);             
                 m_unitName = selectedUnit;
                 m_subscribeForData = true;
                 // A null m_logData makes OnLogEntry ignore entries until OnLoggerDataStart
                 // supplies the new log.
                 m_logData=null;
                 this.AutoParaLogger_webBrowser.Document.Body.InnerHtml = string.Empty;
-                this.Syncronized.Test();
+                this.Syncronized.UnSubscribe();
                 this.m_unitType = baseValue.Value("Type", "");
                 // m_unitNetwork must be set before the calls below, which use it as their key.
                 this.m_unitNetwork = baseValue.Value("Network", "");
                 this.AutoParaLogger_webBrowser.Document.Title = String.Format(MMIPlugin.Resources.MMIPlug_in.LG_PrintHeader, selectedUnit);
-                Syncronized.Test("Navigation", "Select.Network", new ALRATO.NamedEventHandler(OnInitPage));
+                Syncronized.Subscribe("Navigation", "Select.Network", new ALRATO.NamedEventHandler(OnInitPage));
                 // The IsExist check keeps the start handler from being passed twice for the same
                 // network.
                 if (!this.Syncronized.IsExist(this.Name + ".start", this.m_unitNetwork, new ALRATO.NamedEventHandler(OnLoggerDataStart)))
-                    this.Syncronized.Test(this.Name + ".start", this.m_unitNetwork, new ALRATO.NamedEventHandler(OnLoggerDataStart));
-                Syncronized.Test(this.Name + ".started", m_unitNetwork, new ALRATO.NamedEventHandler(OnAPProcessStarted));
+                    this.Syncronized.Subscribe(this.Name + ".start", this.m_unitNetwork, new ALRATO.NamedEventHandler(OnLoggerDataStart));
+                Syncronized.Subscribe(this.Name + ".started", m_unitNetwork, new ALRATO.NamedEventHandler(OnAPProcessStarted));
 
                 // When hidden, the data handles are left for VisibleChanged, which takes them
                 // because m_subscribeForData is true.
                 if (this.Visible == true)
                 {
-                    m_DataHandler = Syncronized.Test("Log", string.Format("{0}.{1}", m_unitNetwork, this.Name), new ALRATO.NamedEventHandler(OnLoggerDataStart));
-                    m_LogHandler = Syncronized.Test(this.Name + ".Entry", m_unitNetwork, new ALRATO.NamedEventHandler(OnLogEntry));
+                    m_DataHandler = Syncronized.Subscribe("Log", string.Format("{0}.{1}", m_unitNetwork, this.Name), new ALRATO.NamedEventHandler(OnLoggerDataStart));
+                    m_LogHandler = Syncronized.Subscribe(this.Name + ".Entry", m_unitNetwork, new ALRATO.NamedEventHandler(OnLogEntry));
                     m_subscribeForData = false;
                 }
                 else
@@ -744,18 +744,18 @@ namespace Logger
                     m_DataHandler = null;
                     m_LogHandler = null;
                 }
-                Syncronized.Test("Unit.Parameter.Delete", m_unitType, new ALRATO.NamedEventHandler(OnDeleteUnit));
-                Syncronized.Test("Navigation", "Select.Network", new ALRATO.NamedEventHandler(OnSelectNetwork));
-                Syncronized.Test("Mmi", this.Name + ".index", new ALRATO.NamedEventHandler(OnIndexButton));
-                Syncronized.Test("Error.unit", m_unitName, new ALRATO.NamedEventHandler(OnUnitError));
-                Syncronized.Test("Parameter.Object", m_unitType, new ALRATO.NamedEventHandler(OnParameterList));
-                Syncronized.Test("Mmi", "Menu", new ALRATO.NamedEventHandler(OnMmiMenu));
+                Syncronized.Subscribe("Unit.Parameter.Delete", m_unitType, new ALRATO.NamedEventHandler(OnDeleteUnit));
+                Syncronized.Subscribe("Navigation", "Select.Network", new ALRATO.NamedEventHandler(OnSelectNetwork));
+                Syncronized.Subscribe("Mmi", this.Name + ".index", new ALRATO.NamedEventHandler(OnIndexButton));
+                Syncronized.Subscribe("Error.unit", m_unitName, new ALRATO.NamedEventHandler(OnUnitError));
+                Syncronized.Subscribe("Parameter.Object", m_unitType, new ALRATO.NamedEventHandler(OnParameterList));
+                Syncronized.Subscribe("Mmi", "Menu", new ALRATO.NamedEventHandler(OnMmiMenu));
             }
         }
 
         private void OnSelectNetwork(object sender, ALRATO.NamedEventArgs baseValue)
         {
-            Syncronized.Test("Navigation", "Select.Unit", new ALRATO.NamedEventHandler(OnInitPage));
+            Syncronized.Subscribe("Navigation", "Select.Unit", new ALRATO.NamedEventHandler(OnInitPage));
             string selectedNetwork = baseValue.Value("Network", "");
             if (this.m_unitNetwork != selectedNetwork)
             {
@@ -776,11 +776,11 @@ namespace Logger
 
         private void OnSelectUnit(object sender, ALRATO.NamedEventArgs baseValue)
         {
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
             m_DataHandler = null;
             m_LogHandler = null;
             m_subscribeForData = false;
-            Syncronized.Test("Navigation", "Select.Network", new ALRATO.NamedEventHandler(OnSelectNetwork));
+            Syncronized.Subscribe("Navigation", "Select.Network", new ALRATO.NamedEventHandler(OnSelectNetwork));
            
         }
 
@@ -1125,8 +1125,8 @@ namespace Logger
             {
                 m_unitName = "";
                 AutoParaLogger_webBrowser.Document.Body.InnerHtml = string.Empty;
-                this.Syncronized.Test();
-                this.Syncronized.Test("Navigation", "Select.Unit", new ALRATO.NamedEventHandler(OnInitPage));
+                this.Syncronized.UnSubscribe();
+                this.Syncronized.Subscribe("Navigation", "Select.Unit", new ALRATO.NamedEventHandler(OnInitPage));
                 m_subscribeForData = false;
             }
         }
@@ -1161,7 +1161,7 @@ namespace Logger
             // This passes the Log handler again only while the index is shown and visible.
             if (this.Visible == true && m_showIndex == true)
             {
-                m_DataHandler = Syncronized.Test("Log", string.Format("{0}.{1}", m_unitNetwork, this.Name), new ALRATO.NamedEventHandler(OnLoggerDataStart));
+                m_DataHandler = Syncronized.Subscribe("Log", string.Format("{0}.{1}", m_unitNetwork, this.Name), new ALRATO.NamedEventHandler(OnLoggerDataStart));
             }
         }
     }

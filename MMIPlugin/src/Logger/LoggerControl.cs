@@ -15,14 +15,14 @@ namespace Logger
         public LoggerControl()
         {
             InitializeComponent();
-            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+            Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             Application.ApplicationExit += Syncronized.InitItem(new EventHandler(Application_ApplicationExit));
         }
 
         private void Application_ApplicationExit(object sender, EventArgs e)
         {
             Syncronized.EndLoop = true;
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
         }
 
         /// <summary>
@@ -40,16 +40,16 @@ namespace Logger
                         UnitLog.Visible = true;
                         loggerSetupPage.Visible = false;
                         NamedEventArgs aeo = new NamedEventArgs("MenuItem", "UnitLog.index_button", "Visible", true);
-                        Syncronized.Event("Mmi", "Button.Show").ItemSet(this, aeo);
-                        Syncronized.Event("UnitLog", "visible").ItemSet(this, new NamedEventArgs("visible", true));
+                        Syncronized.Event("Mmi", "Button.Show").Raise(this, aeo);
+                        Syncronized.Event("UnitLog", "visible").Raise(this, new NamedEventArgs("visible", true));
                     }
                     break;
 
                 case "UnitLog.configure":
                     {
                         NamedEventArgs aeo = new NamedEventArgs("MenuItem", "UnitLog.index_button", "Visible", false);
-                        Syncronized.Event("Mmi", "Button.Show").ItemSet(this, aeo);
-                        Syncronized.Event("UnitLog", "visible").ItemSet(this, new NamedEventArgs("visible", false));
+                        Syncronized.Event("Mmi", "Button.Show").Raise(this, aeo);
+                        Syncronized.Event("UnitLog", "visible").Raise(this, new NamedEventArgs("visible", false));
                         UnitLog.Visible = false;
                         loggerSetupPage.Visible = true;
                     }
@@ -68,7 +68,7 @@ namespace Logger
             {
                 Syncronized.UnSubscribe(m_view);
             }
-            m_view = Syncronized.Test("Mmi.View", m_unitName, new NamedEventHandler(OnView));
+            m_view = Syncronized.Subscribe("Mmi.View", m_unitName, new NamedEventHandler(OnView));
         }
         #endregion
     }

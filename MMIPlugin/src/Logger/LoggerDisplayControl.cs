@@ -99,8 +99,8 @@ namespace Logger
             string file_name = Path.Combine(Application.StartupPath, DOCUMENT_NAME);
             logger_webBrowser.Url = new Uri(file_name);
 
-            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
-            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+            Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
 
             Application.ApplicationExit += Syncronized.InitItem(new EventHandler(Application_ApplicationExit));
         }
@@ -108,7 +108,7 @@ namespace Logger
         private void Application_ApplicationExit(object sender, EventArgs e)
         {
             Syncronized.EndLoop = true;
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
         }
 
         void logger_webBrowser_GotFocus(object sender, EventArgs e)
@@ -168,7 +168,7 @@ namespace Logger
             }
             // Index button visibility follows whether the range spans at least m_maxLines records.
             NamedEventArgs a = new NamedEventArgs("MenuItem", Name + ".index_button", "Visible", lastline - line >= m_maxLines);
-            Syncronized.Event("Mmi","Button.Show").ItemSet(this, a);
+            Syncronized.Event("Mmi","Button.Show").Raise(this, a);
             
             if (m_logData.Count > 0)
             {
@@ -256,7 +256,7 @@ namespace Logger
         private void BuildLogPage()
         {
             NamedEventArgs a = new NamedEventArgs("MenuItem", Name + ".index_button", "Visible", true);
-            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, a);
+            Syncronized.Event("Mmi", "Button.Show").Raise(this, a);
 
             m_showIndex = false;
             StringBuilder sb = new StringBuilder();
@@ -477,7 +477,7 @@ namespace Logger
             if (unit_name != m_unitName)
             {
                 NamedEventArgs a = new NamedEventArgs("MenuItem", Name + ".index_button", "Visible", false);
-                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, a);
+                Syncronized.Event("Mmi", "Button.Show").Raise(this, a);
 
                 m_unitName = unit_name;
                 m_subscribeForData = true;
@@ -485,22 +485,22 @@ namespace Logger
                 // arrives.
                 m_logData = null;
                 logger_webBrowser.Document.Body.InnerHtml = "";
-                Syncronized.Test();
+                Syncronized.UnSubscribe();
 
                 m_unitType = baseValue.Value("Type", "");
                 m_unitNetwork = baseValue.Value("Network", "");
 
                 logger_webBrowser.Document.Title = string.Format(MMIPlugin.Resources.MMIPlug_in.LG_PrintHeader, unit_name);
 
-                Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
-                Syncronized.Test(Name + ".Start", m_unitName, new NamedEventHandler(OnLoggerDataStart));
+                Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+                Syncronized.Subscribe(Name + ".Start", m_unitName, new NamedEventHandler(OnLoggerDataStart));
                 // Data subscriptions are made only while visible. Otherwise m_subscribeForData
                 // stays set and VisibleChanged makes them later. The returned handlers are kept
                 // for UnSubscribe.
                 if (this.Visible)
                 {
-                    m_DataHandler = Syncronized.Test("Log", m_unitName + "." + Name, new NamedEventHandler(OnLoggerDataStart));
-                    m_LogHandler = Syncronized.Test(Name + ".Entry", m_unitName, new NamedEventHandler(OnLogEntry));
+                    m_DataHandler = Syncronized.Subscribe("Log", m_unitName + "." + Name, new NamedEventHandler(OnLoggerDataStart));
+                    m_LogHandler = Syncronized.Subscribe(Name + ".Entry", m_unitName, new NamedEventHandler(OnLogEntry));
                     m_subscribeForData = false;
                 }
                 else
@@ -508,12 +508,12 @@ namespace Logger
                     m_DataHandler = null;
                     m_LogHandler = null;
                 }
-                Syncronized.Test("Unit.Parameter.Delete", m_unitType, new NamedEventHandler(OnDeleteUnit));
-                Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
-                Syncronized.Test("Mmi", Name + ".index", new NamedEventHandler(OnIndexButton));
-                Syncronized.Test("Error.unit", m_unitName, new NamedEventHandler(OnUnitError));
-                Syncronized.Test("Parameter.Object", m_unitType, new NamedEventHandler(OnParameterList));
-                Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
+                Syncronized.Subscribe("Unit.Parameter.Delete", m_unitType, new NamedEventHandler(OnDeleteUnit));
+                Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+                Syncronized.Subscribe("Mmi", Name + ".index", new NamedEventHandler(OnIndexButton));
+                Syncronized.Subscribe("Error.unit", m_unitName, new NamedEventHandler(OnUnitError));
+                Syncronized.Subscribe("Parameter.Object", m_unitType, new NamedEventHandler(OnParameterList));
+                Syncronized.Subscribe("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
             }
         }
 
@@ -534,10 +534,10 @@ namespace Logger
         {
             m_unitName = "";
             logger_webBrowser.Document.Body.InnerHtml = "";
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
             m_DataHandler = null;
             m_LogHandler = null;
-            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+            Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             // Cleared so showing the control does not subscribe for a unit that is no longer
             // selected.
             m_subscribeForData = false;
@@ -600,10 +600,10 @@ namespace Logger
             {
                 m_unitName = "";
                 logger_webBrowser.Document.Body.InnerHtml = "";
-                Syncronized.Test();
+                Syncronized.UnSubscribe();
                 m_DataHandler = null;
                 m_LogHandler = null;
-                Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+                Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
                 m_subscribeForData = false;
             }
         }
@@ -767,8 +767,8 @@ namespace Logger
             {
                 if (m_subscribeForData)
                 {
-                    m_DataHandler = Syncronized.Test("Log", m_unitName + "." + Name, new NamedEventHandler(OnLoggerDataStart));
-                    m_LogHandler = Syncronized.Test(Name + ".Entry", m_unitName, new NamedEventHandler(OnLogEntry));
+                    m_DataHandler = Syncronized.Subscribe("Log", m_unitName + "." + Name, new NamedEventHandler(OnLoggerDataStart));
+                    m_LogHandler = Syncronized.Subscribe(Name + ".Entry", m_unitName, new NamedEventHandler(OnLogEntry));
                     m_subscribeForData = false;
                 }
             }

@@ -156,9 +156,9 @@ namespace Logger
             m_ParmInfo = new ParameterData();
             m_ParmInfo.Access = 0;
 
-            this.Syncronized.Test("Navigation", "Select.Network",
+            this.Syncronized.Subscribe("Navigation", "Select.Network",
                        new ALRATO.NamedEventHandler(OnSelectNetwork));
-            this.Syncronized.Test("Navigation", "Select.Unit",
+            this.Syncronized.Subscribe("Navigation", "Select.Unit",
                        new ALRATO.NamedEventHandler(OnInitPage));
 
             this.Disposed += new EventHandler(LoggerSetupPage_Disposed);
@@ -170,12 +170,12 @@ namespace Logger
         private void Application_ApplicationExit(Object sender, EventArgs e)
         {
             Syncronized.EndLoop = true;
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
         }
 
         private void LoggerSetupPage_Disposed(Object sender, EventArgs e)
         {
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
         } // LoggerSetupPage_Disposed
 
         /// <summary>
@@ -360,7 +360,7 @@ namespace Logger
                                       "UnitID", this.m_unitName);
                 this.Syncronized.Event("Unit.Parameter.Request",
                                        this.m_ProductKey.ProductTypeID(this.m_unitType)).
-                                       ItemSet(this, v);
+                                       Raise(this, v);
             }
             catch (Exception e)
             {
@@ -427,7 +427,7 @@ namespace Logger
                                       "UnitID", this.m_unitName);
                 this.Syncronized.Event("Unit.Parameter.Request",
                                        this.m_ProductKey.ProductTypeID(this.m_unitType)).
-                                       ItemSet(this, v);
+                                       Raise(this, v);
             }
             catch (Exception e)
             {
@@ -458,10 +458,10 @@ namespace Logger
                                                            Environment.GetFolderPath(Environment.SpecialFolder.Personal));
                 // show start button
                 ALRATO.NamedEventArgs menu = new ALRATO.NamedEventArgs("MenuItem", "UnitLog.start_button", "Visible", true);
-                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, menu);
+                Syncronized.Event("Mmi", "Button.Show").Raise(this, menu);
                 // save file name
                 m_settings.Filename = s;
-                Syncronized.Test();
+                Syncronized.UnSubscribe();
                 // Cleared so the document handlers do not build the page until OnParameterList
                 // delivers definitions for the new unit.
                 m_Parameter = null;
@@ -470,28 +470,28 @@ namespace Logger
                 m_unitNetwork = baseValue.Value("Network", "");
                 // Handlers keyed by the new unit's name and type are registered here, and
                 // Select.Unit and Select.Network are registered again along with them.
-                Syncronized.Test("ProductKey", "List",
+                Syncronized.Subscribe("ProductKey", "List",
                                    new ALRATO.NamedEventHandler(OnProductKeyList));
                 InitProductKey();
-                this.Syncronized.Test("UnitLog.Start", m_unitName,
+                this.Syncronized.Subscribe("UnitLog.Start", m_unitName,
                                     new ALRATO.NamedEventHandler(OnLoggerStart));
-                this.Syncronized.Test("Parameter.Object",
+                this.Syncronized.Subscribe("Parameter.Object",
                                this.m_ProductKey.ProductTypeID(m_unitType),
                                new ALRATO.NamedEventHandler(OnParameterList));
-                this.Syncronized.Test("Unit.Value.List", m_unitName,
+                this.Syncronized.Subscribe("Unit.Value.List", m_unitName,
                                new ALRATO.NamedEventHandler(OnValueList));
-                this.Syncronized.Test("Navigation", "Select.Unit",
+                this.Syncronized.Subscribe("Navigation", "Select.Unit",
                                new ALRATO.NamedEventHandler(OnInitPage));
-                this.Syncronized.Test("Unit.Parameter.Delete", m_unitType,
+                this.Syncronized.Subscribe("Unit.Parameter.Delete", m_unitType,
                                new ALRATO.NamedEventHandler(OnDeleteUnit));
-                this.Syncronized.Test("Navigation", "Select.Network",
+                this.Syncronized.Subscribe("Navigation", "Select.Network",
                                new ALRATO.NamedEventHandler(OnSelectNetwork));
-                this.Syncronized.Test("Mmi", "Button.Start",
+                this.Syncronized.Subscribe("Mmi", "Button.Start",
                                new ALRATO.NamedEventHandler(OnStartButton));
-                this.Syncronized.Test("Mmi", "Menu", new ALRATO.NamedEventHandler(OnMmiMenu));
-                this.Syncronized.Test("Error.unit", m_unitName,
+                this.Syncronized.Subscribe("Mmi", "Menu", new ALRATO.NamedEventHandler(OnMmiMenu));
+                this.Syncronized.Subscribe("Error.unit", m_unitName,
                                      new ALRATO.NamedEventHandler(OnUnitError));
-                this.Syncronized.Test("UnitLog.Stop", m_unitName,
+                this.Syncronized.Subscribe("UnitLog.Stop", m_unitName,
                                            new ALRATO.NamedEventHandler(OnLoggerStop));
             }
         }
@@ -524,7 +524,7 @@ namespace Logger
             //UnitLog.stop_button
             ALRATO.NamedEventArgs m = new ALRATO.NamedEventArgs("MenuItem",
                                   "UnitLog.stop_button", "Visible", true);
-            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, m);
+            Syncronized.Event("Mmi", "Button.Show").Raise(this, m);
          
             // Reloads only a page that has finished loading, so the tree is rebuilt with disabled
             // checkboxes for the running logger.
@@ -607,15 +607,15 @@ namespace Logger
                 //UnitLog.start_button
                 ALRATO.NamedEventArgs m = new ALRATO.NamedEventArgs("MenuItem",
                                       "UnitLog.start_button", "Visible", false);
-                this.Syncronized.Event("Mmi", "Button.Show").ItemSet(this, m);
+                this.Syncronized.Event("Mmi", "Button.Show").Raise(this, m);
 
                 // Clearing the name lets a later Select.Unit for the same ID pass the check in
                 // OnInitPage and rebuild the page.
                 m_unitName = "";
                 // clear the page
                 Logger_webBrowser.Document.Body.InnerHtml = ""; 
-                Syncronized.Test();
-                Syncronized.Test("Navigation", "Select.Unit",
+                Syncronized.UnSubscribe();
+                Syncronized.Subscribe("Navigation", "Select.Unit",
                                  new ALRATO.NamedEventHandler(OnInitPage));
             }
         } // OnDeleteUnit
@@ -630,10 +630,10 @@ namespace Logger
             // Clearing the name makes the next unit selection run the full setup in OnInitPage,
             // even for the same unit.
             m_unitName = "";
-            this.Syncronized.Test();
-            this.Syncronized.Test("Navigation", "Select.Network",
+            this.Syncronized.UnSubscribe();
+            this.Syncronized.Subscribe("Navigation", "Select.Network",
                                   new ALRATO.NamedEventHandler(OnSelectNetwork));
-            this.Syncronized.Test("Navigation", "Select.Unit",
+            this.Syncronized.Subscribe("Navigation", "Select.Unit",
                                          new ALRATO.NamedEventHandler(OnInitPage));
         } // OnSelectNetwork()
 
@@ -654,7 +654,7 @@ namespace Logger
                         LoggerHandler bT = new LoggerHandler(m_unitName,
                                                              m_unitType,
                                                              m_unitNetwork);
-                        bT.EndOpr("Logger" + m_unitName);
+                        bT.Init("Logger" + m_unitName);
                         // Blocks the UI thread until the handler signals Ready.
                         bT.Ready.WaitOne();
 
@@ -715,17 +715,17 @@ namespace Logger
                                               "Type", m_unitType);
                         v.Add("LogName", "UnitLog");
                         // start generic logger first
-                        this.Syncronized.Event("Log", "New").ItemSet(this, v);
+                        this.Syncronized.Event("Log", "New").Raise(this, v);
 
                         // start unit logger
-                        this.Syncronized.Event("UnitLog.Start", m_unitName).ItemSet(this, v);
+                        this.Syncronized.Event("UnitLog.Start", m_unitName).Raise(this, v);
                     }
                     else
                     {
                         //UnitLog.start_button
                         ALRATO.NamedEventArgs m = new ALRATO.NamedEventArgs("MenuItem",
                                               "UnitLog.start_button", "Visible", true);
-                        this.Syncronized.Event("Mmi", "Button.Show").ItemSet(this, m);
+                        this.Syncronized.Event("Mmi", "Button.Show").Raise(this, m);
                         
                         MessageBox.Show(this,
                                         MMIPlug_in.LG_NoSelection,
@@ -740,7 +740,7 @@ namespace Logger
                     ALRATO.NamedEventArgs v1 = new ALRATO.NamedEventArgs("UnitID", m_unitName,
                                           "Network", m_unitNetwork,
                                           "Type", m_unitType);
-                    this.Syncronized.Event("UnitLog.Stop", m_unitName).ItemSet(this, v1);
+                    this.Syncronized.Event("UnitLog.Stop", m_unitName).Raise(this, v1);
                     break;
 
                 case "UnitLog.new":
@@ -828,7 +828,7 @@ namespace Logger
             //UnitLog.start_button
             ALRATO.NamedEventArgs m = new ALRATO.NamedEventArgs("MenuItem",
                                   "UnitLog.start_button", "Visible", true);
-            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, m);
+            Syncronized.Event("Mmi", "Button.Show").Raise(this, m);
         }
 
         /// <summary>

@@ -47,7 +47,7 @@ namespace MMIPlugin
         private void ok_Click(object sender, EventArgs e)
         {
             NamedEventArgs args = new NamedEventArgs("Address", (int)m_address.Value);
-            EventBus.TestIntegrity(string.Format("Network.{0}", m_network)).Event("RefreshAddress").ItemSet(this, args);
+            EventBus.GetObject(string.Format("Network.{0}", m_network)).Event("RefreshAddress").Raise(this, args);
         }
     }
 }

@@ -365,7 +365,7 @@ namespace MMIPlugin
 
                     // Announced only after every check has passed and the settings were written;
                     // the configuration is saved afterwards.
-                    EventBus.TestIntegrity("Network").Event("New").ItemSet(this, aeo);
+                    EventBus.GetObject("Network").Event("New").Raise(this, aeo);
 
                     sysConfig.Save();
                 }
@@ -398,7 +398,7 @@ namespace MMIPlugin
                         // COM3.
                         NamedEventArgs aeo = new NamedEventArgs("Display", Name, "Name", @"\\.\" + ConectUsing_comboBox.Text);
 
-                        EventBus.TestIntegrity("Network").Event("New").ItemSet(this, aeo);
+                        EventBus.GetObject("Network").Event("New").Raise(this, aeo);
                     }
                 }
 

@@ -346,14 +346,14 @@ namespace MMIPlugin
                     ? string.Format("{0}:{1}-{2}", lst, Port_numericUpDown.Value, protocol) : Description_textBox.Text;
 
                 var data = new NamedEventArgs("Name", protocol_name, "Display", desc);
-                EventBus.TestIntegrity("Network").Event("New").ItemSet(this, data);
+                EventBus.GetObject("Network").Event("New").Raise(this, data);
             }
             else
             {
                 var desc = (string.IsNullOrEmpty(Description_textBox.Text.Trim()))
                     ? ConectUsing_comboBox.Text : Description_textBox.Text;
                 var data = new NamedEventArgs("Display", desc, "Name", "\\\\.\\" + ConectUsing_comboBox.Text);
-                EventBus.TestIntegrity("Network").Event("New").ItemSet(this, data);
+                EventBus.GetObject("Network").Event("New").Raise(this, data);
                 sys_cfg.SetElement(ConectUsing_comboBox.Text, "COM_Protocol", Protocol_comboBox.Text);
                 sys_cfg.SetElement(ConectUsing_comboBox.Text, "host_description", Description_textBox.Text);
             }

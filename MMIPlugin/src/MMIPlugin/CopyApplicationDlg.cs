@@ -82,7 +82,7 @@ namespace MMIPlugin
                 // meanwhile.
                 Thread.Sleep(3000);
                 this.Close();
-                Syncronized.Test();
+                Syncronized.UnSubscribe();
             }
             
             
@@ -95,9 +95,9 @@ namespace MMIPlugin
             
             // With a non-zero initial status, the dialog closes during Load after the delay.
             GetStatusColor(m_Result);
-            Syncronized.Test("CopyApplication", "Status.Show", new ALRATO.NamedEventHandler(OnShowStatus));
+            Syncronized.Subscribe("CopyApplication", "Status.Show", new ALRATO.NamedEventHandler(OnShowStatus));
             //wait for dialog box to disappear and self destruct
-            Syncronized.Test("CopyApplication", "Status.Close", new ALRATO.NamedEventHandler(OnCloseStatus)); 
+            Syncronized.Subscribe("CopyApplication", "Status.Close", new ALRATO.NamedEventHandler(OnCloseStatus)); 
         }
 
         private void OnShowStatus(object sender, ALRATO.NamedEventArgs baseValue)
@@ -116,7 +116,7 @@ namespace MMIPlugin
         private void OnCloseStatus(object sender, ALRATO.NamedEventArgs baseValue)
         {
             Close();
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
         }
 
         /// <summary>

@@ -136,21 +136,21 @@ namespace MMIPlugin
 			m_stopLoggerHandler = new ALRATO.NamedEventHandler(OnStopLogger);
 
 			m_getHandler = Syncronized.InitItem(new ALRATO.NamedEventHandler(OnGetParameter));
-			Syncronized.Test("Network", "New", new ALRATO.NamedEventHandler(OnNewNetwork));
-			Syncronized.Test("Network", "Delete", new ALRATO.NamedEventHandler(OnDeleteNetwork));
-			Syncronized.Test("Network", "Connected", new ALRATO.NamedEventHandler(OnConnectedNetwork));
+			Syncronized.Subscribe("Network", "New", new ALRATO.NamedEventHandler(OnNewNetwork));
+			Syncronized.Subscribe("Network", "Delete", new ALRATO.NamedEventHandler(OnDeleteNetwork));
+			Syncronized.Subscribe("Network", "Connected", new ALRATO.NamedEventHandler(OnConnectedNetwork));
 
-			Syncronized.Test("Unit", "New", new ALRATO.NamedEventHandler(OnNewUnit));
-			Syncronized.Test("Unit", "Delete", new ALRATO.NamedEventHandler(OnDeleteUnit));
+			Syncronized.Subscribe("Unit", "New", new ALRATO.NamedEventHandler(OnNewUnit));
+			Syncronized.Subscribe("Unit", "Delete", new ALRATO.NamedEventHandler(OnDeleteUnit));
 
-			Syncronized.Test("UnitPage", "Current", new ALRATO.NamedEventHandler(OnSelectUnitPage));
+			Syncronized.Subscribe("UnitPage", "Current", new ALRATO.NamedEventHandler(OnSelectUnitPage));
 
-			Syncronized.Test("ProductKey", "List", new ALRATO.NamedEventHandler(OnProductKeyList));
+			Syncronized.Subscribe("ProductKey", "List", new ALRATO.NamedEventHandler(OnProductKeyList));
 
 			Syncronized.Rename("Navigation", "Select.Network.Init", new ALRATO.NamedEventHandler(OnSubscribeSelectNetwork));
 			Syncronized.Rename("Navigation", "Select.Unit.Init", new ALRATO.NamedEventHandler(OnSubscribeSelectUnit));
 
-			Syncronized.Test("Error", "product.type", new ALRATO.NamedEventHandler(OnErrorProductType));
+			Syncronized.Subscribe("Error", "product.type", new ALRATO.NamedEventHandler(OnErrorProductType));
 
 			Enter += new EventHandler(DorreviaTreeControl_Enter);
 			Leave += new EventHandler(DorreviaTreeControl_Leave);
@@ -164,7 +164,7 @@ namespace MMIPlugin
 		{
 			// Stops the focus timer at exit; later calls to m_Timer.Change would find it null.
 			Syncronized.EndLoop = true;
-			Syncronized.Test();
+			Syncronized.UnSubscribe();
 
 			// Stop focus handler
 			if (m_Timer != null)
@@ -315,7 +315,7 @@ namespace MMIPlugin
 						ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs(
 							"Name", networks[index],
 							"Display", displays[index]);
-						EventBus.TestIntegrity("Network").Event("New").ItemSet(this, data);
+						EventBus.GetObject("Network").Event("New").Raise(this, data);
 					}
 				}
 			}
@@ -361,7 +361,7 @@ namespace MMIPlugin
 			m_SelectedUnit = "";
 			m_SelectedUnitMenu = null;
 			ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("Network", network);
-			Syncronized.Event("Navigation", "Select.Network").ItemSet(this, data);
+			Syncronized.Event("Navigation", "Select.Network").Raise(this, data);
 			DorreviaTree_webBrowser.Focus();
 		}
 
@@ -385,7 +385,7 @@ namespace MMIPlugin
 									 "ProductName", unit.ProductName,
 									 "UnitID", unitID);
 
-			Syncronized.Event("Navigation", "Select.Unit").ItemSet(this, data);
+			Syncronized.Event("Navigation", "Select.Unit").Raise(this, data);
 
 	
 			// Can Parameter file be download ?
@@ -432,7 +432,7 @@ namespace MMIPlugin
                                              "ProductName", unit.ProductName,
                                              "UnitID", unitID,
                                              "UnitPage", unitMenu);
-                    Syncronized.Event("Navigation", "Select.Unit").ItemSet(this, data);
+                    Syncronized.Event("Navigation", "Select.Unit").Raise(this, data);
 
                     // Open page (Logger / Manual download)
                     m_Timer.Change(500, -1);
@@ -512,7 +512,7 @@ namespace MMIPlugin
 											 "UnitID", unitID,
                                              "Network", network,
                                              "AckHandler", m_getHandler);
-					Syncronized.Event("Unit.Parameter.Request", currentUnit.Type).ItemSet(this, data);
+					Syncronized.Event("Unit.Parameter.Request", currentUnit.Type).Raise(this, data);
 				}
 			}
 		}
@@ -697,7 +697,7 @@ namespace MMIPlugin
 				{
 					ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("EventID", "network_already_open",
 													"Network", display);
-					Syncronized.Event("Error", "Network").ItemSet(this, data);
+					Syncronized.Event("Error", "Network").Raise(this, data);
 
 					Syncronized.Log("Error", "network_already_open");
 				}
@@ -727,7 +727,7 @@ namespace MMIPlugin
 				// parameter deletion for each unit, then drop the lookup entry and save the
 				// config. The units are read before the entry is removed.
 				string id = string.Format("Network.{0}", name);
-				Syncronized.Event(id, "Terminate").ItemSet(this, null);
+				Syncronized.Event(id, "Terminate").Raise(this, null);
 
 				// Clear selection
 				if (m_SelectedNetwork == name)
@@ -746,7 +746,7 @@ namespace MMIPlugin
 						ALRATO.NamedEventArgs unitData = new ALRATO.NamedEventArgs("UnitID", unit.Key,
 													"Network", name,
 													"Type", unit.Value.Type);
-						Syncronized.Event("Unit.Parameter.Delete", unit.Value.Type).ItemSet(this, unitData);
+						Syncronized.Event("Unit.Parameter.Delete", unit.Value.Type).Raise(this, unitData);
 					}
 					m_networkLookup.Remove(name);
 					UpdateConfig();
@@ -921,7 +921,7 @@ namespace MMIPlugin
 					if (unitTypeInfo.IsOk && !m_ParameterInfo.ContainsKey(unitTypeInfo.ProductKey.ProductTypeID(type)))
 					{
 						m_ParameterInfo[unitTypeInfo.ProductKey.ProductTypeID(type)] = unitTypeInfo;
-                        unitTypeInfo.Handler = Syncronized.Test("Parameter.Object", unitTypeInfo.ProductKey.ProductTypeID(type), new ALRATO.NamedEventHandler(OnParameterDefinition));
+                        unitTypeInfo.Handler = Syncronized.Subscribe("Parameter.Object", unitTypeInfo.ProductKey.ProductTypeID(type), new ALRATO.NamedEventHandler(OnParameterDefinition));
 					}
 				}
 
@@ -965,10 +965,10 @@ namespace MMIPlugin
 							FactoryRegistry.GetObject("ParameterFileHandler", unitTypeInfo.ProductKey.ProductTypeID(type));
 
 							// Add message stop/start logging
-							unit.startLogHandler = Syncronized.Test("UnitLog.Start", unitID, m_startLoggerHandler);
-							unit.stopLogHandler = Syncronized.Test("UnitLog.Stop", unitID, m_stopLoggerHandler);
+							unit.startLogHandler = Syncronized.Subscribe("UnitLog.Start", unitID, m_startLoggerHandler);
+							unit.stopLogHandler = Syncronized.Subscribe("UnitLog.Stop", unitID, m_stopLoggerHandler);
 
-							Syncronized.Event("Unit.Parameter.New", unitTypeInfo.ProductKey.ProductTypeID(type)).ItemSet(this, baseValue);
+							Syncronized.Event("Unit.Parameter.New", unitTypeInfo.ProductKey.ProductTypeID(type)).Raise(this, baseValue);
 						}
 					}
 				}
@@ -1146,7 +1146,7 @@ namespace MMIPlugin
 					{
 						// Load product key
 						ProductKey key = new ProductKey(keySymbol);
-						Syncronized.Event("Unit.Parameter.Delete", key.ProductTypeID(type)).ItemSet(this, baseValue);
+						Syncronized.Event("Unit.Parameter.Delete", key.ProductTypeID(type)).Raise(this, baseValue);
 					}
 
 					DeleteNetworkItem(currentUnit.Id);
@@ -1222,7 +1222,7 @@ namespace MMIPlugin
 					ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("UnitID", unit,
 											"Network", item.Key);
 					string terminateID = string.Format("Network.{0}", item.Key);
-					Syncronized.Event(terminateID, "RefreshNode").ItemSet(this, data);
+					Syncronized.Event(terminateID, "RefreshNode").Raise(this, data);
 				}
 			}
 
@@ -1355,7 +1355,7 @@ namespace MMIPlugin
 		{
 			// With nothing selected, the id becomes "Network.".
 			string id = string.Format("Network.{0}", m_SelectedNetwork);
-			Syncronized.Event(id, "Rescan").ItemSet(this, null);
+			Syncronized.Event(id, "Rescan").Raise(this, null);
 		}
 
 		private void disconnectToolStripMenuItem_Click(object sender, EventArgs e)
@@ -1363,7 +1363,7 @@ namespace MMIPlugin
 			if (m_SelectedNetwork != null)
 			{
 				ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("Name", m_SelectedNetwork);
-				Syncronized.Event("Network", "Delete").ItemSet(this, data);
+				Syncronized.Event("Network", "Delete").Raise(this, data);
 			}
 		}
 
@@ -1372,7 +1372,7 @@ namespace MMIPlugin
 			if (m_SelectedNetwork != null)
 			{
 				ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("Name", m_SelectedNetwork);
-				Syncronized.Event("Network", "Delete").ItemSet(this, data);
+				Syncronized.Event("Network", "Delete").Raise(this, data);
 			}
 		}
 
@@ -1390,7 +1390,7 @@ namespace MMIPlugin
 				ALRATO.NamedEventArgs data = new ALRATO.NamedEventArgs("UnitID", m_SelectedUnit,
 										"Network", m_SelectedNetwork);
 				string id = string.Format("Network.{0}", m_SelectedNetwork);
-				Syncronized.Event(id, "RefreshNode").ItemSet(this, data);
+				Syncronized.Event(id, "RefreshNode").Raise(this, data);
 			}
 		}
 
@@ -1433,9 +1433,9 @@ namespace MMIPlugin
 										"Type", type);
 
 				// Click on source, to avoid new click's on product key handler ?!
-				currentUnit.ErrorHandler = Syncronized.Test("Error.unit", m_SelectedUnit, new ALRATO.NamedEventHandler(OnUnitError));
+				currentUnit.ErrorHandler = Syncronized.Subscribe("Error.unit", m_SelectedUnit, new ALRATO.NamedEventHandler(OnUnitError));
 				string id = string.Format("Network.{0}", m_SelectedNetwork);
-				Syncronized.Event(id, "Download.Parameter.File").ItemSet(this, data);
+				Syncronized.Event(id, "Download.Parameter.File").Raise(this, data);
 
 				// Stays disabled until OnUnitError re-enables it for the selected unit.
 				downloadToolStripMenuItem.Enabled = false;

@@ -302,9 +302,9 @@ namespace MMIPlugin
             Navigation_webBrowser.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(Navigation_webBrowser_DocumentCompleted);
             string ss = System.Windows.Forms.Application.StartupPath + "\\Navigation.htm";
             Navigation_webBrowser.Url = new Uri(ss, UriKind.Absolute);
-            Syncronized.Test("UnitPage", "Current", new ALRATO.NamedEventHandler(OnCurrentPage));
+            Syncronized.Subscribe("UnitPage", "Current", new ALRATO.NamedEventHandler(OnCurrentPage));
 
-            Syncronized.Test("Navigation", "Select.Unit", new ALRATO.NamedEventHandler(OnInitPage));
+            Syncronized.Subscribe("Navigation", "Select.Unit", new ALRATO.NamedEventHandler(OnInitPage));
 
         }
 
@@ -327,7 +327,7 @@ namespace MMIPlugin
         public  void SetDirectory(String dir)
         {
             ALRATO.NamedEventArgs x = new ALRATO.NamedEventArgs("UnitPage",dir, "UnitID", m_unitName, "Network", m_network);
-             ALRATO.EventBus.TestIntegrity("UnitPage").Event("Current").ItemSet(this, x);
+             ALRATO.EventBus.GetObject("UnitPage").Event("Current").Raise(this, x);
             OnCurrentPage(this, new ALRATO.NamedEventArgs("UnitPage", dir));
         }
 
@@ -338,7 +338,7 @@ namespace MMIPlugin
         /// </summary>
         private void OnInitPage(object sender, ALRATO.NamedEventArgs baseValue)
         {
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
             m_parameterDir = baseValue.Value("UnitPage","");
             m_unitType = baseValue.Value("Type","");
             m_unitName = baseValue.Value("UnitID","");
@@ -350,13 +350,13 @@ namespace MMIPlugin
                 ProductKey productKey = new ProductKey(productKeyText);
                 if (productKey.Valid)
                 {
-                    Syncronized.Test("Parameter.Object", productKey.ProductTypeID(m_unitType), new ALRATO.NamedEventHandler(OnParameterList));
-                    Syncronized.Test("UnitPage", "Current", new ALRATO.NamedEventHandler(OnCurrentPage));
+                    Syncronized.Subscribe("Parameter.Object", productKey.ProductTypeID(m_unitType), new ALRATO.NamedEventHandler(OnParameterList));
+                    Syncronized.Subscribe("UnitPage", "Current", new ALRATO.NamedEventHandler(OnCurrentPage));
                 }
             }
                 // Always re-registered, whether or not the key was valid, so the next unit
                 // selection is still received.
-                Syncronized.Test("Navigation", "Select.Unit", new ALRATO.NamedEventHandler(OnInitPage));
+                Syncronized.Subscribe("Navigation", "Select.Unit", new ALRATO.NamedEventHandler(OnInitPage));
         }
         private void OnParameterList(object sender, ALRATO.NamedEventArgs baseValue)
         {

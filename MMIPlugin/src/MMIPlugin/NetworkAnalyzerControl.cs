@@ -117,14 +117,14 @@ namespace MMIPlugin
             
 
             //Subscribe this class with events
-            Syncronized.Test("Navigation", "Select.Network", new ALRATO.NamedEventHandler(OnSelectNetwork));
-            Syncronized.Test("Network", "Delete", new ALRATO.NamedEventHandler(OnDeleteNetwork));
-            Syncronized.Test("Unit", "New", new ALRATO.NamedEventHandler(OnNewUnit));
-            Syncronized.Test("Unit", "Delete", new ALRATO.NamedEventHandler(OnDeleteUnit));
-            Syncronized.Test("Unit", "NetworkAnalyzer.Error.New", new ALRATO.NamedEventHandler(OnNewError));
-            Syncronized.Test("Unit", "NetworkAnalyzer.Error.Delete", new ALRATO.NamedEventHandler(OnDeleteError));
-            Syncronized.Test("Unit", "NetworkAnalyzer.DevRespTime", new ALRATO.NamedEventHandler(OnDeviceResponseTime));
-            Syncronized.Test("Network", "Error.Counter", new ALRATO.NamedEventHandler(OnError));
+            Syncronized.Subscribe("Navigation", "Select.Network", new ALRATO.NamedEventHandler(OnSelectNetwork));
+            Syncronized.Subscribe("Network", "Delete", new ALRATO.NamedEventHandler(OnDeleteNetwork));
+            Syncronized.Subscribe("Unit", "New", new ALRATO.NamedEventHandler(OnNewUnit));
+            Syncronized.Subscribe("Unit", "Delete", new ALRATO.NamedEventHandler(OnDeleteUnit));
+            Syncronized.Subscribe("Unit", "NetworkAnalyzer.Error.New", new ALRATO.NamedEventHandler(OnNewError));
+            Syncronized.Subscribe("Unit", "NetworkAnalyzer.Error.Delete", new ALRATO.NamedEventHandler(OnDeleteError));
+            Syncronized.Subscribe("Unit", "NetworkAnalyzer.DevRespTime", new ALRATO.NamedEventHandler(OnDeviceResponseTime));
+            Syncronized.Subscribe("Network", "Error.Counter", new ALRATO.NamedEventHandler(OnError));
 
             Application.ApplicationExit += ((Renrenia.ModuleBase)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
         }
@@ -145,7 +145,7 @@ namespace MMIPlugin
                 m_deleteUnitTimer = null;
             }
             ((Renrenia.ModuleBase)Syncronized).EndLoop = true;
-            ((Renrenia.ModuleBase)Syncronized).Test();
+            ((Renrenia.ModuleBase)Syncronized).UnSubscribe();
         }
 
         private void OnSelectNetwork(object sender, ALRATO.NamedEventArgs baseValue)
@@ -171,7 +171,7 @@ namespace MMIPlugin
                 m_unitNetwork = unit;
                 // For a network named "X" the event source is "Network.X".
                 string unitEvent = string.Format("Network.{0}", m_unitNetwork);
-                m_ConnectedHandler = Syncronized.Test(unitEvent, "Connected", new ALRATO.NamedEventHandler(OnConnectedNetwork));
+                m_ConnectedHandler = Syncronized.Subscribe(unitEvent, "Connected", new ALRATO.NamedEventHandler(OnConnectedNetwork));
 
                 //Need to check if page is already loaded
                 //When popup windows is called first time, browser has not been fully initialized
@@ -571,7 +571,7 @@ namespace MMIPlugin
         private void OnDeleteTimer(object args)
         {
             ALRATO.NamedEventArgs valueSet = (ALRATO.NamedEventArgs)args;
-            Syncronized.Event("Unit", "NetworkAnalyzer.Error.Delete").ItemSet(this, valueSet);
+            Syncronized.Event("Unit", "NetworkAnalyzer.Error.Delete").Raise(this, valueSet);
         }
 
         private void OnDeleteError(object sender, ALRATO.NamedEventArgs baseValue)

@@ -85,13 +85,13 @@ namespace MMIPlugin
             // runs.
             NetworkInfo_webBrowser.Url = new Uri(currentPath, UriKind.Absolute);
 
-            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
-            Syncronized.Test("Network", "Delete", new NamedEventHandler(OnDeleteNetwork));
-            Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
+            Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Subscribe("Network", "Delete", new NamedEventHandler(OnDeleteNetwork));
+            Syncronized.Subscribe("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
             Application.ApplicationExit += Syncronized.InitItem(new EventHandler(delegate(object sender, EventArgs e)
             {
                 Syncronized.EndLoop = true;
-                Syncronized.Test();
+                Syncronized.UnSubscribe();
             }));
         }
 
@@ -552,7 +552,7 @@ namespace MMIPlugin
 
                     m_unitNetwork = newUnitNetwork;
                     string connectedPath = string.Format("Network.{0}", m_unitNetwork);
-                    m_ConnectedHandler = Syncronized.Test(connectedPath, "Connected", new NamedEventHandler(OnConnectedNetwork));
+                    m_ConnectedHandler = Syncronized.Subscribe(connectedPath, "Connected", new NamedEventHandler(OnConnectedNetwork));
                     if (m_PageFinished)
                         this.BuildPage();
                 }

@@ -228,8 +228,8 @@ namespace MMIPlugin
 			m_ParmInfo.Access = ParameterData.UserAccessLevel.None;
 			m_ParmInfo.AddParameterTimeoutHandler(OnParameterTimeout);
 			m_ParmInfo.AddAccessHandler(OnHasAccess);
-			Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
-			Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+			Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+			Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
 
 			m_FocusHandler = ((ModuleBase)Syncronized).AddTimer(OnFocusHandler);
 			m_Timer = new System.Threading.Timer(m_FocusHandler, null, -1, -1);
@@ -256,7 +256,7 @@ namespace MMIPlugin
 						"UnitID", m_unitName,
 						"Network", m_unitNetwork);
 					string refresh = string.Format("Network.{0}", m_unitNetwork);
-					Syncronized.Event(refresh, "RefreshNode").ItemSet(this, args);
+					Syncronized.Event(refresh, "RefreshNode").Raise(this, args);
 					m_refreshUnitName = m_unitName;
 					m_refreshParameterDir = m_parameterDir;
 				}
@@ -281,7 +281,7 @@ namespace MMIPlugin
 		private void Application_ApplicationExit(object sender, EventArgs e)
 		{
 			((ModuleBase)Syncronized).EndLoop = true;
-			((ModuleBase)Syncronized).Test();
+			((ModuleBase)Syncronized).UnSubscribe();
 			if (m_UpdateTimer != null)
 			{
 				m_UpdateTimer.Dispose();
@@ -313,7 +313,7 @@ namespace MMIPlugin
 				"UnitID", m_unitName,
 				"Network", m_unitNetwork,
 				"ProductName", m_productName);
-			EventBus.TestIntegrity("UnitPage").Event("Current").ItemSet(this, args);
+			EventBus.GetObject("UnitPage").Event("Current").Raise(this, args);
 			m_Timer.Change(500, -1);
 		}
         public void Debug(string text)
@@ -336,7 +336,7 @@ namespace MMIPlugin
 					"UnitID", m_unitName,
 					"Network", m_unitNetwork,
 					"ProductName", m_productName);
-				EventBus.TestIntegrity("UnitPage").Event("Current").ItemSet(this, args);
+				EventBus.GetObject("UnitPage").Event("Current").Raise(this, args);
 			}
 		}
 
@@ -402,7 +402,7 @@ namespace MMIPlugin
 						"Name", objectname,
 						"Data", Value,
 						"UnitID", m_unitName);
-					EventBus.TestIntegrity("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
+					EventBus.GetObject("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).Raise(this, args);
 				}
 				else
 				{
@@ -412,7 +412,7 @@ namespace MMIPlugin
 							"Name", objectname,
 							"Data", Convert.ToDouble(Value),
 							"UnitID", m_unitName);
-						EventBus.TestIntegrity("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
+						EventBus.GetObject("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).Raise(this, args);
 					}
 					catch
 					{
@@ -420,7 +420,7 @@ namespace MMIPlugin
 							"Name", objectname,
 							"Data", Value,
 							"UnitID", m_unitName);
-						EventBus.TestIntegrity("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
+						EventBus.GetObject("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).Raise(this, args);
 					}
 				}
 			}
@@ -1133,18 +1133,18 @@ namespace MMIPlugin
                                 "UnitID", m_unitName,
                                 "Type", m_unitType,
                                 "Network", m_unitNetwork);
-                Syncronized.Event("Navigation", "Select.Unit").ItemSet(this, args1);
+                Syncronized.Event("Navigation", "Select.Unit").Raise(this, args1);
 
                 NamedEventArgs args2 = new NamedEventArgs(
                     "MenuItem", "ParameterPage",
                     "Visible", true,
                     "Network", m_unitNetwork);
-                Syncronized.Event("Mmi", "Page").ItemSet(this, args2);
+                Syncronized.Event("Mmi", "Page").Raise(this, args2);
 
                 NamedEventArgs args3 = new NamedEventArgs(
                     "MenuItem", "parameterpage.close_button",
                     "Visible", true);
-                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, args3);
+                Syncronized.Event("Mmi", "Button.Show").Raise(this, args3);
 
                 Plotstate.plotType = "combined";
                 Plotstate.LogInterval = (int)loginterval;
@@ -1187,7 +1187,7 @@ namespace MMIPlugin
                 args.Add("LogInterval", Plotstate.LogInterval);
                 args.Add("Plot_Type", XML_PLOTTYPE);
                 args.Add("HscrollVal", 0);
-                Syncronized.Event("Temperature", "Plot").ItemSet(this, args);
+                Syncronized.Event("Temperature", "Plot").Raise(this, args);
                 m_parameterDir = parameterDir;
                 // Bring the plot to front.
                 Invoke((MethodInvoker)(() => plot.BringToFront()));
@@ -1213,7 +1213,7 @@ namespace MMIPlugin
                 NamedEventArgs argument = new NamedEventArgs(
                 "Name", exceptionMessage,
                 "UnitID", m_unitName);
-                Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, argument);
+                Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).Raise(this, argument);
                 return;
             }    
         }
@@ -1237,7 +1237,7 @@ namespace MMIPlugin
                 NamedEventArgs argument = new NamedEventArgs(
                 "Name", exceptionMessage,
                 "UnitID", m_unitName);
-                Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, argument);
+                Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).Raise(this, argument);
             }
             return logInterval;
         }
@@ -1324,7 +1324,7 @@ namespace MMIPlugin
                             NamedEventArgs argument = new NamedEventArgs(
                                 "Name", exceptionMessage,
                                 "UnitID", m_unitName);
-                            Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, argument);
+                            Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).Raise(this, argument);
                             Thread.Sleep(3000);
                             int parmAddr = Convert.ToInt32(item.Double(XML_PLOTY, m_ParmInfo));
                             constLines.Add(Convert.ToString(parmAddr));
@@ -1523,7 +1523,7 @@ namespace MMIPlugin
                                 "Data", inputData,
                                 "Plot_Type", XML_PLOTTYPE,
                                 XML_NEXTSTATE, m_PlotterSetting);
-                            Syncronized.Event("TemperaturePlot.Entry", m_unitName).ItemSet(this, args);
+                            Syncronized.Event("TemperaturePlot.Entry", m_unitName).Raise(this, args);
                         }
                         m_DataToDraw.Clear();
                     }
@@ -1536,7 +1536,7 @@ namespace MMIPlugin
                                 "Data", lineArr,
                                 "Plot_Type", XML_PLOTTYPE,
                                 XML_NEXTSTATE, m_PlotterSetting);
-                        Syncronized.Event("TemperaturePlot.Refresh", m_unitName).ItemSet(this, args);
+                        Syncronized.Event("TemperaturePlot.Refresh", m_unitName).Raise(this, args);
                     }
                 }
             }
@@ -2018,7 +2018,7 @@ namespace MMIPlugin
 					NamedEventArgs args = new NamedEventArgs(
 						"Name", pme.Message,
 						"UnitID", m_unitName);
-					Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
+					Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).Raise(this, args);
 					exceptionCount++;
 				    if (exceptionCount > 1) {
                         break;
@@ -2058,7 +2058,7 @@ namespace MMIPlugin
 					NamedEventArgs args = new NamedEventArgs(
 						"Name", pme.Message,
 						"UnitID", m_unitName);
-					Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
+					Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).Raise(this, args);
 				}
 				catch (Exception exception)
 				{
@@ -2203,7 +2203,7 @@ namespace MMIPlugin
 					NamedEventArgs args = new NamedEventArgs(
 						"Name", pme.Message,
 						"UnitID", m_unitName);
-					Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
+					Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).Raise(this, args);
 				}
 				catch (Exception exception)
 				{
@@ -2287,7 +2287,7 @@ namespace MMIPlugin
 			{
 				if (m_CopyAppHandler == null)
 				{
-					m_CopyAppHandler = Syncronized.Test("Unit.Parameter.Value", m_unitType, new NamedEventHandler(OnReadParameterValue));
+					m_CopyAppHandler = Syncronized.Subscribe("Unit.Parameter.Value", m_unitType, new NamedEventHandler(OnReadParameterValue));
 				}
 
 				int startRef = 1;
@@ -2314,7 +2314,7 @@ namespace MMIPlugin
 					"StartRef", startRef,
 					"Len", len,
 					"CopyApplication", true);
-				Syncronized.Event(string.Format("Network.{0}", m_unitNetwork), "Request.Parameter.Value").ItemSet(this, request);
+				Syncronized.Event(string.Format("Network.{0}", m_unitNetwork), "Request.Parameter.Value").Raise(this, request);
 			}
 			catch (Exception exception)
 			{
@@ -2393,7 +2393,7 @@ namespace MMIPlugin
 						"Data", m_ReadData,
 						"IsWriteFile", true,
 						"CopyApplication", true);
-					Syncronized.Event(string.Format("Network.{0}", m_unitNetwork), "SetValue").ItemSet(this, request);
+					Syncronized.Event(string.Format("Network.{0}", m_unitNetwork), "SetValue").Raise(this, request);
 				}
 				else
 				{
@@ -2404,7 +2404,7 @@ namespace MMIPlugin
 						bool isEqual = m_ReadData.SequenceEqual(m_WrittenData);
 						Thread.Sleep(100);
 						ALRATO.NamedEventArgs status = new ALRATO.NamedEventArgs("Status", isEqual ? CopyAppStats.SUCCESS : CopyAppStats.FAILED);
-						Syncronized.Event("CopyApplication", "Status.Show").ItemSet(this, status);
+						Syncronized.Event("CopyApplication", "Status.Show").Raise(this, status);
 						if (isEqual)
 						{
 							EventBus.Log("Info", "Copy Application", "Copy application succeeded for unit " + m_unitType + " connected to network " + m_unitNetwork);
@@ -2429,7 +2429,7 @@ namespace MMIPlugin
 			{
 				Syncronized.Log("Exception", "Copy Application", exception);
 				ALRATO.NamedEventArgs status = new ALRATO.NamedEventArgs("Status", CopyAppStats.FAILED);
-				Syncronized.Event("CopyApplication", "Status.Show").ItemSet(this, status);
+				Syncronized.Event("CopyApplication", "Status.Show").Raise(this, status);
 			}
 		}
 
@@ -2508,7 +2508,7 @@ namespace MMIPlugin
 						NamedEventArgs args = new NamedEventArgs(
 						"Name", pme.Message,
 						"UnitID", m_unitName);
-					Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
+					Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).Raise(this, args);
 				}
 				catch (Exception exception)
 				{
@@ -2546,7 +2546,7 @@ namespace MMIPlugin
 						"UnitPage", m_parameterDir,
 						"UnitID", m_unitName,
 						"Network", m_unitNetwork);
-					EventBus.TestIntegrity("UnitPage").Event("Current").ItemSet(this, args);
+					EventBus.GetObject("UnitPage").Event("Current").Raise(this, args);
 				}
 			}
 		}
@@ -2583,7 +2583,7 @@ namespace MMIPlugin
 				NamedEventArgs args = new NamedEventArgs(
 					"MenuItem", "parameterpage.close_button",
 					"SelectedParmeterGroup", m_parameterDir);
-				Syncronized.Event("Mmi", "Button.Close").ItemSet(this, args);
+				Syncronized.Event("Mmi", "Button.Close").Raise(this, args);
 				Parameter_WebBrowser.BringToFront();
 			}
 		}
@@ -2622,7 +2622,7 @@ namespace MMIPlugin
 				CloseTLgraph();
 				m_reloadPage = false;
 				Parameter_WebBrowser.Update();
-				((ModuleBase)Syncronized).Test();
+				((ModuleBase)Syncronized).UnSubscribe();
 				m_ParmInfo.Values = new Dictionary<string, ParameterDataItem>();
 				m_ParmInfo.Index.Clear();
 				m_PageFinished = false;
@@ -2637,23 +2637,23 @@ namespace MMIPlugin
 				m_unitNetwork = network;
 				m_parameterDir = page;
 				Parameter_WebBrowser.Document.Title = string.Format(MMIPlug_in.LG_PrintHeader, m_unitName);
-				Syncronized.Test("ProductKey", "List", new NamedEventHandler(OnProductKeyList));
+				Syncronized.Subscribe("ProductKey", "List", new NamedEventHandler(OnProductKeyList));
 				InitProductKey();
 				if (m_ProductKey != null)
-					Syncronized.Test("Parameter.Object", m_ProductKey.ProductTypeID(m_unitType), new NamedEventHandler(OnParameterList));
-				Syncronized.Test("Unit.Value.List", m_unitName, new NamedEventHandler(OnValueList));
-				Syncronized.Test("Unit.Value.Timeout", m_unitName, new NamedEventHandler(OnValueTimeout));
-				Syncronized.Test("UnitPage", "Current", new NamedEventHandler(OnPageSet));
-				Syncronized.Test("Mmi", "Page", new NamedEventHandler(OnPageSelect));
-				Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
-				Syncronized.Test("Unit.Parameter.Delete", m_unitType, new NamedEventHandler(OnDeleteUnit));
-				Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
-				Syncronized.Test("Error.unit", m_unitName, new NamedEventHandler(OnUnitError));
+					Syncronized.Subscribe("Parameter.Object", m_ProductKey.ProductTypeID(m_unitType), new NamedEventHandler(OnParameterList));
+				Syncronized.Subscribe("Unit.Value.List", m_unitName, new NamedEventHandler(OnValueList));
+				Syncronized.Subscribe("Unit.Value.Timeout", m_unitName, new NamedEventHandler(OnValueTimeout));
+				Syncronized.Subscribe("UnitPage", "Current", new NamedEventHandler(OnPageSet));
+				Syncronized.Subscribe("Mmi", "Page", new NamedEventHandler(OnPageSelect));
+				Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+				Syncronized.Subscribe("Unit.Parameter.Delete", m_unitType, new NamedEventHandler(OnDeleteUnit));
+				Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+				Syncronized.Subscribe("Error.unit", m_unitName, new NamedEventHandler(OnUnitError));
                 // Registering inside InitPage to avoid cloning of menu items.
-				Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
+				Syncronized.Subscribe("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
 
                 // Register for copy application menu item
-				Syncronized.Test("Unit.Application.Copy", "CopyApplication", new NamedEventHandler(OnCopyApplication));
+				Syncronized.Subscribe("Unit.Application.Copy", "CopyApplication", new NamedEventHandler(OnCopyApplication));
 			}
 			else if (m_parameterDir != page)
 			{
@@ -2682,16 +2682,16 @@ namespace MMIPlugin
 			{
 				m_unitName = null;
 				Parameter_WebBrowser.Refresh();
-				((ModuleBase)Syncronized).Test();
-				Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+				((ModuleBase)Syncronized).UnSubscribe();
+				Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
 				if (m_refreshUnitName != null)
 				{
-					Syncronized.Test("Unit", "New", new NamedEventHandler(OnNewUnit));
+					Syncronized.Subscribe("Unit", "New", new NamedEventHandler(OnNewUnit));
 				}
 
 				// close the applictaion dialog box in case it is opened during application delete
 				ALRATO.NamedEventArgs closestatus = new ALRATO.NamedEventArgs("Status", CopyAppStats.UNIT_DELETED);
-				Syncronized.Event("CopyApplication", "Status.Show").ItemSet(this, closestatus);
+				Syncronized.Event("CopyApplication", "Status.Show").Raise(this, closestatus);
 				m_ReadData = null;
 				m_WrittenData = null;
 				m_SourceApp = null;
@@ -2716,10 +2716,10 @@ namespace MMIPlugin
 			m_parameterDir = "";
 			Parameter_WebBrowser.Document.Body.InnerHtml = MMIPlug_in.PL_Working;
 			m_reloadPage = false;
-			((ModuleBase)Syncronized).Test();
-			Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
-			Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
-			Syncronized.Test("Network", "Delete", new NamedEventHandler(OnDeleteNetwork));
+			((ModuleBase)Syncronized).UnSubscribe();
+			Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+			Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+			Syncronized.Subscribe("Network", "Delete", new NamedEventHandler(OnDeleteNetwork));
 		}
 
 		private void Parameter_WebBrowser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
@@ -2766,7 +2766,7 @@ namespace MMIPlugin
 				NamedEventArgs args = new NamedEventArgs(
 					"Name", baseValue.Name,
 					"UnitID", m_unitName);
-				Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
+				Syncronized.Event("Unit.Parameter.Request", m_ProductKey.ProductTypeID(m_unitType)).Raise(this, args);
 			}
 		}
 
@@ -3018,7 +3018,7 @@ namespace MMIPlugin
 		{
 			NamedEventArgs args = state as NamedEventArgs;
 			string objectname = args.Value("Name", "");
-			EventBus.TestIntegrity("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, args);
+			EventBus.GetObject("Unit.Parameter.Set").Event(m_ProductKey.ProductTypeID(m_unitType)).Raise(this, args);
 			m_StepTimers.Remove(objectname);
 			Parameter_WebBrowser.Document.InvokeScript("Release", new string[] { objectname } );
 		}
@@ -3092,7 +3092,7 @@ namespace MMIPlugin
 					"Network", network,
 					"Type", type,
 					"ProductName", prt);
-				Syncronized.Event("Navigation", "Select.Unit").ItemSet(this, args);
+				Syncronized.Event("Navigation", "Select.Unit").Raise(this, args);
 				m_Timer.Change(500, -1);
 			}
 		}

@@ -277,7 +277,7 @@ namespace MMIPlugin
                 m_keys.Delete(key);
 
                 // Raised once per deleted key.
-                ALRATO.EventBus.TestIntegrity("ProductKey").Event("List").ItemSet(this, null);
+                ALRATO.EventBus.GetObject("ProductKey").Event("List").Raise(this, null);
             }
                
             PopulateListBox();

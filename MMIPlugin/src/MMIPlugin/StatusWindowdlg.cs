@@ -240,9 +240,9 @@ namespace MMIPlugin
             FormattControls();
             // The unit name and network must already be set, since they are passed here with the
             // handlers.
-            Syncronized.Test("Status", m_unitName, new ALRATO.NamedEventHandler(OnShowstatus));
-            Syncronized.Test("Status.Close", m_unitName, new ALRATO.NamedEventHandler(OnClose));
-            Syncronized.Test("AutoparaLog.stop", m_unitNetwork, new ALRATO.NamedEventHandler(OnClose));
+            Syncronized.Subscribe("Status", m_unitName, new ALRATO.NamedEventHandler(OnShowstatus));
+            Syncronized.Subscribe("Status.Close", m_unitName, new ALRATO.NamedEventHandler(OnClose));
+            Syncronized.Subscribe("AutoparaLog.stop", m_unitNetwork, new ALRATO.NamedEventHandler(OnClose));
 
 		
 

@@ -34,12 +34,12 @@ namespace Plotter
         public PlotterControl()
         {
             this.InitializeComponent();
-            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
-            Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
+            Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+            Syncronized.Subscribe("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
             Application.ApplicationExit += Syncronized.InitItem(new EventHandler(delegate(object sender, EventArgs e) 
             {
                 Syncronized.EndLoop = true;
-                Syncronized.Test();
+                Syncronized.UnSubscribe();
             }));
 
         }
@@ -105,12 +105,12 @@ namespace Plotter
                 case "UnitPlot.view":
                     this.Plotter.Visible = true;
                     this.PlotterSetup.Visible = false;
-                    Syncronized.Event("UnitPlot", "visible").ItemSet(this, new NamedEventArgs("visible", true));
+                    Syncronized.Event("UnitPlot", "visible").Raise(this, new NamedEventArgs("visible", true));
                     break;
                 case "UnitPlot.configure":
                     this.Plotter.Visible = false;
                     this.PlotterSetup.Visible = true;
-                    Syncronized.Event("UnitPlot", "visible").ItemSet(this, new NamedEventArgs("visible", false));
+                    Syncronized.Event("UnitPlot", "visible").Raise(this, new NamedEventArgs("visible", false));
                     break;
             }
         }
@@ -144,7 +144,7 @@ namespace Plotter
             {
                 Syncronized.UnSubscribe(m_view);
             }
-            m_view = Syncronized.Test("Mmi.View", m_unitName, new NamedEventHandler(OnView));
+            m_view = Syncronized.Subscribe("Mmi.View", m_unitName, new NamedEventHandler(OnView));
         }
 
         protected override void Dispose(bool disposing)

@@ -131,8 +131,8 @@ namespace Plotter
             m_logData = new StringCollection();
             
             // we need to specify which event channels we want to subscribe to.
-            Syncronized.Test( "Navigation", "Select.Unit", new NamedEventHandler( OnInitPage ) );
-            Syncronized.Test( "Navigation", "Select.Network", new NamedEventHandler( OnSelectNetwork ) );
+            Syncronized.Subscribe( "Navigation", "Select.Unit", new NamedEventHandler( OnInitPage ) );
+            Syncronized.Subscribe( "Navigation", "Select.Network", new NamedEventHandler( OnSelectNetwork ) );
             
             this.chartControl1.MouseClick += new System.Windows.Forms.MouseEventHandler(this.OnMouseDown);
             this.m_DataZoomTool.BeginDrag += new EventHandler(m_DataZoomTool_BeginDrag);
@@ -160,7 +160,7 @@ namespace Plotter
         void Application_ApplicationExit(object sender, EventArgs e)
         {
             Syncronized.EndLoop = true;
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
         }
 
         void SetLegendExpandMode()
@@ -184,15 +184,15 @@ namespace Plotter
             IsActiveTempLogger = false;
             m_selectedParametergroup = baseValue.Value("SelectedParmeterGroup", "");
             NamedEventArgs e = new NamedEventArgs("MenuItem", "PlotPage", "Visible", false, "Network", m_unitNetwork, "UnitID", m_unitName);
-            Syncronized.Event("Mmi", "Page").ItemSet(this, e);
+            Syncronized.Event("Mmi", "Page").Raise(this, e);
            
             NamedEventArgs n = new NamedEventArgs("MenuItem", "parameterpage.close_button", "Visible", false);
-            Syncronized.Event("Mmi", "Button.Show").ItemSet(this, n);
+            Syncronized.Event("Mmi", "Button.Show").Raise(this, n);
 
             if (!String.IsNullOrEmpty(m_selectedParametergroup.Trim()))
             {
                 NamedEventArgs aeo = new NamedEventArgs("UnitPage", this.m_selectedParametergroup, "Network", m_unitNetwork, "UnitID", m_unitName);
-                Syncronized.Event("UnitPage", "Current").ItemSet(this, aeo);
+                Syncronized.Event("UnitPage", "Current").Raise(this, aeo);
             }
             SendToBack();
         }
@@ -1049,7 +1049,7 @@ namespace Plotter
         public void LoadControlState(Stream stream)
         {
             m_loadControlState = true;
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
             int index;
             string[] els;
             object[] elements;
@@ -1121,11 +1121,11 @@ namespace Plotter
                 FillDataList(0);
             }
 
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
 			
             InitProductKey();
-            Syncronized.Test("Parameter.Object", m_ProductKey.ProductTypeID(m_unitType), new NamedEventHandler(OnParameterList));
-            Syncronized.Test("UnitPlot.Start", m_unitName, new NamedEventHandler(OnUnitPlotViewStart));
+            Syncronized.Subscribe("Parameter.Object", m_ProductKey.ProductTypeID(m_unitType), new NamedEventHandler(OnParameterList));
+            Syncronized.Subscribe("UnitPlot.Start", m_unitName, new NamedEventHandler(OnUnitPlotViewStart));
 
 
             SetupPlot(isTimePlot);
@@ -1170,7 +1170,7 @@ namespace Plotter
             string type = baseValue.Value("Type", "");
             if (m_unitName != nm || m_unitNetwork != net || m_unitType != type)
             {
-                Syncronized.Test();
+                Syncronized.UnSubscribe();
 
 				ClearControl();
 
@@ -1184,7 +1184,7 @@ namespace Plotter
                 m_subscribeForData = true;
 
                 // re-subscribe to navigation select view events so we receive new view selections.
-                Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+                Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
 
                 m_ParmInfo.Values = new Dictionary<string, ParameterDataItem>();
                 m_ParmInfo.Index.Clear();
@@ -1200,27 +1200,27 @@ namespace Plotter
 
                 if (this.Name.ToUpper() == "PLOT")
                 {
-                    Syncronized.Test("Temperature", "Plot", new NamedEventHandler(OnLoggerDataStart));
-                    Syncronized.Test("TemperaturePlot.Entry", m_unitName, new NamedEventHandler(OnLogEntry));
-                    Syncronized.Test("TemperaturePlot.Refresh", m_unitName, new NamedEventHandler(OnRefreshNumericPlot));
+                    Syncronized.Subscribe("Temperature", "Plot", new NamedEventHandler(OnLoggerDataStart));
+                    Syncronized.Subscribe("TemperaturePlot.Entry", m_unitName, new NamedEventHandler(OnLogEntry));
+                    Syncronized.Subscribe("TemperaturePlot.Refresh", m_unitName, new NamedEventHandler(OnRefreshNumericPlot));
                 }
 
-                Syncronized.Test("UnitLog.Start", m_unitName, new NamedEventHandler(OnUnitLogStart));
+                Syncronized.Subscribe("UnitLog.Start", m_unitName, new NamedEventHandler(OnUnitLogStart));
 
                 // We will be informed if the curent select unit is deleted.
-                Syncronized.Test("Unit.Parameter.Delete", m_unitType, new NamedEventHandler(OnDeleteUnit));
-                Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
-                Syncronized.Test("ProductKey", "List", new NamedEventHandler(OnProductKeyList));
+                Syncronized.Subscribe("Unit.Parameter.Delete", m_unitType, new NamedEventHandler(OnDeleteUnit));
+                Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+                Syncronized.Subscribe("ProductKey", "List", new NamedEventHandler(OnProductKeyList));
 
 
                 // Request all informations about unit
                 InitProductKey();
-                Syncronized.Test("Parameter.Object", m_ProductKey.ProductTypeID(m_unitType), new NamedEventHandler(OnParameterList));
-                Syncronized.Test("Unit.Value.List", m_unitName, new NamedEventHandler(OnValueList));
-                Syncronized.Test("UnitPlot.Start", m_unitName, new NamedEventHandler(OnUnitPlotStart));
-                Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
-                Syncronized.Test("Plotter", "Setup", new NamedEventHandler(OnPlotterSetup));
-                Syncronized.Test("Mmi", "Button.Close", new NamedEventHandler(OnClose));
+                Syncronized.Subscribe("Parameter.Object", m_ProductKey.ProductTypeID(m_unitType), new NamedEventHandler(OnParameterList));
+                Syncronized.Subscribe("Unit.Value.List", m_unitName, new NamedEventHandler(OnValueList));
+                Syncronized.Subscribe("UnitPlot.Start", m_unitName, new NamedEventHandler(OnUnitPlotStart));
+                Syncronized.Subscribe("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
+                Syncronized.Subscribe("Plotter", "Setup", new NamedEventHandler(OnPlotterSetup));
+                Syncronized.Subscribe("Mmi", "Button.Close", new NamedEventHandler(OnClose));
             }
         }
 
@@ -1233,10 +1233,10 @@ namespace Plotter
             m_unitName = "";
             m_unitNetwork = baseValue.Value("Network", "");
 
-            Syncronized.Test();
+            Syncronized.UnSubscribe();
             m_DataHandler = null;
             m_LogHandler = null;
-            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+            Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             m_subscribeForData = true;
         }
 
@@ -1419,10 +1419,10 @@ namespace Plotter
                 m_subscribeForData = false;
 
                 // subscribe to new data
-                m_DataHandler = Syncronized.Test("Log", String.Format("{0}.{1}", m_unitName, LOGGER_NAME), new NamedEventHandler(OnLoggerDataStart));
+                m_DataHandler = Syncronized.Subscribe("Log", String.Format("{0}.{1}", m_unitName, LOGGER_NAME), new NamedEventHandler(OnLoggerDataStart));
 
                 // Hack: We need to listen for this message to receive latest log interval (set in setup)
-                m_LogHandler = Syncronized.Test("UnitLog.Entry", m_unitName, new NamedEventHandler(OnLogEntry));
+                m_LogHandler = Syncronized.Subscribe("UnitLog.Entry", m_unitName, new NamedEventHandler(OnLogEntry));
             }
         }
 
@@ -1944,10 +1944,10 @@ namespace Plotter
             {
                 m_unitName = "";
                 m_unitNetwork = "";
-                Syncronized.Test();
+                Syncronized.UnSubscribe();
                 m_DataHandler = null;
                 m_LogHandler = null;
-                Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+                Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
                 m_subscribeForData = false;
                 ClearControl();
             }
@@ -2098,15 +2098,15 @@ namespace Plotter
                 {
                     if (!Syncronized.IsExist("Temperature", "Plot", new NamedEventHandler(OnLoggerDataStart)))
                     {
-                        Syncronized.Test("Temperature", "Plot", new NamedEventHandler(OnLoggerDataStart));
+                        Syncronized.Subscribe("Temperature", "Plot", new NamedEventHandler(OnLoggerDataStart));
                     }
                     if (!Syncronized.IsExist("TemperaturePlot.Entry", m_unitName, new NamedEventHandler(OnLogEntry)))
                     {
-                        Syncronized.Test("TemperaturePlot.Entry", m_unitName, new NamedEventHandler(OnLogEntry));
+                        Syncronized.Subscribe("TemperaturePlot.Entry", m_unitName, new NamedEventHandler(OnLogEntry));
                     }
                     if (!Syncronized.IsExist("TemperaturePlot.Refresh", m_unitName, new NamedEventHandler(OnRefreshNumericPlot)))
                     {
-                        Syncronized.Test("TemperaturePlot.Refresh", m_unitName, new NamedEventHandler(OnRefreshNumericPlot));
+                        Syncronized.Subscribe("TemperaturePlot.Refresh", m_unitName, new NamedEventHandler(OnRefreshNumericPlot));
                     }
                 }
                 if (m_subscribeForData)
@@ -2118,14 +2118,14 @@ namespace Plotter
                     }
                     m_subscribeForData = false;
                     // subscribe to new data
-                    m_DataHandler = Syncronized.Test("Log", String.Format("{0}.{1}", m_unitName, LOGGER_NAME), new NamedEventHandler(OnLoggerDataStart));
+                    m_DataHandler = Syncronized.Subscribe("Log", String.Format("{0}.{1}", m_unitName, LOGGER_NAME), new NamedEventHandler(OnLoggerDataStart));
 
                     // Hack: We need to listen for this message to receive latest log interval (set in setup)
-                    m_LogHandler = Syncronized.Test("UnitLog.Entry", m_unitName, new NamedEventHandler(OnLogEntry));
+                    m_LogHandler = Syncronized.Subscribe("UnitLog.Entry", m_unitName, new NamedEventHandler(OnLogEntry));
                     if (this.Name.ToUpper() != "PLOT")
                     {
                         NamedEventArgs ss = new NamedEventArgs("MenuItem", "UnitPlot.configure_button", "Visible", true);
-                        Syncronized.Event("Mmi", "Button.Show").ItemSet(this, ss);
+                        Syncronized.Event("Mmi", "Button.Show").Raise(this, ss);
                     }
                 }
             }

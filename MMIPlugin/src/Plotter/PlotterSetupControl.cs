@@ -122,8 +122,8 @@ namespace Plotter
             m_ParmInfo = new ParameterData();
             m_ParmInfo.Access = 0;
 
-            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
-            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+            Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             this.Disposed += new EventHandler(PlotterSetupPage_Disposed);
             Application.ApplicationExit += ((ModuleBase)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
         }
@@ -131,7 +131,7 @@ namespace Plotter
         private void Application_ApplicationExit(object sender, EventArgs e)
         {
             ((ModuleBase)Syncronized).EndLoop = true;
-            ((ModuleBase)Syncronized).Test();
+            ((ModuleBase)Syncronized).UnSubscribe();
         }
 
         #endregion
@@ -159,7 +159,7 @@ namespace Plotter
         public void LoadControlState(System.IO.Stream stream)
         {
             m_loadControlState = true;
-            ((ModuleBase)Syncronized).Test();
+            ((ModuleBase)Syncronized).UnSubscribe();
             int version;
             BinaryFormatter binFormat = new BinaryFormatter();
             binFormat.Binder = new PlotterStreamBinder();
@@ -185,12 +185,12 @@ namespace Plotter
                 m_settings.LogInterval = (int)binFormat.Deserialize(stream);
 
                 InitProductKey();
-                Syncronized.Test(
+                Syncronized.Subscribe(
                     "Parameter.Object",
                     m_ProductKey.ProductTypeID(m_unitType),
                     new NamedEventHandler(OnParameterList));
                 
-                Syncronized.Test("Mmi.View",
+                Syncronized.Subscribe("Mmi.View",
                         this.m_unitName, new NamedEventHandler(OnStartButton));
                 this.m_unitLoggerStarted = true;
             }
@@ -272,7 +272,7 @@ namespace Plotter
                 setup_webBrowser.Dispose();
                 setup_webBrowser = null;
             }
-            ((ModuleBase)Syncronized).Test();
+            ((ModuleBase)Syncronized).UnSubscribe();
 
         }
         /// <summary>
@@ -291,7 +291,7 @@ namespace Plotter
                         "Type", (object)m_unitType,
                         "PlotType", (object)m_settings.plotType,
                         "PointsPrView", (object)m_settings.PointsPerView);
-                    Syncronized.Event("UnitPlot.Start", m_unitName).ItemSet(this, eventArgs);
+                    Syncronized.Event("UnitPlot.Start", m_unitName).Raise(this, eventArgs);
                     m_configChanged = false;
                 }
             }
@@ -612,7 +612,7 @@ namespace Plotter
                 // point at the missing parameter.
                 NamedEventArgs eventArgs = new NamedEventArgs("Name", ex.Message, "UnitID", m_unitName);
                 Syncronized.Event("Unit.Parameter.Request",
-                        m_ProductKey.ProductTypeID(m_unitType)).ItemSet(this, eventArgs);
+                        m_ProductKey.ProductTypeID(m_unitType)).Raise(this, eventArgs);
             }
             catch (Exception ex)
             {
@@ -787,7 +787,7 @@ namespace Plotter
                     // Activate plotting for this parameter.
                     lineEntry[SELECTED] = "true";
                     NamedEventArgs eventArgs = new NamedEventArgs("MenuItem", "UnitPlot.view_button", "Visible", true);
-                    Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventArgs);
+                    Syncronized.Event("Mmi", "Button.Show").Raise(this, eventArgs);
                     break;
 
                 case "FALSE":
@@ -809,7 +809,7 @@ namespace Plotter
                     if (!shouldShowButton)
                     {
                         eventArgs = new NamedEventArgs("MenuItem", "UnitPlot.view_button", "Visible", false);
-                        Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventArgs);
+                        Syncronized.Event("Mmi", "Button.Show").Raise(this, eventArgs);
                     }
                     break;
             }
@@ -910,7 +910,7 @@ namespace Plotter
                 m_PlotterSettings[unitName] = m_settings;
                 m_ParameterSettings = new System.Collections.Specialized.NameValueCollection();
                 m_settings.IsRunning = false;
-                ((ModuleBase)Syncronized).Test();
+                ((ModuleBase)Syncronized).UnSubscribe();
                 m_Parameter = null;
                 m_PageFinished = false;
                 m_unitLoggerStarted = false;
@@ -919,54 +919,54 @@ namespace Plotter
                 m_unitName = unitName;
                 m_unitNetwork = baseValue.Value("Network", "");
 
-                Syncronized.Test(
+                Syncronized.Subscribe(
                     "ProductKey", 
                     "List", 
                     new NamedEventHandler(OnProductKeyList));
 
                 InitProductKey();
 
-                Syncronized.Test(
+                Syncronized.Subscribe(
                     "UnitLog.Start",
                     m_unitName,
                     new NamedEventHandler(OnUnitLogStart));
 
-                Syncronized.Test(
+                Syncronized.Subscribe(
                     "Parameter.Object",
                     m_ProductKey.ProductTypeID(m_unitType), 
                     new NamedEventHandler(OnParameterList));
 
-                Syncronized.Test(
+                Syncronized.Subscribe(
                     "Unit.Value.List", 
                     m_unitName, 
                     new NamedEventHandler(OnValueList));
 
-                Syncronized.Test(
+                Syncronized.Subscribe(
                     "Navigation", 
                     "Select.Unit",
                     new NamedEventHandler(OnInitPage));
 
-                Syncronized.Test(
+                Syncronized.Subscribe(
                     "Unit.Parameter.Delete", 
                     m_unitType,
                     new NamedEventHandler(OnDeleteUnit));
 
-                Syncronized.Test(
+                Syncronized.Subscribe(
                     "Navigation", 
                     "Select.Network", 
                     new NamedEventHandler(OnSelectNetwork));
 
-                Syncronized.Test("Mmi.View",
+                Syncronized.Subscribe("Mmi.View",
                         m_unitName, new NamedEventHandler(OnStartButton));
 
-                Syncronized.Test("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
+                Syncronized.Subscribe("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
 
-                Syncronized.Test(
+                Syncronized.Subscribe(
                     "Error.unit",
                     this.m_unitName, 
                     new NamedEventHandler(OnUnitError));
 
-                Syncronized.Test(
+                Syncronized.Subscribe(
                     "UnitLog.Stop",
                     this.m_unitName, 
                     new NamedEventHandler(OnPlotterStop));
@@ -1027,7 +1027,7 @@ namespace Plotter
                 // notify config change.
                 m_configChanged = true;
                 NamedEventArgs button = new NamedEventArgs("MenuItem", "UnitPlot.view_button", "Visible", shouldShowButton);
-                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, button);
+                Syncronized.Event("Mmi", "Button.Show").Raise(this, button);
             }
         }
 
@@ -1079,21 +1079,21 @@ namespace Plotter
             if (this.m_unitName == unitName)
             {
                 NamedEventArgs eventArgs = new NamedEventArgs("MenuItem", "UnitPlot.start_button", "Visible", false);
-                Syncronized.Event("Mmi", "Button.Show").ItemSet(this, eventArgs);
+                Syncronized.Event("Mmi", "Button.Show").Raise(this, eventArgs);
 
                 m_unitName = "";
                 setup_webBrowser.Document.Body.InnerHtml = "";
-                ((ModuleBase)Syncronized).Test();
-                Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+                ((ModuleBase)Syncronized).UnSubscribe();
+                Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             }
         }
 
         private void OnSelectNetwork(object sender, NamedEventArgs baseValue)
         {
             m_unitName = "";
-            ((ModuleBase)Syncronized).Test();
-            Syncronized.Test("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
-            Syncronized.Test("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
+            ((ModuleBase)Syncronized).UnSubscribe();
+            Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
+            Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
         }
 
         private void OnStartButton(object sender, NamedEventArgs baseValue)
@@ -1112,7 +1112,7 @@ namespace Plotter
                         "UnitID", m_unitName,
                         "Network", m_unitNetwork,
                         "Type", m_unitType);
-                    Syncronized.Event("UnitPlot.Stop", m_unitName).ItemSet(this, eventArgs);
+                    Syncronized.Event("UnitPlot.Stop", m_unitName).Raise(this, eventArgs);
                     break;
 
             }

@@ -83,7 +83,7 @@ namespace Plotter
             view_button.Visible = false;
             configure_button.Visible = true;
             // m_unitName is null until LoadChart has run.
-            Syncronized.Event("Mmi.View", m_unitName).ItemSet(this, new NamedEventArgs("MenuItem", "UnitPlot.view"));       
+            Syncronized.Event("Mmi.View", m_unitName).Raise(this, new NamedEventArgs("MenuItem", "UnitPlot.view"));       
         }
 
         private void configure_button_Click(object sender, EventArgs e)
@@ -92,7 +92,7 @@ namespace Plotter
             this.plotterSetupControl1.Visible = true;
             view_button.Visible = true;
             configure_button.Visible = false;
-            Syncronized.Event("Mmi.View", m_unitName).ItemSet(this, new NamedEventArgs("MenuItem", "UnitPlot.configure"));
+            Syncronized.Event("Mmi.View", m_unitName).Raise(this, new NamedEventArgs("MenuItem", "UnitPlot.configure"));
         }
 
         /// <summary>
