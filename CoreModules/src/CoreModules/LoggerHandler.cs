@@ -72,14 +72,14 @@ namespace CoreModules
 			Subscribe("UnitLog.Stop", m_unitName, new NamedEventHandler(OnLoggerStop));
 			Subscribe("Unit.Value.List", m_unitName, new NamedEventHandler(OnValueList));
 			Subscribe("UnitLog.Start", m_unitName, new NamedEventHandler(OnLoggerStart));
-			Rename("UnitLog.Start", m_unitName, new NamedEventHandler(OnLoggerStartSubscriber));
+			SubscribeChange("UnitLog.Start", m_unitName, new NamedEventHandler(OnLoggerStartSubscriber));
 			Subscribe("Unit", "New", new NamedEventHandler(OnNewUnit));
 			Subscribe("Unit", "Delete", new NamedEventHandler(OnDeleteUnit));
 			Subscribe("Network", "Delete", new NamedEventHandler(OnDeleteNetwork));
 
-			m_UpdateParameterLogHandler = AddTimer(new TimerCallback(OnUpdateParameterLogHandler));
+			m_UpdateParameterLogHandler = WrapTimer(new TimerCallback(OnUpdateParameterLogHandler));
 			m_LogTimer = new Timer(m_UpdateParameterLogHandler,null,Timeout.Infinite,Timeout.Infinite);
-			m_UpdateParameterHandler = AddTimer(new TimerCallback(OnUpdateParameterHandler));
+			m_UpdateParameterHandler = WrapTimer(new TimerCallback(OnUpdateParameterHandler));
 			m_UpdateTimer = new Timer(m_UpdateParameterHandler,null,Timeout.Infinite,Timeout.Infinite);
         }
         #endregion

@@ -124,14 +124,14 @@ namespace CoreModules
         /// Reference to a callback method, which handles regular (automatic) polling for units on the network, 
         /// and queues shorter, secondary refresh intervals.
         /// </summary>
-        /// <see cref="Renrenia/EventModule/AddTimer"/>
+        /// <see cref="Renrenia/EventModule/WrapTimer"/>
         private TimerCallback m_NetworkRefreshHandler;
 
         /// <summary>
         /// Reference to a callback method, that controls the individual intervalls, when the drivers polls 
         /// individual units as part of a refresh cycle.
         /// </summary>
-        /// <see cref="Renrenia/EventModule/AddTimer"/>
+        /// <see cref="Renrenia/EventModule/WrapTimer"/>
         private TimerCallback m_NetworkRefreshIntervalHandler;
 
         /// <summary>
@@ -205,7 +205,7 @@ namespace CoreModules
             Subscribe("ProductKey", "List", new NamedEventHandler(OnRescan));
             Subscribe("Parameter", "Update", new NamedEventHandler(OnRescan));
 
-            Rename(m_UnitNetworkPath, "Configuration", new NamedEventHandler(OnNetworkConfigurationSubscriber));
+            SubscribeChange(m_UnitNetworkPath, "Configuration", new NamedEventHandler(OnNetworkConfigurationSubscriber));
             Subscribe(m_UnitNetworkPath, "Configuration.Change", new NamedEventHandler(OnNetworkChange));
             Subscribe("Unit", "Delete", new NamedEventHandler(OnDeleteUnit));
             Subscribe("Unit", "New", new NamedEventHandler(OnNewUnit));
@@ -245,18 +245,18 @@ namespace CoreModules
 
             // Setup timer for refreshing the Units on the Network.
             {
-                m_NetworkRefreshHandler = AddTimer(OnNetworkRefreshHandler);
+                m_NetworkRefreshHandler = WrapTimer(OnNetworkRefreshHandler);
                 // All timers are created stopped. Start arms them.
                 m_NetworkRefreshTimer = new Timer(m_NetworkRefreshHandler, null, Timeout.Infinite, Timeout.Infinite);
 
             }
             {
-                m_NetworkRefreshIntervalHandler = AddTimer(OnNetworkRefreshIntervalHandler);
+                m_NetworkRefreshIntervalHandler = WrapTimer(OnNetworkRefreshIntervalHandler);
                 m_NetworkRefreshIntervalTimer = new Timer(m_NetworkRefreshIntervalHandler, null, Timeout.Infinite, Timeout.Infinite);
 
             }
             {
-                m_NetworkRefreshConnectedHandler = AddTimer(OnNetworkRefreshConnectedHandler);
+                m_NetworkRefreshConnectedHandler = WrapTimer(OnNetworkRefreshConnectedHandler);
                 m_NetworkRefreshConnectedTimer = new Timer(m_NetworkRefreshConnectedHandler, null, Timeout.Infinite, Timeout.Infinite);
 
             }
@@ -455,7 +455,7 @@ namespace CoreModules
         /// Resets [m_refreshUnit], used to position the scan across units on the bus to the first address. 
         /// Call the general OnNetworkRefreshIntervalHandler to start the poll, and set up the automatic refresh timers.
         /// </summary>
-        /// <see cref="EventModule/AddTimer"/>
+        /// <see cref="EventModule/WrapTimer"/>
         private void OnNetworkRefreshHandler(object state)
         {
             // Stop all timers

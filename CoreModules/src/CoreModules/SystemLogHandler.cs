@@ -50,7 +50,7 @@ namespace CoreModules
 			
 			// Through the wrapper, each tick is queued and the collection runs on the module
 			// thread.
-			m_GcHandler = AddTimer(new TimerCallback(this.OnGcHandler));
+			m_GcHandler = WrapTimer(new TimerCallback(this.OnGcHandler));
 			m_GcTimer = new Timer(m_GcHandler, null, -1, -1);
 		}
 		

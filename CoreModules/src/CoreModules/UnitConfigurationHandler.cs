@@ -226,10 +226,10 @@ namespace CoreModules
             // Fixes the culture so numeric limits and values are parsed with a decimal point
             // regardless of the system settings.
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US", false);
-            m_setHandler = InitItem(OnSetParameter);
-            m_getHandler = InitItem(OnGetParameter);
-            m_reqHandler = InitItem(OnReqParameter);
-            m_uploadHandler = InitItem(OnUploadParameters);
+            m_setHandler = WrapHandler(OnSetParameter);
+            m_getHandler = WrapHandler(OnGetParameter);
+            m_reqHandler = WrapHandler(OnReqParameter);
+            m_uploadHandler = WrapHandler(OnUploadParameters);
             m_ReqList = new StringCollection();
 
             Subscribe("Unit.Value.List", m_unitName, OnValueList);				// When a value is updated from a unit
@@ -240,7 +240,7 @@ namespace CoreModules
             Subscribe("Parameter.Object", m_unitType, OnParameterDefinition);	// When unit is connected or a parameter definition is updated
             // Sends the current run's parameters to a logger that subscribes after TestLog.Start
             // was raised.
-            Rename("TestLog.Start", m_unitName, OnLoggerStartSubscriber);// When unit is connected or a parameter definition is updated
+            SubscribeChange("TestLog.Start", m_unitName, OnLoggerStartSubscriber);// When unit is connected or a parameter definition is updated
 
             Subscribe("AutoparaLog.start", m_unitNetwork, OnAPConfigurationStart);
             Subscribe("AutoparaLog.stop", m_unitNetwork, OnAPConfigurationStop);
@@ -251,15 +251,15 @@ namespace CoreModules
             InitProductKey();
 
             m_Configure = FactoryRegistry.GetObject("TestAndConfiguration", new object[] { m_unitType }) as TestAndConfiguration;
-            m_testHandler = InitItem(TestHandler);
+            m_testHandler = WrapHandler(TestHandler);
 
             m_parameterTimeoutHandler = new ParameterTimeoutHandler(OnParameterTimeout);
             m_parmInfo.AddParameterTimeoutHandler(m_parameterTimeoutHandler);
-            m_TimeOutHandler = AddTimer(OnTimeOutHandler);
+            m_TimeOutHandler = WrapTimer(OnTimeOutHandler);
             // Both timers are created disabled. They are armed only per request or per SLEEP step.
             m_TimeOutTimer = new System.Threading.Timer(m_TimeOutHandler, null, Timeout.Infinite, Timeout.Infinite);
 
-            m_SleepTimerHandler = AddTimer(OnSleepTimeHandler);
+            m_SleepTimerHandler = WrapTimer(OnSleepTimeHandler);
             m_SleepTimer = new System.Threading.Timer(m_SleepTimerHandler, null, Timeout.Infinite, Timeout.Infinite);
         }
 
@@ -268,10 +268,10 @@ namespace CoreModules
         /// </summary>
         protected override void ExitInstance()
         {
-            AddOrDelete(m_testHandler);
-            AddOrDelete(m_setHandler);
-            AddOrDelete(m_getHandler);
-            AddOrDelete(m_reqHandler);
+            ReleaseHandler(m_testHandler);
+            ReleaseHandler(m_setHandler);
+            ReleaseHandler(m_getHandler);
+            ReleaseHandler(m_reqHandler);
 
             m_Parameter = null;
 
@@ -283,14 +283,14 @@ namespace CoreModules
                 m_parmInfo = null;
             }
 
-            SetItem(m_TimeOutHandler);
+            ReleaseTimer(m_TimeOutHandler);
             if (m_TimeOutTimer != null)
             {
                 m_TimeOutTimer.Dispose();
                 m_TimeOutTimer = null;
             }
 
-            SetItem(m_SleepTimerHandler);
+            ReleaseTimer(m_SleepTimerHandler);
             if (m_SleepTimer != null)
             {
                 m_SleepTimer.Dispose();

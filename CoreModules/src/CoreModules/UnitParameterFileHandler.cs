@@ -76,9 +76,9 @@ namespace CoreModules {
             Subscribe("Terminate", m_UnitType, new NamedEventHandler(OnTerminate));
             Subscribe("ProductKey", "List", new NamedEventHandler(OnProductKeyList));
             Subscribe("Parameter.Object", m_UnitType, new NamedEventHandler(OnParameterDefinition));
-            Rename("Parameter.Object", m_UnitType, new NamedEventHandler(OnParameterDefinitionSubscriber));
+            SubscribeChange("Parameter.Object", m_UnitType, new NamedEventHandler(OnParameterDefinitionSubscriber));
             Subscribe("Unit.Parameter.ClearSession", m_UnitType, new NamedEventHandler(OnParameterSessionClear));
-            m_ParameterRefreshHandler = AddTimer(new TimerCallback(OnParameterRefreshHandler));
+            m_ParameterRefreshHandler = WrapTimer(new TimerCallback(OnParameterRefreshHandler));
             // The timer is created stopped and then started with its first tick immediately,
             // followed by a tick every 500 ms.
             m_Timer = new System.Threading.Timer(m_ParameterRefreshHandler, null, Timeout.Infinite,
@@ -90,7 +90,7 @@ namespace CoreModules {
         }
 
         protected override void ExitInstance() {
-            SetItem(m_ParameterRefreshHandler);
+            ReleaseTimer(m_ParameterRefreshHandler);
             m_ParameterRefreshHandler = null;
             if(m_Timer != null) {
                 m_Timer.Dispose();
@@ -883,7 +883,7 @@ namespace CoreModules {
             m_CurrentSession.ParmInfo.AddAccessHandler(OnHasAccess);
             m_CurrentSession.ParmInfo.AddCopyApplicationHandler(OnCopyApplication);
             m_SessionVars.Add(unitId, m_CurrentSession);
-            m_CurrentSession.SubscribeChangeUnitValueList = Rename("Unit.Value.List", m_CurrentSession.UnitID, OnValueListSubscriber);
+            m_CurrentSession.SubscribeChangeUnitValueList = SubscribeChange("Unit.Value.List", m_CurrentSession.UnitID, OnValueListSubscriber);
             // When no definition is loaded yet, the init section runs later from
             // OnParameterDefinition.
             if(m_Parameter != null) {

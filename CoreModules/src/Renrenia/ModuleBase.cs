@@ -12,7 +12,7 @@ namespace Renrenia
 {
 	// For a list of security permissions see http://msdn.microsoft.com/en-us/library/system.security.permissions.securitypermission.aspx
 	[SecurityPermissionAttribute(SecurityAction.Demand, ControlThread = true)]  
-	public class ModuleBase : IQHX, IDisposable, IModule
+	public class ModuleBase : ICrossThread, IDisposable, IModule
 	{
 		protected string    m_ModuleName;
 		public Thread       m_ThreadObj;
@@ -37,38 +37,38 @@ namespace Renrenia
 		private bool  m_resetIfDead;
 		
 		/// <summary>
-		/// Returns a wrapper delegate. When the wrapper fires, it hands the original handler to Zwq
-		/// instead of running it on the firing thread. Keep the wrapper, because AddOrDelete
+		/// Returns a wrapper delegate. When the wrapper fires, it hands the original handler to Dispatch
+		/// instead of running it on the firing thread. Keep the wrapper, because ReleaseHandler
 		/// matches only the wrapper, never the original handler.
 		/// </summary>
-		public EventHandler InitItem(Delegate handler)
+		public EventHandler WrapHandler(Delegate handler)
 		{
-			return (EventHandler)CreateTest(handler);
+			return (EventHandler)CreateWrapper(handler);
 		}
 		
-		public TimerCallback AddTimer(TimerCallback handler)
+		public TimerCallback WrapTimer(TimerCallback handler)
 		{
-			return (TimerCallback)CreateTest(handler);
+			return (TimerCallback)CreateWrapper(handler);
 		}
 		
-		public AsyncCallback InitHandler(AsyncCallback handler)
+		public AsyncCallback WrapAsyncCallback(AsyncCallback handler)
 		{
-			return (AsyncCallback)CreateTest(handler);
+			return (AsyncCallback)CreateWrapper(handler);
 		}
 		
-		public EventHandler AddOrDelete(EventHandler handler)
+		public EventHandler ReleaseHandler(EventHandler handler)
 		{
-			return (EventHandler)DeleteItem(handler);
+			return (EventHandler)RemoveWrapper(handler);
 		}
 		
-		public TimerCallback SetItem(TimerCallback handler)
+		public TimerCallback ReleaseTimer(TimerCallback handler)
 		{
-			return (TimerCallback)DeleteItem(handler);
+			return (TimerCallback)RemoveWrapper(handler);
 		}
 		
-		public AsyncCallback AddItem(AsyncCallback handler)
+		public AsyncCallback ReleaseAsyncCallback(AsyncCallback handler)
 		{
-			return (AsyncCallback)DeleteItem(handler);
+			return (AsyncCallback)RemoveWrapper(handler);
 		}
 		
 		/// Initializes a new instance of the Renrenia Module class.
@@ -178,7 +178,7 @@ namespace Renrenia
 		protected virtual void UnSubscribeAll()
 		{
 			if ((m_WorkItemQueue != null) && (m_ItemAdded != null)) {
-				// Clearing and resetting under the same lock as Zwq ensures that no item is
+				// Clearing and resetting under the same lock as Dispatch ensures that no item is
 				// enqueued between the two steps, with its signal then lost.
 				lock (m_WorkItemQueue.SyncRoot) {
 					m_WorkItemQueue.Clear();
@@ -196,13 +196,13 @@ namespace Renrenia
 		/// Removes the first entry whose wrapper equals the given delegate. Returns null when no
 		/// entry matches.
 		/// </summary>
-		private Delegate DeleteItem (Delegate handler)
+		private Delegate RemoveWrapper (Delegate handler)
 		{
-			Enem itm;
+			HandlerWrapper itm;
 			Delegate dlgt = null;
 			
 			for(int cnt = 0; cnt < m_DelegateList.Count; cnt++) {
-				itm = (Enem)m_DelegateList[cnt];
+				itm = (HandlerWrapper)m_DelegateList[cnt];
 				if (handler == itm.MirrorDelegate) {
 					m_DelegateList.RemoveAt(cnt);
 					dlgt = itm.MirrorDelegate;
@@ -216,10 +216,10 @@ namespace Renrenia
 		/// A static method handler has a null Target, so the first call throws and no entry is
 		/// added.
 		/// </summary>
-		private Delegate CreateTest(Delegate handler)
+		private Delegate CreateWrapper(Delegate handler)
 		{
 			handler.Target.GetType();
-			Enem itm = new Enem(this, handler);
+			HandlerWrapper itm = new HandlerWrapper(this, handler);
 			m_DelegateList.Add(itm);
 			return itm.MirrorDelegate;
 		}
@@ -234,7 +234,7 @@ namespace Renrenia
 		/// control's UI thread: through BeginInvoke, or directly when already there. Any other
 		/// handler is queued for the worker thread. After EndLoop is set, every call is dropped.
 		/// </summary>
-		public void Zwq(Delegate method, params object[] args)
+		public void Dispatch(Delegate method, params object[] args)
 		{
 			Type t = method.Target.GetType();
 			if (t.IsSubclassOf(typeof(Form))) {
@@ -285,7 +285,7 @@ namespace Renrenia
 				lock (m_WorkItemQueue.SyncRoot) {
 					// Enqueue and Set happen under one lock, so UnSubscribeAll cannot reset the
 					// event between them.
-					m_WorkItemQueue.Enqueue(new SizeItem(method, args));
+					m_WorkItemQueue.Enqueue(new QueuedCall(method, args));
 					m_ItemAdded.Set();
 				}
 			}
@@ -338,13 +338,13 @@ namespace Renrenia
 		/// Only Run calls this, on the single worker thread. Nothing else dequeues, so the queue
 		/// cannot empty between the check and Dequeue.
 		/// </summary>
-		private SizeItem GetNext()
+		private QueuedCall GetNext()
 		{
 			if (QueueEmpty)
 				return null;
 			
 			lock (m_WorkItemQueue.SyncRoot) {
-				return (SizeItem)m_WorkItemQueue.Dequeue();
+				return (QueuedCall)m_WorkItemQueue.Dequeue();
 			}
 		}
 
@@ -363,7 +363,7 @@ namespace Renrenia
 					while (!QueueEmpty) {
 						try {
 							if (EndLoop) break;
-							SizeItem itm = (SizeItem) GetNext();
+							QueuedCall itm = (QueuedCall) GetNext();
 							itm.CallBack();
 							if (m_tmr != null)
 								m_tmr.Change(m_watchDogMaxPollInterval, m_watchDogMaxPollInterval);
@@ -418,15 +418,15 @@ namespace Renrenia
 		/// <summary>
 		/// Pairs the original handler with a wrapper of matching shape. TimerCallback and
 		/// AsyncCallback keep their type, and every other delegate gets an EventHandler wrapper,
-		/// which is what InitItem casts to.
+		/// which is what WrapHandler casts to.
 		/// </summary>
-		internal class Enem
+		internal class HandlerWrapper
 		{
 			private System.Delegate m_DelegateHandler;
 			private System.Delegate m_mirrorDelegate;
-			private IQHX m_IQueue;
+			private ICrossThread m_IQueue;
 			
-			public Enem (IQHX Queue, Delegate handler)
+			public HandlerWrapper (ICrossThread Queue, Delegate handler)
 			{
 				m_IQueue = Queue;
 				m_DelegateHandler = handler;
@@ -445,29 +445,29 @@ namespace Renrenia
 			
 			private void LocalEventHandler(object sender, EventArgs args)
 			{
-				m_IQueue.Zwq(m_DelegateHandler, sender, args);
+				m_IQueue.Dispatch(m_DelegateHandler, sender, args);
 			}
 
 			private void LocalTimerCallback(object state)
 			{
-				m_IQueue.Zwq(m_DelegateHandler, state);    
+				m_IQueue.Dispatch(m_DelegateHandler, state);    
 			}
 			
 			private void LocalAsyncCallback(IAsyncResult asyn)
 			{
-				m_IQueue.Zwq(m_DelegateHandler, asyn);
+				m_IQueue.Dispatch(m_DelegateHandler, asyn);
 			}
 		}
 		
 		
 		// This holds a single queue item
 		[Serializable]
-		internal class SizeItem
+		internal class QueuedCall
 		{
 			private object[] m_Args;
 			private Delegate m_Method;
 
-			internal SizeItem(Delegate method, object[] args)
+			internal QueuedCall(Delegate method, object[] args)
 			{
 				m_Method = method;
 				m_Args = args;
@@ -518,7 +518,7 @@ namespace Renrenia
 		public EventHandler Subscribe(string ObName, string EvName, Delegate handler)
 		{
 			IEvent itm   = EventBus.GetObject(ObName).Event(EvName);
-			EventHandler eventHandler = base.InitItem(handler);
+			EventHandler eventHandler = base.WrapHandler(handler);
 			
 			itm.Add(eventHandler);
 			m_Events.Add(eventHandler, itm);
@@ -526,9 +526,9 @@ namespace Renrenia
 			return eventHandler;
 		}
 		
-		public EventHandler Delete(IEvent Ev, Delegate handler)
+		public EventHandler Subscribe(IEvent Ev, Delegate handler)
 		{
-			EventHandler eventHandler = base.InitItem(handler);
+			EventHandler eventHandler = base.WrapHandler(handler);
 			Ev.Add(eventHandler);
 			m_Events.Add(eventHandler, Ev);
 			return eventHandler;
@@ -541,7 +541,7 @@ namespace Renrenia
 			if (etm == null)
 				res = false;
 			else {
-				EventHandler eventHandler = base.InitItem(handler);
+				EventHandler eventHandler = base.WrapHandler(handler);
 				if (eventHandler == null)
 					res = false;
 			}
@@ -557,18 +557,18 @@ namespace Renrenia
 			return res;
 		}
 		
-		public EventHandler Rename(string ObName, string EvName, Delegate handler)
+		public EventHandler SubscribeChange(string ObName, string EvName, Delegate handler)
 		{
 			IEvent itm   = EventBus.GetObject(ObName).Event(EvName);
-			EventHandler eventHandler = base.InitItem(handler);
+			EventHandler eventHandler = base.WrapHandler(handler);
 			itm.AddChange(eventHandler);
 			m_Events.Add(eventHandler, itm);
 			return eventHandler;
 		}
 		
-		public EventHandler CAEONum(IEvent Ev, Delegate handler)
+		public EventHandler SubscribeChange(IEvent Ev, Delegate handler)
 		{
-			EventHandler eventHandler = base.InitItem(handler);
+			EventHandler eventHandler = base.WrapHandler(handler);
 			Ev.AddChange(eventHandler);
 			m_Events.Add(eventHandler, Ev);
 			return eventHandler;
@@ -581,7 +581,7 @@ namespace Renrenia
 				// One map holds both Add and AddChange subscriptions, so both removals are tried.
 				itm.Remove(handler);
 				itm.RemoveChange(handler);
-				base.AddOrDelete(handler);
+				base.ReleaseHandler(handler);
 				m_Events.Remove(handler);
 			}
 		}
@@ -610,7 +610,7 @@ namespace Renrenia
 					IEvent itm = (IEvent)(m_Events[handler]);
 					itm.Remove(handler);
 					itm.RemoveChange(handler);
-					base.AddOrDelete(handler);
+					base.ReleaseHandler(handler);
 				}
 				m_Events.Clear();
 			}

@@ -22,12 +22,12 @@ namespace Renrenia
     /// <summary>
     /// Cross thread interface
     /// </summary>
-    internal interface IQHX
+    internal interface ICrossThread
     {
         /// <summary>
         /// Runs the method with the given arguments across threads.
         /// </summary>
-        void Zwq(Delegate method, params object[] args);
+        void Dispatch(Delegate method, params object[] args);
     }
 
     /// <summary>

@@ -173,7 +173,7 @@ namespace AutoParaConfigure
             Syncronized.Subscribe("Unit", "Delete", new NamedEventHandler(OnDeleteUnit));
             
             //Status window - On exit
-            Application.ApplicationExit += Syncronized.InitItem(new EventHandler(Application_ApplicationExit));
+            Application.ApplicationExit += Syncronized.WrapHandler(new EventHandler(Application_ApplicationExit));
 
             //Initial value for APTimerForNewUnit
             APTimerForNewUnit.Enabled = true;

@@ -25,7 +25,7 @@ namespace Configure
             // Only unit selection is listened to here. View messages are subscribed per unit in
             // OnInitPage.
             Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
-            Application.ApplicationExit += ((Renrenia.ModuleBase)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
+            Application.ApplicationExit += ((Renrenia.ModuleBase)Syncronized).WrapHandler(new EventHandler(Application_ApplicationExit));
         }
 
         protected override void Dispose(bool disposing)

@@ -56,8 +56,8 @@ namespace LogFile
             // after every log is closed.
             foreach (AutoConfigureNetworkLog log in m_APNetworkLogs.Values)
             {
-                AddOrDelete(log.LogHandler);
-                AddOrDelete(log.DataHandler);
+                ReleaseHandler(log.LogHandler);
+                ReleaseHandler(log.DataHandler);
                 log.Close();
             }
             m_APNetworkLogs.Clear();
@@ -83,7 +83,7 @@ namespace LogFile
             {
                 // The wrapped handlers are what the log stores, and they are later released in
                 // ExitInstance.
-                log.Open(InitItem(new ALRATO.NamedEventHandler(log.OnLogEntry)), InitItem(new ALRATO.NamedEventHandler(log.OnLogData)));
+                log.Open(WrapHandler(new ALRATO.NamedEventHandler(log.OnLogEntry)), WrapHandler(new ALRATO.NamedEventHandler(log.OnLogData)));
                 Log("Info", log.LogName + " started.");
                 return true;
             }

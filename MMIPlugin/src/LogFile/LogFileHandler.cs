@@ -40,8 +40,8 @@ namespace LogFile {
         if (unitLog == null) {
           continue;
         }
-        AddOrDelete(unitLog.LogHandler);
-        AddOrDelete(unitLog.DataHandler);
+        ReleaseHandler(unitLog.LogHandler);
+        ReleaseHandler(unitLog.DataHandler);
         unitLog.Close();
       }
 
@@ -75,8 +75,8 @@ namespace LogFile {
     /// <returns>true if successful</returns>
     bool OpenLog(UnitLog log) {
       try {
-        log.Open(InitItem(new NamedEventHandler(log.OnLogEntry))
-          , InitItem(new NamedEventHandler(log.OnLogData))
+        log.Open(WrapHandler(new NamedEventHandler(log.OnLogEntry))
+          , WrapHandler(new NamedEventHandler(log.OnLogData))
           );
 
         Log("Info", log.LogName + " started.");

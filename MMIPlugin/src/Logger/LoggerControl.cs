@@ -16,7 +16,7 @@ namespace Logger
         {
             InitializeComponent();
             Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
-            Application.ApplicationExit += Syncronized.InitItem(new EventHandler(Application_ApplicationExit));
+            Application.ApplicationExit += Syncronized.WrapHandler(new EventHandler(Application_ApplicationExit));
         }
 
         private void Application_ApplicationExit(object sender, EventArgs e)

@@ -164,7 +164,7 @@ namespace Logger
             this.Disposed += new EventHandler(LoggerSetupPage_Disposed);
             // Exit function
             Application.ApplicationExit +=           
-                this.Syncronized.InitItem(new EventHandler(Application_ApplicationExit));
+                this.Syncronized.WrapHandler(new EventHandler(Application_ApplicationExit));
         }
 
         private void Application_ApplicationExit(Object sender, EventArgs e)

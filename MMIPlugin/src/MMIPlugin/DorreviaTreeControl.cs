@@ -135,7 +135,7 @@ namespace MMIPlugin
 			m_startLoggerHandler = new ALRATO.NamedEventHandler(OnStartLogger);
 			m_stopLoggerHandler = new ALRATO.NamedEventHandler(OnStopLogger);
 
-			m_getHandler = Syncronized.InitItem(new ALRATO.NamedEventHandler(OnGetParameter));
+			m_getHandler = Syncronized.WrapHandler(new ALRATO.NamedEventHandler(OnGetParameter));
 			Syncronized.Subscribe("Network", "New", new ALRATO.NamedEventHandler(OnNewNetwork));
 			Syncronized.Subscribe("Network", "Delete", new ALRATO.NamedEventHandler(OnDeleteNetwork));
 			Syncronized.Subscribe("Network", "Connected", new ALRATO.NamedEventHandler(OnConnectedNetwork));
@@ -147,16 +147,16 @@ namespace MMIPlugin
 
 			Syncronized.Subscribe("ProductKey", "List", new ALRATO.NamedEventHandler(OnProductKeyList));
 
-			Syncronized.Rename("Navigation", "Select.Network.Init", new ALRATO.NamedEventHandler(OnSubscribeSelectNetwork));
-			Syncronized.Rename("Navigation", "Select.Unit.Init", new ALRATO.NamedEventHandler(OnSubscribeSelectUnit));
+			Syncronized.SubscribeChange("Navigation", "Select.Network.Init", new ALRATO.NamedEventHandler(OnSubscribeSelectNetwork));
+			Syncronized.SubscribeChange("Navigation", "Select.Unit.Init", new ALRATO.NamedEventHandler(OnSubscribeSelectUnit));
 
 			Syncronized.Subscribe("Error", "product.type", new ALRATO.NamedEventHandler(OnErrorProductType));
 
 			Enter += new EventHandler(DorreviaTreeControl_Enter);
 			Leave += new EventHandler(DorreviaTreeControl_Leave);
 
-			Application.ApplicationExit += Syncronized.InitItem((EventHandler) Application_ApplicationExit);
-			m_FocusHandler = Syncronized.AddTimer( new TimerCallback(OnFocusHandler));
+			Application.ApplicationExit += Syncronized.WrapHandler((EventHandler) Application_ApplicationExit);
+			m_FocusHandler = Syncronized.WrapTimer( new TimerCallback(OnFocusHandler));
 			// Created stopped: a due time of -1 means the timer stays off until Change is called.
 			m_Timer = new System.Threading.Timer(m_FocusHandler, null, -1, -1);
 		}

@@ -88,7 +88,7 @@ namespace MMIPlugin
             Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
             Syncronized.Subscribe("Network", "Delete", new NamedEventHandler(OnDeleteNetwork));
             Syncronized.Subscribe("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
-            Application.ApplicationExit += Syncronized.InitItem(new EventHandler(delegate(object sender, EventArgs e)
+            Application.ApplicationExit += Syncronized.WrapHandler(new EventHandler(delegate(object sender, EventArgs e)
             {
                 Syncronized.EndLoop = true;
                 Syncronized.UnSubscribe();

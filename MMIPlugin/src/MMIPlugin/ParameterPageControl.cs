@@ -231,15 +231,15 @@ namespace MMIPlugin
 			Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
 			Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
 
-			m_FocusHandler = ((ModuleBase)Syncronized).AddTimer(OnFocusHandler);
+			m_FocusHandler = ((ModuleBase)Syncronized).WrapTimer(OnFocusHandler);
 			m_Timer = new System.Threading.Timer(m_FocusHandler, null, -1, -1);
 
-			m_UpdateHandler = ((ModuleBase)Syncronized).AddTimer(OnUpdateHandler);
+			m_UpdateHandler = ((ModuleBase)Syncronized).WrapTimer(OnUpdateHandler);
 			m_UpdateTimer = new System.Threading.Timer(m_UpdateHandler, null, -1, -1);
 			m_UpdateTimer.Change(m_updateInterval, -1);
 
-			m_StepHandler = ((ModuleBase)Syncronized).AddTimer(OnStepHandler);
-			Application.ApplicationExit += ((ModuleBase)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
+			m_StepHandler = ((ModuleBase)Syncronized).WrapTimer(OnStepHandler);
+			Application.ApplicationExit += ((ModuleBase)Syncronized).WrapHandler(new EventHandler(Application_ApplicationExit));
 		}
 
 		#endregion Constructor / Destructor

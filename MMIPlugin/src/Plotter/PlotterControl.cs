@@ -36,7 +36,7 @@ namespace Plotter
             this.InitializeComponent();
             Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             Syncronized.Subscribe("Mmi", "Menu", new NamedEventHandler(OnMmiMenu));
-            Application.ApplicationExit += Syncronized.InitItem(new EventHandler(delegate(object sender, EventArgs e) 
+            Application.ApplicationExit += Syncronized.WrapHandler(new EventHandler(delegate(object sender, EventArgs e) 
             {
                 Syncronized.EndLoop = true;
                 Syncronized.UnSubscribe();

@@ -139,7 +139,7 @@ namespace Plotter
             this.m_DataZoomTool.EndDrag += new EventHandler(m_DataZoomTool_EndDrag);
             this.chartControl1.MouseLeave += new System.EventHandler(this.chartControl1_MouseLeave);
             this.Resize += new EventHandler(PlotterDisplayControl_Resize);
-            Application.ApplicationExit += Syncronized.InitItem(new EventHandler(Application_ApplicationExit));
+            Application.ApplicationExit += Syncronized.WrapHandler(new EventHandler(Application_ApplicationExit));
 		}
 
         void m_DataZoomTool_EndDrag(object sender, EventArgs e)

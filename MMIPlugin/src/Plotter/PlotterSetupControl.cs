@@ -125,7 +125,7 @@ namespace Plotter
             Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
             Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             this.Disposed += new EventHandler(PlotterSetupPage_Disposed);
-            Application.ApplicationExit += ((ModuleBase)Syncronized).InitItem(new EventHandler(Application_ApplicationExit));
+            Application.ApplicationExit += ((ModuleBase)Syncronized).WrapHandler(new EventHandler(Application_ApplicationExit));
         }
 
         private void Application_ApplicationExit(object sender, EventArgs e)
