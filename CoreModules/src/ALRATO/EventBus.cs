@@ -241,8 +241,8 @@ namespace ALRATO {
         public static void RemoveObject(string name) {
             int i = name.LastIndexOf(':');
             if (i > 0) {
-                IEventObject objPls = GetObject(name.Remove(i));
-                objPls.RemoveObject(name.Substring(i + 1));
+                IEventObject parent = GetObject(name.Remove(i));
+                parent.RemoveObject(name.Substring(i + 1));
             } else {
                 lock (m_Objects) {
                     if (m_Objects != null) {
