@@ -82,13 +82,13 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         public void Dispose()
         {
             NetworkTests.Publish("Terminate", Type, new NamedEventArgs());
-            Form.Invoke((Action)(() => NetworkTests.Publish("Navigation", "Select.Network", new NamedEventArgs("Network", ""))));
-            Form.Invoke((Action)(() =>
+            Form.Invoke(() => NetworkTests.Publish("Navigation", "Select.Network", new NamedEventArgs("Network", "")));
+            Form.Invoke(() =>
             {
                 foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != Form).ToList())
                     open.Close();
                 Form.Close();
-            }));
+            });
             Assert.True(ui.Join(10000));
         }
     }
@@ -248,7 +248,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         SelectUnit(Unit1);
-        window.Form.BeginInvoke((Action)(() => ((ToolStripMenuItem)window.Form.MainMenuStrip.Items["Network"]).DropDownItems["ExportConfiguration"].PerformClick()));
+        window.Form.BeginInvoke(() => ((ToolStripMenuItem)window.Form.MainMenuStrip.Items["Network"]).DropDownItems["ExportConfiguration"].PerformClick());
         ExportConfigurationDlg dialog = (ExportConfigurationDlg)Modal(f => f is ExportConfigurationDlg);
         ComboBox types = Field<ComboBox>(dialog, "ProductKey_comboBox"), configs = Field<ComboBox>(dialog, "Configuration_comboBox");
         Button export = Field<Button>(dialog, "Export_button");
@@ -262,7 +262,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
             Assert.False(export.Enabled);
             configs.SelectedItem = "Basic Setup";
         });
-        window.Form.BeginInvoke((Action)export.PerformClick);
+        window.Form.BeginInvoke(export.PerformClick);
         Form save = Modal(f => f != dialog);
         Ui(() =>
         {
@@ -362,7 +362,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
             Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new NamedEventArgs("Network", Net, "Display", Net)));
             // As the page's script calls them: the configuration for the type, the status window.
             Ui(() => { page.OnMenuChange("Fans", Type); page.Showstatuswindow(Net, "true"); });
-            window.Form.BeginInvoke((Action)Button("AutoparaLog.start_button").PerformClick);
+            window.Form.BeginInvoke(Button("AutoparaLog.start_button").PerformClick);
             Stopwatch all = Stopwatch.StartNew();
             while (!shown.Any(s => s.StartsWith(Unit2) && s.EndsWith("True")))
             {
@@ -423,7 +423,7 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
             Assert.Equal(0, started.Count);
 
             Ui(() => setup.OnMenuChange("Speed"));
-            window.Form.BeginInvoke((Action)start.PerformClick);
+            window.Form.BeginInvoke(start.PerformClick);
             NamedEventArgs run = started.WaitFor(a => a.Value("Name", "") == "Speed");
             Assert.Contains("downloading", Answer(() => { }));
             Assert.Equal("TestLog", run.Value("LogName", ""));

@@ -727,7 +727,7 @@ namespace Tools
 							if(pmlist.Count == 0) {
 								throw (new Exception("Variable or const expected."));
 							}
-							item.Attributes.Attr[Node2.Name] = (new ItemDisplay("", disp, (List<IValue>) pmlist));
+							item.Attributes.Attr[Node2.Name] = (new ItemDisplay("", disp, pmlist));
 						}
 						else {
 							item.Attributes.Attr[Node2.Name] = (disp);

@@ -552,7 +552,7 @@ namespace Xceed.Chart
 			AutomaticQualityScaleCheckBox.Checked = m_PrintManager.AutomaticQualityScale;
 			PrintGrayScaleCheckBox.Checked = m_PrintManager.PrintGrayScale;
 			PrintBackgroundFrameCheckBox.Checked = m_PrintManager.PrintBackgroundFrame;
-			CopiesUpDown.Value = (decimal)m_PrintManager.Copies;
+			CopiesUpDown.Value = m_PrintManager.Copies;
 
 			defaultPrinterIndex = m_PrintManager.EnumerateInstalledPrinters( printerList );
 			

@@ -193,7 +193,7 @@ namespace CoreModules
                 char chr;
                 for (int i = 0; i < objectLength; i++)
                 {
-                    chr = (char)BitConverter.ToChar(buffer, index);
+                    chr = BitConverter.ToChar(buffer, index);
                     index += 2;
                     if (chr == 0) break;
                     str += chr;

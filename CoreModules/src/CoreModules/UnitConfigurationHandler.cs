@@ -497,7 +497,7 @@ namespace CoreModules
                 Event("TestLog.Result", unitname).Raise(this, arg);
             }
 
-            LogEntry("RESULT", null, "", (bool)testsuccess, "");
+            LogEntry("RESULT", null, "", testsuccess, "");
             // The fixed 300 ms pause comes between the RESULT log line and the automatic
             // configuration report.
             System.Threading.Thread.Sleep(300);
@@ -1048,7 +1048,7 @@ namespace CoreModules
             }
 
             Object value = new object();
-            bool ack = (bool)baseValue.Value("Ack", false);
+            bool ack = baseValue.Value("Ack", false);
             String name = baseValue.Value("Name", "");
             IValue item = m_Parameter.Parameter.Attributes.Object(name);
 
@@ -1095,7 +1095,7 @@ namespace CoreModules
                             }
                             catch
                             {
-                                LogEntry(XML_CNF_SET, name, "-", (bool)ack, "");
+                                LogEntry(XML_CNF_SET, name, "-", ack, "");
                             }
                             finally
                             {
@@ -1110,7 +1110,7 @@ namespace CoreModules
                 else
                 {
                     StackClass tos = m_LoopQueue.Peek();
-                    LogEntry(XML_CNF_SET, name, "-", (bool)ack, baseValue.Value("Info", ""));
+                    LogEntry(XML_CNF_SET, name, "-", ack, baseValue.Value("Info", ""));
 
                     String attr = tos.Element.GetAttribute(XML_ATTR_ONFAIL);
                     if (attr.ToUpper() != XML_ATTR_VAL_CONTINUE)
@@ -1134,7 +1134,7 @@ namespace CoreModules
             {
                 Log("Error", "Log failed", ex);
                 StackClass tos = m_LoopQueue.Peek();
-                LogEntry(XML_CNF_SET, name, "-", (bool)ack, baseValue.Value("Info", ""));
+                LogEntry(XML_CNF_SET, name, "-", ack, baseValue.Value("Info", ""));
 
                 String attr = tos.Element.GetAttribute(XML_ATTR_ONFAIL);
                 if (attr.ToUpper() != XML_ATTR_VAL_CONTINUE)
@@ -1160,7 +1160,7 @@ namespace CoreModules
         private void OnGetParameter(object sender, NamedEventArgs baseValue)
         {
             stopTimeoutTimer();
-            bool ack = (bool)baseValue.Value("Ack", false);
+            bool ack = baseValue.Value("Ack", false);
             OnValueList(this, baseValue);
             LogEntry("GET", baseValue.Value("Name", ""), "", ack, baseValue.Value("Info", ""));
 
@@ -1185,7 +1185,7 @@ namespace CoreModules
         private void OnReqParameter(object sender, NamedEventArgs baseValue)
         {
             stopTimeoutTimer();
-            bool ack = (bool)baseValue.Value("Ack", false);
+            bool ack = baseValue.Value("Ack", false);
             OnValueList(this, baseValue);
 
             if (ack)
@@ -1542,7 +1542,7 @@ namespace CoreModules
                 }
 
                 stopTimeoutTimer();
-                bool ack = (bool)baseValue.Value("Ack", false);
+                bool ack = baseValue.Value("Ack", false);
                 OnValueList(this, baseValue);
 
                 if (ack)

@@ -267,7 +267,7 @@ namespace CoreModules {
                                 m_CurrentSession.ParameterNames.Enqueue(args);
                             }
                             else {
-                                args.Data[(object)"Ack"] = true;
+                                args.Data["Ack"] = true;
                                 SendAck(args, "");
                             }
                         }
@@ -294,7 +294,7 @@ namespace CoreModules {
                 // the old values and publish them, so subscribers see the rollback before the
                 // negative ack.
                 args = m_CurrentSession.SetQueue.Dequeue();
-                args.Data[(object)"Ack"] = false;
+                args.Data["Ack"] = false;
                 m_CurrentSession.ParmInfo.Values = oldValueList;
                 DistributeValueList();
                 SendAck(args, "inf_value_above_max");
@@ -306,7 +306,7 @@ namespace CoreModules {
                 IValue dname = paramDef != null ? paramDef.Attributes.Attribute(XML_DISPLAY_NAME) : null;
                 string name1 = dname != null ? dname.String("", m_CurrentSession.ParmInfo) : ex.Message;
                 args = m_CurrentSession.SetQueue.Dequeue();
-                args.Data[(object)"Ack"] = false;
+                args.Data["Ack"] = false;
                 m_CurrentSession.ParmInfo.Values = oldValueList;
                 DistributeValueList();
                 SendAck(args, "inf_value_below_min");
@@ -316,7 +316,7 @@ namespace CoreModules {
             catch(ParameterOutOfRangeException ex) {
                 m_Parameter.Parameter.Attributes.Object(ex.Message);
                 args = m_CurrentSession.SetQueue.Dequeue();
-                args.Data[(object)"Ack"] = false;
+                args.Data["Ack"] = false;
                 m_CurrentSession.ParmInfo.Values = oldValueList;
                 DistributeValueList();
                 SendAck(args, "inf_value_out_of_range");
@@ -326,7 +326,7 @@ namespace CoreModules {
             catch(AccessDeniedException ex) {
                 Log("Error", "SetParameter: access denied.", ex);
                 args = m_CurrentSession.SetQueue.Dequeue();
-                args.Data[(object)"Ack"] = false;
+                args.Data["Ack"] = false;
                 m_CurrentSession.ParmInfo.Values = oldValueList;
                 DistributeValueList();
                 SendAck(args, "inf_access_denied");
@@ -337,7 +337,7 @@ namespace CoreModules {
                 if(oldValueList != null) m_CurrentSession.ParmInfo.Values = oldValueList;
                 args = m_CurrentSession.SetQueue.Dequeue();
                 m_CurrentSession.ParmInfo.Values = oldValueList;
-                args.Data[(object)"Ack"] = false;
+                args.Data["Ack"] = false;
                 DistributeValueList();
                 SendAck(args, ex.Message);
                 ErrorEvent(XML_UNIT, "parameter_invalid_value_error", "ParameterName", args.Value("Name", ""));
@@ -347,7 +347,7 @@ namespace CoreModules {
                 if(oldValueList != null) m_CurrentSession.ParmInfo.Values = oldValueList;
                 args = m_CurrentSession.SetQueue.Dequeue();
                 m_CurrentSession.ParmInfo.Values = oldValueList;
-                args.Data[(object)"Ack"] = false;
+                args.Data["Ack"] = false;
                 DistributeValueList();
                 SendAck(args, ex.Message);
                 ErrorEvent(XML_UNIT, "parameter_set_failed", "ParameterName", args.Value("Name", ""));
@@ -369,9 +369,9 @@ namespace CoreModules {
             object defaultValue = null;
             EventHandler eventHandler = args.Value("AckHandler", defaultValue) as EventHandler;
             if(eventHandler != null) {
-                args.Data[(object)"ValueList"] = m_CurrentSession.ParmInfo.CloneValues();
-                args.Data[(object)"Info"] = info;
-                args.Data[(object)"Network"] = m_CurrentSession.Network;
+                args.Data["ValueList"] = m_CurrentSession.ParmInfo.CloneValues();
+                args.Data["Info"] = info;
+                args.Data["Network"] = m_CurrentSession.Network;
                 eventHandler(this, args);
             }
         }
@@ -397,7 +397,7 @@ namespace CoreModules {
                             NamedEventArgs args = m_CurrentSession.ParameterNames.Dequeue();
                             // A caller-supplied Ack is kept. Without one, the ack defaults to
                             // true.
-                            args.Data[(object)"Ack"] = args.Value("Ack", true);
+                            args.Data["Ack"] = args.Value("Ack", true);
                             SendAck(args, args.Value("Ack", true) ? "" : "inf_communication_error");
                             if(args.Value("Ack", true)) {
                                 string name = arg.Value("Name", "");
@@ -425,7 +425,7 @@ namespace CoreModules {
                         // the refresh timer publish it on its next tick.
                         m_CurrentSession.DataChanged = true;
                         m_CurrentSession.ParameterNames.Dequeue();
-                        args.Data[(object)"Ack"] = args.Value("Ack", true);
+                        args.Data["Ack"] = args.Value("Ack", true);
                         SendAck(args, "");
                     }
                     else {
@@ -543,7 +543,7 @@ namespace CoreModules {
                                     // to the unit by the next write pass.
                                     param1.Changed = false;
                                 }
-                                baseValue.Data[(object)"Ack"] = true;
+                                baseValue.Data["Ack"] = true;
                                 SendAck(baseValue, "");
                                 DistributeValueList();
                             }
@@ -560,7 +560,7 @@ namespace CoreModules {
                         else {
                             NamedEventArgs args = new NamedEventArgs("UnitID", m_CurrentSession.UnitID, "Name", paramName);
                             Event("Unit.Parameter.Missing", m_UnitType).Raise(this, args);
-                            baseValue.Data[(object)"Ack"] = false;
+                            baseValue.Data["Ack"] = false;
                             SendAck(baseValue, "inf_parm_no_value");
                             Log("parameter", string.Format("Parameter has no value: {0}", paramName));
                         }
@@ -569,14 +569,14 @@ namespace CoreModules {
                 catch(Exception ex) {
                     // Any failure is answered with a negative ack that carries the exception
                     // message.
-                    baseValue.Data[(object)"Ack"] = false;
+                    baseValue.Data["Ack"] = false;
                     SendAck(baseValue, ex.Message);
                     m_CurrentSession.ParmInfo.IgnoreLimits = false;
                     Log("parameter", string.Format("Failed to get definition for parameter: {0}", paramName), ex);
                 }
             }
             else {
-                baseValue.Data[(object)"Ack"] = false;
+                baseValue.Data["Ack"] = false;
                 SendAck(baseValue, "inf_parm_unknown");
                 Log("parameter", string.Format("Failed to get parameter data: {0}", paramName));
             }
@@ -619,7 +619,7 @@ namespace CoreModules {
 
         private void OnParameterFile(object sender, NamedEventArgs baseValue) {
             if(m_ProductKey.Valid) {
-                string destination = baseValue.Value("Destination", (string)null);
+                string destination = baseValue.Value("Destination", null);
                 if(!string.IsNullOrEmpty(destination)) {
                     try {
                         FactoryRegistry.GetObject("ParameterFile", false, m_UnitType, null);
@@ -652,7 +652,7 @@ namespace CoreModules {
             if(m_ProductKey.Valid) {
                 SetSession(baseValue.Value("UnitID", ""));
                 if(m_CurrentSession == null) return;
-                string paramName = baseValue.Value("Name", (string)null);
+                string paramName = baseValue.Value("Name", null);
                 try {
                     if(!string.IsNullOrEmpty(paramName)) {
                         object defaultValue = null;
@@ -713,7 +713,7 @@ namespace CoreModules {
             if(m_CurrentSession == null) return;
             // Rejects the oldest pending request, without removing it from the queues.
             NamedEventArgs args = m_CurrentSession.ParameterNames.Peek();
-            args.Data[(object)"Ack"] = false;
+            args.Data["Ack"] = false;
             SendAck(args, "inf_parameter_rejected");
             ErrorEvent(XML_UNIT, "parameter_invalid_value_error", "ParameterName", baseValue.Value("Name", ""));
         }
@@ -722,7 +722,7 @@ namespace CoreModules {
             SetSession(baseValue.Value("UnitID", ""));
             if(m_CurrentSession == null) return;
             if(m_CurrentSession.ParameterNames.Count > 0) {
-                string paramName = baseValue.Value("Name", (string)null);
+                string paramName = baseValue.Value("Name", null);
                 ParameterDataItem value;
                 if(m_CurrentSession.ParmInfo.Values.TryGetValue(paramName, out value)) {
                     // Clearing both flags lets the refresh timer report this value as timed out
@@ -733,14 +733,14 @@ namespace CoreModules {
                 Dictionary<string, NamedEventArgs> validationDic = m_CurrentSession.ParameterValidation.Peek();
                 if(validationDic != null) {
                     validationDic.Remove(paramName);
-                    m_CurrentSession.ParameterNames.Peek().Data[(object)"Ack"] = false;
+                    m_CurrentSession.ParameterNames.Peek().Data["Ack"] = false;
                     // A failed write is acknowledged negatively once, when its last outstanding
                     // value has failed or been confirmed. The queues then move on to the next
                     // pending request.
                     if(validationDic.Count == 0) {
                         m_CurrentSession.ParameterValidation.Dequeue();
                         NamedEventArgs args = m_CurrentSession.ParameterNames.Dequeue();
-                        args.Data[(object)"Ack"] = false;
+                        args.Data["Ack"] = false;
                         SendAck(args, "inf_communication_error");
                     }
                 }
@@ -749,7 +749,7 @@ namespace CoreModules {
                     if(args.Value("Name", "") == paramName) {
                         m_CurrentSession.ParameterValidation.Dequeue();
                         m_CurrentSession.ParameterNames.Dequeue();
-                        args.Data[(object)"Ack"] = false;
+                        args.Data["Ack"] = false;
                         SendAck(args, "inf_communication_error");
                     }
                     else {

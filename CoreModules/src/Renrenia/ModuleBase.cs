@@ -363,7 +363,7 @@ namespace Renrenia
 					while (!QueueEmpty) {
 						try {
 							if (EndLoop) break;
-							QueuedCall itm = (QueuedCall) GetNext();
+							QueuedCall itm = GetNext();
 							itm.CallBack();
 							if (m_tmr != null)
 								m_tmr.Change(m_watchDogMaxPollInterval, m_watchDogMaxPollInterval);

@@ -25,7 +25,7 @@ namespace Configure
             // Only unit selection is listened to here. View messages are subscribed per unit in
             // OnInitPage.
             Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
-            Application.ApplicationExit += ((Renrenia.ModuleBase)Syncronized).WrapHandler(new EventHandler(Application_ApplicationExit));
+            Application.ApplicationExit += Syncronized.WrapHandler(new EventHandler(Application_ApplicationExit));
         }
 
         protected override void Dispose(bool disposing)
@@ -75,7 +75,7 @@ namespace Configure
 
         private void Application_ApplicationExit(object sender, EventArgs e)
         {
-            ((Renrenia.ModuleBase)Syncronized).UnSubscribe();
+            Syncronized.UnSubscribe();
         }
 
         private void OnView(object sender, NamedEventArgs baseValue)

@@ -127,7 +127,7 @@ namespace MMIPlugin
                         if (param[0] is string)
                         {
                             ComboBox combo1 = new ComboBox();
-                            combo1.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Left)));
+                            combo1.Anchor = (AnchorStyles.Bottom | AnchorStyles.Left);
                             combo1.DropDownStyle = ComboBoxStyle.DropDownList;
                             combo1.FormattingEnabled = true;
                             combo1.Items.AddRange(pair.Current.Value);
@@ -612,7 +612,7 @@ namespace MMIPlugin
                         if (param[0] is string)
                         {
                             ComboBox combo1 = new ComboBox();
-                            combo1.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Left)));
+                            combo1.Anchor = (AnchorStyles.Bottom | AnchorStyles.Left);
                             combo1.DropDownStyle = ComboBoxStyle.DropDownList;
                             combo1.FormattingEnabled = true;
                             combo1.Items.AddRange(pair.Current.Value);

@@ -409,7 +409,7 @@ namespace MMIPlugin
                         // Shows the display name when there is one. Otherwise the full dotted path
                         // is shown.
                         if (display != null)
-                            d = display.String(XML_VALUE, (Tools.ParameterData)null);
+                            d = display.String(XML_VALUE, null);
 
                          // The arrow and the text both call the page's OnLink with the full dotted
                          // path.

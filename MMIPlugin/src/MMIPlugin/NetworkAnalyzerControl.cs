@@ -104,12 +104,12 @@ namespace MMIPlugin
             NetworkAnalyzer_webBrowser.DocumentTitleChanged += new EventHandler(Parameter_WebBrowser_DocumentTitleChanged);
             //Load the NetworkAnalyzer page
             string selectedPage = string.Format("{0}\\documents\\networkanalyzer.htm", Application.StartupPath);
-            m_UpdateRespTime = ((Renrenia.ModuleBase)Syncronized).WrapTimer(OnUpdateRespTime);
+            m_UpdateRespTime = Syncronized.WrapTimer(OnUpdateRespTime);
             // Created stopped (-1 is Timeout.Infinite); OnSelectNetwork starts it.
             m_Timer = new System.Threading.Timer(m_UpdateRespTime, null, -1, -1);
 
             // The callback is prepared once here; OnNewError creates a timer for each error.
-            m_deleteUnit = ((Renrenia.ModuleBase)Syncronized).WrapTimer(OnDeleteTimer);
+            m_deleteUnit = Syncronized.WrapTimer(OnDeleteTimer);
 
             // Navigation is asynchronous. The body is written only after DocumentCompleted or
             // DocumentTitleChanged has set m_PageFinished.
@@ -126,7 +126,7 @@ namespace MMIPlugin
             Syncronized.Subscribe("Unit", "NetworkAnalyzer.DevRespTime", new ALRATO.NamedEventHandler(OnDeviceResponseTime));
             Syncronized.Subscribe("Network", "Error.Counter", new ALRATO.NamedEventHandler(OnError));
 
-            Application.ApplicationExit += ((Renrenia.ModuleBase)Syncronized).WrapHandler(new EventHandler(Application_ApplicationExit));
+            Application.ApplicationExit += Syncronized.WrapHandler(new EventHandler(Application_ApplicationExit));
         }
 
         /// <summary>
@@ -144,8 +144,8 @@ namespace MMIPlugin
                 m_deleteUnitTimer.Dispose();
                 m_deleteUnitTimer = null;
             }
-            ((Renrenia.ModuleBase)Syncronized).EndLoop = true;
-            ((Renrenia.ModuleBase)Syncronized).UnSubscribe();
+            Syncronized.EndLoop = true;
+            Syncronized.UnSubscribe();
         }
 
         private void OnSelectNetwork(object sender, ALRATO.NamedEventArgs baseValue)

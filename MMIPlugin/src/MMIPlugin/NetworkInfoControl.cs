@@ -73,7 +73,7 @@ namespace MMIPlugin
             NetworkInfo_webBrowser.WebBrowserShortcutsEnabled = false;
 
             // Page script can call public members of this control.
-            NetworkInfo_webBrowser.ObjectForScripting = (object)this;
+            NetworkInfo_webBrowser.ObjectForScripting = this;
 
             // Both events run the same deferred-refresh check, since either one can mark the page
             // as loaded.

@@ -231,15 +231,15 @@ namespace MMIPlugin
 			Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
 			Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
 
-			m_FocusHandler = ((ModuleBase)Syncronized).WrapTimer(OnFocusHandler);
+			m_FocusHandler = Syncronized.WrapTimer(OnFocusHandler);
 			m_Timer = new System.Threading.Timer(m_FocusHandler, null, -1, -1);
 
-			m_UpdateHandler = ((ModuleBase)Syncronized).WrapTimer(OnUpdateHandler);
+			m_UpdateHandler = Syncronized.WrapTimer(OnUpdateHandler);
 			m_UpdateTimer = new System.Threading.Timer(m_UpdateHandler, null, -1, -1);
 			m_UpdateTimer.Change(m_updateInterval, -1);
 
-			m_StepHandler = ((ModuleBase)Syncronized).WrapTimer(OnStepHandler);
-			Application.ApplicationExit += ((ModuleBase)Syncronized).WrapHandler(new EventHandler(Application_ApplicationExit));
+			m_StepHandler = Syncronized.WrapTimer(OnStepHandler);
+			Application.ApplicationExit += Syncronized.WrapHandler(new EventHandler(Application_ApplicationExit));
 		}
 
 		#endregion Constructor / Destructor
@@ -280,8 +280,8 @@ namespace MMIPlugin
 
 		private void Application_ApplicationExit(object sender, EventArgs e)
 		{
-			((ModuleBase)Syncronized).EndLoop = true;
-			((ModuleBase)Syncronized).UnSubscribe();
+			Syncronized.EndLoop = true;
+			Syncronized.UnSubscribe();
 			if (m_UpdateTimer != null)
 			{
 				m_UpdateTimer.Dispose();
@@ -2622,7 +2622,7 @@ namespace MMIPlugin
 				CloseTLgraph();
 				m_reloadPage = false;
 				Parameter_WebBrowser.Update();
-				((ModuleBase)Syncronized).UnSubscribe();
+				Syncronized.UnSubscribe();
 				m_ParmInfo.Values = new Dictionary<string, ParameterDataItem>();
 				m_ParmInfo.Index.Clear();
 				m_PageFinished = false;
@@ -2682,7 +2682,7 @@ namespace MMIPlugin
 			{
 				m_unitName = null;
 				Parameter_WebBrowser.Refresh();
-				((ModuleBase)Syncronized).UnSubscribe();
+				Syncronized.UnSubscribe();
 				Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
 				if (m_refreshUnitName != null)
 				{
@@ -2716,7 +2716,7 @@ namespace MMIPlugin
 			m_parameterDir = "";
 			Parameter_WebBrowser.Document.Body.InnerHtml = MMIPlug_in.PL_Working;
 			m_reloadPage = false;
-			((ModuleBase)Syncronized).UnSubscribe();
+			Syncronized.UnSubscribe();
 			Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
 			Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
 			Syncronized.Subscribe("Network", "Delete", new NamedEventHandler(OnDeleteNetwork));

@@ -747,7 +747,7 @@ namespace Plotter
                 // No values to plot
                 return;
             }
-            float plotsspace = (float)cnt;
+            float plotsspace = cnt;
             float height = 82 - STACKED_LINE_DIST * (plotsspace - 1);
             float chartHeight = height / plotsspace;
             float top = 10;
@@ -816,7 +816,7 @@ namespace Plotter
                         Xceed.Chart.Core.Axis act = chart.Axis(StandardAxis.PrimaryZ);
                         act.Visible = false;
 
-						((ViewBase)chart.View).SetPredefinedProjection(PredefinedProjection.FrontPerspective);
+						chart.View.SetPredefinedProjection(PredefinedProjection.FrontPerspective);
 						Color c;
 						try
 						{
@@ -877,7 +877,7 @@ namespace Plotter
                 }
             }
             chart.Axis(StandardAxis.PrimaryX).StaggerTexts = true;
-            chart.Axis(StandardAxis.PrimaryX).StaggerOffset = (float)(STACKED_LINE_DIST * cnt - 1);
+            chart.Axis(StandardAxis.PrimaryX).StaggerOffset = STACKED_LINE_DIST * cnt - 1;
             chart.Axis(StandardAxis.PrimaryX).Visible = true;
             chart.Axis(StandardAxis.PrimaryX).DimensionScale.AutoLabels = true;
             m_DataZoomTool.MinHorzPageSize = 10;
@@ -1739,7 +1739,7 @@ namespace Plotter
                 }
 
                 // we need to add
-                dt = m_timeOfFirstSample.AddSeconds((double)((m_logData.Count - 1) * m_logInterval));
+                dt = m_timeOfFirstSample.AddSeconds((m_logData.Count - 1) * m_logInterval);
                 foreach (string key in keys)
                 {
                     val = elements[index++];
@@ -1854,7 +1854,7 @@ namespace Plotter
                 {
                     try
                     {
-                        dt = m_timeOfFirstSample.AddSeconds((double)(index * m_logInterval));
+                        dt = m_timeOfFirstSample.AddSeconds(index * m_logInterval);
                         if (!string.IsNullOrEmpty(m_logData[index]))
                         {
                             els = m_logData[index].Split(sep);

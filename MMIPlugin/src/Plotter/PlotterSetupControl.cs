@@ -125,13 +125,13 @@ namespace Plotter
             Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
             Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             this.Disposed += new EventHandler(PlotterSetupPage_Disposed);
-            Application.ApplicationExit += ((ModuleBase)Syncronized).WrapHandler(new EventHandler(Application_ApplicationExit));
+            Application.ApplicationExit += Syncronized.WrapHandler(new EventHandler(Application_ApplicationExit));
         }
 
         private void Application_ApplicationExit(object sender, EventArgs e)
         {
-            ((ModuleBase)Syncronized).EndLoop = true;
-            ((ModuleBase)Syncronized).UnSubscribe();
+            Syncronized.EndLoop = true;
+            Syncronized.UnSubscribe();
         }
 
         #endregion
@@ -159,7 +159,7 @@ namespace Plotter
         public void LoadControlState(System.IO.Stream stream)
         {
             m_loadControlState = true;
-            ((ModuleBase)Syncronized).UnSubscribe();
+            Syncronized.UnSubscribe();
             int version;
             BinaryFormatter binFormat = new BinaryFormatter();
             binFormat.Binder = new PlotterStreamBinder();
@@ -272,7 +272,7 @@ namespace Plotter
                 setup_webBrowser.Dispose();
                 setup_webBrowser = null;
             }
-            ((ModuleBase)Syncronized).UnSubscribe();
+            Syncronized.UnSubscribe();
 
         }
         /// <summary>
@@ -285,12 +285,12 @@ namespace Plotter
                 if (this.m_configChanged || m_loadControlState )
                 {
                     NamedEventArgs eventArgs = new NamedEventArgs(
-                        "Parameters", (object)m_settings.parameterSettings,
-                        "UnitID", (object)m_unitName,
-                        "Network", (object)m_unitNetwork,
-                        "Type", (object)m_unitType,
-                        "PlotType", (object)m_settings.plotType,
-                        "PointsPrView", (object)m_settings.PointsPerView);
+                        "Parameters", m_settings.parameterSettings,
+                        "UnitID", m_unitName,
+                        "Network", m_unitNetwork,
+                        "Type", m_unitType,
+                        "PlotType", m_settings.plotType,
+                        "PointsPrView", m_settings.PointsPerView);
                     Syncronized.Event("UnitPlot.Start", m_unitName).Raise(this, eventArgs);
                     m_configChanged = false;
                 }
@@ -910,7 +910,7 @@ namespace Plotter
                 m_PlotterSettings[unitName] = m_settings;
                 m_ParameterSettings = new System.Collections.Specialized.NameValueCollection();
                 m_settings.IsRunning = false;
-                ((ModuleBase)Syncronized).UnSubscribe();
+                Syncronized.UnSubscribe();
                 m_Parameter = null;
                 m_PageFinished = false;
                 m_unitLoggerStarted = false;
@@ -1083,7 +1083,7 @@ namespace Plotter
 
                 m_unitName = "";
                 setup_webBrowser.Document.Body.InnerHtml = "";
-                ((ModuleBase)Syncronized).UnSubscribe();
+                Syncronized.UnSubscribe();
                 Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
             }
         }
@@ -1091,7 +1091,7 @@ namespace Plotter
         private void OnSelectNetwork(object sender, NamedEventArgs baseValue)
         {
             m_unitName = "";
-            ((ModuleBase)Syncronized).UnSubscribe();
+            Syncronized.UnSubscribe();
             Syncronized.Subscribe("Navigation", "Select.Network", new NamedEventHandler(OnSelectNetwork));
             Syncronized.Subscribe("Navigation", "Select.Unit", new NamedEventHandler(OnInitPage));
         }
