@@ -97,6 +97,14 @@ public class ToolsTests
     }
 
     [Fact]
+    public void AFieldOfANestedStructureIsReadByItsPath()
+    {
+        Parameters p = Load(Definition.Replace("<PM name=\"Level\"", "<STRUC name=\"Limits\"><STRUC name=\"Upper\"><PM name=\"Speed\" address=\"7\" display=\"123\"/></STRUC></STRUC><PM name=\"Level\""));
+        Assert.Equal(123.0, p.Parameter.Attributes.Double("Motor.Limits.Upper.Speed", "display", new ParameterData()));
+        Assert.Equal("123", p.Parameter.Attributes.String("Motor.Limits.Upper.Speed", "display", new ParameterData()));
+    }
+
+    [Fact]
     public void AccessRightsJoinTheClassesOfTheMask()
     {
         Access display = P.GetAccessRights("Motor.Speed", 1), write = P.GetAccessRights("Motor.Speed", 2), both = P.GetAccessRights("Motor.Speed", 3);
