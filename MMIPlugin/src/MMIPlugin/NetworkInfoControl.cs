@@ -122,7 +122,7 @@ namespace MMIPlugin
             else
             {
                 if ((Protocol == null) && (NetworkInfo_webBrowser.Document.Body.InnerHtml != null)
-                    && (FactoryRegistry.GetObject("NetworkDriver", m_unitNetwork.Replace(@"\", "").Replace(".", ""), "Modbus/RTU") as IProtocol) == null)
+                    && (FactoryRegistry.GetObject("NetworkDriver", m_unitNetwork.Replace(@"\", "").Replace(".", "")) as IProtocol) == null)
                 {
                     string strHtml = NetworkInfo_webBrowser.Document.Body.InnerHtml.ToString();
                     string s1 = m_unitNetwork.Replace(@"\", "");
