@@ -121,17 +121,20 @@ namespace MMIPlugin
             }
             else
             {
+                // The retry looks up the driver by the name with backslashes and dots removed,
+                // e.g. "A.B\C" gives "ABC".
+                string noHyphen = m_unitNetwork.Replace(@"\", "");
+                noHyphen = noHyphen.Replace(".", "");
+
                 if ((Protocol == null) && (NetworkInfo_webBrowser.Document.Body.InnerHtml != null)
-                    && (FactoryRegistry.GetObject("NetworkDriver", m_unitNetwork.Replace(@"\", "").Replace(".", "")) as IProtocol) == null)
+                    && (FactoryRegistry.GetObject("NetworkDriver", noHyphen) as IProtocol) == null)
                 {
                     string strHtml = NetworkInfo_webBrowser.Document.Body.InnerHtml.ToString();
-                    string s1 = m_unitNetwork.Replace(@"\", "");
-                    s1 = s1.Replace(".", "");
                     
                     // Existing body text that already contains the network name with backslashes
                     // and dots removed is left as is. Otherwise the no-information notice replaces
                     // it.
-                    bool isFileExists = strHtml.Contains(s1);
+                    bool isFileExists = strHtml.Contains(noHyphen);
                     if (!isFileExists)
                     {
                         NetworkInfo_webBrowser.Document.Body.InnerHtml = string.Format(m_noInfo, MMIPlugin.Resources.MMIPlug_in.NI_NoInfo);
@@ -139,11 +142,6 @@ namespace MMIPlugin
                 }
                 else
                 {
-                    // The retry looks up the driver by the name with backslashes and dots removed,
-                    // e.g. "A.B\C" gives "ABC".
-                    string noHyphen = m_unitNetwork.Replace(@"\", "");
-                    noHyphen = noHyphen.Replace(".", "");
-
                     Protocol = FactoryRegistry.GetObject("NetworkDriver", noHyphen, "Modbus/RTU") as IProtocol;
                     
                     if (Protocol!=null)
