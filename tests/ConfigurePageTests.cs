@@ -401,6 +401,14 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         Assert.Equal(800, Speed(1));
         Assert.Equal(800, Speed(2));
         Directory.Delete(dir, true);
+        // A unit that comes to the network later is taken by the new-unit timer's pass over that
+        // network, also while another network is selected.
+        using (Seen status = new Seen("APObject", "APStatus"))
+        {
+            Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new NamedEventArgs("Network", OtherNet, "Display", OtherNet)));
+            NetworkTests.Publish("Unit", "New", new NamedEventArgs("UnitID", "J28-0003", "Network", Net, "Type", Refused, "ProductName", "DU200"));
+            Assert.Equal(Net, status.WaitFor(a => a.Value("ISAPRunning", false), 20000).Value("Network", ""));
+        }
     }
 
     [Fact]
@@ -430,6 +438,25 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
             Assert.StartsWith(unit + " ", run.Value("FileName", ""));
             fatal.WaitFor(a => a.Value("Module", "") == "UnitTest" + unit && a.Value("Exception", (object)null) is ProductKeyMissingException);
         }
+    }
+
+    /// <summary>
+    /// The network page follows the selected network: it is drawn again when that network
+    /// connects, and a result of another network leaves the selected network's settings.
+    /// </summary>
+    [Fact]
+    public void J28_NetworkPageIsDrawnAgainOnItsNetworksConnectAndNotForAnotherNetworksResult()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Control page = Page("AutoparaSetup");
+        Show("AutoparaSetup");
+        foreach (string net in new[] { OtherNet, Net })
+            Ui(() => NetworkTests.Publish("Navigation", "Select.Network", new NamedEventArgs("Network", net, "Display", net)));
+        ((SystemConfiguration)FactoryRegistry.GetObject("SystemConfiguration")).SetElementToSection("Network", "id", Net, 1, "directory", dir);
+        Ui(() => NetworkTests.Publish("Network." + Net, "Connected", new NamedEventArgs("Network", Net, "Status", true)));
+        Assert.Equal(dir, Field<Logger.UnitLoggerSetupState>(page, "m_settings").Directory);
+        Ui(() => NetworkTests.Publish("AutoparaLog.Result", OtherNet, new NamedEventArgs("Network", OtherNet, "UnitID", "")));
+        Assert.Equal(dir, Field<Logger.UnitLoggerSetupState>(page, "m_settings").Directory);
     }
 
     [Fact]

@@ -476,7 +476,6 @@ namespace AutoParaConfigure
         {
             //To Get the Selected Network
             string unitNetwork = baseValue.Value(CNF_NETWORK, "");
-            m_unitNetwork = unitNetwork;
             //To get the display name
             string netDisplayName = baseValue.Value("Display", unitNetwork);
             //Check Unit type contains Network
@@ -733,6 +732,7 @@ namespace AutoParaConfigure
             Syncronized.Subscribe("APProcess", "APProcess." + "Start", new NamedEventHandler(this.OnAPProcessStatus));
             Syncronized.Subscribe("Configuration", "Changed", new NamedEventHandler(this.OnConfigurationChanged));
             Syncronized.Subscribe(CNF_NETWORK, "Delete", new NamedEventHandler(this.OnDeleteNetwork));
+            m_ConnectedHandler = Syncronized.Subscribe(string.Format("Network.{0}", m_unitNetwork), "Connected", new NamedEventHandler(OnConnectedNetwork));
             // Per-network handlers are registered only for networks already in m_NetworkunitLookup
             // at this moment.
             foreach (KeyValuePair<string, TreeNetworkItem> networkitem in m_NetworkunitLookup)
@@ -890,7 +890,7 @@ namespace AutoParaConfigure
             APstatusargs.Add(false);
             Thread APSatusThread = new Thread(OnAPProcessStart);
             APSatusThread.Start(APstatusargs);
-            ShowOptionPage(unitNetwork);
+            ShowOptionPage(m_unitNetwork);
         }
 
         private void OnUnitConfigurationComplete(object sender, NamedEventArgs baseValue)
@@ -1032,7 +1032,7 @@ namespace AutoParaConfigure
 
         private void APForNewUnit_StartProcess()
         {
-            foreach (KeyValuePair<string, TreeNetworkItem> networkitem in m_NetworkunitLookup)
+            foreach (KeyValuePair<string, TreeNetworkItem> networkitem in new List<KeyValuePair<string, TreeNetworkItem>>(m_NetworkunitLookup))
             {
                 if (networkitem.Value.DisplayAPStart && !networkitem.Value.IsUnitsAPCompleted)
                 {
@@ -1127,7 +1127,7 @@ namespace AutoParaConfigure
                             }
                             //LogFilename common for network
                             m_settings.AutoparaFilename = string.Empty;
-                            string unitNetwork = m_unitNetwork;
+                            string unitNetwork = networkName;
                             APFilesDict[unitNetwork] = string.Empty;
                             if (APFilesDict[unitNetwork] == string.Empty)
                             {
