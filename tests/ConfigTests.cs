@@ -174,7 +174,7 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
     {
         using (Bench bench = new Bench(licensed))
         {
-            Section("Run", @"<TEST name='Outer' loop='2'><TEST name='Inner' loop='3'><SLEEP>100</SLEEP><EVAL parameter='Motor.Speed' min='10'/></TEST><!-- new speed -->
+            Section("Run", @"<TEST name='Outer' loop='2'><TEST name='Inner' loop='3'><!-- settle --><SLEEP>100</SLEEP><EVAL parameter='Motor.Speed' min='10'/></TEST><!-- new speed -->
 <SET parameter='Motor.Speed'>600</SET></TEST><GET parameter='Motor.Speed'/><EVAL parameter='Motor.Speed' min='600' max='600'/>");
             using (Rows log = new Rows("Log", Unit1 + ".TestLog.Entry"))
             {

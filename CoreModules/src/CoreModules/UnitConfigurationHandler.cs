@@ -1245,11 +1245,16 @@ namespace CoreModules
                                         loopcount = 0;
                                     }
 
-                                    // A TEST element pushes a new frame for its children. The
-                                    // outer frame is advanced only after the re-invoke, so when
-                                    // the child frame is popped the outer one already points past
-                                    // this TEST element.
-                                    m_LoopQueue.Push(new StackClass(tos.Element.FirstChild as XmlElement, loopcount, tname));
+                                    // A TEST element pushes a new frame for its children, starting
+                                    // at its first child element. The outer frame is advanced only
+                                    // after the re-invoke, so when the child frame is popped the
+                                    // outer one already points past this TEST element.
+                                    XmlNode child = tos.Element.FirstChild;
+                                    while (child != null && !(child is XmlElement))
+                                    {
+                                        child = child.NextSibling;
+                                    }
+                                    m_LoopQueue.Push(new StackClass(child as XmlElement, loopcount, tname));
                                     m_testHandler.Invoke(this, null);
                                     tos.Next();
                                 }
