@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Xml;
 using ALRATO;
@@ -134,9 +135,9 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
     }
 
     /// <summary>Runs a configuration on a unit as the configure page starts it; returns its result.</summary>
-    static NamedEventArgs Run(string unit, string net, NamedEventArgs start, Action started = null)
+    static NamedEventArgs Run(string unit, string net, NamedEventArgs start, Action started = null, UnitConfigurationHandler handler = null)
     {
-        UnitConfigurationHandler handler = Start(new UnitConfigurationHandler(Type, unit, net), "UnitTest" + unit);
+        handler = Start(handler ?? new UnitConfigurationHandler(Type, unit, net), "UnitTest" + unit);
         using (Seen result = new Seen("TestLog.Result", unit))
         {
             start.Add("UnitID", unit);
@@ -214,6 +215,21 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
             Assert.Equal("term_eval_fail", log.All[1][8]);
             Assert.Equal("inf_value_above_max", log.All[2][8]);
         }
+    }
+
+    /// <summary>
+    /// An upload from a unit that never answers its parameter request fails when the request
+    /// times out.
+    /// </summary>
+    [Fact]
+    public void AnUploadFailsWhenItsRequestIsNotAnswered()
+    {
+        const string unit = "101N-0009", net = "127.0.0.1 1";
+        Action define = () => NetworkTests.Publish("Parameter.Object", Type, new NamedEventArgs("Type", Type, "Parameter", ToolsTests.Load(Definition)));
+        Section("Unanswered", "");
+        UnitConfigurationHandler handler = new UnitConfigurationHandler(Type, unit, net);
+        typeof(UnitConfigurationHandler).GetField("m_requestParameterTimeout", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(handler, 200);
+        Assert.False(Run(unit, net, new NamedEventArgs("Name", "Unanswered", "Upload", true), define, handler).Value("Success", true));
     }
 
     [Fact]

@@ -1476,6 +1476,17 @@ namespace CoreModules
         {
             if (m_timeoutStarted)
             {
+                // An upload has no script frame; its unanswered request fails the run.
+                if (m_upload)
+                {
+                    m_running = false;
+                    m_APError = "term_config_timeout";
+                    m_testSuccess = false;
+                    m_confstatus = 1;
+                    SendTestResult();
+                    return;
+                }
+
                 // This assumes a frame with a current element is on top of the stack. If the stack
                 // was cleared, Peek throws on the timer thread.
                 StackClass peekitem = m_LoopQueue.Peek();
