@@ -218,15 +218,26 @@ public class ConfigTests : IClassFixture<LicensedStandIn>
     }
 
     /// <summary>
-    /// An upload from a unit that never answers its parameter request fails when the request
-    /// times out.
+    /// An upload from a unit that refuses its parameter request fails and its log ends with the
+    /// refused request; one whose request is never answered fails when the request times out.
     /// </summary>
     [Fact]
-    public void AnUploadFailsWhenItsRequestIsNotAnswered()
+    public void AnUploadFailsWhenItsRequestIsRefusedOrNotAnswered()
     {
         const string unit = "101N-0009", net = "127.0.0.1 1";
         Action define = () => NetworkTests.Publish("Parameter.Object", Type, new NamedEventArgs("Type", Type, "Parameter", ToolsTests.Load(Definition)));
         Section("Unanswered", "");
+        using (Seen asked = new Seen("Unit.Parameter.Request", Type))
+        using (Rows log = new Rows("Log", unit + ".TestLog.Entry"))
+        {
+            Assert.False(Run(unit, net, new NamedEventArgs("Name", "Unanswered", "Upload", true), () =>
+            {
+                define();
+                NamedEventArgs request = asked.WaitFor(a => true);
+                ((EventHandler)request.Value("AckHandler", (object)null)).Invoke(null, new NamedEventArgs("Name", request.Value("Name", ""), "Ack", false, "Info", "refused"));
+            }).Value("Success", true));
+            Assert.Equal(new[] { "START Unanswered", "RESULT ", "REQ Motor - Speed" }, log.All.Select(Step));
+        }
         UnitConfigurationHandler handler = new UnitConfigurationHandler(Type, unit, net);
         typeof(UnitConfigurationHandler).GetField("m_requestParameterTimeout", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(handler, 200);
         Assert.False(Run(unit, net, new NamedEventArgs("Name", "Unanswered", "Upload", true), define, handler).Value("Success", true));

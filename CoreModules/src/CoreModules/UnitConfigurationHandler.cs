@@ -955,8 +955,8 @@ namespace CoreModules
 
         /// <summary>
         /// Upload-mode logging. Instead of each step, it shows the last key of the collected
-        /// parameter list, once per distinct key. After a RESULT has been seen, the next REQ
-        /// appends END and RESULT lines carrying the saved configuration name.
+        /// parameter list, once per distinct key. After a successful RESULT has been seen, the next
+        /// REQ appends END and RESULT lines carrying the saved configuration name.
         /// </summary>
         private void UploadConfigurationNew(String command, String name, object value, Object ok, String error)
         {
@@ -966,7 +966,7 @@ namespace CoreModules
                 {
                     nameoffile = name;
                 }
-                if (command == "RESULT")
+                if (command == "RESULT" && true.Equals(ok))
                 {
                     IsConfigurationEnd = true;
                 }
