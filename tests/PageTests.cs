@@ -155,6 +155,12 @@ public class PageTests : IClassFixture<UnitStandIn>
             .ToList();
     }
 
+    /// <summary>Runs the analyzer's handler of a bus event on the arguments the bus passes it.</summary>
+    static void Handle(Control analyzer, string handler, NamedEventArgs args)
+    {
+        typeof(NetworkAnalyzerControl).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(analyzer, new object[] { null, args });
+    }
+
     [Fact]
     public void J16_SelectingAConnectedNetworkShowsItsSettingsAndNodeRange()
     {
@@ -180,7 +186,8 @@ public class PageTests : IClassFixture<UnitStandIn>
     /// The units refused for lack of a key are listed with their response times and error, each
     /// error popped up once; the counters a registered unit gets behind the key check (published as
     /// the handler does) stand under their headings; the page follows the selection to another
-    /// network and back (neither name has the \\.\COMn form).
+    /// network and back (neither name has the \\.\COMn form); a unit delete for a network without
+    /// rows is taken without fault.
     /// </summary>
     [Fact]
     public void J17_AnalyzerListsTheRefusedUnitsWithResponseTimesAndErrorCounters()
@@ -214,6 +221,7 @@ public class PageTests : IClassFixture<UnitStandIn>
             Assert.DoesNotContain("DU200", page["body"]);
             tree.OnSelectNetwork(net);
             Assert.Contains("DU200-0002", page["body"]);
+            Handle(tab.Controls[0], "OnDeleteUnit", new NamedEventArgs("Network", standIn.Pty, "NodeAddress", 1));
             Terminate(handler, net);
             form.Close();
         }

@@ -412,7 +412,7 @@ namespace MMIPlugin
             RemoveErrorInfo(network, address);
             if (m_networkLookup.Count() > 0)
             {
-                if (m_networkLookup[network].ContainsKey(address))
+                if (m_networkLookup.ContainsKey(network) && m_networkLookup[network].ContainsKey(address))
                 {
                     m_networkLookup[network].Remove(address);
                 }
