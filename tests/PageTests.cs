@@ -187,7 +187,7 @@ public class PageTests : IClassFixture<UnitStandIn>
     /// error popped up once; the counters a registered unit gets behind the key check (published as
     /// the handler does) stand under their headings; the page follows the selection to another
     /// network and back (neither name has the \\.\COMn form); a unit delete for a network without
-    /// rows is taken without fault.
+    /// rows, and an error delete after its network was deleted, are taken without fault.
     /// </summary>
     [Fact]
     public void J17_AnalyzerListsTheRefusedUnitsWithResponseTimesAndErrorCounters()
@@ -222,6 +222,8 @@ public class PageTests : IClassFixture<UnitStandIn>
             tree.OnSelectNetwork(net);
             Assert.Contains("DU200-0002", page["body"]);
             Handle(tab.Controls[0], "OnDeleteUnit", new NamedEventArgs("Network", standIn.Pty, "NodeAddress", 1));
+            Handle(tab.Controls[0], "OnDeleteNetwork", new NamedEventArgs("Name", net));
+            Handle(tab.Controls[0], "OnDeleteError", new NamedEventArgs("Network", net, "NodeAddress", 1));
             Terminate(handler, net);
             form.Close();
         }

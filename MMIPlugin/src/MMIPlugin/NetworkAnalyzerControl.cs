@@ -579,7 +579,7 @@ namespace MMIPlugin
             int address = baseValue.Value("NodeAddress", 0);
             string network = baseValue.Value("Network", "");
             RemoveErrorInfo(network, address);
-            if (m_networkLookup[network].ContainsKey(address))
+            if (m_networkLookup.ContainsKey(network) && m_networkLookup[network].ContainsKey(address))
             {
                 m_networkLookup[network].Remove(address);
             }
