@@ -68,6 +68,11 @@ namespace MMIPlugin
         private TimerCallback m_deleteUnit;
         System.Threading.Timer m_deleteUnitTimer;
         /// <summary>
+        /// Started delete timers under the state they carry, kept until they fire, so a later
+        /// error does not leave an earlier unit's pending delete to the garbage collector.
+        /// </summary>
+        private Dictionary<ALRATO.NamedEventArgs, System.Threading.Timer> m_deleteUnitTimers = new Dictionary<ALRATO.NamedEventArgs, System.Threading.Timer>();
+        /// <summary>
         /// Messages that have already been shown in a message box.
         /// </summary>
         private List<string> m_displayError = new List<string>();
@@ -143,6 +148,10 @@ namespace MMIPlugin
             {
                 m_deleteUnitTimer.Dispose();
                 m_deleteUnitTimer = null;
+            }
+            foreach (System.Threading.Timer timer in m_deleteUnitTimers.Values)
+            {
+                timer.Dispose();
             }
             Syncronized.EndLoop = true;
             Syncronized.UnSubscribe();
@@ -497,6 +506,7 @@ namespace MMIPlugin
                 // then raises the Error.Delete event, which OnDeleteError handles by removing the
                 // row.
                 m_deleteUnitTimer.Change(30000, -1);
+                m_deleteUnitTimers.Add(valueSet1, m_deleteUnitTimer);
             }
             else
             {
@@ -571,6 +581,8 @@ namespace MMIPlugin
         private void OnDeleteTimer(object args)
         {
             ALRATO.NamedEventArgs valueSet = (ALRATO.NamedEventArgs)args;
+            m_deleteUnitTimers[valueSet].Dispose();
+            m_deleteUnitTimers.Remove(valueSet);
             Syncronized.Event("Unit", "NetworkAnalyzer.Error.Delete").Raise(this, valueSet);
         }
 
