@@ -252,9 +252,30 @@ public class ConnectTests : IClassFixture<UnitStandIn>
             IProtocol link = Driver(second);
             Assert.Equal(new[] { 3, 4 }, new[] { link.FirstNode, link.LastNode });
             Assert.Equal("700", link.Settings["COM_Timeout"]);
+            // Closed and made again, the second link gets back its 3 to 4, which the first one
+            // now encloses with 1 to 10.
+            FactoryRegistry.GetObject("NetworkDriver", second, "");
+            Driver(first).SetSetting("COM_LastNode", "10");
+            OnUi(() =>
+            {
+                using (ConnectNetwork connect = new ConnectNetwork())
+                    Driving(() => connect.ShowDialog(),
+                        dialog =>
+                        {
+                            Choose(Field<ComboBox>(dialog, "ConectUsing_comboBox"), "TCP/IP (Socket)");
+                            Field<ComboBox>(dialog, "server_comboBox").Text = "127.0.0.1";
+                            Field<NumericUpDown>(dialog, "Port_numericUpDown").Value = standIn.Port;
+                            Field<Button>(dialog, "OK_button").PerformClick();
+                            Field<Button>(dialog, "Cancel_button").PerformClick();
+                        },
+                        box => messages.Add(Answer(box)));
+            });
+            Assert.Equal(new[] { alreadyOpen, unknownHost, alreadyOpen }, messages);
+            Assert.Null(Driver(second));
         }
         finally
         {
+            Driver(first).SetSetting("COM_LastNode", "2");
             EventBus.GetObject("Network").Event("New").Remove(onNew);
             FactoryRegistry.GetObject("NetworkDriver", first, "");
             FactoryRegistry.GetObject("NetworkDriver", second, "");

@@ -286,11 +286,13 @@ namespace MMIPlugin
                         if (prt2 == null)
                             continue;
 
-                        // Rejects the new connection when either end of another connection's node
-                        // range lies inside the new range. For example, a new range of 10 to 20
-                        // clashes with an existing 15 to 30, because 15 falls within 10..20.
+                        // Rejects the new connection when its node range shares any node with
+                        // another connection's range. For example, a new range of 10 to 20 clashes
+                        // with an existing 15 to 30, because 15 falls within 10..20, and with an
+                        // existing 1 to 30, which encloses it.
                         if (prt2.FirstNode >= prt.FirstNode && prt2.FirstNode <= prt.LastNode
-                            || prt2.LastNode >= prt.FirstNode && prt2.LastNode <= prt.LastNode)
+                            || prt2.LastNode >= prt.FirstNode && prt2.LastNode <= prt.LastNode
+                            || prt.FirstNode >= prt2.FirstNode && prt.FirstNode <= prt2.LastNode)
                         {
                             FactoryRegistry.GetObject("NetworkDriver", protocol_name, "");
                             MessageBox.Show(this, Resources.MMIPlug_in.CN_AlreadyOpen,
