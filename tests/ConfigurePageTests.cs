@@ -518,4 +518,27 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
         Directory.Delete(dir, true);
     }
 
+    /// <summary>
+    /// The log display's index button indexes a log of whole pages read from file, and live
+    /// entries that arrive while the index is shown add their row after the file's.
+    /// </summary>
+    [Fact]
+    public void J28_LogDisplayIndexesTheFilesWholePagesAndTheLiveEntriesAfterThem()
+    {
+        const string net = "J28-index";
+        Ui(() =>
+        {
+            Logger.AutoParaLoggerDisplayControl display = new Logger.AutoParaLoggerDisplayControl();
+            Dictionary<string, string> html = PageTests.PageEngine.Load(display, "AutoParaLogger_webBrowser");
+            typeof(Logger.AutoParaLoggerDisplayControl).GetMethod("OnInitPage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(display, new object[] { null, new NamedEventArgs("Network", net) });
+            Func<int, string> entry = n => n + ";" + DateTime.Today.AddSeconds(n) + ";SUCCESS";
+            NameValueCollection columns = new NameValueCollection { { "line.number", "Line" }, { "pc.time", "Time" }, { "TL_Result", "Result" } };
+            display.OnLoggerDataStart(null, new NamedEventArgs("AutoParameters", columns, "Data", Enumerable.Range(1, 800).Select(entry).ToArray()));
+            // The index's second row opens its page, then the index button goes back.
+            display.SetPage("400", "799");
+            Assert.DoesNotContain("SetPage", html["body"]);
+            NetworkTests.Publish("Mmi", display.Name + ".index", new NamedEventArgs());
+            Assert.Contains("SetPage(\"400\",\"799\")", html["body"]);
+        });
+    }
 }

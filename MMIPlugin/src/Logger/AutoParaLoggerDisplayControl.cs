@@ -320,9 +320,9 @@ namespace Logger
 
             if (m_logData.Count > 0)
             {
-                // Example with 1000 entries and span 0..1000: rows start at 0, 400 and 800. They
+                // Example with 1000 entries and span 0..999: rows start at 0, 400 and 800. They
                 // pass ends 399, 799 and 999 to SetPage. The last row shows "time - *" because
-                // 1000 < 1199.
+                // 999 < 1199.
                 while (log_line >= first_line)
                 {
                     strLogTime = m_logData[first_line].Split(sep);
@@ -1105,8 +1105,7 @@ namespace Logger
                 if (m_logData.Count > 0)
                 {
                     m_selectedLine = 0;
-                    // The count, not the last index, is passed as the end of the span.
-                    m_selectLastLine = m_logData.Count ;
+                    m_selectLastLine = m_logData.Count - 1;
                     BuildLogIndex(m_selectedLine, m_selectLastLine);
                 }
             }
