@@ -539,6 +539,10 @@ public class ConfigurePageTests : IClassFixture<ConfigurePageTests.Window>, ICla
             Assert.DoesNotContain("SetPage", html["body"]);
             NetworkTests.Publish("Mmi", display.Name + ".index", new NamedEventArgs());
             Assert.Contains("SetPage(\"400\",\"799\")", html["body"]);
+            // The second live entry after the file's 800 starts the index's third row.
+            display.OnLogEntry(null, new NamedEventArgs("Network", net, "Data", entry(801)));
+            display.OnLogEntry(null, new NamedEventArgs("Network", net, "Data", entry(802)));
+            Assert.Contains("SetPage(\"800\",\"801\")", html["body"]);
         });
     }
 }

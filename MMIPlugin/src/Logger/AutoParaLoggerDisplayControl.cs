@@ -862,7 +862,7 @@ namespace Logger
                         {
                             m_selectLastLine++;
                             if ((m_logData.Count - 1) % m_maxLines == 1)
-                                BuildLogIndex(0,m_NetworkLogfile[network].Count);
+                                BuildLogIndex(0,m_selectLastLine);
                         }
                         return;
                     }
